@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectSwarmCollider : MonoBehaviour
+{
+	public SwarmController CurrentSwarmController;
+}

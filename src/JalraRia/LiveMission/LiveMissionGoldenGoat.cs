@@ -1,0 +1,201 @@
+using System.Collections.Generic;
+using System.IO;
+using JalraRia.SwarmLogic;
+
+namespace JalraRia.LiveMission
+{
+	/// <summary>
+	/// Mission where one player holds the goat role; killing the goat passes the role to the
+	/// killer, and the holder at the end wins.
+	/// </summary>
+	public class LiveMissionGoldenGoat : LiveMission
+	{
+		public delegate void OnPlayerBecomeGoldenGoatHandler(int playerId);
+
+		/// <summary>
+		/// Field initializer, so the master client holds the role when the mission object is built
+		/// and PhotonNetwork must already be connected.
+		/// </summary>
+		public int CurrentGoldGoatPlayerId = PhotonNetwork.masterClient.ID;
+
+		public static event OnPlayerBecomeGoldenGoatHandler OnPlayerBecomeGoldenGoat;
+
+		public override void StartLiveMission(bool setEndTime)
+		{
+			SwarmGroupController.OnPlayerKilled += OnPlayerKilled;
+			NetworkController.OnUpdatePlayersInRoom += HandleOnUpdatePlayersInRoom;
+			base.StartLiveMission(setEndTime);
+			if (OnPlayerBecomeGoldenGoat != null)
+			{
+				OnPlayerBecomeGoldenGoat(CurrentGoldGoatPlayerId);
+			}
+			// The holder's score is 1 and everyone else's is 0 or less, so the score table marks
+			// the current goat.
+			LiveMissionScore.AddScore(CurrentGoldGoatPlayerId, 1);
+		}
+
+		public override void Destroy()
+		{
+			SwarmGroupController.OnPlayerKilled -= OnPlayerKilled;
+			NetworkController.OnUpdatePlayersInRoom -= HandleOnUpdatePlayersInRoom;
+			base.Destroy();
+		}
+
+		protected override void FinishMission(int winnerID)
+		{
+			SwarmGroupController.OnPlayerKilled -= OnPlayerKilled;
+			NetworkController.OnUpdatePlayersInRoom -= HandleOnUpdatePlayersInRoom;
+			// The passed winnerID is ignored; whoever holds the goat role when the mission ends
+			// wins.
+			base.FinishMission(CurrentGoldGoatPlayerId);
+		}
+
+		protected override void Evaluate()
+		{
+			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
+			// Only normalizes when the holder has an entry; if the holder has no score yet, the
+			// table is left as it is.
+			if (currentScore.ContainsKey(CurrentGoldGoatPlayerId))
+			{
+				List<int> list = new List<int>(currentScore.Keys);
+				foreach (int item in list)
+				{
+					currentScore[item] = 0;
+				}
+				currentScore[CurrentGoldGoatPlayerId] = 1;
+			}
+		}
+
+		private void OnPlayerKilled(int victimId, int killerId, bool victimWasPlayer, SwarmController.HitByType hitByType)
+		{
+			string playerName = LeaderboardController.Instance.GetPlayerName(victimId);
+			string playerName2 = LeaderboardController.Instance.GetPlayerName(killerId);
+			// Kills of anyone but the goat do not change the role.
+			if (victimId != CurrentGoldGoatPlayerId)
+			{
+				DebugController.Log("Player '" + playerName + "' was killed by '" + playerName2 + "'");
+				return;
+			}
+			// A self-kill has no killer to pass the role to, so another player is picked instead.
+			if (killerId == victimId)
+			{
+				DebugController.LogWarning("Goat '" + playerName + "' killed itself. MasterClient will announce a new Golden Goat-Player!");
+				killerId = GetNextPlayerForGoat(victimId);
+			}
+			// Only the master announces the new holder, so every client applies the same change
+			// through NewGoldenGoatPlayerAnounced.
+			if (PhotonNetwork.isMasterClient)
+			{
+				liveMissionController.SendAnounceNewGoldenGoatPlayer(killerId);
+			}
+		}
+
+		public void NewGoldenGoatPlayerAnounced(int newGoldenGoatPlayerId)
+		{
+			string playerName = LeaderboardController.Instance.GetPlayerName(CurrentGoldGoatPlayerId);
+			string playerName2 = LeaderboardController.Instance.GetPlayerName(newGoldenGoatPlayerId);
+			DebugController.LogWarning("Goat '" + playerName + "' was killed by '" + playerName2 + "', he is now the new Golden Goat!");
+			// The old id is kept so its point can be taken back after the field already names the
+			// new holder.
+			int currentGoldGoatPlayerId = CurrentGoldGoatPlayerId;
+			CurrentGoldGoatPlayerId = newGoldenGoatPlayerId;
+			if (OnPlayerBecomeGoldenGoat != null)
+			{
+				OnPlayerBecomeGoldenGoat(CurrentGoldGoatPlayerId);
+			}
+			LiveMissionScore.AddScore(currentGoldGoatPlayerId, -1);
+			LiveMissionScore.AddScore(newGoldenGoatPlayerId, 1);
+		}
+
+		/// <summary>
+		/// Prefers any other Photon player, then any living swarm group with a different id;
+		/// returns notThisPlayerId when neither exists, leaving the role where it was.
+		/// </summary>
+		private int GetNextPlayerForGoat(int notThisPlayerId)
+		{
+			PhotonPlayer[] playerList = PhotonNetwork.playerList;
+			foreach (PhotonPlayer photonPlayer in playerList)
+			{
+				if (photonPlayer.ID != notThisPlayerId)
+				{
+					return photonPlayer.ID;
+				}
+			}
+			List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
+			foreach (SwarmGroupController item in allSwarmGroups)
+			{
+				if (item.IsAlive() && item.GetGroupID() != notThisPlayerId)
+				{
+					return item.GetGroupID();
+				}
+			}
+			return notThisPlayerId;
+		}
+
+		public override byte[] SerializeLiveMission()
+		{
+			MemoryStream memoryStream = new MemoryStream();
+			BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
+			// Field order must match DeserializeLiveMission: end time, score length, score bytes,
+			// goat id.
+			binaryWriter.Write(base.EndTimeStamp);
+			byte[] array = LiveMissionScore.Serialize();
+			binaryWriter.Write(array.Length);
+			binaryWriter.Write(array);
+			binaryWriter.Write(CurrentGoldGoatPlayerId);
+			// GetBuffer returns the whole internal buffer, which can be longer than the written
+			// bytes; the reader only reads the fields it knows.
+			return memoryStream.GetBuffer();
+		}
+
+		public override void DeserializeLiveMission(byte[] data)
+		{
+			MemoryStream memoryStream = new MemoryStream(data);
+			BinaryReader binaryReader = new BinaryReader(memoryStream);
+			base.EndTimeStamp = binaryReader.ReadInt32();
+			int count = binaryReader.ReadInt32();
+			// The length prefix lets the score block be read as one slice before the goat id.
+			LiveMissionScore.Deserialize(binaryReader.ReadBytes(count));
+			CurrentGoldGoatPlayerId = binaryReader.ReadInt32();
+			// An id of 0 is treated as no holder, and listeners are not notified.
+			if (CurrentGoldGoatPlayerId != 0 && OnPlayerBecomeGoldenGoat != null)
+			{
+				OnPlayerBecomeGoldenGoat(CurrentGoldGoatPlayerId);
+			}
+		}
+
+		private void HandleOnUpdatePlayersInRoom(PhotonPlayer[] players)
+		{
+			List<int> list = new List<int>();
+			PhotonPlayer[] array = players;
+			foreach (PhotonPlayer photonPlayer in array)
+			{
+				foreach (SwarmGroupController allSwarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
+				{
+					if (allSwarmGroup.IsPlayerGroup() && allSwarmGroup.photonView.ownerId == photonPlayer.ID)
+					{
+						list.Add(allSwarmGroup.GetGroupID());
+						break;
+					}
+				}
+			}
+			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
+			List<int> list2 = new List<int>(currentScore.Keys);
+			foreach (int item in list2)
+			{
+				// Only the goat's departure matters here; other leavers keep their entries and
+				// Evaluate resets their scores.
+				if (!list.Contains(item) && item == CurrentGoldGoatPlayerId)
+				{
+					DebugController.Log("GoatPlayer left room -> new Goat");
+					// A departure is handled as a self-kill so a replacement goat is chosen the
+					// same way.
+					OnPlayerKilled(item, item, true, SwarmController.HitByType.None);
+					LiveMissionScore.Remove(item);
+					break;
+				}
+			}
+			Evaluate();
+		}
+	}
+}

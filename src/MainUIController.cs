@@ -1,0 +1,465 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Switches menu panels, swaps shop and main music, and enables UI raycasts outside battle and
+/// loading. Persists across scenes.
+/// </summary>
+public class MainUIController : MonoBehaviour
+{
+    public static MainUIController Instance;
+
+    public delegate void OnGameScreenChangedHandler(GameScreen gameScreen);
+    public static event OnGameScreenChangedHandler OnGameScreenChanged;
+
+    [SerializeField]
+    private GameObject PanelMainScreen;
+    [SerializeField]
+    private GameObject PanelBarTop;
+    [SerializeField]
+    private GameObject PanelWorldMap;
+    [SerializeField]
+    private GameObject PanelLobbyScreen;
+    [SerializeField]
+    private GameObject PanelHeroScreen;
+    [SerializeField]
+    private GameObject PanelForgeScreen;
+    [SerializeField]
+    private GameObject PanelForgeVideoMiniGameScreen;
+    [SerializeField]
+    private GameObject PanelShopScreen;
+    [SerializeField]
+    private GameObject PanelOfferwallScreen;
+    [SerializeField]
+    private GameObject PanelOptionScreen;
+
+    [SerializeField]
+    private GameObject WaitingSpinner;
+
+    [SerializeField]
+    private GameObject videoColliderOverlay;
+
+    public Button NativeAdCallToActionButtonVideoMiniGame;
+
+    [SerializeField]
+    private float cutsceneDuration = 5;
+
+    private GameScreen currentGameScreen = GameScreen.Loading;
+    public GameScreen CurrentGameScreen
+    {
+        get
+        {
+            return currentGameScreen;
+        }
+        private set
+        {
+            if (currentGameScreen == value)
+            {
+                return;
+            }
+
+            PreviousGameScreen = currentGameScreen;
+            currentGameScreen = value;
+            // Menus ignore touches during battle and loading. Changes to the same screen return
+            // early and raise no event.
+            graphicRaycaster.enabled = currentGameScreen != GameScreen.Battle && currentGameScreen != GameScreen.Loading;
+
+            if (OnGameScreenChanged != null)
+            {
+                OnGameScreenChanged(currentGameScreen);
+            }
+        }
+    }
+    public GameScreen PreviousGameScreen { get; private set; }
+
+    private GraphicRaycaster graphicRaycaster;
+    
+    public void GoBackToMainMenuAfterJoinRoomFailed()
+    {
+        OpenScreen(GameScreen.MainScreen);
+        UIFeedbackController.Instance.CloseAllFeedbackScreens();
+    }
+
+    public void ShowWaitingSpinner()
+    {
+        WaitingSpinner.SetActive(true);
+    }
+
+    public void HideWaitingSpinner()
+    {
+        WaitingSpinner.SetActive(false);
+    }
+
+    public void SetVideoOverlay(bool activate)
+    {
+        videoColliderOverlay.SetActive(activate);
+    }
+
+    private void Awake()
+    {
+        Instance = this;
+        graphicRaycaster = GetComponent<GraphicRaycaster>();
+        graphicRaycaster.enabled = false;
+        DontDestroyOnLoad(gameObject);
+        // -1 is Unity's SleepTimeout.NeverSleep, which keeps the screen on.
+        Screen.sleepTimeout = -1;
+    }
+
+    private void OnEnable()
+    {
+        SaveController.OnSaveGameLoaded += HandleOnSaveGameLoaded;
+        // Every enable resets the panels to the loading layout until the save game loads.
+        ShowLoadingScreen();
+    }
+
+    private void OnDisable()
+    {
+        SaveController.OnSaveGameLoaded -= HandleOnSaveGameLoaded;
+    }
+
+    private void OnApplicationPause(bool pause)
+    {
+        // Pausing in tutorial step 4 or in the forge screens leaves the current screen untouched.
+        if (TutorialController.Instance.CurrentTutorialStep == 4)
+        {
+            return;
+        }
+
+        if (currentGameScreen == GameScreen.Forge || currentGameScreen == GameScreen.ForgeVideoMiniGame)
+        {
+            return;
+        }
+
+
+        // Leaving the app from other menus drops to Loading. The screens listed here keep their
+        // state.
+        if (pause)
+        {
+            // On App leave
+            if (currentGameScreen != GameScreen.Leaderboard && currentGameScreen != GameScreen.Battle
+                && currentGameScreen != GameScreen.Forge && currentGameScreen != GameScreen.ForgeVideoMiniGame
+                && currentGameScreen != GameScreen.Hero && currentGameScreen != GameScreen.Shop
+                && currentGameScreen != GameScreen.Offerwall)
+            {
+                OpenScreen(GameScreen.Loading);
+            }
+        }
+    }
+
+    private void HandleOnSaveGameLoaded()
+    {
+        // Tutorial steps 0 and 2 go straight into battle. Otherwise the main screen opens only if
+        // still loading, so an open screen is not replaced.
+        if (TutorialController.Instance.CurrentTutorialStep == 0 || TutorialController.Instance.CurrentTutorialStep == 2)
+        {
+            OpenScreen(GameScreen.Battle);
+        }
+        else if (CurrentGameScreen == GameScreen.Loading)
+        {
+            OpenScreen(GameScreen.MainScreen);
+        }
+    }
+
+    private void Update()
+    {
+        if (Input.GetKeyUp(KeyCode.Escape))
+        {
+            if (!TutorialController.Instance.IsInTutorial)
+            {
+                // Back is ignored while any logo animation is not idle, so transitions cannot be
+                // interrupted.
+                if (LogoAnimationCanvas.Instance != null && LogoAnimationCanvas.Instance.CurrentLogoAnimationState != LogoAnimationCanvas.LogoAnimationState.Idle)
+                {
+                    return;
+                }
+
+                if (!TutorialController.Instance.IsInTutorial  &&
+                    UIFeedbackController.Instance.CurrentFeedbackScreen ==
+                    FeedbackScreen.NoInternetConnection)
+                {
+                    return;
+
+                }
+                if (currentGameScreen == GameScreen.ForgeVideoMiniGame)
+                {
+                    return;
+                }
+
+                // In a battle room, back asks for confirmation, and only when in-game buttons are
+                // available.
+                if (PhotonNetwork.inRoom && currentGameScreen == GameScreen.Battle)
+                {
+                    // Ask the player if he really wants to leave the game
+                    if (GUIController.Instance != null && GuiGame.Instance != null && GuiGame.Instance.InGameButtonsAvailable)
+                    {
+                        GUIController.Instance.ShowLeaveGame();
+                    }
+
+                }
+                else
+                {
+                    if (currentGameScreen == GameScreen.Leaderboard)
+                    {
+                        GUIController.Instance.DisablePanels();
+                        NetworkController.Instance.LeaveRoom();
+                    }
+
+
+                    // An open feedback screen takes the back press and is closed instead of
+                    // navigating.
+                    if (UIFeedbackController.Instance.GetCurrentFeedbackScreen() !=
+                        FeedbackScreen.None)
+                    {
+                        UIFeedbackController.Instance.CloseAllFeedbackScreens();
+                        return;
+                    }
+
+                    if (currentGameScreen == GameScreen.MainScreen)
+                    {
+                        UIFeedbackController.Instance.OpenFeedbackScreen
+                            (FeedbackScreen.ExitGame);
+                    }
+                    else
+                    {
+                        OpenScreen(GameScreen.MainScreen);
+                    }
+                }
+            }
+        }
+    }
+
+    private void ShowMainScreen()
+    {
+        PanelLobbyScreen.SetActive(false);
+        PanelMainScreen.SetActive(true);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+    }
+
+    private void OnNetworkLeaveChannel()
+    {
+        Debug.Log("OnNetworkLeaveChannel -> MainUI"); 
+        ShowMainScreen();
+    }
+    
+    public void ShowLeaderboard()
+    {
+        ShowTopBarAndWorldmap();
+        CurrentGameScreen = GameScreen.Leaderboard;
+    }
+
+    public void ShowTopBarAndWorldmap()
+    {
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+    }
+
+    public void PrepareUiForTutorialBattle()
+    {
+        CloseScreens();
+        // The step is set before the delayed calls. The tutorial starts 3 s later, and the clouds
+        // hide 6 s later.
+        TutorialController.Instance.CurrentTutorialStep = 2;
+        LogoAnimationCanvas.Instance.ShowAppLogo();
+        Invoke("StartInGameTutorial", 3);
+        Invoke("StartHideClouds", 6);
+        graphicRaycaster.enabled = false;
+    }
+
+    public void OpenScreen(GameScreen gameScreen, object parameter = null, object parameter2 = null, object parameter3 = null)
+    {
+        CloseScreens();
+
+        // Leaving the shop restores the main theme, except when moving to Offerwall or the video
+        // mini game, which keep the shop music.
+        if (currentGameScreen == GameScreen.Shop && gameScreen != GameScreen.Shop && gameScreen != GameScreen.Offerwall && gameScreen != GameScreen.ForgeVideoMiniGame)
+        {
+	        Audio audio = AudioLocator.GetAudio();
+	        audio.SmoothlySwitchMusicAudioClipOnSource(SoundId.MainTheme);
+        }
+        if (currentGameScreen != GameScreen.Shop && gameScreen == GameScreen.Shop)
+        {
+	        Audio audio = AudioLocator.GetAudio();
+	        audio.SmoothlySwitchMusicAudioClipOnSource(SoundId.ShopMusic);
+        }
+
+        // Set before the panels are built so OnGameScreenChanged listeners see the new screen
+        // first.
+        CurrentGameScreen = gameScreen;
+
+        switch (gameScreen)
+        {
+            case GameScreen.MainScreen:
+                ShowMainScreen();
+                if (UIFeedbackController.Instance != null && !DialogController.UseDialogController)
+                {
+                    UIFeedbackController.Instance.CheckForOpenChangeLogScreen();
+                    UIFeedbackController.Instance.CheckForOpenForceUpdate();
+                }
+                break;
+            case GameScreen.Lobby:
+                break;
+            case GameScreen.Hero:
+                ShowHeroScreen(parameter, parameter2, parameter3);
+                break;
+            case GameScreen.Forge:
+                ShowForgeScreen(parameter, parameter2);
+                break;
+            case GameScreen.ForgeVideoMiniGame:
+                ShowForgeVideoMiniGameScreen(parameter, parameter2, parameter3);
+                break;
+            case GameScreen.Shop:
+                ShowShopScreen(parameter);
+                break;
+            case GameScreen.Tavern:
+                ShowTavernScreen();
+                break;
+            case GameScreen.Options:
+                ShowOptionsScreen();
+                break;
+            case GameScreen.Battle:
+                ShowBattleScreen();
+                break;
+            case GameScreen.Offerwall:
+                ShowOfferwallScreen();
+                break;
+			case GameScreen.Loading:
+				ShowLoadingScreen();
+				break;
+            case GameScreen.Waiting:
+                ShowWaitingScreen();
+                break;
+            default:
+                // Logs currentGameScreen, which was already set to gameScreen above.
+                Debug.LogWarning("No Screen of type '" + currentGameScreen + "' found!");
+                break;
+        }
+    }
+
+    public void CloseScreens()
+    {
+        PanelLobbyScreen.SetActive(false);
+        PanelHeroScreen.SetActive(false);
+        PanelForgeScreen.SetActive(false);
+        PanelForgeVideoMiniGameScreen.SetActive(false);
+        PanelShopScreen.SetActive(false);
+        PanelOptionScreen.SetActive(false);
+        PanelOfferwallScreen.SetActive(false);
+        WaitingSpinner.SetActive(false);
+    }
+
+    
+
+    private void StartInGameTutorial()
+    {
+        TutorialController.Instance.StartInGameTutorial();
+    }
+
+    private void StartHideClouds()
+    {
+        LogoAnimationCanvas.Instance.GoToIdleAfterTutorialSceneLoaded();
+    }
+
+    private void ShowHeroScreen(object parameter,object parameter2, object parameter3)
+    {
+        var asResultFlow = false;
+        if (parameter is bool)
+        {
+            asResultFlow = (bool) parameter;
+        }
+
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+        PanelHeroScreen.GetComponent<GuiHeroMenu>().IsResultFlow = asResultFlow;
+        PanelHeroScreen.SetActive(true);
+        // 100 is passed when no HeroIds is given.
+        PanelHeroScreen.GetComponent<GuiHeroMenu>().InitScreen(parameter2 is Hero.HeroIds ? (int) parameter2 : 100, parameter3 is HeroSkill ? (HeroSkill)parameter3 : null);
+    }
+
+    private void ShowForgeScreen(object parameter, object parameter2)
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+        PanelForgeScreen.SetActive(true);
+        PanelForgeScreen.GetComponent<GuiForgeMenu>().Init(parameter is bool ? (bool)parameter : false, parameter2 is Upgrade ? (Upgrade)parameter2 : null);
+    }
+
+    private void ShowForgeVideoMiniGameScreen(object parameter, object parameter2, object parameter3)
+    {
+        PanelMainScreen.SetActive(false);
+        PanelWorldMap.SetActive(true);
+        PanelForgeScreen.SetActive(false);
+        PanelForgeVideoMiniGameScreen.SetActive(true);
+        // parameter3 must be a boxed int or an enum whose underlying type is int. Null or any
+        // other type throws on this cast.
+        PanelForgeVideoMiniGameScreen.GetComponent<GuiVideoMiniGameMenu>().Init(parameter is bool ? (bool)parameter : false, parameter2, (GameScreen)(int)parameter3);
+    }
+
+    private void ShowTavernScreen()
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+    }
+
+    private void ShowShopScreen(object param)
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+        PanelShopScreen.SetActive(true);
+        if (param is Enums.IABCategory)
+        {
+            GuiShop guiShop = PanelShopScreen.GetComponent<GuiShop>();
+            if (guiShop != null)
+            {
+                guiShop.ScrollTo((Enums.IABCategory)(int)param);
+            }
+        }
+        if (param is FeedbackScreen)
+        {
+            UIFeedbackController.Instance.OpenFeedbackScreen((FeedbackScreen)(int)param, Balancing.Instance.ChestAd);
+        }
+    }
+
+    private void ShowOfferwallScreen()
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+        PanelOfferwallScreen.SetActive(true);
+    }
+
+    private void ShowOptionsScreen()
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+        PanelOptionScreen.SetActive(true);
+        RemoteNotificationController.Instance.ChangedNotificationSettings(true);
+
+    }
+
+    private void ShowBattleScreen()
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(false);
+        PanelWorldMap.SetActive(false);
+    }
+
+    private void ShowLoadingScreen()
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(false);
+        PanelWorldMap.SetActive(false);
+    }
+
+    private void ShowWaitingScreen()
+    {
+        PanelMainScreen.SetActive(false);
+        // The world map is left in its current state, unlike the battle and loading layouts.
+        PanelBarTop.SetActive(false);
+    }
+}
