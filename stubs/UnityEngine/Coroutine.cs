@@ -1,0 +1,145 @@
+// Stand-in for Unity's coroutines (UnityEngine): Coroutine and the yield instructions the game waits
+// on (null, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitUntil, WaitWhile, nested
+// IEnumerator and Coroutine, AsyncOperation), resumed by EngineLoop.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour owner;
+        internal readonly string methodName;
+        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        readonly IEnumerator first;
+        object waitingOn;
+        float waitUntil;
+        internal bool endOfFrame;
+        internal bool done;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        {
+            this.owner = owner;
+            this.methodName = methodName;
+            first = routine;
+            if (routine == null) done = true; else stack.Push(routine);
+        }
+
+        internal bool Started(IEnumerator routine) { return ReferenceEquals(first, routine); }
+
+        internal void Stop() { done = true; stack.Clear(); }
+
+        internal bool Ready()
+        {
+            if (waitingOn == null) return true;
+            if (waitingOn is WaitForSeconds) return Time.time >= waitUntil;
+            if (waitingOn is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= waitUntil;
+            if (waitingOn is Coroutine) return ((Coroutine)waitingOn).done;
+            if (waitingOn is AsyncOperation) return ((AsyncOperation)waitingOn).isDone;
+            if (waitingOn is CustomYieldInstruction) return !((CustomYieldInstruction)waitingOn).keepWaiting;
+            return true;
+        }
+
+        internal void Step()
+        {
+            endOfFrame = false;
+            waitingOn = null;
+            while (stack.Count > 0 && !done)
+            {
+                IEnumerator top = stack.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    Stop();
+                    return;
+                }
+                if (done) return;
+                if (!more) { stack.Pop(); continue; }
+                object current = top.Current;
+                if (current is IEnumerator) { stack.Push((IEnumerator)current); continue; }
+                Wait(current);
+                return;
+            }
+            done = true;
+        }
+
+        void Wait(object instruction)
+        {
+            waitingOn = instruction;
+            if (instruction is WaitForSeconds) waitUntil = Time.time + ((WaitForSeconds)instruction).seconds;
+            if (instruction is WaitForSecondsRealtime) waitUntil = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)instruction).seconds;
+            if (instruction is WaitForEndOfFrame) { endOfFrame = true; waitingOn = null; }
+            if (instruction is CustomYieldInstruction && !((CustomYieldInstruction)instruction).keepWaiting) waitingOn = null;
+        }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current { get { return null; } }
+        public bool MoveNext() { return keepWaiting; }
+        public void Reset() { }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        internal readonly float seconds;
+        readonly float end;
+
+        public WaitForSecondsRealtime(float time)
+        {
+            seconds = time;
+            end = Time.realtimeSinceStartup + time;
+        }
+
+        public override bool keepWaiting { get { return Time.realtimeSinceStartup < end; } }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting { get { return !predicate(); } }
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting { get { return predicate(); } }
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        internal Action onDone;
+        public bool isDone { get; internal set; }
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public bool allowSceneActivation { get; set; }
+        public int priority { get; set; }
+
+        public event Action<AsyncOperation> completed;
+
+        internal void Finish()
+        {
+            if (isDone) return;
+            if (onDone != null) onDone();
+            isDone = true;
+            if (completed != null) completed(this);
+        }
+    }
+}

@@ -1,0 +1,48 @@
+// Stand-in for the scene wiring the engine does from its scene files: there are no scenes here, so
+// this fills a behaviour's null serialized fields of engine types (GameObject, Transform, Text,
+// Image, Sprite, ...) with blank placeholder objects, children of the behaviour's GameObject.
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class SceneWiring
+    {
+        /// Fills the null serialized fields of engine types of the behaviour.
+        public static void Fill(Component behaviour)
+        {
+            foreach (FieldInfo field in Object.InstanceFields(behaviour.GetType()))
+            {
+                if (!Object.IsSerialized(field) || field.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+                object value = field.GetValue(behaviour);
+                if (value is Object && (Object)value != null) continue;
+                object placeholder = Placeholder(field.FieldType, field.Name, behaviour.transform);
+                if (placeholder != null) field.SetValue(behaviour, placeholder);
+            }
+        }
+
+        static bool IsEngineType(Type type)
+        {
+            return type.Assembly == typeof(Object).Assembly && type.Namespace != null && type.Namespace.StartsWith("UnityEngine");
+        }
+
+        static object Placeholder(Type type, string name, Transform parent)
+        {
+            if (type.IsArray)
+                return IsEngineType(type.GetElementType()) ? Array.CreateInstance(type.GetElementType(), 0) : null;
+            if (!typeof(Object).IsAssignableFrom(type) || !IsEngineType(type) || type.IsAbstract) return null;
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(parent, false);
+                if (type == typeof(GameObject)) return go;
+                if (type == typeof(Transform)) return go.transform;
+                return go.GetComponent(type) ?? go.AddComponent(type);
+            }
+            var asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+    }
+}
