@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public static class Program
 {
@@ -25,7 +26,7 @@ public static class Program
         Debug.logged += (message, type) => Console.WriteLine((type == LogType.Log ? "" : type + ": ") + message);
 
         Type[] gameTypes = Assembly.Load("Game").GetTypes();
-        var sceneObjects = new List<GameObject>();
+        var sceneObjects = new List<GameObject> { new GameObject("EventSystem", typeof(EventSystem)) };
         foreach (string name in StartUpControllers)
         {
             Type type = gameTypes.FirstOrDefault(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t));

@@ -13,6 +13,23 @@ public enum GameScreen
     Leaderboard = 10,
     ForgeVideoMiniGame = 11,
     Offerwall = 12,
+    Empty = 13,
+    Home = 14,
+    Main = 15,
+    MainMenu = 16,
+    Map = 17,
+    MapResult = 18,
+    Campaigns = 19,
+    Upgrades = 20,
+    Potions = 21,
+    SkillCardMenu = 22,
+    TreasureChamber = 23,
+    VideoSkillRepair = 24,
+    StoreCurrency = 25,
+    StoreHeroes = 26,
+    Stats = 27,
+    Clan = 28,
+    LeagueJoin = 29,
 }
 
 public enum IngameButtonType
@@ -61,6 +78,7 @@ public enum MissionMode
 {
     Generic = 1,
     Tutorial = 2,
+    Repeatable = 3,
 }
 
 public enum MissionTarget
@@ -109,6 +127,7 @@ public enum MissionTarget
     SplitUsageWhilePowerStar = 42,
     SplitMaxUsage = 43,
     KillWithPoisonCloud = 44,
+    Nothing = 45,
 }
 
 public enum MissionType
@@ -121,6 +140,7 @@ public enum MissionType
     Forge = 6,
     Potion = 7,
     Split = 8,
+    KillAmount = 9,
 }
 
 public enum Ownership
@@ -156,6 +176,8 @@ public enum RewardType
     Potion = 5,
     IabItem = 6,
     VideoAd = 7,
+    Globes = 8,
+    Skill = 9,
 }
 
 /// <summary>
@@ -209,6 +231,7 @@ public enum SkillState
     Done = 2,
     Rented = 3,
     Premium = 4,
+    Locked = 5,
 }
 
 public enum SwarmFormation

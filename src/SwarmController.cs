@@ -109,14 +109,21 @@ public class SwarmController : Photon.MonoBehaviour
         HeroRangeAttack,
         Spawn,
         Teleport,
-        TerrorGoat //for network situations: this swarm will stop and deactivate after TG stop and deactivate
+        TerrorGoat, //for network situations: this swarm will stop and deactivate after TG stop and deactivate
+        Idle
     }
 
     public enum SubSwarmState
     {
         Invincible = 0,
         Normal = 1,
-        PowerStar
+        PowerStar,
+        None,
+        Inactive,
+        Fighting,
+        InCage,
+        WholeSwarm,
+        Zero
     }
         
     public enum SwarmAnimation
@@ -126,7 +133,8 @@ public class SwarmController : Photon.MonoBehaviour
         Fight,
         RangeAttack,
         BoidDeath,
-        Collect
+        Collect,
+        Fire
     }
 
     public enum HitByType
@@ -135,7 +143,12 @@ public class SwarmController : Photon.MonoBehaviour
         HeroRangeAttack = 1,
         Bomb = 2,
         BombByRangeAttack = 3,
-        PoisonCloud = 4
+        PoisonCloud = 4,
+        Dragon = 5,
+        TerrorGoat = 6,
+        BombExploded = 7,
+        BombExplodedByRemote = 8,
+        None = 9
     }
 
     //The swarm may stay awayt from these swarms if they have more bots

@@ -27,7 +27,19 @@ public enum FeedbackScreen
 	ForgeOfferRentedSkills,
 	WelcomeGift,
 	IABSalePackage,
-	DailyRubyChest
+	DailyRubyChest,
+	AllowNotifications,
+	DailyReward,
+	SpecialOfferAnnouncer,
+	ChooseCardMode,
+	GambleOrUseSkillCard,
+	QuickEquipSkillCard,
+	LeagueJoinTeam,
+	LeagueJoinFailure,
+	LeagueInviteProcessing,
+	LeagueApplicationVerification,
+	// Another name for None ("no feedback screen open"), as DialogController waits for it.
+	NONE = None
 }
 
 public class UIFeedbackController : MonoBehaviour

@@ -11,6 +11,6 @@ public class WillDoAction : Conditional
 
     public override TaskStatus OnUpdate()
     {
-        return (JalraRia.Helpers.RollTwoFaceDiceWithChance(Probability.Value) == false ? TaskStatus.Failure : TaskStatus.Success);
+        return (Helpers.RollTwoFaceDiceWithChance(Probability.Value) == false ? TaskStatus.Failure : TaskStatus.Success);
     }
 }

@@ -84,7 +84,7 @@ namespace UnityEngine
             RectTransform rect = ownTransform as RectTransform;
             if (rect != null) return rect;
             rect = new RectTransform();
-            rect.CopyFrom(ownTransform);
+            rect.TakePlaceOf(ownTransform);
             components[components.IndexOf(ownTransform)] = rect;
             rect.owner = this;
             ownTransform = rect;

@@ -38,6 +38,7 @@ namespace UnityEngine
                 go.transform.SetParent(parent, false);
                 if (type == typeof(GameObject)) return go;
                 if (type == typeof(Transform)) return go.transform;
+                if (typeof(UI.Selectable).IsAssignableFrom(type)) go.AddComponent<UI.Image>();
                 return go.GetComponent(type) ?? go.AddComponent(type);
             }
             var asset = (Object)Activator.CreateInstance(type, true);

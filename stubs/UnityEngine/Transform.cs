@@ -21,6 +21,29 @@ namespace UnityEngine
             localPosition = other.localPosition;
             localRotation = other.localRotation;
             localScale = other.localScale;
+            RectTransform rect = this as RectTransform, from = other as RectTransform;
+            if (rect != null && from != null)
+            {
+                rect.anchoredPosition = from.anchoredPosition;
+                rect.sizeDelta = from.sizeDelta;
+                rect.anchorMin = from.anchorMin;
+                rect.anchorMax = from.anchorMax;
+                rect.pivot = from.pivot;
+                rect.offsetMin = from.offsetMin;
+                rect.offsetMax = from.offsetMax;
+            }
+        }
+
+        /// Puts this transform in the other's place in the hierarchy (a RectTransform replacing a Transform).
+        internal void TakePlaceOf(Transform other)
+        {
+            CopyFrom(other);
+            parentTransform = other.parentTransform;
+            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(other)] = this;
+            children.AddRange(other.children);
+            foreach (Transform child in children) child.parentTransform = this;
+            other.children.Clear();
+            other.parentTransform = null;
         }
 
         public Transform parent

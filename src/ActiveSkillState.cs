@@ -1,0 +1,6 @@
+public enum ActiveSkillState
+{
+    CanUse,
+    CoolDown,
+    NotUsable,
+}

@@ -1,0 +1,1 @@
+public class BotData : UnityEngine.MonoBehaviour { }

@@ -1,0 +1,1 @@
+public class CameraController : UnityEngine.MonoBehaviour { }

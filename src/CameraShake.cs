@@ -1,0 +1,1 @@
+public class CameraShake : UnityEngine.MonoBehaviour { }

@@ -1,0 +1,10 @@
+public enum ChestType
+{
+    ChestGold,
+    ChestXp,
+    ChestPowerUp,
+    ChestAd,
+    ChestVideo,
+    ChestDailyRubyVideo,
+    SkillCard,
+}

@@ -1,0 +1,7 @@
+public enum DailyOfferType
+{
+    InAppProduct,
+    IabItem,
+    Potion,
+    Offerwall,
+}

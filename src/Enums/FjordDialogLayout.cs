@@ -1,0 +1,8 @@
+namespace Enums
+{
+    public enum FjordDialogLayout
+    {
+        TapContinue,
+        TwoButtons,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Enums
+{
+    public enum FjordDialogTrigger
+    {
+        AppStart,
+        Tutorial,
+        CloudSave,
+        RatingStep1,
+        RatingStep2,
+        Notification,
+        NameChange,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Enums
+{
+    public enum HintType
+    {
+        None,
+        Energy,
+        Attack,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Enums
+{
+    public enum IabShopType
+    {
+        Currency,
+        Packages,
+        Legions,
+        Buffs,
+        Heroes,
+    }
+}

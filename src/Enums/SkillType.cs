@@ -1,0 +1,8 @@
+namespace Enums
+{
+    public enum SkillType
+    {
+        Passive,
+        Active,
+    }
+}

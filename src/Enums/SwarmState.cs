@@ -1,0 +1,8 @@
+namespace Enums
+{
+    public enum SwarmState
+    {
+        ChoosingAction,
+        NoTarget,
+    }
+}

@@ -1,0 +1,3 @@
+namespace JalraRia.ActiveSkills {
+public class ActiveSkill : UnityEngine.MonoBehaviour { }
+}

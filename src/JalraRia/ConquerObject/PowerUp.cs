@@ -1,0 +1,3 @@
+namespace JalraRia.ConquerObject {
+public class PowerUp : UnityEngine.MonoBehaviour { }
+}

@@ -1,0 +1,3 @@
+namespace JalraRia.FX {
+public class PowerStarFx : UnityEngine.MonoBehaviour { }
+}

@@ -1,0 +1,3 @@
+namespace JalraRia {
+public class Level : UnityEngine.MonoBehaviour { }
+}

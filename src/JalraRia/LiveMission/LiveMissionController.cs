@@ -1,0 +1,3 @@
+namespace JalraRia.LiveMission {
+public class LiveMissionController : UnityEngine.MonoBehaviour { }
+}

@@ -1,0 +1,3 @@
+namespace JalraRia.LiveMission {
+public class LiveMissionData : UnityEngine.MonoBehaviour { }
+}

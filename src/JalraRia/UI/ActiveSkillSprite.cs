@@ -1,0 +1,13 @@
+using System;
+using JalraRia.ActiveSkills;
+using UnityEngine;
+
+namespace JalraRia.UI
+{
+    [Serializable]
+    public class ActiveSkillSprite
+    {
+        public ActiveSkillType SkillType;
+        public Sprite Sprite;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace JalraRia.UI
+{
+    [Serializable]
+    public class SkillCardAmountBackgroundSprite
+    {
+        public Sprite Sprite;
+    }
+}

@@ -1,0 +1,3 @@
+namespace JalraRia.UI {
+public class UIShowEmojiReactionButtons : UnityEngine.MonoBehaviour { }
+}

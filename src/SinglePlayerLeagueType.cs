@@ -1,0 +1,13 @@
+public enum SinglePlayerLeagueType
+{
+    None,
+    MissionGoldRush,
+    MissionGoldenGoat,
+    MissionKillerKing,
+    MissionCampRace,
+    MissionLastManStanding,
+    KillWithBomb,
+    KillWithDragon,
+    KillWithRangeAttack,
+    KillWithTerrorGoat,
+}

@@ -1,0 +1,6 @@
+public enum SpecialOfferType
+{
+    RewardedVideo,
+    Hero,
+    Invite,
+}

@@ -1,0 +1,7 @@
+public enum TreasureChestState
+{
+    Empty,
+    Locked,
+    ReadyToOpen,
+    Opened,
+}

@@ -1,0 +1,20 @@
+// Stand-in for Code Stage Anti-Cheat Toolkit's ObscuredPrefs (CodeStage.AntiCheat.ObscuredTypes): values stored plainly through UnityEngine.PlayerPrefs under the same keys.
+using UnityEngine;
+
+namespace CodeStage.AntiCheat.ObscuredTypes
+{
+    public static class ObscuredPrefs
+    {
+        public static int GetInt(string key, int defaultValue = 0) { return PlayerPrefs.GetInt(key, defaultValue); }
+        public static void SetInt(string key, int value) { PlayerPrefs.SetInt(key, value); }
+        public static string GetString(string key, string defaultValue = "") { return PlayerPrefs.GetString(key, defaultValue); }
+        public static void SetString(string key, string value) { PlayerPrefs.SetString(key, value); }
+
+        // Kept as 1 or 0.
+        public static void SetBool(string key, bool value) { PlayerPrefs.SetInt(key, value ? 1 : 0); }
+
+        public static bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
+        public static void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }
+        public static void Save() { PlayerPrefs.Save(); }
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for I2 Localization's Localize component (I2.Loc): shows its term's text in the UI Text
+// on its GameObject when enabled and again whenever the current language changes.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace I2.Loc
+{
+    public class Localize : MonoBehaviour
+    {
+        [SerializeField]
+        string mTerm = string.Empty;
+
+        public string Term
+        {
+            get { return mTerm; }
+            set { mTerm = value ?? string.Empty; if (isActiveAndEnabled) OnLocalize(); }
+        }
+
+        void OnEnable()
+        {
+            OnLocalize();
+        }
+
+        internal void OnLocalize()
+        {
+            if (mTerm.Length == 0) return;
+            Text text = GetComponent<Text>();
+            if (text != null) text.text = ScriptLocalization.Get(mTerm);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the game's singletons are static: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// Each test starts a fresh player: no objects, the clock at zero, PlayerPrefs in an empty folder.
+    public abstract class GameTest : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+        protected GameTest()
+        {
+            Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", dataPath);
+            EngineLoop.Reset();
+        }
+
+        public virtual void Dispose()
+        {
+            EngineLoop.Reset();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
