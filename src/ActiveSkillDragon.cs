@@ -4,7 +4,6 @@ using JalraRia;
 using JalraRia.ActiveSkills;
 using JalraRia.FX;
 using JalraRia.LiveMission;
-using JalraRia.Mission;
 using JalraRia.Tutorial;
 using JalraRia.UI;
 using JalraRia.SwarmLogic;
@@ -96,7 +95,7 @@ public class ActiveSkillDragon : ActiveSkill
             // The attack spawns at a fixed height of 2.5 regardless of where the dragon boid is.
             spawnPosition.y = 2.5f;
 
-            UnitCreator.Instance.CreateDragonAttackTargetZone(spawnPosition, direction, ActiveSkillData.Damage, ActiveSkillData.Speed, SwarmGroupController.GetGroupID());
+            UnitCreator.Instance.CreateDragonAttackTargetZone(spawnPosition, direction, ActiveSkillData.Damage, ActiveSkillData.Speed, SwarmGroupController.GetGroupId());
             swarm.SetAnimationToBoids(SwarmController.SwarmAnimation.Fire, direction);
         }
     }

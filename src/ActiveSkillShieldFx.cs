@@ -70,14 +70,14 @@ public class ActiveSkillShieldFx : MonoBehaviour
 	{
 	    // Cancelling the swarm center's own local rotation keeps the shields spinning at a steady
 	    // rate instead of turning with the swarm.
-	    transform.localRotation = currentRotation * Quaternion.Inverse(currentSwarmController.SwarmCenterGo.transform.localRotation);
+	    transform.localRotation = currentRotation * Quaternion.Inverse(currentSwarmController.SwarmCenter.transform.localRotation);
 	    // Adds 20 degrees per second about Y; at 60 fps that is about 0.33 degrees per frame.
 	    currentRotation *= Quaternion.AngleAxis(Time.deltaTime*20f, rotationY);
 	}
 
     private void HandleOnSwarmShieldCountChanged(int ownerId, int shieldCount)
     {
-        if (ownerId != currentSwarmController.ParentGroup.GetGroupID())
+        if (ownerId != currentSwarmController.ParentGroup.GetGroupId())
         {
             return;
         }
@@ -91,7 +91,7 @@ public class ActiveSkillShieldFx : MonoBehaviour
 
     private void HandleOnSwarmStrengthChanged(int ownerId, bool increased, int newStrength)
     {
-        if (ownerId != currentSwarmController.ParentGroup.GetGroupID())
+        if (ownerId != currentSwarmController.ParentGroup.GetGroupId())
         {
             return;
         }

@@ -28,7 +28,7 @@ public class ActiveSkillSpeedFx : MonoBehaviour
 
     private void HandleOnSwarmStrengthChanged(int ownerId, bool increased, int newStrength)
     {
-        if (ownerId != CurrentSwarmController.ParentGroup.GetGroupID())
+        if (ownerId != CurrentSwarmController.ParentGroup.GetGroupId())
         {
             return;
         }

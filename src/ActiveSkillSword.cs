@@ -36,7 +36,7 @@ public class ActiveSkillSword : JalraRia.ActiveSkills.ActiveSkill
         base.InitSkillData(skillData);
         if (OnInitActiveSkillSword != null)
         {
-            OnInitActiveSkillSword(SwarmGroupController.GetGroupID(), skillData);
+            OnInitActiveSkillSword(SwarmGroupController.GetGroupId(), skillData);
         }
     }
 
@@ -45,7 +45,7 @@ public class ActiveSkillSword : JalraRia.ActiveSkills.ActiveSkill
         base.OnDisable();
         if (OnDeactivateActiveSkillSword != null)
         {
-            OnDeactivateActiveSkillSword(SwarmGroupController.GetGroupID());
+            OnDeactivateActiveSkillSword(SwarmGroupController.GetGroupId());
         }
     }
 
@@ -58,7 +58,7 @@ public class ActiveSkillSword : JalraRia.ActiveSkills.ActiveSkill
     {
         if (OnSwordUsageStart != null)
         {
-            OnSwordUsageStart(SwarmGroupController.GetGroupID());
+            OnSwordUsageStart(SwarmGroupController.GetGroupId());
         }
         // Waits 0.2 s after the usage start event before turning the sword on for each swarm, then
         // 0.5 s more before turning it off.

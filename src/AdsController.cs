@@ -1,5 +1,6 @@
 using UnityEngine;
 using GoogleMobileAds.Api;
+using JalraRia;
 
 public class AdsController : MonoBehaviour
 {

@@ -172,7 +172,7 @@ public class AiDirector : Photon.MonoBehaviour {
         {
             if (score.IsBot == isBot && score.Score > bestPlayerScore)
             {
-                bestPlayerScore = score.Score;
+                bestPlayerScore = (uint)score.Score;
             }
         }
 

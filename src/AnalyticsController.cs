@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using Analytics;
 using com.adjust.sdk;
+using JalraRia;
 
 using CodeStage.AntiCheat.ObscuredTypes;
 
@@ -12,6 +13,13 @@ public class AnalyticsController : MonoBehaviour
 	public static AnalyticsController Instance;
 
 	public List<string> TestDeviceIds = new List<string>();
+
+	public readonly Dictionary<string, string> UserProperties = new Dictionary<string, string>();
+
+	/// <summary>
+	/// Which one-time tracking events were already sent; kept in the save game.
+	/// </summary>
+	public TrackingState TrackingStats = new TrackingState();
 
 	public int SplitAttackCount = 0;
 
@@ -485,6 +493,46 @@ public class AnalyticsController : MonoBehaviour
 			{ sinkReason.ToString(), value.ToString() },
 		};
 		LogEvent("Sink" + type.ToString(), dict);
+	}
+
+	/// <summary>
+	/// Properties of the current user that the analytics reports group by. A later call replaces
+	/// the value.
+	/// </summary>
+	public void SetUserProperty(string propertyName, string value)
+	{
+		UserProperties[propertyName] = value;
+	}
+
+	/// <summary>
+	/// Like SetUserProperty, but the first value set stays: later calls for the same property are
+	/// ignored.
+	/// </summary>
+	public void SetOnceUserProperty(string propertyName, string value)
+	{
+		if (!UserProperties.ContainsKey(propertyName))
+		{
+			UserProperties[propertyName] = value;
+		}
+	}
+
+	/// <summary>
+	/// Null reads the state saved under "TrackingStats" in ObscuredPrefs, as older saves have no
+	/// tracking data.
+	/// </summary>
+	public void LoadValues(JSONObject json = null)
+	{
+		TrackingStats = TrackingState.Parse(json);
+	}
+
+	/// <summary>
+	/// Writes the state to ObscuredPrefs as well, so a later LoadValues(null) finds it.
+	/// </summary>
+	public JSONObject SaveValues()
+	{
+		JSONObject json = TrackingStats.Serialize();
+		ObscuredPrefs.SetString("TrackingStats", json.ToString());
+		return json;
 	}
 
 	public void SetUser(string userID) 

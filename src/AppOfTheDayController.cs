@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
+using JalraRia;
 
 /// <summary>
 /// Keeps offers the player opened so their rewards can be matched later; the list lives in

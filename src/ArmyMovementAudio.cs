@@ -1,3 +1,4 @@
+using JalraRia.ConquerObject;
 using DG.Tweening;
 using UnityEngine;
 

@@ -32,7 +32,10 @@ public abstract class Audio : MonoBehaviour
 
     public abstract List<SoundEffectGroup> GetSoundEffectGroupList();
 
-    public abstract void SwitchMusicClipAndPlay(SoundId soundId, AudioController.GameMusic battleTheme);
+    /// <summary>
+    /// playTime is where playback starts, as a fraction (0 to 1) of the clip's length.
+    /// </summary>
+    public abstract void SwitchMusicClipAndPlay(SoundId soundId, AudioController.GameMusic battleTheme, float playTime = 0f);
 
     public abstract AudioMixer GetAudioMixer();
 
@@ -46,7 +49,13 @@ public abstract class Audio : MonoBehaviour
 
     /// <summary>
     /// Changes the music clip on the existing source instead of restarting playback abruptly. The
-    /// blend speed follows the same -1 rule as the volume overrides.
+    /// blend speed follows the same -1 rule as the volume overrides; playtime is the start as a
+    /// fraction of the new clip's length.
     /// </summary>
-    public abstract void SmoothlySwitchMusicAudioClipOnSource(SoundId soundId, float overrideBlendSpeed = -1);
+    public abstract void SmoothlySwitchMusicAudioClipOnSource(SoundId soundId, float overrideBlendSpeed = -1, float playtime = 0f);
+
+    /// <summary>
+    /// Fades the volume of the music type's source to targetVolume over duration seconds.
+    /// </summary>
+    public abstract void BlendMusicAudioSourceVolume(AudioController.GameMusic musicType, float targetVolume, float duration);
 }

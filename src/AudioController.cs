@@ -43,6 +43,7 @@ public class AudioController : Audio
 
     private Coroutine blendMusicCoroutine;
     private Coroutine smoothSwitchAudioClipOnSourceCoroutine;
+    private Coroutine blendMusicSourceVolumeCoroutine;
 
     [SerializeField]
     [Space(10)]
@@ -351,7 +352,7 @@ public class AudioController : Audio
         }
     }
 
-    public override void SwitchMusicClipAndPlay(SoundId soundId, GameMusic type)
+    public override void SwitchMusicClipAndPlay(SoundId soundId, GameMusic type, float playTime = 0f)
     {
         var soundEffect = GetSoundEffectFromDict(soundId);
         if (soundEffect == null)
@@ -375,9 +376,42 @@ public class AudioController : Audio
         sourceToUse.clip = clipToUse;
         sourceToUse.volume = soundEffect.VolumeScale;
         sourceToUse.Play();
+        sourceToUse.time = GetClipTime(clipToUse, playTime);
     }
 
-    public override void SmoothlySwitchMusicAudioClipOnSource(SoundId soundId, float overrideblendSpeed = -1)
+    /// <summary>
+    /// The position in seconds that a fraction (0 to 1) of the clip's length stands for.
+    /// </summary>
+    private static float GetClipTime(AudioClip clip, float playTime)
+    {
+        return Mathf.Clamp01(playTime) * clip.length;
+    }
+
+    public override void BlendMusicAudioSourceVolume(GameMusic musicType, float targetVolume, float duration)
+    {
+        var sourceToUse = musicType == GameMusic.MainTheme ? musicMainAudioSource : musicBattleAudioSource;
+        if (blendMusicSourceVolumeCoroutine != null)
+            StopCoroutine(blendMusicSourceVolumeCoroutine);
+        blendMusicSourceVolumeCoroutine = StartCoroutine(BlendAudioSourceVolume(sourceToUse, targetVolume, duration));
+    }
+
+    private IEnumerator BlendAudioSourceVolume(AudioSource source, float targetVolume, float duration)
+    {
+        float startVolume = source.volume;
+        float progress = 0f;
+        // A duration of zero or less sets the target at once.
+        while (progress < 1f && duration > 0f)
+        {
+            progress += Time.deltaTime / duration;
+            source.volume = Mathf.Lerp(startVolume, targetVolume, progress);
+            yield return null;
+        }
+
+        source.volume = targetVolume;
+        blendMusicSourceVolumeCoroutine = null;
+    }
+
+    public override void SmoothlySwitchMusicAudioClipOnSource(SoundId soundId, float overrideblendSpeed = -1, float playtime = 0f)
     {
         var soundEffect = GetSoundEffectFromDict(soundId);
         if (soundEffect == null)
@@ -403,8 +437,8 @@ public class AudioController : Audio
         if (!sourceToUse.isPlaying)
         {
             sourceToUse.clip = clipToUse;
-            sourceToUse.time = 0f;
             sourceToUse.Play();
+            sourceToUse.time = GetClipTime(clipToUse, playtime);
         }
         else
         {
@@ -438,6 +472,7 @@ public class AudioController : Audio
             sourceToUse.volume = 0f;
             sourceToUse.pitch = 1f;
             sourceToUse.Play();
+            sourceToUse.time = GetClipTime(clipToUse, playtime);
 
             StartCoroutine(BlendAudioSourcesInOut(tempOutSource, sourceToUse, true, soundEffect, overrideblendSpeed));
         }

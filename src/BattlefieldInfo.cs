@@ -166,7 +166,7 @@ public class BattlefieldInfo : MonoBehaviour
                 // taken.
                 if (mySwarmGroupController == null)
                     return true;
-                else if (conquerObject.GetCurrentOwnerId() == mySwarmGroupController.GetGroupID())
+                else if (conquerObject.GetCurrentOwnerId() == mySwarmGroupController.GetGroupId())
                     return false;
                 else
                     return mySwarmGroupController.AiVision.IsEnemySwarmDangerous(conquerObject.GetBiggestSwarmInZone(), true);

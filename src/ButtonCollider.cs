@@ -1,3 +1,4 @@
+using JalraRia;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -32,7 +33,7 @@ public class ButtonCollider : MonoBehaviour {
 					return;
 				}
 				
-				if (MainUIController.Instance == null || MainUIController.Instance.CurrentGameScreen != MainUIController.GameScreen.WorldSelect) {
+				if (MainUIController.Instance == null || MainUIController.Instance.CurrentGameScreen != GameScreen.MainScreen) {
 					return;
 				}
 

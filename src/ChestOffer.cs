@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ArabicSupport;
+using JalraRia;
 
 /// <summary>
 /// Store chest asset: its price, its currency, and a weighted list of possible contents.

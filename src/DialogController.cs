@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using JalraRia;
 
 
 public class DialogController : MonoBehaviour

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Screen listing in-app products, optionally narrowed to one category by the filter buttons.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using SA.Pattern;
+using JalraRia.UI;
 
 /// <summary>
 /// Friends screen: connects to the social network, then lists friends with their online status.

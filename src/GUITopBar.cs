@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using I2.Loc;
+using JalraRia;
 
 /// <summary>
 /// Top bar showing gold, rubies and level progress, with screen-dependent sections and a share

@@ -1,3 +1,4 @@
+using JalraRia.Pickups;
 using UnityEngine;
 
 

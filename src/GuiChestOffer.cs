@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// One chest tile in the shop. InitChestOffer must run before either action, since both read
@@ -86,7 +87,7 @@ public class GuiChestOffer : MonoBehaviour
 					// returns to the shop, instead of the chest result screen.
 					if (this.chestOffer.ChestType == ChestType.ChestAd)
 					{
-						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, returnScreen: GameScreen.Shop);
+						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, parameter3: GameScreen.Shop);
 					}
 					else
 					{
@@ -102,7 +103,7 @@ public class GuiChestOffer : MonoBehaviour
 
 					if (this.chestOffer.ChestType == ChestType.ChestAd)
 					{
-						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, returnScreen: GameScreen.Shop);
+						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, parameter3: GameScreen.Shop);
 					}
 					else
 					{

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
+using JalraRia;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Chest dialog used both as a preview (preview = true) and as the opening of a purchased chest
@@ -129,7 +131,7 @@ public class GuiChestPreview : MonoBehaviour
 				{
 					if (this.chest.ChestType == ChestType.ChestAd)
 					{
-						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, returnScreen: GameScreen.Shop);
+						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, parameter3: GameScreen.Shop);
 					}
 					else
 					{
@@ -151,7 +153,7 @@ public class GuiChestPreview : MonoBehaviour
 				{
 					if (this.chest.ChestType == ChestType.ChestAd)
 					{
-						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, returnScreen: GameScreen.Shop);
+						MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, parameter3: GameScreen.Shop);
 					}
 					else
 					{

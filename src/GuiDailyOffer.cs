@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Daily discounted offer tile for potions, in-app packages or the offer wall.

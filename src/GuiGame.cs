@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using DG.Tweening;
 using System;
 using UnityEngine;
@@ -89,6 +90,12 @@ public class GuiGame : MonoBehaviour
 
 	[SerializeField]
 	private Button ButtonTerrorGoatExplosion;
+
+	/// <summary>
+	/// Spectator button of a last man standing round: steps the camera through the living armies.
+	/// </summary>
+	[SerializeField]
+	private GameObject ButtonLiveMissionLastManStandingObject;
 
 	public bool InGameButtonsAvailable;
 
@@ -208,6 +215,29 @@ public class GuiGame : MonoBehaviour
 	public void ShowHidePanelTop(bool showHidePanelTop)
 	{
 		PanelTop.SetActive(showHidePanelTop);
+	}
+
+	/// <summary>
+	/// The potion wheel (where the potion for the respawn is picked) is open.
+	/// </summary>
+	public bool IsPotionWheelOpen()
+	{
+		return ScrollRectSnap.Instance != null && ScrollRectSnap.Instance.gameObject.activeInHierarchy;
+	}
+
+	/// <summary>
+	/// Spectator mode of a last man standing round: the button that steps the camera through the
+	/// living armies shows, and the battle buttons are off; a respawn (ActionRespawn) brings them
+	/// back after the round.
+	/// </summary>
+	public void SetLiveMissionLastManStandingActive(bool active)
+	{
+		ButtonLiveMissionLastManStandingObject.SetActive(active);
+		if (active)
+		{
+			DisableButtons();
+		}
+		InGameButtonsAvailable = !active;
 	}
 
 	/// <summary>

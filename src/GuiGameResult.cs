@@ -5,6 +5,7 @@ using DG.Tweening;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia.UI.Feedback;
 
 /// <summary>
 /// Round result screen. It shows nation XP, then hero XP, then gold in sequence, pausing while a
@@ -123,7 +124,7 @@ public class GuiGameResult : MonoBehaviour
         
         if (OnGameResultKnown != null)
         {
-            OnGameResultKnown(GameController.Instance.GamePoints,
+            OnGameResultKnown((int)GameController.Instance.GamePoints,
             Balancing.Instance.PointsNeededToWinRound,
             gameCanceled ? 0 : GameController.Instance.CurrentRank);            
         }

@@ -65,4 +65,17 @@ public class GuiHelpers
 		}
 		return component;
 	}
+
+	/// <summary>
+	/// A name longer than maxLength characters is cut to them and ends in "...", e.g. 12 makes
+	/// "TheMightyConqueror" "TheMightyCon..."; null gives an empty text.
+	/// </summary>
+	public static string TrimPlayerName(string playerName, int maxLength)
+	{
+		if (string.IsNullOrEmpty(playerName))
+		{
+			return string.Empty;
+		}
+		return playerName.Length > maxLength ? playerName.Substring(0, maxLength) + "..." : playerName;
+	}
 }

@@ -1,3 +1,4 @@
+using JalraRia;
 /// <summary>
 /// Hero selection screen. Heroes use IDs 100 to 105; 103 and above exist only when new heroes are
 /// enabled in balancing.
@@ -187,6 +188,18 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 			// Passing a skill starts its rent upgrade right away, for example when returning from
 			// the rent video screen.
 			HeroSkillController.Instance.RentHeroSkillUpgrade(heroSkill);
+		}
+	}
+
+	/// <summary>
+	/// After a hero pack was bought on this screen: the selected hero is shown unlocked, its
+	/// question mark giving way to its animated portrait and frame effect.
+	/// </summary>
+	public void PlayHeroUnlockAnimation()
+	{
+		if (selectedHero != null)
+		{
+			SetSelectedHero(selectedHero);
 		}
 	}
 

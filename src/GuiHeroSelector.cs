@@ -80,7 +80,7 @@ public class GuiHeroSelector : MonoBehaviour
 		{
 			RibbonLock.SetActive(false);
 			// RibbonNotOwned is only switched here, so a locked hero leaves it as it was.
-			if(this.Hero.Ownership == OwnershipState.NotOwned)
+			if(this.Hero.Ownership == Ownership.Open)
 			{
 				RibbonNotOwned.SetActive(true);
 				imageBackground.color = new Color(0.5f, 0.5f, 0.5f);

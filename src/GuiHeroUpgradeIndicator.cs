@@ -1,3 +1,4 @@
+using JalraRia;
 /// <summary>
 /// Badge that shows a running skill upgrade, or unseen unlocked skills when none is running.
 /// </summary>

@@ -5,6 +5,7 @@ using UnityEngine;
 using DG.Tweening;
 using DG.Tweening.Plugins.Options;
 using I2.Loc;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Store screen; lists items of the selected shop type, narrowed by the current filter, and

@@ -3,6 +3,7 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// One product tile in the store list: background by category, localized text, icon and a price
@@ -117,7 +118,7 @@ public class GuiInappProduct : MonoBehaviour {
         SetPrice(iabProduct.Currency, iabProduct.Price, iabProduct.LocalizedPriceString);
         
         // With a tag the info bar keeps its prefab active state; only the untagged case hides it.
-        if (iabProduct.Tag == Enums.InAppItemTag.None)
+        if (iabProduct.Tag == Enums.IabItemTag.None)
         {
             InfoBar.SetActive(false);
         }

@@ -3,6 +3,7 @@ using DG.Tweening;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia;
 
 /// <summary>
 /// End-of-match screen: counts up the gold reward, credits gold once, and credits experience when

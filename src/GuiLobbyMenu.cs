@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia.UI;
 
 /// <summary>
 /// Lobby screen: shows the players in the current room, the local player's invite list and friends

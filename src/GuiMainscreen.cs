@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using I2.Loc;
+using JalraRia;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
@@ -14,6 +15,12 @@ public class GuiMainscreen : MonoBehaviour
     public static event OnGameMenuOpenedHandler OnGameMenuOpened;
 
     public static event OnJoinLobbyOrTrainingClickHandler OnJoinLobbyOrTrainingClick;
+
+    /// <summary>
+    /// The battle button starts the hex map's into-battle animation (camera zoom, hero jump into
+    /// the tile); with isStartGameAfterAnimation the camera calls GoIntoBattle halfway through.
+    /// </summary>
+    public static event OnIntoBattleAnimationStartHandler OnIntoBattleAnimationStart;
 
     /// <summary>
     /// Set in Awake; the last instance to wake wins.
@@ -83,7 +90,7 @@ public class GuiMainscreen : MonoBehaviour
 
         // Training is used only outside the tutorial. Subscribers receive false for training and
         // true for the lobby.
-        if (!TutorialController.Instance.IsInTutorial && NetworkController.Instance.CurrentPlayScene == PlaySceneType.Training) {
+        if (!TutorialController.Instance.IsInTutorial && WorldMapController.Instance.CurrentWorld == WorldMapController.World.Training) {
             if (OnJoinLobbyOrTrainingClick != null) {
                 OnJoinLobbyOrTrainingClick(false);
             }
@@ -113,8 +120,10 @@ public class GuiMainscreen : MonoBehaviour
 					worldMapController.LoadHeroIntroAndJoinRoomAfter(heroIdToPlay);
 				} else if (TutorialController.Instance.IsInTutorial) {
 					worldMapController.LoadHeroIntroAndJoinRoomAfter(heroIdToPlay);
+				} else if (OnIntoBattleAnimationStart != null) {
+					OnIntoBattleAnimationStart(true);
 				} else {
-					NetworkController.Instance.JoinLobbyAndStartBattle(null, this.invitedPlayers);
+					GoIntoBattle();
 				}
             }
         }
@@ -126,6 +135,15 @@ public class GuiMainscreen : MonoBehaviour
         if (SaveController.Instance != null) {
             SaveController.Instance.Save();
         }
+    }
+
+    /// <summary>
+    /// Joins or creates a battle room with the invited friends; the end of the into-battle
+    /// animation, or the battle button at once when no map plays it.
+    /// </summary>
+    public void GoIntoBattle()
+    {
+        NetworkController.Instance.JoinLobbyAndStartBattle(null, this.invitedPlayers);
     }
 
     private void OnEnable()
@@ -194,6 +212,8 @@ public class GuiMainscreen : MonoBehaviour
     public delegate void OnGameMenuOpenedHandler(GameScreen gameScreen);
 
     public delegate void OnJoinLobbyOrTrainingClickHandler(bool joinLobby);
+
+    public delegate void OnIntoBattleAnimationStartHandler(bool isStartGameAfterAnimation);
 
 
 }

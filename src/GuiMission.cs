@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Shows the current mission and its chest. As a result screen it leaves finishing the mission to

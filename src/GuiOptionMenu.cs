@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using JalraRia;
 
 /// <summary>
 /// Settings screen. Controls are filled from saved options on each enable; the Action methods are

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Shows one discounted in-app product with its old price, the pack contents and a countdown to the

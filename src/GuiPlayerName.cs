@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia.UI;
 
 /// <summary>
 /// Name entry form used both for first registration and for renaming, chosen by isRegisterForm.

@@ -1,3 +1,5 @@
+using JalraRia.SwarmLogic;
+using JalraRia.ConquerObject;
 using UnityEngine;
 using UnityEngine.UI;
 

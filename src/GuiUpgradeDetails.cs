@@ -209,7 +209,7 @@ public class GuiUpgradeDetails : MonoBehaviour {
         var canAffordSkill = heroSkill.CanUpgrade(Player.Instance.CurrentNation,
             Player.Instance.CurrentNation.GetHeroByID(heroSkill.ID));
         // A skill locked by level keeps both buttons disabled whatever its SkillState.
-        if (heroSkill.LockState != SkillLocks.LockedByLevel) {
+        if (heroSkill.LockState != LockState.Locked) {
             switch (heroSkill.SkillState) {
                 case SkillState.Open:
                     SetButtonInteractable(buttonBuyAndSkipUpgrade, canAffordSkill, false);

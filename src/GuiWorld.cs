@@ -43,7 +43,7 @@ public class GuiWorld : MonoBehaviour
 	public void ActionSelectWorld()
 	{
 		//Hanya Ketika World Layer Pertama yang Dapat Dipilih
-		if (MainUIController.Instance.CurrentGameScreen != MainScreenScreen.WorldSelect)
+		if (MainUIController.Instance.CurrentGameScreen != GameScreen.MainScreen)
 		{
 			return;
 		}

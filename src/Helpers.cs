@@ -573,6 +573,28 @@ public static class Helpers
         return ret;
     }
 
+    /// <summary>
+    /// Hash of what the app is signed with, for the signature check against Balancing's Signature.
+    /// There is no signed package here, so it hashes the game's own assembly file instead: SHA-256
+    /// as 64 uppercase hex digits (of no bytes when the file can't be read).
+    /// </summary>
+    public static string GetSignatureHash()
+    {
+        string location = typeof(Helpers).Assembly.Location;
+        byte[] signedBytes = !string.IsNullOrEmpty(location) && File.Exists(location) ? File.ReadAllBytes(location) : new byte[0];
+
+        using (SHA256 sha256 = SHA256.Create())
+        {
+            byte[] hash = sha256.ComputeHash(signedBytes);
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < hash.Length; i++)
+            {
+                sb.Append(hash[i].ToString("X2"));
+            }
+            return sb.ToString();
+        }
+    }
+
 
     /// <summary>
     /// Returns Android bundle version number as string
@@ -633,6 +655,32 @@ public static class Helpers
             n++;
         } while (n < amountToPick);
 
+        return retVal;
+    }
+
+    /// <summary>
+    /// amountToPick distinct indices below listSize in random order, from the engine's random
+    /// numbers (so, unlike the seeded form, not the same on other PCs); null when more are asked
+    /// for than there are.
+    /// </summary>
+    public static int[] GetIndexOfNRandomMembers(int listSize, int amountToPick)
+    {
+        if (amountToPick > listSize)
+            return null;
+
+        List<int> ints = new List<int>();
+        for (int i = 0; i < listSize; i++)
+        {
+            ints.Add(i);
+        }
+
+        int[] retVal = new int[amountToPick];
+        for (int n = 0; n < amountToPick; n++)
+        {
+            int indexInList = UnityEngine.Random.Range(0, ints.Count);
+            retVal[n] = ints[indexInList];
+            ints.RemoveAt(indexInList);
+        }
         return retVal;
     }
 
@@ -1128,5 +1176,118 @@ public static class Helpers
             return true;
         }
         return (newerDate.Day > olderDate.Day);
+    }
+
+    /// <summary>
+    /// The point at that angle (degrees, counter-clockwise from +x) and distance around the origin,
+    /// on the XZ ground plane. For example, 90 degrees and distance 2 give (0, 0, 2).
+    /// </summary>
+    public static Vector3 PolarToCartVec3(float angleInDegrees, float distance)
+    {
+        float radians = angleInDegrees * Mathf.Deg2Rad;
+        return new Vector3(Mathf.Cos(radians) * distance, 0f, Mathf.Sin(radians) * distance);
+    }
+
+    /// <summary>
+    /// Whether the multiplayer service can be reached at all: false without a network.
+    /// </summary>
+    public static bool CanConnectToPhoton()
+    {
+        return Application.internetReachability != NetworkReachability.NotReachable;
+    }
+
+    /// <summary>
+    /// The sum of both, held at uint.MaxValue instead of wrapping around.
+    /// </summary>
+    public static uint ClampToUint(uint value, uint increase)
+    {
+        return value > uint.MaxValue - increase ? uint.MaxValue : value + increase;
+    }
+
+    /// <summary>
+    /// Values above int.MaxValue become int.MaxValue.
+    /// </summary>
+    public static int ConvertUintToInt(uint value)
+    {
+        return value > int.MaxValue ? int.MaxValue : (int)value;
+    }
+
+    /// <summary>
+    /// Negative values become 0.
+    /// </summary>
+    public static uint ConvertIntToUint(int value)
+    {
+        return value < 0 ? 0u : (uint)value;
+    }
+
+    /// <summary>
+    /// Whether date lies in [start, end): the start counts as inside, the end no longer does.
+    /// </summary>
+    public static bool DateInTimeFrame(DateTime date, DateTime start, DateTime end)
+    {
+        return date >= start && date < end;
+    }
+
+    /// <summary>
+    /// Like GetTimeStringFromSeconds, for a time span; a negative span shows as zero.
+    /// </summary>
+    public static string GetTimeStringFromTimeSpan(TimeSpan timeSpan)
+    {
+        return GetTimeStringFromSeconds((int)Math.Max(0d, timeSpan.TotalSeconds));
+    }
+
+    /// <summary>
+    /// "mm:ss" with the whole span counted in minutes, e.g. 1 h 2 min 5 s gives "62:05"; a negative
+    /// span shows as "00:00".
+    /// </summary>
+    public static string GetMinutesAndSecondsStringFromTimeSpan(TimeSpan timeSpan)
+    {
+        int seconds = (int)Math.Max(0d, timeSpan.TotalSeconds);
+        return AddLeadingZero(seconds / 60) + ":" + AddLeadingZero(seconds % 60);
+    }
+
+    /// <summary>
+    /// "HH:mm:ss" with the whole span counted in hours, e.g. 1 day 2 h 3 min 4 s gives "26:03:04";
+    /// a negative span shows as "00:00:00".
+    /// </summary>
+    public static string GetFullClockTimerFormSpawn(TimeSpan timeSpan)
+    {
+        int seconds = (int)Math.Max(0d, timeSpan.TotalSeconds);
+        return AddLeadingZero(seconds / 3600) + ":" + AddLeadingZero(seconds / 60 % 60) + ":" + AddLeadingZero(seconds % 60);
+    }
+
+    /// <summary>
+    /// Player and bot names carry an id after the first underscore; this keeps the part before it,
+    /// e.g. "Frog_42" gives "Frog".
+    /// </summary>
+    public static string GetPlayerNameWithoutId(string playerName)
+    {
+        if (string.IsNullOrEmpty(playerName))
+        {
+            return string.Empty;
+        }
+        return playerName.Split('_')[0];
+    }
+
+    /// <summary>
+    /// The hero's enum name, e.g. "Vikings_Nurgrim"; localization keys are built from it.
+    /// </summary>
+    public static string GetHeroEnumNameFromHeroId(Hero.HeroIds heroId)
+    {
+        return heroId.ToString();
+    }
+
+    /// <summary>
+    /// The hero's localized name, under the key "Hero." plus its enum name with dots for
+    /// underscores, e.g. "Hero.Vikings.Nurgrim".
+    /// </summary>
+    public static string GetLocalizedHeroNameFormHeroId(Hero.HeroIds heroId)
+    {
+        return GetLocalizedString("Hero." + GetHeroEnumNameFromHeroId(heroId).Replace('_', '.'));
+    }
+
+    public static string GetLocalizedHeroNameFormHeroId(int heroId)
+    {
+        return GetLocalizedHeroNameFormHeroId((Hero.HeroIds)heroId);
     }
 }

@@ -33,6 +33,8 @@ public class Hero {
     clone.currentXp = this.currentXp;
     clone.requiredXp = this.requiredXp;
     clone.maxLevel = this.maxLevel;
+    clone.iapUnlocked = this.iapUnlocked;
+    clone.skillStars = this.skillStars;
     Dictionary<int, HeroSkill> heroClone = new Dictionary<int, HeroSkill> ();
     // Keys come from the cloned skill's ID, so a skill whose ID differs from its dictionary key is
     // re-keyed here; two skills with the same ID would throw on Add.
@@ -60,6 +62,8 @@ public class Hero {
   private ObscuredInt unlockLevel;
   private ObscuredInt price;
   private ObscuredInt unlockPrice;
+  private ObscuredBool iapUnlocked;
+  private int skillStars = 1;
   
         private ObscuredInt level;
         private ObscuredInt currentXp;
@@ -70,7 +74,11 @@ public class Hero {
   private List<int> requiredLevelXp = new List<int>();
   private Dictionary<int, HeroSkill> heroSkills = new Dictionary<int, HeroSkill>();
 
+  /// <summary>
+  /// None marks an empty slot or a swarm without hero.
+  /// </summary>
   public enum HeroIds {
+        None = 0,
         Vikings_Nurgrim = 100,
         Vikings_Mjolnar = 101,
         Vikings_Bjoern = 102,
@@ -124,6 +132,23 @@ public class Hero {
   public ObscuredInt UnlockPrice {
     get { return this.unlockPrice; }
     private set { this.unlockPrice = value; }
+  }
+
+  /// <summary>
+  /// True once the hero was bought in the store: its skill then always has 3 stars.
+  /// </summary>
+  public ObscuredBool IapUnlocked {
+    get { return this.iapUnlocked; }
+    private set { this.iapUnlocked = value; }
+  }
+
+  /// <summary>
+  /// The star count (1 to 3) chosen for the hero's active skill when it was summoned; a hero
+  /// bought in the store uses 3 whatever is stored here.
+  /// </summary>
+  public int SkillStars {
+    get { return this.skillStars; }
+    set { this.skillStars = Math.Max(1, Math.Min(3, value)); }
   }
 
 	public ObscuredInt Level {
@@ -337,9 +362,37 @@ public class Hero {
     return null;
   }
 
+  /// <summary>
+  /// The id of the skill card data of this hero's active skill at its star count (3 when bought
+  /// in the store), or 0 (no skill, as for a swarm without hero) when SkillCardController has none
+  /// for it.
+  /// </summary>
+  public int GetActiveHeroSkillDataId() {
+    if (JalraRia.ActiveSkills.SkillCardController.Instance == null) {
+      return 0;
+    }
+    JalraRia.ActiveSkills.ActiveSkillData data = JalraRia.ActiveSkills.SkillCardController.Instance.GetHeroSkillDataByHeroId(this.Id, this.IapUnlocked ? 3 : this.SkillStars);
+    return data == null ? 0 : data.ID;
+  }
+
   public void UnlockHero() {
     LockState = LockState.Unlocked;
     SetBought();
+  }
+
+  /// <summary>
+  /// Unlocks the hero for summoning. A store purchase (isIapUnlock) also makes it owned. While
+  /// loading (isInit) no change event is raised.
+  /// </summary>
+  public void UnlockHero(bool isInit, bool isIapUnlock) {
+    this.LockState = LockState.Unlocked;
+    if (isIapUnlock) {
+      this.IapUnlocked = true;
+      this.Ownership = Ownership.Owning;
+    }
+    if (!isInit) {
+      this.UpdateHeroValue(false);
+    }
   }
 
   public void SetBought() {
@@ -376,6 +429,8 @@ public class Hero {
     jsonHero.AddField("XP", this.CurrentXp);
     jsonHero.AddField("Ownership", (int)this.Ownership);
     jsonHero.AddField("Locked", (int)this.LockState);
+    jsonHero.AddField("IapUnlocked", (bool)this.IapUnlocked);
+    jsonHero.AddField("Stars", this.SkillStars);
     JSONObject jsonSkills = new JSONObject(JSONObject.Type.ARRAY);
     foreach (var pair in this.heroSkills) {
       jsonSkills.Add(pair.Value.SaveSkill());
@@ -386,8 +441,8 @@ public class Hero {
   }
 
   /// <summary>
-  /// Defaults fill in a missing entry: level 1, 0 XP, ownership and lock value 0. Saved skills
-  /// whose ID this hero does not have are ignored.
+  /// Defaults fill in a missing entry: level 1, 0 XP, ownership and lock value 0, not bought in
+  /// the store, 1 skill star. Saved skills whose ID this hero does not have are ignored.
   /// </summary>
   public void LoadHero(JSONObject jsonHero) {
     int level;
@@ -402,6 +457,12 @@ public class Hero {
     int locked;
     jsonHero.GetField(out locked, "Locked", 0);
     this.LockState = (LockState)locked;
+    bool iapUnlocked;
+    jsonHero.GetField(out iapUnlocked, "IapUnlocked", false);
+    this.IapUnlocked = iapUnlocked;
+    int stars;
+    jsonHero.GetField(out stars, "Stars", 1);
+    this.SkillStars = stars;
 
     JSONObject skills = jsonHero.GetField("Skills");
     if(skills != null) {

@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using Photon;
 using DG.Tweening;
 using DG.Tweening.Core;

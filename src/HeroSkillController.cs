@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using I2.Loc;
+using JalraRia;
 
 /// <summary>
 /// Hero skill controller.
@@ -119,6 +120,15 @@ public class HeroSkillController : MonoBehaviour {
 
 
 
+
+    /// <summary>
+    /// Heroes open to the player once the player's (current nation's) level reaches
+    /// Balancing.HeroUnlockLevel; until then the hero menus show their lock overlay.
+    /// </summary>
+    public bool IsHeroLogicUnlocked() {
+        return Player.Instance != null && Player.Instance.CurrentNation != null
+            && Player.Instance.CurrentNation.Level >= Balancing.Instance.HeroUnlockLevel;
+    }
 
     /// <summary>
     /// Check if we are upgrading a skill at the moment.

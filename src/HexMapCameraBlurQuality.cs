@@ -1,3 +1,4 @@
+using JalraRia;
 using UnityEngine;
 
 public class HexMapCameraBlurQuality : MonoBehaviour
@@ -25,6 +26,6 @@ public class HexMapCameraBlurQuality : MonoBehaviour
 			return;
 
 		// Tilt-shift stays on only at normal quality or lower.
-		tilftShift.enabled = OptionController.Instance.CurrentQuality <= OptionController.QualityTypes.normal;
+		tilftShift.enabled = OptionController.Instance.CurrentQuality != Enums.Quality.High;
 	}
 }

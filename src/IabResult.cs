@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using JalraRia.Inapp_Billing;
 
 [Serializable]
 public class IabResult

@@ -1,6 +1,8 @@
+using JalraRia.SwarmLogic;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using JalraRia.UI;
 
 public class InputController : MonoBehaviour
 {
@@ -436,7 +438,7 @@ public class InputController : MonoBehaviour
     }
     #endregion
 
-    private bool CheckIsOverUI()
+    public bool CheckIsOverUI()
     {
         GameObject selectedObject = EventSystem.current.currentSelectedGameObject;
 

@@ -20,7 +20,8 @@ public class LeaderboardController : Photon.MonoBehaviour
         RangeAttack = 1,
         MeleeAttack = 2,
         EnemyKilled = 3,
-        TerrorGoatAttack = 4
+        TerrorGoatAttack = 4,
+        LiveMission = 5
     }
 
     public delegate void OnRoundFinishedHandler(PhotonPlayer playerWhoWon);
@@ -139,7 +140,7 @@ public class LeaderboardController : Photon.MonoBehaviour
         SendPlayerScore(swarmGroupId, playerID, (short)(currentPlayerPoints + score), (byte)(currentPlayerKills + kill), (byte)(currentPlayerDeaths + death), status, source);
     }
 
-    public void AddScoreToBot(int swarmGroupId, string botName, int botScore, int kill = 0, int death = 0, byte status = 0)
+    public void AddScoreToBot(int swarmGroupId, string botName, int botScore, int kill = 0, int death = 0, byte status = 0, PointIncreaseSource source = PointIncreaseSource.Mercenary)
     {
         int currentPlayerPoints = 0;
         byte currentPlayerKills = 0;
@@ -219,6 +220,19 @@ public class LeaderboardController : Photon.MonoBehaviour
         }
 
         return result;
+    }
+
+    public string GetPlayerName(int swarmGroupId)
+    {
+        foreach (var entry in currentLeaderboard)
+        {
+            if (entry.Value.SwarmGroupID == swarmGroupId)
+            {
+                return entry.Key.name;
+            }
+        }
+
+        return "unknown";
     }
 
     #endregion
@@ -322,7 +336,7 @@ public class LeaderboardController : Photon.MonoBehaviour
         if (!foundEntry)
         {
             PhotonPlayer botPlayer = new PhotonPlayer(true, (botName.GetHashCode() + 1000), botName);
-            currentLeaderboard.Add(botPlayer, new PlayerScore(botScore, kills, deaths, status, -1));
+            currentLeaderboard.Add(botPlayer, new PlayerScore(botScore, kills, deaths, status, -1, true));
         }
 
         if (OnLeaderboardChanged != null)
@@ -384,7 +398,7 @@ public class LeaderboardController : Photon.MonoBehaviour
                     {
                         if (playerScore != 0)
                         {
-                            GameController.Instance.GamePoints = playerScore;
+                            GameController.Instance.GamePoints = (uint)Mathf.Max(0, playerScore);
                         }
 
                         GameController.Instance.SetPlayerRank(CalcCurrentPlayerRank());

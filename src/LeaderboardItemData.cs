@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
@@ -216,7 +217,7 @@ public class LeaderboardUI : MonoBehaviour
             {
                 Color color = Color.white;
 
-                SwarmGroupController[] swarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
+                SwarmGroupController[] swarmGroups = SwarmsController.Instance.GetAllSwarmGroups().ToArray();
                 foreach (SwarmGroupController swarmGroup in swarmGroups)
                 {
                     if (swarmGroup.IsPlayerGroup())

@@ -29,6 +29,6 @@ public class LeagueLabelLocalize : MonoBehaviour
             Destroy(localize);
         }
 
-        this.GetComponent<Text>().text = JalraRia.Helpers.GetLocalizedString(Balancing.Instance.IsSinglePlayerLeagueActive ? this.singlePlayerLeagueLocaKey : this.onlineLeagueLocaKey);
+        this.GetComponent<Text>().text = Helpers.GetLocalizedString(Balancing.Instance.IsSinglePlayerLeagueActive ? this.singlePlayerLeagueLocaKey : this.onlineLeagueLocaKey);
     }
 }

@@ -4,6 +4,7 @@ using System.Collections;
 using I2.Loc;
 using SA.Pattern;
 using UnityEngine;
+using JalraRia;
 
 
 	

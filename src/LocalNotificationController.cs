@@ -1,6 +1,8 @@
 using System;
 using CodeStage.AntiCheat.ObscuredTypes;
 using I2.Loc;
+using JalraRia;
+using JalraRia.SwarmLogic;
 using SA.Pattern;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,3 +1,5 @@
+using CodeStage.AntiCheat.ObscuredTypes;
+using JalraRia;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,6 +13,20 @@ public class MainUIController : MonoBehaviour
 
     public delegate void OnGameScreenChangedHandler(GameScreen gameScreen);
     public static event OnGameScreenChangedHandler OnGameScreenChanged;
+
+    /// <summary>
+    /// Raised at the end of every OpenScreen with its parameters, once the screen's panel is up,
+    /// so an open screen can set itself up from them (e.g. the store's starting tab).
+    /// </summary>
+    public delegate void OnRefreshScreenHandler(GameScreen gameScreen, object parameter, object parameter2);
+    public static event OnRefreshScreenHandler OnRefreshScreen;
+
+    /// <summary>
+    /// Raised when the in-battle potion wheel opens (true) or closes (false); the skill buttons dim
+    /// meanwhile.
+    /// </summary>
+    public delegate void OnPotionWheelVisibilityChangedHandler(bool visible);
+    public static event OnPotionWheelVisibilityChangedHandler OnPotionWheelVisibilityChanged;
 
     [SerializeField]
     private GameObject PanelMainScreen;
@@ -39,6 +55,12 @@ public class MainUIController : MonoBehaviour
     [SerializeField]
     private GameObject videoColliderOverlay;
 
+    /// <summary>
+    /// Asks before a battle while skill card slots are free (see CheckAndStartBattle).
+    /// </summary>
+    [SerializeField]
+    private JalraRia.UI.UINotFullyEquiped notFullyEquipedPanel;
+
     public Button NativeAdCallToActionButtonVideoMiniGame;
 
     [SerializeField]
@@ -60,6 +82,10 @@ public class MainUIController : MonoBehaviour
 
             PreviousGameScreen = currentGameScreen;
             currentGameScreen = value;
+            if (currentGameScreen == GameScreen.Battle)
+            {
+                hasOpenedBattle = true;
+            }
             // Menus ignore touches during battle and loading. Changes to the same screen return
             // early and raise no event.
             graphicRaycaster.enabled = currentGameScreen != GameScreen.Battle && currentGameScreen != GameScreen.Loading;
@@ -71,6 +97,14 @@ public class MainUIController : MonoBehaviour
         }
     }
     public GameScreen PreviousGameScreen { get; private set; }
+
+    /// <summary>
+    /// Set when a match was left early, so the skill card menu checks its cards' health for repair
+    /// when it next opens.
+    /// </summary>
+    public bool CheckRepairAtSkillCardMenu;
+
+    private bool hasOpenedBattle;
 
     private GraphicRaycaster graphicRaycaster;
     
@@ -93,6 +127,61 @@ public class MainUIController : MonoBehaviour
     public void SetVideoOverlay(bool activate)
     {
         videoColliderOverlay.SetActive(activate);
+    }
+
+    /// <summary>
+    /// True from app start until the first battle opens, so the menus play their first-visit
+    /// animations and the start panels run only in that stretch.
+    /// </summary>
+    public bool IsAfterAppStart()
+    {
+        return !hasOpenedBattle;
+    }
+
+    /// <summary>
+    /// The menus' play button. Tutorial step 1 goes on to the tutorial's battle. Otherwise, while a
+    /// skill card slot is free and the player has not ticked "don't ask again" on the panel
+    /// (EquipCheckEnabled), the not-fully-equipped panel asks first, and its play button then
+    /// starts the battle; else a room is joined or created at once.
+    /// </summary>
+    public void CheckAndStartBattle()
+    {
+        if (TutorialController.Instance.CurrentTutorialStep == 1)
+        {
+            PrepareUiForTutorialBattle();
+            return;
+        }
+
+        JalraRia.ActiveSkills.SkillCardController skillCards = JalraRia.ActiveSkills.SkillCardController.Instance;
+        if (notFullyEquipedPanel != null && !TutorialController.Instance.IsInTutorial
+            && ObscuredPrefs.GetBool("EquipCheckEnabled", true)
+            && skillCards != null && skillCards.GetCurrentSelectedSkillIds().Count < skillCards.GetMaxSelectedSkillCards())
+        {
+            notFullyEquipedPanel.InitFeedbackPanel(GameScreen.SkillCardMenu);
+            notFullyEquipedPanel.gameObject.SetActive(true);
+            return;
+        }
+
+        NetworkController.Instance.JoinLobbyAndStartBattle(null, null);
+    }
+
+    /// <summary>
+    /// Opens the league screen, which shows the league's current phase.
+    /// </summary>
+    public void OpenLeague()
+    {
+        OpenScreen(GameScreen.LeagueJoin);
+    }
+
+    /// <summary>
+    /// Shows a web page (news, help center) in the device's browser.
+    /// </summary>
+    public void OpenWebviewer(string url)
+    {
+        if (!string.IsNullOrEmpty(url))
+        {
+            Application.OpenURL(url);
+        }
     }
 
     private void Awake()
@@ -333,6 +422,11 @@ public class MainUIController : MonoBehaviour
                 // Logs currentGameScreen, which was already set to gameScreen above.
                 Debug.LogWarning("No Screen of type '" + currentGameScreen + "' found!");
                 break;
+        }
+
+        if (OnRefreshScreen != null)
+        {
+            OnRefreshScreen(gameScreen, parameter, parameter2);
         }
     }
 

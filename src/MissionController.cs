@@ -1,7 +1,10 @@
+using JalraRia.SwarmLogic;
+using JalraRia.ConquerObject;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Counts gameplay events toward the current quest, generates the set of quests that earns the next
@@ -270,7 +273,7 @@ public class MissionController : MonoBehaviour
     /// <summary>
     /// Counts every kill whose victim is not the local player, whoever the killer was.
     /// </summary>
-    void OnPlayerKilled(int victimId, int killerId, bool victimWasPlayer)
+    void OnPlayerKilled(int victimId, int killerId, bool victimWasPlayer, SwarmController.HitByType hitByType)
     {
         if (victimId != PhotonNetwork.player.ID)
         {

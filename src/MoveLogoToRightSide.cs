@@ -56,7 +56,7 @@ public class MoveLogoToRightSide : MonoBehaviour
 
     private void HandleOnPrepareToConnectToRoom()
     {
-        if (NetworkController.Instance.CurrentPlayScene == PlayScene.Lobby)
+        if (MainUIController.Instance.CurrentGameScreen == GameScreen.Lobby)
         {
             logoRectTransform.localPosition = Vector3.zero;
             waitingPanelRectTransform.localPosition = new Vector3(0.0f, -190.0f, 0.0f);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// Hands out chest contents: fixed offers in order first, then random picks once the fixed list

@@ -25,6 +25,7 @@ public class Nation {
     /// </summary>
     public Dictionary<int, Hero> Heroes = new Dictionary<int, Hero>();
     private Hero currentHero;
+    public JalraRia.HeroTimer HeroTimer = new JalraRia.HeroTimer();
 
     public delegate void OnNationLevelUpHandler(int level);
     public delegate void OnNationProgressChangedHandler(float progress, bool levelUp);

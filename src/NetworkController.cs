@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using CodeStage.AntiCheat.ObscuredTypes;
+using JalraRia;
 
 public class NetworkController : Photon.MonoBehaviour {
     #region Declarations
@@ -58,6 +59,14 @@ public class NetworkController : Photon.MonoBehaviour {
 
     [SerializeField]
     private string overrideJoinThisRoom = "";
+
+    /// <summary>
+    /// Test switch: after each match the treasure room starts the next battle by itself, so
+    /// matches run one after another unattended.
+    /// </summary>
+    [SerializeField]
+    private bool isAutoLeaveJoinEnabled = false;
+    public bool IsAutoLeaveJoinEnabled { get { return isAutoLeaveJoinEnabled; } }
 
     [SerializeField]
     private bool useOfflineMode = false;
@@ -859,7 +868,8 @@ public class NetworkController : Photon.MonoBehaviour {
             LogoAnimationCanvas.Instance.StartLogoAnimationTimer();
             isJoinRoomAfterRespawn = false;
             isTryToReconnect = false;
-        } else if (TutorialController.Instance.IsInTutorial && TutorialController.Instance.CurrentTutorialStep < TutorialController.Step.StepYellowBaseStart) {
+        } else if (TutorialController.Instance.IsInTutorial && TutorialController.Instance.CurrentTutorialStep < 3) {
+            // Steps 0 to 2 hold the tutorial's practice matches.
             GUIController.Instance.StartLogoAnimationTimer(true);
         }
 

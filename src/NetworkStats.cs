@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,3 +1,4 @@
+using JalraRia.ConquerObject;
 using System.IO;
 using System.Linq;
 using ExitGames.Client.Photon;
@@ -153,10 +154,10 @@ public class NetworkSwarmGroup : Photon.MonoBehaviour
         PhotonNetwork.RPC(photonView, "RequestUseHeroSkill", PhotonTargets.All, false, heroSkillID);
     }
 
-    public void SendDestroyOnMerge(int winnerID, Vector3 lastSwarmPosition)
+    public void SendDestroyOnMerge(int winnerID, Vector3 lastSwarmPosition, SwarmController.HitByType hitByType = SwarmController.HitByType.None)
     {
         if (LoggingEnabled) trafficWriter.WriteLine(">>> " + System.DateTime.Now.ToString("hh:mm:ss:ms") + " SendDestroyOnMerge: " + this.name);
-        PhotonNetwork.RPC(photonView, "RequestDestroyOnMerge", PhotonTargets.All, false, winnerID, Helpers.Vector3ToVector2(lastSwarmPosition));
+        PhotonNetwork.RPC(photonView, "RequestDestroyOnMerge", PhotonTargets.All, false, winnerID, Helpers.Vector3ToVector2(lastSwarmPosition), (byte)hitByType);
     }
 
     public void SendDeactivateSwarm(int swarmID, bool isSwarmMerge)
@@ -225,9 +226,9 @@ public class NetworkSwarmGroup : Photon.MonoBehaviour
         PhotonNetwork.RPC(photonView, "RequestMergeSwarms", PhotonTargets.All, false, swarmID1, swarmID2);
     }
 
-    public void SendFightSwarms(int swarmID1, int swarmID2, bool isSwarmStunned)
+    public void SendFightSwarms(int swarmID1, int swarmID2, bool isSwarmStunned, int damage = 0, SwarmController.FightType fightType = SwarmController.FightType.Normal)
     {
-        PhotonNetwork.RPC(photonView, "RequestFightSwarms", PhotonTargets.All, false, swarmID1, swarmID2, isSwarmStunned);
+        PhotonNetwork.RPC(photonView, "RequestFightSwarms", PhotonTargets.All, false, swarmID1, swarmID2, isSwarmStunned, damage, (byte)fightType);
     }
 
     public void SendHitByTerrorGoat(int swarmID, int terrorGoatGroupId, Vector3 collisionPosition, int boidDamage, int energyDamage)
@@ -380,10 +381,10 @@ public class NetworkSwarmGroup : Photon.MonoBehaviour
     }
 
     [PunRPC]
-    private void RequestDestroyOnMerge(int winnerID, Vector2 lastSwarmPositon)
+    private void RequestDestroyOnMerge(int winnerID, Vector2 lastSwarmPositon, byte hitByType)
     {
         if (LoggingEnabled) trafficWriter.WriteLine("<<< " + System.DateTime.Now.ToString("hh:mm:ss:ms") + " RequestDestroyOnMerge: " + this.name);
-        this.swarmGroupController.RequestDestroyOnMerge(winnerID, Helpers.Vector2ToVector3(lastSwarmPositon));
+        this.swarmGroupController.RequestDestroyOnMerge(winnerID, Helpers.Vector2ToVector3(lastSwarmPositon), (SwarmController.HitByType)hitByType);
     }
 
     [PunRPC]
@@ -406,9 +407,9 @@ public class NetworkSwarmGroup : Photon.MonoBehaviour
     }
 
     [PunRPC]
-    private void RequestFightSwarms(int swarmID1, int swarmID2, bool isSwarmStunned)
+    private void RequestFightSwarms(int swarmID1, int swarmID2, bool isSwarmStunned, int damage, byte fightType)
     {
-        this.swarmGroupController.RequestFightSwarms(swarmID1, swarmID2, isSwarmStunned);
+        this.swarmGroupController.RequestFightSwarms(swarmID1, swarmID2, isSwarmStunned, damage, (SwarmController.FightType)fightType);
     }
 
     [PunRPC]

@@ -17,7 +17,7 @@ public class NullAudioController : Audio {
 
     public override void PlayDelayedSound(SoundId soundId, float delay, float overrideVolumeScale = -1) { }
 
-    public override void SwitchMusicClipAndPlay(SoundId soundId, AudioController.GameMusic battleTheme) { }
+    public override void SwitchMusicClipAndPlay(SoundId soundId, AudioController.GameMusic battleTheme, float playTime = 0f) { }
 
     /// <summary>
     /// Mixer, group, clip and list getters return null, so callers that use the result must handle
@@ -43,7 +43,9 @@ public class NullAudioController : Audio {
         return null;
     }
 
-    public override void SmoothlySwitchMusicAudioClipOnSource(SoundId soundId, float overrideBlendSpeed = -1) { }
+    public override void SmoothlySwitchMusicAudioClipOnSource(SoundId soundId, float overrideBlendSpeed = -1, float playtime = 0f) { }
+
+    public override void BlendMusicAudioSourceVolume(AudioController.GameMusic musicType, float targetVolume, float duration) { }
 
     public override void SetGameMusic(AudioController.GameMusic musicType) { }
 

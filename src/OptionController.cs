@@ -6,6 +6,7 @@ using ExitGames.Client.Photon;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
+using JalraRia;
 
 /// <summary>
 /// Holds player options, mirrors them into ObscuredPrefs and a JSON save, and runs a one-off

@@ -1,6 +1,7 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia;
 
 /// <summary>
 /// Tester panel of buttons that change currency, levels, tutorial and network state; it hides

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using I2.Loc;
+using JalraRia;
 
 /// <summary>
 /// Persistent singleton that holds the player's rubies, name and nations, grants rewards and saves

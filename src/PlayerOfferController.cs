@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
+using JalraRia.Inapp_Billing;
 
 /// <summary>
 /// this class handles all active player offers, that have a delay.

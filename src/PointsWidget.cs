@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
@@ -43,7 +44,7 @@ public class PointsWidget : MonoBehaviour
         LeaderboardController.OnLeaderboardChanged += HandleOnLeaderboardChanged;
         GameController.OnGamePointsChanged += HandlerOnGamePointsChanged;
 
-        int points = GameController.Instance.GamePoints;
+        int points = (int)GameController.Instance.GamePoints;
 
         // At zero points (a new round) it resets the baseline and hides the gain popup; any other
         // value keeps lastPoints from before.

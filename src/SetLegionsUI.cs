@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia;
 
 /// <summary>
 /// Shows the army count, a fill bar for how full it is, and the time until the next one is added.

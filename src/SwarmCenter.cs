@@ -2,6 +2,13 @@ using UnityEngine;
 
 public class SwarmCenter : MonoBehaviour
 {
+	/// <summary>
+	/// Raised when a swarm's collider is resized, with the swarm's id and its new radius, so the
+	/// attack colliders around the swarm follow its size.
+	/// </summary>
+	public delegate void OnUpdateSwarmColliderSizeHandler(int swarmId, float colliderSize);
+	public static event OnUpdateSwarmColliderSizeHandler OnUpdateSwarmColliderSize;
+
 	[SerializeField] GameObject colliderSize;
 	[SerializeField] GameObject fxSize;
 	[SerializeField] GameObject sphereCollider;
@@ -17,6 +24,12 @@ public class SwarmCenter : MonoBehaviour
 		fxSize.transform.localScale = colliderSize.transform.localScale;
 		// Effect scales on all axes; the collider keeps height 1 and scales only in x and z.
 		colliderSize.transform.localScale = new Vector3 (colliderSize.transform.localScale.x, 1.0f, colliderSize.transform.localScale.z);
+
+		SwarmController swarmController = transform.parent != null ? transform.parent.GetComponent<SwarmController>() : null;
+		if (OnUpdateSwarmColliderSize != null && swarmController != null)
+		{
+			OnUpdateSwarmColliderSize(swarmController.GetSwarmId(), colliderSize.transform.localScale.x);
+		}
 	}
 
 	public int GetGroupID ()

@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using UnityEngine;
 
 public class SwarmCollider : MonoBehaviour

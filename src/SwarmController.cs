@@ -1,3 +1,6 @@
+using JalraRia.Environment;
+using JalraRia.SwarmLogic;
+using JalraRia.ConquerObject;
 using UnityEngine;
 using System;
 using System.Collections;
@@ -28,11 +31,12 @@ public class SwarmController : Photon.MonoBehaviour
     public delegate void OnSwarmIsSpawnedHandler();
 
     /// <summary>
-    /// Event handler called when an existing swarm is splitted into two new swarms.
+    /// Event handler called when an existing swarm is splitted into two new swarms by the split
+    /// skill, with the reach of the shock wave it sends ahead.
     /// </summary>
     public static event OnSwarmSplittedHandler OnSwarmSplit;
 
-    public delegate void OnSwarmSplittedHandler(SwarmController swarm);
+    public delegate void OnSwarmSplittedHandler(SwarmController swarm, int shockWaveScale);
 
     /// <summary>
     /// Event handler called if the boid count of the plyears swarm changed.
@@ -101,6 +105,13 @@ public class SwarmController : Photon.MonoBehaviour
 
     public delegate void OnSwarmLeveledHandler(int groupId, bool grow);
 
+    /// <summary>
+    /// Event handler called when the shields of a swarm of the group change.
+    /// </summary>
+    public static event OnSwarmShieldCountChangedHandler OnSwarmShieldCountChanged;
+
+    public delegate void OnSwarmShieldCountChangedHandler(int groupId, int shieldCount);
+
     public enum SwarmState
     {
         Normal = 0,
@@ -149,6 +160,16 @@ public class SwarmController : Photon.MonoBehaviour
         BombExploded = 7,
         BombExplodedByRemote = 8,
         None = 9
+    }
+
+    /// <summary>
+    /// How a fight was started: a collision of armies, or a sword attack with the damage of the
+    /// sword skill.
+    /// </summary>
+    public enum FightType
+    {
+        Normal = 0,
+        Sword = 1
     }
 
     //The swarm may stay awayt from these swarms if they have more bots
@@ -473,6 +494,26 @@ public class SwarmController : Photon.MonoBehaviour
 
     public SwarmGroupController ParentGroup;
 
+    /// <summary>
+    /// Shields of the shield skill left on this swarm; each one takes a lost fight instead of the
+    /// swarm's boids.
+    /// </summary>
+    public int ShieldCount { get; private set; }
+
+    /// <summary>
+    /// The swarm belongs to the golden goat of a golden goat live mission.
+    /// </summary>
+    public bool IsGoldenGoat { get { return ParentGroup != null && ParentGroup.IsGoldenGoat; } }
+
+    /// <summary>
+    /// The swarm is invincible by its hero's protective shield: the invincibility set by the hero
+    /// skill still runs while the group's hero effect is the protective shield.
+    /// </summary>
+    public bool IsInvincibleWithProtectiveShield
+    {
+        get { return invincibleTimer > 0f && ParentGroup != null && ParentGroup.CurrentActiveHeroEffectType == Enums.EffectType.ProtectiveShield; }
+    }
+
 
     //--------------------------------------- INIT / INTERFACE -------------------------------------
 
@@ -490,6 +531,7 @@ public class SwarmController : Photon.MonoBehaviour
         moveSwarmToCenter = false;
         CurrentSwarmState = SwarmState.Normal;
         CurrentSubSwarmState = SubSwarmState.Normal;
+        ShieldCount = 0;
 
         currentSwarmFormation = (SwarmFormation)unitValues.Formation;
 
@@ -953,9 +995,42 @@ public class SwarmController : Photon.MonoBehaviour
         swarmEnergyText.SetIsNoEnergyState(isInNoEnergyState);
     }
 
-    public void HandleSwarmSplit()
+    /// <summary>
+    /// Splits the swarm. A split by the split skill (stars: its mastery, above 0) also sends a
+    /// shock wave of shockWaveScale ahead of the new swarm that stuns the enemies it reaches; a
+    /// plain split sends none.
+    /// </summary>
+    public void HandleSwarmSplit(int stars = 0, int shockWaveScale = 0)
     {
-        SplitSwarm();
+        SplitSwarm(stars > 0 ? shockWaveScale : 0);
+    }
+
+    /// <summary>
+    /// Puts up the shield skill's shields on this swarm; 0 takes them all down.
+    /// </summary>
+    public void ActivateShield(int shields)
+    {
+        ShieldCount = Mathf.Max(0, shields);
+
+        if (OnSwarmShieldCountChanged != null) { OnSwarmShieldCountChanged.Invoke(groupID, ShieldCount); }
+    }
+
+    /// <summary>
+    /// One shield is lost in place of a lost fight. The master client decides the fight, so the
+    /// loss is sent to every client.
+    /// </summary>
+    public void RemoveShield()
+    {
+        PhotonNetwork.RPC(photonView, "RequestRemoveShield", PhotonTargets.All, false);
+    }
+
+    [PunRPC]
+    void RequestRemoveShield()
+    {
+        if (ShieldCount > 0)
+        {
+            ActivateShield(ShieldCount - 1);
+        }
     }
 
     public void UpdateArmyUpgrades(ArmyUpgradeEffect armyUpgrades)
@@ -1139,6 +1214,14 @@ public class SwarmController : Photon.MonoBehaviour
         {
             SetAnimationToBoids(SwarmAnimation.Fight, SwarmDirection); 
         }
+    }
+
+    /// <summary>
+    /// The boids swing their swords for the sword skill.
+    /// </summary>
+    public void StartSwordAttack()
+    {
+        SetAnimationToBoids(SwarmAnimation.Fight, SwarmDirection);
     }
 
     public void SetInvincible(int timeInSeconds)
@@ -1358,12 +1441,13 @@ public class SwarmController : Photon.MonoBehaviour
             if (PhotonNetwork.isMasterClient)
             {
                 SwarmsController.Instance.LastWinningSwarmGroup = attackerSwarmGroupID;
+                SwarmsController.Instance.LastHitByType = hitByType;
                 StopAndDeactivateSwarm(false);   
             }
         }
     }
 
-    public void HitByTeleporterAttack(int attackerSwarmGroupID, int boidDamage, int energyDamage)
+    public void HitByTeleporterAttack(int attackerSwarmGroupID, int boidDamage, int energyDamage = 0)
     {
         DebugController.Log("########### HitByTeleporterAttack - attackerSwarmGroupID: " + attackerSwarmGroupID 
             + " boidDamage: " + boidDamage + " energyDamage: " + energyDamage);
@@ -1658,6 +1742,23 @@ public class SwarmController : Photon.MonoBehaviour
                 SetBoidToInvisibleState(boid, currentPosition + localPosition, localPosition);
             }
         }
+    }
+
+    /// <summary>
+    /// Where the special unit of the type stands (the dragon the dragon skill fires from); the
+    /// swarm's position when it has none.
+    /// </summary>
+    public Vector3 GetSpecialBoidPosition(Boid.BoidType boidType)
+    {
+        for (int i = 0; i < specialBoids.Count; i++)
+        {
+            if (specialBoids[i] != null && specialBoids[i].CurrentBoidType == boidType)
+            {
+                return currentPosition + specialBoids[i].CurrentLocalPosition;
+            }
+        }
+
+        return currentPosition;
     }
 
     public void UpdateSpecialBoidPosition(int currentSwarmStrength)
@@ -2665,7 +2766,7 @@ public class SwarmController : Photon.MonoBehaviour
         UpdateCompleteBoidList();
     }
 
-    void SplitSwarm()
+    void SplitSwarm(int shockWaveScale)
     {
         if (boidCount < Balancing.Instance.MinSizeForSplit) { return; }
 
@@ -2716,7 +2817,7 @@ public class SwarmController : Photon.MonoBehaviour
 
         ParentGroup.AddSwarm(unitValues, false, false);
 
-        if (OnSwarmSplit != null) { OnSwarmSplit.Invoke(this); }
+        if (OnSwarmSplit != null && shockWaveScale > 0) { OnSwarmSplit.Invoke(this, shockWaveScale); }
 
         if (swarmFx != null)
         {

@@ -160,10 +160,8 @@ public class SwarmEnergy
         }
         else
         {
-            // The circle refill is withheld during this tutorial step, but the method still
-            // reports success.
-            if( TutorialController.Instance.CurrentTutorialStep != TutorialController.Step.MoveCircleThroughWater )
-                AddEnergy(energyCost);
+            // No step of the tutorial withholds the circle refill.
+            AddEnergy(energyCost);
         }
 
         return true;

@@ -1,3 +1,5 @@
+using JalraRia.FX;
+using JalraRia.ConquerObject;
 using UnityEngine;
 using PowerUpTypes;
 

@@ -1,3 +1,9 @@
+using JalraRia.SwarmLogic;
+using JalraRia.Environment;
+using JalraRia.FX;
+using JalraRia.ConquerObject;
+using JalraRia.ActiveSkills;
+using JalraRia.LiveMission;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +57,7 @@ public class SwarmGroupController :
     public static event OnFocusOnDeathPositionHandler OnFocusOnDeathPosition;
     public static event OnSwarmUpgradesChangedHandler OnSwarmUpgradesChanged;
     public static event OnSwarmGroupStrengthChangedHandler OnSwarmGroupStrengthChanged;
+    public static event OnEmojiRequestedHandler OnEmojiRequested;
     public event OnBorderCollisionDetectedHandler OnBorderCollisionDetected;
     public event OnEnteredRangeAttackZoneHandler OnEnteredRangeAttackZone;
 
@@ -232,6 +239,7 @@ public class SwarmGroupController :
         IsHeroAbilityCooldownActive = false;
         LeaderboardController.OnRoundFinished += HandleOnRoundFinished;
         SwarmsController.OnEnemyArmyCollision += HandleOnArmyCollision;
+        JalraRia.UI.UIShowEmojiReactionButtons.OnEmojiSelected += HandleOnEmojiSelected;
     }
 
     void OnApplicationPause(bool isPause)
@@ -247,6 +255,7 @@ public class SwarmGroupController :
     void OnDisable()
     {
         SwarmsController.OnEnemyArmyCollision -= HandleOnArmyCollision;
+        JalraRia.UI.UIShowEmojiReactionButtons.OnEmojiSelected -= HandleOnEmojiSelected;
     }
 
     void OnDestroy()
@@ -552,6 +561,21 @@ public class SwarmGroupController :
 
             }
         }
+
+        InitHeroSkillData();
+        // The skill cards go with the army from the client that owns it: the player's selection,
+        // random cards for the bots of the master client.
+        if (photonView.isMine && SkillCardController.Instance != null)
+        {
+            if (isPlayerGroup)
+            {
+                InitActiveSkills(SkillCardController.Instance.GetCurrentSelectedSkillIds(), true);
+            }
+            else if (PhotonNetwork.isMasterClient)
+            {
+                InitActiveSkills(SkillCardController.Instance.GetRandomBotsSkillsIds(), false);
+            }
+        }
     }
 
     public bool IsOwner()
@@ -696,7 +720,61 @@ public class SwarmGroupController :
 
     void DelayedBotRespawn()
     {
+        // Beaten bots stay out of a last man standing round; the round's end brings them back.
+        if (LiveMissionController.Instance != null && LiveMissionController.Instance.GetCurrentLiveMissionType() == LiveMissionType.LastManStanding)
+        {
+            return;
+        }
         Respawn(swarmGroupAiController.UsedSlot, true);
+    }
+
+    /// <summary>
+    /// Respawns the army at its own slot: a bot's slot of its AI, the player's slot of the room.
+    /// With onlyIfDead a living army is left as it is.
+    /// </summary>
+    public void Respawn(bool isBot, bool onlyIfDead)
+    {
+        if (onlyIfDead && IsAlive())
+        {
+            return;
+        }
+
+        CancelInvoke("DelayedBotRespawn");
+        int slot = isBot ? swarmGroupAiController.UsedSlot : NetworkController.Instance.UsedSlot;
+        Respawn(slot, isBot);
+    }
+
+    /// <summary>
+    /// Takes the army that just respawned off the field again (a last man standing round it may
+    /// not join), on every client, without counting it as beaten.
+    /// </summary>
+    public void DeactivateRespawnedSwarm()
+    {
+        PhotonNetwork.RPC(photonView, "RequestDeactivateRespawnedSwarm", PhotonTargets.All, false);
+    }
+
+    [PunRPC]
+    void RequestDeactivateRespawnedSwarm()
+    {
+        for (int i = swarms.Count - 1; i >= 0; i--)
+        {
+            if (swarms[i] != null)
+            {
+                swarms[i].DeactivateSwarm();
+                AddSwarmToGroupPool(swarms[i]);
+            }
+        }
+        swarms.Clear();
+
+        if (groupHero != null)
+        {
+            groupHero.gameObject.SetActive(false);
+        }
+
+        if (SwarmIndicatorController.Instance != null)
+        {
+            SwarmIndicatorController.Instance.RemoveSwarmInidicator(groupID);
+        }
     }
 
     public void Respawn(int slot, bool isBot = false)
@@ -1469,6 +1547,11 @@ public class SwarmGroupController :
         return currentSwarmState;
     }
 
+    public void SetCurrentSwarmState(SwarmController.SwarmState swarmState)
+    {
+        currentSwarmState = swarmState;
+    }
+
     public void AddSwarm(UnitValues unitValues, bool hasHero, bool respawn = false)
     {
         SwarmController swarm = GetSwarmFromGroupPool();
@@ -2183,7 +2266,7 @@ public class SwarmGroupController :
         }
     }
 
-    public void RequestDestroyOnMerge(int winnerId, Vector3 lastSwarmPositon)
+    public void RequestDestroyOnMerge(int winnerId, Vector3 lastSwarmPositon, SwarmController.HitByType hitByType = SwarmController.HitByType.None)
     {
         if (winnerId == PhotonNetwork.player.ID)
         {
@@ -2220,7 +2303,7 @@ public class SwarmGroupController :
 
         if (OnPlayerKilled != null)
         {
-            OnPlayerKilled(groupID, winnerId, isPlayerGroup);
+            OnPlayerKilled(groupID, winnerId, isPlayerGroup, hitByType);
         }
 
         if (PhotonNetwork.isMasterClient)
@@ -2346,21 +2429,55 @@ public class SwarmGroupController :
         }
     }
 
-    public void SendFightSwarms(int swarmID1, int swarmID2, bool isSwarmStunned)
+    /// <summary>
+    /// Sends a fight of swarm 1 (the winner) against swarm 2. A damage above 0 takes that many
+    /// boids (the sword's, the protective shield's) instead of the damage of swarm 1's strength.
+    /// </summary>
+    public void SendFightSwarms(int swarmID1, int swarmID2, bool isSwarmStunned, int damage = 0, SwarmController.FightType fightType = SwarmController.FightType.Normal)
     {
-        networkSwarmGroup.SendFightSwarms(swarmID1, swarmID2, isSwarmStunned);
+        networkSwarmGroup.SendFightSwarms(swarmID1, swarmID2, isSwarmStunned, damage, fightType);
     }
 
-    public void SendHitByTerrorGoat(SwarmGroupController terrorGoatParentGroup, Vector3 collisionPosition, int swarmID)
+    /// <summary>
+    /// The swarm was hit by the terror goat of the group; a damage above 0 is the boid damage,
+    /// otherwise the goat's damage upgrade sets it.
+    /// </summary>
+    public void SendHitByTerrorGoat(SwarmGroupController terrorGoatParentGroup, Vector3 collisionPosition, int swarmID, float damage = 0f)
     {
         float goatDamage = terrorGoatParentGroup.SwarmUpgrades.GoatDamage;
         DebugController.Log("--- SendHitByTerrorGoat - swarmUpgrades.GoatDamage: " + goatDamage);
-        int boidDamage = (int)(Balancing.Instance.HeroTerrorGoatBoidDamage * goatDamage);
+        int boidDamage = damage > 0f ? Mathf.RoundToInt(damage) : (int)(Balancing.Instance.HeroTerrorGoatBoidDamage * goatDamage);
         int energyDamage = (int)(Balancing.Instance.HeroTerrorGoatEnergyDamage * goatDamage);
         networkSwarmGroup.SendHitByTerrorGoat(swarmID, terrorGoatParentGroup.groupID, collisionPosition, boidDamage, energyDamage);
     }
 
-    public void RequestFightSwarms(int swarmIDWinning, int swarmIDLosing, bool isSwarmStunned)
+    /// <summary>
+    /// Hit of an attack (bomb, dragon, ...) of the attacker's group on a swarm of this group. Every
+    /// client sees the attack, the master client sends the hit once to all.
+    /// </summary>
+    public void SendHitByAttack(int swarmID, int attackerGroupID, int damage, SwarmController.HitByType hitByType)
+    {
+        if (!PhotonNetwork.isMasterClient)
+        {
+            return;
+        }
+        PhotonNetwork.RPC(photonView, "RequestHitByAttack", PhotonTargets.All, false, swarmID, attackerGroupID, damage, (byte)hitByType);
+    }
+
+    [PunRPC]
+    void RequestHitByAttack(int swarmID, int attackerGroupID, int damage, byte hitByType)
+    {
+        for (int i = 0; i < swarms.Count; i++)
+        {
+            if (swarms[i] != null && swarms[i].GetSwarmId() == swarmID)
+            {
+                swarms[i].HitByRangeAttack(attackerGroupID, damage, 0, (SwarmController.HitByType)hitByType);
+                break;
+            }
+        }
+    }
+
+    public void RequestFightSwarms(int swarmIDWinning, int swarmIDLosing, bool isSwarmStunned, int fixedDamage = 0, SwarmController.FightType fightType = SwarmController.FightType.Normal)
     {
         SwarmController winningSwarm = null;
         SwarmController loosingSwarm = null;
@@ -2418,6 +2535,12 @@ public class SwarmGroupController :
 		//Will need to be updated if Attack and Defense works different in modes
         damage = Mathf.RoundToInt(damage*(100+winningSwarm.SwarmUpgrades.Attack-loosingSwarm.SwarmUpgrades.Defense)/100);
 
+        // A sword or shield hit takes the damage of its skill.
+        if (fixedDamage > 0)
+        {
+            damage = fixedDamage;
+        }
+
         if (damage < 1)
         {
             damage = 1;
@@ -2434,7 +2557,11 @@ public class SwarmGroupController :
                     damage = 0;
 
         // subtract boids
-		winningSwarm.ParentGroup.CurrentSwarmEnergy.UseFight();
+        // A sword attack is paid by its skill card, not by the attacker's fight energy.
+        if (fightType != SwarmController.FightType.Sword)
+        {
+		    winningSwarm.ParentGroup.CurrentSwarmEnergy.UseFight();
+        }
 	    loosingSwarm.ParentGroup.CurrentSwarmEnergy.UseFight();
 
         List<Boid> takenBoids = new List<Boid>();
@@ -2490,6 +2617,7 @@ public class SwarmGroupController :
         if (loosingSwarm.GetCurrentBoidCount() <= 0)
         {
             SwarmsController.Instance.LastWinningSwarmGroup = winningSwarm.GetGroupId();
+            SwarmsController.Instance.LastHitByType = SwarmController.HitByType.None;
             loosingSwarm.StopAndDeactivateSwarm(false);
 
             if (winningSwarm.IsPlayerSwarm() && PhotonNetwork.player.Equals(winningSwarm.photonView.owner))
@@ -2742,10 +2870,14 @@ public class SwarmGroupController :
         }
     }
 
-    public void SendUsePowerUp()
+    /// <summary>
+    /// Uses a power-up: the given one (a live mission's bomb), or with None the one the group
+    /// holds first.
+    /// </summary>
+    public void SendUsePowerUp(PowerUp.PowerUpType powerUpType = PowerUp.PowerUpType.None)
     {
         var spawnPosition = UnitCreator.Instance.EvaluateSpawnPosition(0, false);
-        networkSwarmGroup.SendPowerUpUsed(CurrentPowerUpManager.CurrentPowerUpType, spawnPosition);
+        networkSwarmGroup.SendPowerUpUsed(powerUpType != PowerUp.PowerUpType.None ? powerUpType : CurrentPowerUpManager.CurrentPowerUpType, spawnPosition);
     }
 
     public void ReportObstacleCollision(SwarmController swarmController, Obstacle obstacle)
@@ -2930,7 +3062,7 @@ public class SwarmGroupController :
         return photonView.owner.userId;
     }
 
-    void ChangeSwarmUpgradeValue(BuffEffect.BuffEffectType effectType, float value)
+    public void ChangeSwarmUpgradeValue(BuffEffect.BuffEffectType effectType, float value)
     {
         if (Math.Abs(value) < float.Epsilon && effectType != BuffEffect.BuffEffectType.PowerUpAllUpgrades) return;
 
@@ -3072,7 +3204,7 @@ public class SwarmGroupController :
             if (swarms.Count <= 0)
             {
                 networkSwarmGroup.SendDestroyOnMerge(SwarmsController.Instance.LastWinningSwarmGroup,
-                    swarmPosition);
+                    swarmPosition, SwarmsController.Instance.LastHitByType);
             }
         }
     }
@@ -3362,6 +3494,267 @@ public class SwarmGroupController :
     }
     #endregion
 
+    #region ACTIVE_SKILLS
+
+    /// <summary>
+    /// The skill cards the army carries, each a component beside this controller.
+    /// </summary>
+    private List<ActiveSkill> activeSkills = new List<ActiveSkill>();
+
+    /// <summary>
+    /// The range attack every army is lent for an arrow festival live mission.
+    /// </summary>
+    private ActiveSkill liveMissionRangeAttack;
+
+    /// <summary>
+    /// The data of the hero's active skill, by hero and stars; null without a hero.
+    /// </summary>
+    public ActiveSkillData HeroSkillData { get; private set; }
+
+    /// <summary>
+    /// Stars of the hero's active skill, 0 without a hero.
+    /// </summary>
+    public int HeroStars
+    {
+        get { return HeroSkillData != null ? HeroSkillData.Stars : 0; }
+    }
+
+    /// <summary>
+    /// The group belongs to the golden goat of a running golden goat live mission.
+    /// </summary>
+    public bool IsGoldenGoat
+    {
+        get
+        {
+            if (LiveMissionController.Instance == null || LiveMissionController.Instance.GetCurrentLiveMissionType() != LiveMissionType.GoldenGoat)
+            {
+                return false;
+            }
+            LiveMissionGoldenGoat goldenGoat = LiveMissionController.Instance.GetCurrentLiveMission() as LiveMissionGoldenGoat;
+            return goldenGoat != null && goldenGoat.CurrentGoldGoatPlayerId == groupID;
+        }
+    }
+
+    public Hero.HeroIds GetActiveHeroId()
+    {
+        return hero != null ? (Hero.HeroIds)hero.Id : Hero.HeroIds.None;
+    }
+
+    public List<ActiveSkill> GetActiveSkills()
+    {
+        return activeSkills;
+    }
+
+    /// <summary>
+    /// The army's skill of the type that can be used now (a skill put aside for a live mission
+    /// is not); null when it has none.
+    /// </summary>
+    public ActiveSkill GetActiveSkill(ActiveSkillType activeSkillType)
+    {
+        for (int i = 0; i < activeSkills.Count; i++)
+        {
+            if (activeSkills[i] != null && activeSkills[i].enabled && activeSkills[i].GetActiveSkillData() != null
+                && activeSkills[i].GetActiveSkillData().SkillType == activeSkillType)
+            {
+                return activeSkills[i];
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// The army's skill of the type of its hero's active skill; null when it has none.
+    /// </summary>
+    public ActiveSkill GetActiveHeroSkill()
+    {
+        return HeroSkillData != null ? GetActiveSkill(HeroSkillData.SkillType) : null;
+    }
+
+    /// <summary>
+    /// Equips the skill card in battle (on every client): it takes the place of the skill of the
+    /// given type, or of none when a slot is free.
+    /// </summary>
+    public void QuickEquipActiveSkill(int skillId, ActiveSkillType skillTypeToReplace = ActiveSkillType.None)
+    {
+        PhotonNetwork.RPC(photonView, "RequestQuickEquipActiveSkill", PhotonTargets.All, false, skillId, (byte)skillTypeToReplace);
+    }
+
+    [PunRPC]
+    void RequestQuickEquipActiveSkill(int skillId, byte skillTypeToReplace)
+    {
+        ActiveSkill replacedSkill = GetActiveSkill((ActiveSkillType)skillTypeToReplace);
+        if (replacedSkill != null)
+        {
+            UnequipActiveSkill(replacedSkill);
+        }
+
+        int equippedSkills = activeSkills.Count - (liveMissionRangeAttack != null ? 1 : 0);
+        if (SkillCardController.Instance == null || equippedSkills >= SkillCardController.Instance.GetMaxSelectedSkillCards())
+        {
+            return;
+        }
+        ActiveSkillData skillData = SkillCardController.Instance.GetSkillDataById(skillId);
+        if (skillData != null)
+        {
+            // The player's own cards wear down; other armies use a copy.
+            EquipActiveSkill(IsMine() ? skillData : skillData.CopyValues());
+        }
+    }
+
+    /// <summary>
+    /// The skills for a live mission: an arrow festival lends every army a range attack and puts
+    /// the sword, shield and dragon aside; any other mission (None at its end) gives them back.
+    /// </summary>
+    public void UpdateActiveSkills(LiveMissionType liveMissionType)
+    {
+        bool isArrowFestival = liveMissionType == LiveMissionType.ArrowFestival;
+        for (int i = 0; i < activeSkills.Count; i++)
+        {
+            ActiveSkillData skillData = activeSkills[i] != null ? activeSkills[i].GetActiveSkillData() : null;
+            if (skillData != null && (skillData.SkillType == ActiveSkillType.Sword || skillData.SkillType == ActiveSkillType.Schild || skillData.SkillType == ActiveSkillType.Dragon))
+            {
+                activeSkills[i].enabled = !isArrowFestival;
+            }
+        }
+
+        if (isArrowFestival && GetActiveSkill(ActiveSkillType.RangeAttack) == null && SkillCardController.Instance != null)
+        {
+            ActiveSkillData rangeAttackData = null;
+            foreach (ActiveSkillData skillData in SkillCardController.Instance.GetAllSkillDatas().Values)
+            {
+                if (skillData.SkillType == ActiveSkillType.RangeAttack && (rangeAttackData == null || skillData.Stars < rangeAttackData.Stars))
+                {
+                    rangeAttackData = skillData;
+                }
+            }
+            if (rangeAttackData != null)
+            {
+                rangeAttackData = rangeAttackData.CopyValues();
+                rangeAttackData.Amount = 1;
+                liveMissionRangeAttack = EquipActiveSkill(rangeAttackData);
+            }
+        }
+        else if (!isArrowFestival && liveMissionRangeAttack != null)
+        {
+            UnequipActiveSkill(liveMissionRangeAttack);
+            liveMissionRangeAttack = null;
+        }
+    }
+
+    /// <summary>
+    /// Shows or hides the effect of a skill on every swarm of the army.
+    /// </summary>
+    public void SetActiveSkillFX(ActiveSkillType activeSkillType, bool isActive)
+    {
+        if (swarms == null)
+        {
+            return;
+        }
+        for (int i = 0; i < swarms.Count; i++)
+        {
+            if (swarms[i] == null)
+            {
+                continue;
+            }
+            switch (activeSkillType)
+            {
+                case ActiveSkillType.Speed:
+                    ActiveSkillSpeedFx speedFx = swarms[i].GetComponentInChildren<ActiveSkillSpeedFx>(true);
+                    if (speedFx != null && speedFx.gameObject != swarms[i].gameObject)
+                    {
+                        speedFx.gameObject.SetActive(isActive);
+                    }
+                    break;
+            }
+        }
+    }
+
+    private void InitHeroSkillData()
+    {
+        HeroSkillData = null;
+        if (hero == null || SkillCardController.Instance == null)
+        {
+            return;
+        }
+        // One star for each active skill of the hero that is learned.
+        int stars = Mathf.Clamp(HeroSkillController.GetCountOfAvailableActiveHeroUpgrades(hero), 1, 3);
+        HeroSkillData = SkillCardController.Instance.GetHeroSkillDataByHeroId(hero.Id, stars);
+    }
+
+    private void InitActiveSkills(List<int> skillIds, bool useOwnCards)
+    {
+        for (int i = 0; i < skillIds.Count; i++)
+        {
+            ActiveSkillData skillData = SkillCardController.Instance.GetSkillDataById(skillIds[i]);
+            if (skillData != null)
+            {
+                EquipActiveSkill(useOwnCards ? skillData : skillData.CopyValues());
+            }
+        }
+    }
+
+    private ActiveSkill EquipActiveSkill(ActiveSkillData skillData)
+    {
+        Type skillComponentType = GetActiveSkillComponentType(skillData.SkillType);
+        if (skillComponentType == null)
+        {
+            return null;
+        }
+        ActiveSkill activeSkill = (ActiveSkill)gameObject.AddComponent(skillComponentType);
+        activeSkills.Add(activeSkill);
+        activeSkill.InitSkillData(skillData);
+        return activeSkill;
+    }
+
+    private void UnequipActiveSkill(ActiveSkill activeSkill)
+    {
+        activeSkills.Remove(activeSkill);
+        Destroy(activeSkill);
+    }
+
+    private static Type GetActiveSkillComponentType(ActiveSkillType activeSkillType)
+    {
+        switch (activeSkillType)
+        {
+            case ActiveSkillType.RangeAttack:
+                return typeof(ActiveSkillRangeAttack);
+            case ActiveSkillType.Split:
+                return typeof(ActiveSkillSplit);
+            case ActiveSkillType.Speed:
+                return typeof(ActiveSkillSpeed);
+            case ActiveSkillType.Sword:
+                return typeof(ActiveSkillSword);
+            case ActiveSkillType.Schild:
+                return typeof(ActiveSkillShield);
+            case ActiveSkillType.Dragon:
+                return typeof(ActiveSkillDragon);
+            default:
+                return null;
+        }
+    }
+    #endregion
+
+    #region EMOJIS
+
+    private void HandleOnEmojiSelected(int emojiId)
+    {
+        // Only the local player's army sends the emoji the player picked.
+        if (IsMine())
+        {
+            PhotonNetwork.RPC(photonView, "RequestEmoji", PhotonTargets.All, false, emojiId);
+        }
+    }
+
+    [PunRPC]
+    void RequestEmoji(int emojiId)
+    {
+        if (OnEmojiRequested != null)
+        {
+            OnEmojiRequested(photonView.ownerId, GetGroupCenter(), emojiId, groupID, GetPlayerName(), isPlayerGroup);
+        }
+    }
+    #endregion
+
     #region BOID_POOLING
     void AddSwarmToGroupPool(SwarmController swarm)
     {
@@ -3499,6 +3892,7 @@ public class SwarmGroupController :
     #region PUBLIC_DELEGATES
     public delegate void OnBorderCollisionDetectedHandler(Vector3 borderNormal);
     public delegate void OnEnteredRangeAttackZoneHandler();
+    public delegate void OnEmojiRequestedHandler(int photonActorId, Vector3 pos, int emojiId, int swarmGroupID, string playerName, bool isPlayerGroup);
     public delegate void OnFocusOnDeathPositionHandler(bool focusOn);
     public delegate void OnGroupSlitEndedHandler(int groupId);
     public delegate void OnGroupSplitStartedHander(int groupId);
@@ -3510,7 +3904,7 @@ public class SwarmGroupController :
     public delegate void OnHeroTeleportHandler(int groupId, bool appear);
     public delegate void OnHeroVoodooPoisonCloudDroppedHandler(int groupId);
     public delegate void OnNewSwarmGroupMoveOrderHandler(int ownerId, Vector3 targetPoint);
-    public delegate void OnPlayerKilledHandler(int victimId, int killerId, bool victimWasPlayer);
+    public delegate void OnPlayerKilledHandler(int victimId, int killerId, bool victimWasPlayer, SwarmController.HitByType hitByType);
     public delegate void OnPlayerSwarmGroupSizeChangedHandler(int playerId, int newAmount, Color color);
     public delegate void OnPowerUpAddedHandler(TempBuff buff);
     public delegate void OnPowerUpRemovedHandler(BuffEffect.BuffEffectType buffEffect);

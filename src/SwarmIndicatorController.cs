@@ -88,6 +88,11 @@ public class SwarmIndicatorController : Photon.MonoBehaviour
 	private bool treasureIsActive;
 
 	/// <summary>
+	/// Every army is shown, as with a swarm scan (the last armies of a last man standing round).
+	/// </summary>
+	private bool showAllIndicators;
+
+	/// <summary>
 	/// Static, so ids keep counting down across instances. The first id handed out is -2.
 	/// </summary>
 	private static int lastAssignedUniqueNonPlayerId = -1;
@@ -274,7 +279,7 @@ public class SwarmIndicatorController : Photon.MonoBehaviour
 	/// enables it and the player is stronger.
 	/// </summary>
 	bool GetHideSmallerSwarms(float groupStrength) {
-		if (BuffController.Instance != null && BuffController.Instance.HasSwarmScanActive)
+		if (IsEveryArmyShown())
 			return false;
 
 		return Balancing.Instance.HideIndicatorOfSmallerPlayers && 
@@ -282,7 +287,7 @@ public class SwarmIndicatorController : Photon.MonoBehaviour
 	}
 
 	float GetMaxIndicatorDisplayDistance(float armyDetectionScaleBySize) {
-		if (BuffController.Instance != null && BuffController.Instance.HasSwarmScanActive)
+		if (IsEveryArmyShown())
 			return INF_INDICATOR_DIST;
 
 		return Balancing.Instance.MaxIndiciatorDisplayDistance * armyDetectionScaleBySize;
@@ -395,10 +400,23 @@ public class SwarmIndicatorController : Photon.MonoBehaviour
 		if (!isHiddenInTrees) return false;
 
 		// Scan can over-write this behaviour
-		if (BuffController.Instance != null && BuffController.Instance.HasSwarmScanActive)
+		if (IsEveryArmyShown())
 			return false;
 
 		return true;
+	}
+
+	/// <summary>
+	/// Shows the indicators of all armies, whatever their distance, size or trees, until called
+	/// with false.
+	/// </summary>
+	public void ShowAllIndicators(bool show)
+	{
+		showAllIndicators = show;
+	}
+
+	bool IsEveryArmyShown() {
+		return showAllIndicators || (BuffController.Instance != null && BuffController.Instance.HasSwarmScanActive);
 	}
 
 	void SetArmyDebugState(int groupId, ArmyDebugState newState) {

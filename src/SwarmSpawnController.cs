@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;

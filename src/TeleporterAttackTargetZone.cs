@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -71,7 +72,7 @@ public class TeleporterAttackTargetZone : Photon.MonoBehaviour {
             if(swarms[i] == null || !swarms[i].gameObject.activeInHierarchy)
                 continue;
 
-            if(swarms[i].CurrentSubSwarmState == SubswarmState.DISABLED)
+            if(swarms[i].CurrentSubSwarmState == SwarmController.SubSwarmState.Inactive)
                 continue;
 
             if(swarms[i].GetGroupId() == swarmGroupID)

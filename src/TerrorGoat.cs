@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using System;
 using UnityEngine;
 
@@ -139,6 +140,14 @@ public class TerrorGoat : Photon.MonoBehaviour
     public void InvertDirection(TerrorGoat.ChangeDirectionCause changeDirectionCause)
     {
         SetDirection(changeDirectionCause);
+    }
+
+    /// <summary>
+    /// The goat is out on the field (between Activate and its deactivation after the explosion).
+    /// </summary>
+    public bool IsTerrorGoatActive()
+    {
+        return isActive;
     }
 
     public Vector3 GetPosition()

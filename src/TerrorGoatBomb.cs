@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using System.Collections.Generic;
 using UnityEngine;
 

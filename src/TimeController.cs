@@ -35,6 +35,18 @@ public class TimeController : MonoBehaviour
     public delegate void TimeIsRunningAction(bool isRunning);
     public static event TimeIsRunningAction OnTimeIsRunning;
 
+    /// <summary>
+    /// Raised once a second by the clock that UpdateUTCTime runs from Awake on, whether or not the
+    /// server time is known; countdowns (offers, hero timers, leagues) refresh on it.
+    /// </summary>
+    public delegate void TickAction();
+    public static event TickAction OnTickAction;
+
+    /// <summary>
+    /// The span that an expired countdown reports instead of a negative one.
+    /// </summary>
+    public static readonly TimeSpan NullTimeSpan = TimeSpan.Zero;
+
     public bool IsGameRunning { get; internal set; }
 
     public void StopBattleTimer()
@@ -328,9 +340,19 @@ public class TimeController : MonoBehaviour
             {
                 CurrentServerUTCTime = CurrentServerUTCTime.AddSeconds(1);
                 yield return new WaitForSeconds(1);
+                RaiseTick();
             }
             // Polls once per second until a fetched time becomes available.
             yield return new WaitForSeconds(1);
+            RaiseTick();
+        }
+    }
+
+    private static void RaiseTick()
+    {
+        if (OnTickAction != null)
+        {
+            OnTickAction();
         }
     }
 

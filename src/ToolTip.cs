@@ -1,3 +1,4 @@
+using JalraRia.ConquerObject;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

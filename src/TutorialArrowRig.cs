@@ -1,4 +1,5 @@
 using UnityEngine;
+using JalraRia.UI;
 
 /// <summary>
 /// Enables the arrow animation when tutorial dialog 21 closes and disables it when mission "10"

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia.UI;
 
 /// <summary>
 /// Top bar for the tutorial. It toggles the background overlay, tutorial content, legions panel,

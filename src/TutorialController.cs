@@ -1,4 +1,7 @@
 using System.Collections;
+using JalraRia;
+using JalraRia.SwarmLogic;
+using JalraRia.UI;
 using UnityEngine;
 
 public class TutorialController : MonoBehaviour
@@ -42,6 +45,66 @@ public class TutorialController : MonoBehaviour
 
     public int CurrentDialogIndex { get; private set; }
 
+    private bool isPlayingHeroTutorial;
+    private bool hasPlayedHeroTutorial;
+
+    /// <summary>
+    /// The hero tutorial of the hero menu (dialogs 41 to 44) is running this session. Starting it
+    /// marks it played, so it is offered only once (HasPlayedHeroTutorial is saved).
+    /// </summary>
+    public bool IsPlayingHeroTutorial
+    {
+        get { return isPlayingHeroTutorial; }
+        set
+        {
+            isPlayingHeroTutorial = value;
+            if (value)
+            {
+                hasPlayedHeroTutorial = true;
+            }
+        }
+    }
+
+    public bool HasPlayedHeroTutorial
+    {
+        get { return hasPlayedHeroTutorial; }
+    }
+
+    /// <summary>
+    /// The map tile the tutorial sends the player against: the first tile of the current map that
+    /// the player can attack and another player holds, else the first one the player can attack.
+    /// Null while no map is loaded.
+    /// </summary>
+    public HexMapTile TutorialEnemyTile
+    {
+        get
+        {
+            if (WorldMapController.Instance == null || WorldMapController.Instance.GetHexGridBehaviour() == null)
+            {
+                return null;
+            }
+
+            HexGridBehaviour hexGrid = WorldMapController.Instance.GetHexGridBehaviour();
+            HexMapTile attackableTile = null;
+            foreach (HexMapTile tile in hexGrid.GetHexMapTiles())
+            {
+                if (!hexGrid.IsAttackable(tile))
+                {
+                    continue;
+                }
+                if (!string.IsNullOrEmpty(tile.Owner))
+                {
+                    return tile;
+                }
+                if (attackableTile == null)
+                {
+                    attackableTile = tile;
+                }
+            }
+            return attackableTile;
+        }
+    }
+
     public bool IsInTutorial
     {
         get
@@ -66,8 +129,10 @@ public class TutorialController : MonoBehaviour
         JSONObject jsonTut = new JSONObject();
 
         CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("TutorialStep", CurrentTutorialStep);
+        CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("HeroTutorialPlayed", hasPlayedHeroTutorial);
 
         jsonTut.AddField("TutorialStep", CurrentTutorialStep);
+        jsonTut.AddField("HeroTutorialPlayed", hasPlayedHeroTutorial);
 
         return jsonTut;
     }
@@ -90,6 +155,7 @@ public class TutorialController : MonoBehaviour
         if (jsonTut == null)
         {
             currentTutorialStep = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("TutorialStep");
+            hasPlayedHeroTutorial = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("HeroTutorialPlayed", false);
         }
         else
         {
@@ -97,6 +163,10 @@ public class TutorialController : MonoBehaviour
             jsonTut.GetField(out tutStep, "TutorialStep", 0);
 
             currentTutorialStep = tutStep;
+
+            bool heroTutorialPlayed;
+            jsonTut.GetField(out heroTutorialPlayed, "HeroTutorialPlayed", false);
+            hasPlayedHeroTutorial = heroTutorialPlayed;
         }
     }
 
@@ -110,6 +180,40 @@ public class TutorialController : MonoBehaviour
         NetworkController.Instance.SwitchToOfflineMode();
         NetworkController.Instance.CreateTutorialRoom(CurrentTutorialStep);
         MainUIController.Instance.OpenScreen(GameScreen.Loading, null, null, null);
+    }
+
+    /// <summary>
+    /// The skip button of the tutorial dialogs (development builds only): ends the tutorial as its
+    /// last dialog does, puts back the limits the practice matches changed, and ends a running
+    /// practice match.
+    /// </summary>
+    public void SkipTutorial()
+    {
+        StopAllCoroutines();
+        CancelInvoke();
+        currentHint = Enums.HintType.None;
+        IsShowSplitButton = true;
+        // Zero while the practice matches have not changed the limits yet.
+        if (maxBoidCountPreTutorial > 0)
+        {
+            Balancing.Instance.MaxBoidAmount = maxBoidCountPreTutorial;
+        }
+        if (maxIndiciatorDisplayDistancePreTutorial > 0f)
+        {
+            Balancing.Instance.MaxIndiciatorDisplayDistance = maxIndiciatorDisplayDistancePreTutorial;
+        }
+
+        // As when the tutorial finishes: listeners hear 5, then 6.
+        CurrentTutorialStep = 5;
+        CurrentTutorialStep = 6;
+        if (MainUIController.Instance != null && MainUIController.Instance.CurrentGameScreen == GameScreen.Battle && LeaderboardController.Instance != null)
+        {
+            LeaderboardController.Instance.TimeIsUp();
+        }
+        MissionController.Instance.CreateFirstMissionAfterTutorial();
+        NetworkController.Instance.ConnectToPhoton(false);
+        SaveController.Instance.Save();
+        AnalyticsController.Instance.LogEvent("TutorialSkipped");
     }
 
     private bool tutorialInProgress = false;
@@ -454,7 +558,7 @@ public class TutorialController : MonoBehaviour
                 // at once so the mission can still complete.
                 if (SwarmGroupController.Instance.IsWholeArmyHiddenInTrees())
                 {
-                    MissionController.Instance.CheckMission(MissionType.MapProp, MissionTarget.Tree);
+                    MissionController.Instance.CheckMission(MissionType.MapProp, MissionTarget.Tree, 1);
                 }
                 break;
             case 12:

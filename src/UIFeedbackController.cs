@@ -3,6 +3,9 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using System.Collections.Generic;
 using System;
 using UnityEngine.UI;
+using JalraRia;
+using JalraRia.Inapp_Billing;
+using JalraRia.UI.Feedback;
 
 public enum FeedbackScreen
 {
@@ -38,6 +41,8 @@ public enum FeedbackScreen
 	LeagueJoinFailure,
 	LeagueInviteProcessing,
 	LeagueApplicationVerification,
+	// The lock panel of a refused licence, signature or region: it stays open until the game quits.
+	RegionLock,
 	// Another name for None ("no feedback screen open"), as DialogController waits for it.
 	NONE = None
 }
@@ -82,6 +87,8 @@ public class UIFeedbackController : MonoBehaviour
 	[SerializeField] GameObject DailyRubyChest;
 
 	[SerializeField] GameObject InappSale;
+
+	[SerializeField] GameObject RegionLock;
 
 	FeedbackScreen currentFeedbackScreen;
 	public FeedbackScreen CurrentFeedbackScreen
@@ -199,6 +206,9 @@ public class UIFeedbackController : MonoBehaviour
 			case FeedbackScreen.DailyRubyChest:
 				OpenDailyRubyChest(param);
 				break;
+			case FeedbackScreen.RegionLock:
+				RegionLock.SetActive(true);
+				break;
 		}
 
 		if (OnFeedbackScreenOpened != null)
@@ -256,6 +266,15 @@ public class UIFeedbackController : MonoBehaviour
 			return true;
 		}
 		return false;
+	}
+
+	/// <summary>
+	/// Shows the lock panel whose only button quits the game. The start panels wait while it is
+	/// the current feedback screen, so no later panel opens over it.
+	/// </summary>
+	public void OpenRegionLock()
+	{
+		OpenFeedbackScreen(FeedbackScreen.RegionLock);
 	}
 
     public bool CheckForOpenForceUpdate()

@@ -60,7 +60,7 @@ public class UITabButton : MonoBehaviour
             return;
         }
 
-        if (JalraRia.Hero.HeroSkillController.Instance.IsHeroLogicUnlocked())
+        if (HeroSkillController.Instance.IsHeroLogicUnlocked())
         {
             iconRectTransform.GetComponent<Image>().sprite = heroIconSprite;
         }

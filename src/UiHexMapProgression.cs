@@ -8,6 +8,7 @@ using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using JalraRia.UI;
 
 /// <summary>
 /// Ui hex map progression script.

@@ -1,3 +1,4 @@
+using JalraRia.SwarmLogic;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +28,8 @@ public class UnitCreator : Photon.MonoBehaviour
     private GameObject PowerUpBombImpactZonePref;
     [SerializeField]
     private GameObject PoisonCloudPref;
+    [SerializeField]
+    private GameObject DragonAttackTargetZonePref;
     [SerializeField] 
     private GameObject botAi;
     [SerializeField] 
@@ -239,7 +242,7 @@ public class UnitCreator : Photon.MonoBehaviour
         UnitValues unitValues = new UnitValues() {
             OwnerID = player.ID,
             BoidCount = (ushort)boidsPerSwarmGroup,
-            PlayerType = (byte)Controller.Enums.PlayerType.Player,
+            PlayerType = (byte)Enums.PlayerType.Human,
             SpawnPosition = Helpers.Vector3ToVector2(position),
             HeroID = Player.Instance.CurrentNation.GetCurrentHero() != null ? (ushort)Player.Instance.CurrentNation.GetCurrentHero().Id : (ushort)0,
             IsActive = 1,
@@ -263,7 +266,7 @@ public class UnitCreator : Photon.MonoBehaviour
         {
             OwnerID = player.ID,
             BoidCount = 0,
-            PlayerType = (byte)Controller.Enums.PlayerType.Player,
+            PlayerType = (byte)Enums.PlayerType.Human,
             SpawnPosition = Helpers.Vector3ToVector2(position),
             HeroID = 0,
             IsActive = 0,
@@ -431,8 +434,8 @@ public class UnitCreator : Photon.MonoBehaviour
 
             foreach (var hero in botHeroId)
             {
-                // These heroes are left out unless new heroes are enabled.
-                if (hero == (int)Hero.HeroIds.DragonKnight || hero == (int)Hero.HeroIds.NinjaStarRain || hero == (int)Hero.HeroIds.TwinBlades)
+                // The new hero (as GuiHeroMenu names it) is left out unless new heroes are enabled.
+                if (hero == (int)Hero.HeroIds.Vikings_Teleporter)
                     continue;
 
                 lst.Add(hero);
@@ -476,7 +479,7 @@ public class UnitCreator : Photon.MonoBehaviour
             {
                 OwnerID = PhotonNetwork.AllocateViewID(),
                 BoidCount = (ushort)boids,
-                PlayerType = (byte)Controller.Enums.PlayerType.Bot,
+                PlayerType = (byte)Enums.PlayerType.AI,
                 SwarmState = (byte)Enums.SwarmState.NoTarget,
                 SpawnPosition = Helpers.Vector3ToVector2(position),
                 HeroID = (ushort)GetNextRandomHeroId(heroID, botHeroId),
@@ -569,6 +572,12 @@ public class UnitCreator : Photon.MonoBehaviour
         PhotonNetwork.Instantiate(TeleporterAttackTargetZonePref.name, pos, TeleporterAttackTargetZonePref.transform.rotation, 0, new object[] { damage, energyDmg, size, delay, groupID });
 
     }
+
+    public void CreateDragonAttackTargetZone(Vector3 pos, Vector3 direction, int damage, float speed, int groupID)
+    {
+        PhotonNetwork.Instantiate(DragonAttackTargetZonePref.name, pos, DragonAttackTargetZonePref.transform.rotation, 0, new object[] { direction, damage, speed, groupID });
+    }
+
     public void FillRoomWithBots()
     {
         // Outside a room the player count is assumed to be 8. Bots needed may then be zero or

@@ -4,6 +4,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Events;
+using JalraRia;
 
 public class UpgradeController : MonoBehaviour
 {
@@ -14,6 +15,20 @@ public class UpgradeController : MonoBehaviour
     public delegate void OnUpgradeStartedHandler(int nationID, int upgradeID);
 
     public delegate void OnAllNewUpgradesSeenHandler();
+
+    /// <summary>
+    /// The IDs of the army upgrades that unlock a unit or ability (the ones HasGoatUpgrade and the
+    /// other Has...Upgrade checks read).
+    /// </summary>
+    public enum UpgradeId
+    {
+        Goat = 1002,
+        Dragon = 1005,
+        Ballista = 1102,
+        Catapult = 1105,
+        HeroicWorkAttitude = 1202,
+        DoubleTrouble = 1205,
+    }
 
     public static UpgradeController Instance;
     private int lastNotificationID = -1;

@@ -1,6 +1,7 @@
 using System.Collections;
 using JalraRia.Tutorial;
 using JalraRia.UI;
+using SA.Common.Pattern;
 using UnityEngine;
 
 namespace JalraRia
@@ -184,7 +185,7 @@ namespace JalraRia
 			}
 			if (SaveController.Instance.ShowCloudSaveOverrideFeedback())
 			{
-				UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.OverrideWithCloudSave, null, null);
+				UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.OverrideWithCloudSave, null);
 			}
 			while (UIFeedbackController.Instance.CurrentFeedbackScreen != FeedbackScreen.None)
 			{
@@ -305,9 +306,9 @@ namespace JalraRia
 			{
 				yield return null;
 			}
-			if (PlayerOfferController.Instance().IsDailyRewardAvailable())
+			if (DailyRewardController.IsDailyRewardAvailable())
 			{
-				UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.DailyReward, null, null);
+				UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.DailyReward, null);
 			}
 			this.sawSomeKindOfWelcomePanel = true;
 			while (UIFeedbackController.Instance.CurrentFeedbackScreen != FeedbackScreen.None)

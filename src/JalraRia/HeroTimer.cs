@@ -160,7 +160,7 @@ namespace JalraRia
                 {
                     // Listeners receive -1 when the nation has no current hero.
                     int heroId = -1;
-                    JalraRia.Hero.Hero hero = Player.Instance.CurrentNation.GetCurrentHero();
+                    global::Hero hero = Player.Instance.CurrentNation.GetCurrentHero();
                     if (hero != null)
                     {
                         heroId = hero.Id;

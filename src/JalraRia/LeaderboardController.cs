@@ -521,16 +521,16 @@ namespace JalraRia
 
             GameController.Instance.PlayerOfTheMatch = photonPlayer;
 
-            Mission.MissionController.Instance.CheckMission(Mission.MissionType.Battle,
-                Mission.MissionTarget.Combat, 1);
+            MissionController.Instance.CheckMission(MissionType.Battle,
+                MissionTarget.Combat, 1);
 
             HasPlayerWonRound = photonPlayer.UserId == PhotonNetwork.player.UserId;
 
             if (HasPlayerWonRound)
             {
                 CalcXpForMatch(photonPlayer.UserId);
-                Mission.MissionController.Instance.CheckMission(Mission.MissionType.Battle,
-                    Mission.MissionTarget.Combat, 1);
+                MissionController.Instance.CheckMission(MissionType.Battle,
+                    MissionTarget.Combat, 1);
             }
             else
             {

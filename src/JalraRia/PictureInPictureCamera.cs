@@ -40,11 +40,11 @@ namespace JalraRia
         #endregion
 
         #region Event Handlers
-        private void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, int groupId, bool isActive)
+        private void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, bool isActive)
         {
             // Events fire for every player's TerrorGoat; only the local player's group id may
             // toggle this view.
-            if(groupId != PhotonNetwork.player.ID)
+            if(terrorGoat.GroupId != PhotonNetwork.player.ID)
             {
                 return;
             }

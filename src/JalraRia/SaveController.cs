@@ -6,12 +6,10 @@ using SA.Common.Pattern;
 using JalraRia.ActiveSkills;
 using JalraRia.Hero;
 using JalraRia.Inapp_Billing;
-using JalraRia.Mission;
 using JalraRia.AlvaRia.Sound;
 using JalraRia.SwarmLogic;
 using JalraRia.Tutorial;
 using JalraRia.UI;
-using JalraRia.UpgradeSystem;
 using UnityEngine;
 
 namespace JalraRia
@@ -29,7 +27,7 @@ namespace JalraRia
 		/// </summary>
 		public static SaveController Instance;
 
-		private AlvaRia.Sound.Audio audioSystem;
+		private Audio audioSystem;
 
 		private bool isPlayerRegisteredOrInOfflineMode;
 

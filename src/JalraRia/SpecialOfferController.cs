@@ -120,7 +120,7 @@ namespace JalraRia
         {
             HeroTimer.OnHeroTimerEnded += HandleOnHeroTimerEnded;
             TimeController.OnTickAction += HandleOnTickAction;
-            UI.MainUIController.OnGameScreenChanged += HandleOnGameScreenChanged;
+            MainUIController.OnGameScreenChanged += HandleOnGameScreenChanged;
             IABController.OnInappItemPurchased += HandleOnInappItemPurchased;
         }
 
@@ -128,7 +128,7 @@ namespace JalraRia
         {
             HeroTimer.OnHeroTimerEnded -= HandleOnHeroTimerEnded;
             TimeController.OnTickAction -= HandleOnTickAction;
-            UI.MainUIController.OnGameScreenChanged -= HandleOnGameScreenChanged;
+            MainUIController.OnGameScreenChanged -= HandleOnGameScreenChanged;
             IABController.OnInappItemPurchased -= HandleOnInappItemPurchased;
         }
 
@@ -159,7 +159,7 @@ namespace JalraRia
 
         private void HandleOnHeroTimerEnded(int heroId)
         {
-            Hero.Hero hero = Player.Instance.CurrentNation.GetHeroByID(heroId);
+            global::Hero hero = Player.Instance.CurrentNation.GetHeroByID(heroId);
             // A hero already bought through in-app purchase gets no offer.
             if (hero.IapUnlocked)
             {

@@ -615,7 +615,7 @@ namespace JalraRia
                 currentlyPlayingVideoCardSlotId = slotData.SlotId;
                 IABController.Instance.PurchaseWithVideoAd(IABController.VideoType.VideoSkillCard);
 
-                Dictionary<string, object> parameter = new Dictionary<string, object>();
+                Dictionary<string, string> parameter = new Dictionary<string, string>();
                 parameter.Add("Currency", "Video");
                 AnalyticsController.Instance.LogEvent("SkillCardPurchased", parameter);
             }
@@ -661,7 +661,7 @@ namespace JalraRia
 
             if (OnSkillCardPurchased != null) OnSkillCardPurchased(slotData.SlotId);
 
-            Dictionary<string, object> parameterInner = new Dictionary<string, object>();
+            Dictionary<string, string> parameterInner = new Dictionary<string, string>();
             parameterInner.Add("Currency", "Coins");
             AnalyticsController.Instance.LogEvent("SkillCardPurchased", parameterInner);
         }

@@ -12,6 +12,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         // Kept as 1 or 0.
         public static void SetBool(string key, bool value) { PlayerPrefs.SetInt(key, value ? 1 : 0); }
+        public static bool GetBool(string key, bool defaultValue = false) { return PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) != 0; }
 
         public static bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
         public static void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }

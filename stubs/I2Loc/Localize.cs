@@ -1,5 +1,6 @@
 // Stand-in for I2 Localization's Localize component (I2.Loc): shows its term's text in the UI Text
-// on its GameObject when enabled and again whenever the current language changes.
+// (or TextMeshPro text) on its GameObject when enabled and again whenever the language changes.
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,7 +26,9 @@ namespace I2.Loc
         {
             if (mTerm.Length == 0) return;
             Text text = GetComponent<Text>();
-            if (text != null) text.text = ScriptLocalization.Get(mTerm);
+            if (text != null) { text.text = ScriptLocalization.Get(mTerm); return; }
+            TextMeshProUGUI tmpText = GetComponent<TextMeshProUGUI>();
+            if (tmpText != null) tmpText.text = ScriptLocalization.Get(mTerm);
         }
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using JalraRia.Mission;
 using JalraRia.SwarmLogic;
 
 namespace JalraRia.ActiveSkills

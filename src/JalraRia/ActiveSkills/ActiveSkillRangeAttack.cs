@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using JalraRia.FX;
 using JalraRia.LiveMission;
-using JalraRia.Mission;
 using JalraRia.SwarmLogic;
 using JalraRia.UI;
 using UnityEngine;
@@ -159,7 +158,7 @@ namespace JalraRia.ActiveSkills
                 // call event for indicator
                 if (OnRangeAttackAborted != null)
                 {
-                    OnRangeAttackAborted(SwarmGroupController.GetGroupID(), photonView.isMine, SwarmGroupController.IsPlayerGroup());
+                    OnRangeAttackAborted(SwarmGroupController.GetGroupId(), photonView.isMine, SwarmGroupController.IsPlayerGroup());
                 }
 
                 // send the boids back to normal
@@ -187,7 +186,7 @@ namespace JalraRia.ActiveSkills
                 // call event for indicator
                 if (OnRangeAttackInitialized != null)
                 {
-                    OnRangeAttackInitialized(SwarmGroupController.GetGroupID(), photonView.isMine, SwarmGroupController.IsPlayerGroup());
+                    OnRangeAttackInitialized(SwarmGroupController.GetGroupId(), photonView.isMine, SwarmGroupController.IsPlayerGroup());
                 }
 
                 // send the boids to rangeattack
@@ -221,8 +220,8 @@ namespace JalraRia.ActiveSkills
             Enums.Direction direction = Helpers.GetFourDirectionFromAngle(angle);
 
             // create the attack
-            UnitCreator.Instance.CreateRangeAttackTargetZone(targetPos, rangeAttackInfo.DamageVitality, rangeAttackInfo.ImpactRadius,
-                rangeAttackInfo.TimeTillImpact, (byte)ActiveSkillData.Stars, SwarmGroupController.GetGroupID(), direction);
+            UnitCreator.Instance.CreateRangeAttackTargetZone(targetPos, rangeAttackInfo.DamageVitality, rangeAttackInfo.DamageEnergy, rangeAttackInfo.ImpactRadius,
+                rangeAttackInfo.TimeTillImpact, (byte)ActiveSkillData.Stars, SwarmGroupController.GetGroupId(), direction);
             // Health is reduced and the target zone created only on the firing client; the RPC
             // then plays the animations and starts the cool down on all clients.
             SendFireRangeAttack();
@@ -292,7 +291,7 @@ namespace JalraRia.ActiveSkills
             // call event for indicator
             if (OnRangeAttackFired != null)
             {
-                OnRangeAttackFired(SwarmGroupController.GetGroupCenter(), SwarmGroupController.GetGroupID(), photonView.isMine, SwarmGroupController.IsPlayerGroup());
+                OnRangeAttackFired(SwarmGroupController.GetGroupCenter(), SwarmGroupController.GetGroupId(), photonView.isMine, SwarmGroupController.IsPlayerGroup());
             }
         }
 

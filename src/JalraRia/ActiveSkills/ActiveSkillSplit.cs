@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JalraRia.Mission;
 using JalraRia.SwarmLogic;
 using UnityEngine;
 
@@ -205,7 +204,7 @@ namespace JalraRia.ActiveSkills
 
             if (OnGroupSplitStarted != null)
             {
-                OnGroupSplitStarted(SwarmGroupController.GetGroupID());
+                OnGroupSplitStarted(SwarmGroupController.GetGroupId());
             }
         }
     }

@@ -56,5 +56,125 @@ namespace JalraRia.ConquerObject
 
             return Mathf.Max(0f, cooldownEndTime - Time.time);
         }
+
+        /// <summary>
+        /// Seconds the biggest group must hold the zone alone to take the object.
+        /// </summary>
+        [SerializeField]
+        protected float conquerTime = 3f;
+
+        /// <summary>
+        /// Seconds the object rests after it was taken.
+        /// </summary>
+        [SerializeField]
+        protected float cooldownTime = 30f;
+
+        /// <summary>
+        /// Seconds the current owner has held the zone alone.
+        /// </summary>
+        protected float conquerProgress;
+
+        /// <summary>
+        /// Share of the conquering done by the current owner, 0..1.
+        /// </summary>
+        public float GetConquerProgress()
+        {
+            return conquerTime > 0f ? Mathf.Clamp01(conquerProgress / conquerTime) : 0f;
+        }
+
+        /// <summary>
+        /// Opens the object again at once, ending a cooldown or a conquering.
+        /// </summary>
+        public virtual void Reset()
+        {
+            ConquerState = ConquerState.Open;
+            currentOwnerId = -1;
+            conquerProgress = 0f;
+            cooldownEndTime = 0f;
+        }
+
+        protected virtual void OnTriggerEnter(Collider other)
+        {
+            SwarmController swarm = GetSwarm(other);
+            if (swarm != null && !swarmsInZone.Contains(swarm))
+                swarmsInZone.Add(swarm);
+        }
+
+        protected virtual void OnTriggerExit(Collider other)
+        {
+            SwarmController swarm = GetSwarm(other);
+            if (swarm != null)
+                swarmsInZone.Remove(swarm);
+        }
+
+        /// <summary>
+        /// The group of the biggest swarm in the zone conquers while no other group stands in it;
+        /// a new biggest group starts from zero. The master client settles the conquest for all.
+        /// </summary>
+        protected virtual void Update()
+        {
+            swarmsInZone.RemoveAll(aSwarm => aSwarm == null || !aSwarm.IsAlive());
+
+            if (ConquerState == ConquerState.CoolDown)
+            {
+                if (Time.time >= cooldownEndTime)
+                    Reset();
+                return;
+            }
+
+            SwarmController biggest = GetBiggestSwarmInZone();
+            if (biggest == null)
+            {
+                if (ConquerState == ConquerState.Conquering)
+                    Reset();
+                return;
+            }
+
+            int groupId = biggest.GetGroupId();
+            if (ConquerState != ConquerState.Conquering || groupId != currentOwnerId)
+            {
+                ConquerState = ConquerState.Conquering;
+                currentOwnerId = groupId;
+                conquerProgress = 0f;
+            }
+
+            if (swarmsInZone.Exists(aSwarm => aSwarm.GetGroupId() != groupId))
+                return;
+
+            conquerProgress += Time.deltaTime;
+            if (conquerProgress >= conquerTime && PhotonNetwork.isMasterClient)
+            {
+                if (photonView != null)
+                    photonView.RPC("Conquered", PhotonTargets.All, groupId);
+                else
+                    Conquered(groupId);
+            }
+        }
+
+        [PunRPC]
+        protected void Conquered(int groupId)
+        {
+            ConquerState = ConquerState.CoolDown;
+            cooldownEndTime = Time.time + cooldownTime;
+            currentOwnerId = -1;
+            conquerProgress = 0f;
+            OnConquered(groupId);
+        }
+
+        /// <summary>
+        /// What the object gives to the group that took it; runs on every client.
+        /// </summary>
+        protected virtual void OnConquered(int groupId)
+        {
+        }
+
+        private static SwarmController GetSwarm(Collider other)
+        {
+            if (other == null || other.tag != "Swarm")
+                return null;
+
+            SwarmCollider swarmCollider = other.GetComponent<SwarmCollider>();
+            return swarmCollider != null ? swarmCollider.CurrentSwarmController : null;
+        }
     }
 }

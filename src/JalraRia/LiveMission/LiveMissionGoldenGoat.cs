@@ -124,9 +124,9 @@ namespace JalraRia.LiveMission
 			List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
 			foreach (SwarmGroupController item in allSwarmGroups)
 			{
-				if (item.IsAlive() && item.GetGroupID() != notThisPlayerId)
+				if (item.IsAlive() && item.GetGroupId() != notThisPlayerId)
 				{
-					return item.GetGroupID();
+					return item.GetGroupId();
 				}
 			}
 			return notThisPlayerId;
@@ -174,7 +174,7 @@ namespace JalraRia.LiveMission
 				{
 					if (allSwarmGroup.IsPlayerGroup() && allSwarmGroup.photonView.ownerId == photonPlayer.ID)
 					{
-						list.Add(allSwarmGroup.GetGroupID());
+						list.Add(allSwarmGroup.GetGroupId());
 						break;
 					}
 				}

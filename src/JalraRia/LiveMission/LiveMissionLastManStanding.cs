@@ -33,11 +33,11 @@ namespace JalraRia.LiveMission
 			{
 				if (item.IsAlive())
 				{
-					LiveMissionScore.InitScore(item.GetGroupID(), 0);
+					LiveMissionScore.InitScore(item.GetGroupId(), 0);
 				}
 				else
 				{
-					LiveMissionScore.InitScore(item.GetGroupID(), -1);
+					LiveMissionScore.InitScore(item.GetGroupId(), -1);
 				}
 			}
 		}
@@ -101,7 +101,7 @@ namespace JalraRia.LiveMission
 				List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
 				foreach (SwarmGroupController item in allSwarmGroups)
 				{
-					if (item.IsAlive() && item.GetGroupID() != PhotonNetwork.player.ID)
+					if (item.IsAlive() && item.GetGroupId() != PhotonNetwork.player.ID)
 					{
 						followThisSwarm = item;
 					}
@@ -161,7 +161,7 @@ namespace JalraRia.LiveMission
 				{
 					if (allSwarmGroup.IsPlayerGroup() && allSwarmGroup.photonView.ownerId == photonPlayer.ID)
 					{
-						list.Add(allSwarmGroup.GetGroupID());
+						list.Add(allSwarmGroup.GetGroupId());
 						break;
 					}
 				}
@@ -174,7 +174,7 @@ namespace JalraRia.LiveMission
 				{
 					foreach (SwarmGroupController allSwarmGroup2 in SwarmsController.Instance.GetAllSwarmGroups())
 					{
-						if (allSwarmGroup2.GetGroupID() == item)
+						if (allSwarmGroup2.GetGroupId() == item)
 						{
 							if (!allSwarmGroup2.IsAlive())
 							{
@@ -202,7 +202,7 @@ namespace JalraRia.LiveMission
 				bool flag = false;
 				foreach (SwarmGroupController allSwarmGroup3 in SwarmsController.Instance.GetAllSwarmGroups())
 				{
-					if (allSwarmGroup3.GetGroupID() == item2 && !allSwarmGroup3.IsPlayerGroup())
+					if (allSwarmGroup3.GetGroupId() == item2 && !allSwarmGroup3.IsPlayerGroup())
 					{
 						flag = true;
 						break;
@@ -220,25 +220,25 @@ namespace JalraRia.LiveMission
 		{
 			// Each death marks the victim out before the spectator camera is moved.
 			LiveMissionScore.InitScore(victimid, -1);
-			if ((SwarmGroupController.Instance != null && victimid == SwarmGroupController.Instance.GetGroupID()) || isPlayerDead)
+			if ((SwarmGroupController.Instance != null && victimid == SwarmGroupController.Instance.GetGroupId()) || isPlayerDead)
 			{
 				isPlayerDead = true;
 				int num = -1;
 				if (followThisSwarm != null)
 				{
-					num = followThisSwarm.GetGroupID();
+					num = followThisSwarm.GetGroupId();
 				}
 				List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
 				foreach (SwarmGroupController item in allSwarmGroups)
 				{
 					// The camera moves on to the killer, who is assumed to still be alive.
-					if (killerid == item.GetGroupID())
+					if (killerid == item.GetGroupId())
 					{
 						followThisSwarm = item;
 					}
 				}
 				// When the killer cannot be followed, the last living group in the list is used.
-				if (killerid == victimid || !followThisSwarm.IsAlive() || victimid == followThisSwarm.GetGroupID())
+				if (killerid == victimid || !followThisSwarm.IsAlive() || victimid == followThisSwarm.GetGroupId())
 				{
 					List<SwarmGroupController> allSwarmGroups2 = SwarmsController.Instance.GetAllSwarmGroups();
 					foreach (SwarmGroupController item2 in allSwarmGroups2)
@@ -250,7 +250,7 @@ namespace JalraRia.LiveMission
 					}
 				}
 				// The camera only refollows when the target has changed.
-				if (num != followThisSwarm.GetGroupID())
+				if (num != followThisSwarm.GetGroupId())
 				{
 					CameraController.Instance.FollowSwarm(followThisSwarm, false);
 				}

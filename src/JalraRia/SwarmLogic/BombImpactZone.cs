@@ -266,7 +266,7 @@ namespace JalraRia.SwarmLogic
             {
                 if (targets[i] == null) continue;
                 if (targets[i].gameObject.activeInHierarchy == false) continue;
-                if (targets[i].CurrentSubSwarmState == Enums.SubSwarmState.Hiding) continue;
+                if (targets[i].CurrentSubSwarmState == SwarmController.SubSwarmState.Inactive) continue;
                 if (targets[i].GetGroupId() != swarmGroupID)
                 {
                     // Score counts only boids the hit can remove: 12 boids with damage 5 gives 5,
@@ -308,17 +308,17 @@ namespace JalraRia.SwarmLogic
                 for (var index = 0; index < SwarmsController.Instance.GetAllSwarmGroups().Count; index++)
                 {
                     var swarmGroupController = SwarmsController.Instance.GetAllSwarmGroups()[index];
-                    if (swarmGroupController.GetGroupID() == swarmGroupID)
+                    if (swarmGroupController.GetGroupId() == swarmGroupID)
                     {
                         if (swarmGroupController.IsPlayerGroup())
                         {
-                            LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupID(),
+                            LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(),
                                 photonView.owner.UserId, score, 0, 0, 0,
                                 LeaderboardController.PointIncreaseSource.RangeAttack);
                         }
                         else
                         {
-                            LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupID(),
+                            LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupId(),
                                 swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, score, 0, 0, 0,
                                 LeaderboardController.PointIncreaseSource.Mercenary);
                         }

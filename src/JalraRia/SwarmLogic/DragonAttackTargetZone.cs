@@ -185,15 +185,15 @@ namespace JalraRia.SwarmLogic
                 for (int i = 0; i < SwarmsController.Instance.GetAllSwarmGroups().Count; ++i)
                 {
                     SwarmGroupController swarmGroupController = SwarmsController.Instance.GetAllSwarmGroups()[i];
-                    if (swarmGroupController.GetGroupID() == swarmGroupID)
+                    if (swarmGroupController.GetGroupId() == swarmGroupID)
                     {
                         if (swarmGroupController.IsPlayerGroup())
                         {
-                            LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupID(), photonView.owner.UserId, count, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
+                            LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(), photonView.owner.UserId, count, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
                         }
                         else
                         {
-                            LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupID(), swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, count, 0, 0, 0, LeaderboardController.PointIncreaseSource.Mercenary);
+                            LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupId(), swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, count, 0, 0, 0, LeaderboardController.PointIncreaseSource.Mercenary);
                         }
                         break;
                     }

@@ -142,7 +142,7 @@ namespace JalraRia.SwarmLogic
             {
                 if (targets[i] == null) continue;
                 if (targets[i].gameObject.activeInHierarchy == false) continue;
-                if (targets[i].CurrentSubSwarmState == Enums.SubSwarmState.Hiding) continue;
+                if (targets[i].CurrentSubSwarmState == SwarmController.SubSwarmState.Inactive) continue;
                 if (targets[i].GetGroupId() != swarmGroupID)
                 {
                     // Score counts min(BoidCount, damage). Own-group swarms are hit but score
@@ -150,7 +150,7 @@ namespace JalraRia.SwarmLogic
                     score += targets[i].BoidCount > damage ? damage : targets[i].BoidCount;
                     
                 }
-                targets[i].HitByRangeAttack(swarmGroupID, damage, SwarmController.HitByType.HeroRangeAttack);
+                targets[i].HitByRangeAttack(swarmGroupID, damage, 0, SwarmController.HitByType.HeroRangeAttack);
             }
 
             foreach (var bomb in bombs)
@@ -181,17 +181,17 @@ namespace JalraRia.SwarmLogic
                 for (var index = 0; index < SwarmsController.Instance.GetAllSwarmGroups().Count; index++)
                 {
                     var swarmGroupController = SwarmsController.Instance.GetAllSwarmGroups()[index];
-                    if (swarmGroupController.GetGroupID() == swarmGroupID)
+                    if (swarmGroupController.GetGroupId() == swarmGroupID)
                     {
                         if (swarmGroupController.IsPlayerGroup())
                         {
-                            LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupID(),
+                            LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(),
                                 photonView.owner.UserId, score, 0, 0, 0,
                                 LeaderboardController.PointIncreaseSource.RangeAttack);
                         }
                         else
                         {
-                            LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupID(),
+                            LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupId(),
                                 swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, score, 0, 0, 0,
                                 LeaderboardController.PointIncreaseSource.Mercenary);
                         }

@@ -85,6 +85,9 @@ namespace JalraRia.SwarmLogic
 		// ID of swarm group that has won the last game/match
 		public int LastWinningSwarmGroup;
 
+		// How the winner hit the swarm it beat last (None for a won fight)
+		public SwarmController.HitByType LastHitByType = SwarmController.HitByType.None;
+
 		public bool ShowSwarmEnergyFeedback = false;
 		public bool ShowFightDamageFeedback = false;
 		public bool ShowBoidPickupFeedback = false;
@@ -143,7 +146,7 @@ namespace JalraRia.SwarmLogic
 				return;
 			}
 
-			if(swarmCollider1.CurrentSwarmController.ParentGroup.GetGroupID() > swarmCollider2.CurrentSwarmController.ParentGroup.GetGroupID())
+			if(swarmCollider1.CurrentSwarmController.ParentGroup.GetGroupId() > swarmCollider2.CurrentSwarmController.ParentGroup.GetGroupId())
 			{
 				return;
 			}
@@ -166,7 +169,7 @@ namespace JalraRia.SwarmLogic
 			{
 				if(firstSwarmController.IsPlayerSwarm() && PhotonNetwork.player.Equals(firstSwarmController.photonView.owner)&& firstSwarmController.ParentGroup.CurrentActiveHeroEffectType == Enums.EffectType.ProtectiveShield)
 				{
-					Mission.MissionController.Instance.CheckMission(Mission.MissionType.Battle, Mission.MissionTarget.DefendWithBjornHeroSkill, 1);
+					MissionController.Instance.CheckMission(MissionType.Battle, MissionTarget.DefendWithBjornHeroSkill, 1);
 				}
 					
 				if(firstSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Normal && firstSwarmController.ParentGroup.HeroSkillData!=null
@@ -329,7 +332,7 @@ namespace JalraRia.SwarmLogic
 			}
 		}
 
-		public void StartTerrorGoatCollision(TerrorGoatCollider terrorGoatCollider, WholeSwarmCollider swarmCollider, float damage)
+		public void StartTerrorGoatCollision(TerrorGoatCollider terrorGoatCollider, WholeSwarmCollider swarmCollider, float damage = 0f)
 		{					
 			if(swarmCollider.CurrentSwarmController == null)
 			{
@@ -349,7 +352,7 @@ namespace JalraRia.SwarmLogic
 			swarmCollider.CurrentSwarmController.StayAwayFromThisTerrorGoats.Add(terrorGoatCollider.CurrentTerrorGoat);
 
 			//This code extends for the situation where the boid doesn't have a player referenced to it(abandoned boid)
-			SwarmGroupController firstSwarmController = GetGroupByID(swarmCollider.CurrentSwarmController.ParentGroup.GetGroupID());
+			SwarmGroupController firstSwarmController = GetGroupByID(swarmCollider.CurrentSwarmController.ParentGroup.GetGroupId());
 			if(firstSwarmController!=null)
 			{
 				SwarmGroupController secondSwarmController = GetGroupByID(terrorGoatCollider.CurrentTerrorGoat.GroupId);
@@ -454,7 +457,7 @@ namespace JalraRia.SwarmLogic
 		private void TransferBoidsFromSwarmToSwarm(SwarmCollider swarmWinningCollider, SwarmCollider swarmLosingCollider, bool isSwarmStunned)
 		{
 			SwarmController currentSwarmController = swarmWinningCollider.CurrentSwarmController;
-			SwarmGroupController firstSwarmController = GetGroupByID(currentSwarmController.ParentGroup.GetGroupID());
+			SwarmGroupController firstSwarmController = GetGroupByID(currentSwarmController.ParentGroup.GetGroupId());
 			if(firstSwarmController != null)
 			{
 				SwarmController secondSwarmController = swarmLosingCollider.CurrentSwarmController;
@@ -533,7 +536,7 @@ namespace JalraRia.SwarmLogic
 					continue;
 				}
 					
-				if(swarmGroups[i].GetGroupID() == groupID)
+				if(swarmGroups[i].GetGroupId() == groupID)
 				{
 					return swarmGroups[i];
 				}
@@ -552,7 +555,7 @@ namespace JalraRia.SwarmLogic
 
 			if(onSwarmGroupActivationChangedHandler != null)
 			{
-				onSwarmGroupActivationChangedHandler(swarmGroupController.GetGroupID(), true);
+				onSwarmGroupActivationChangedHandler(swarmGroupController.GetGroupId(), true);
 			}
 		}
 
@@ -562,7 +565,7 @@ namespace JalraRia.SwarmLogic
 
 			if(onSwarmGroupActivationChangedHandler != null)
 			{
-				onSwarmGroupActivationChangedHandler(swarmGroupController.GetGroupID(), false);
+				onSwarmGroupActivationChangedHandler(swarmGroupController.GetGroupId(), false);
 			}
 		}
 
@@ -723,7 +726,7 @@ namespace JalraRia.SwarmLogic
 		{
 			foreach (SwarmGroupController group in swarmGroups)
 			{
-				if(group.GetGroupID()==groupID)
+				if(group.GetGroupId()==groupID)
 				{
 					return group;
 				}

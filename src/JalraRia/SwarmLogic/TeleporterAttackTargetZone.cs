@@ -97,15 +97,15 @@ public class TeleporterAttackTargetZone : Photon.MonoBehaviour
 			for (int i=0; i<SwarmsController.Instance.GetAllSwarmGroups().Count;i++)
 			{
 				SwarmGroupController fromGroup = SwarmsController.Instance.GetAllSwarmGroups()[i];
-				if(fromGroup.GetGroupID() == swarmGroupID)
+				if(fromGroup.GetGroupId() == swarmGroupID)
 				{
 					if(fromGroup.IsPlayerGroup())
 					{
-						LeaderboardController.Instance.AddScoreToPlayer(fromGroup.GetGroupID(),photonView.owner.UserId, addedScore, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
+						LeaderboardController.Instance.AddScoreToPlayer(fromGroup.GetGroupId(),photonView.owner.UserId, addedScore, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
 					}
 					else
 					{ 
-						LeaderboardController.Instance.AddScoreToBot(fromGroup.GetGroupID(), fromGroup.GetComponent<SwarmGroupAIController>().BotPlayer, addedScore, 0, 0, 0, LeaderboardController.PointIncreaseSource.Mercenary);
+						LeaderboardController.Instance.AddScoreToBot(fromGroup.GetGroupId(), fromGroup.GetComponent<SwarmGroupAIController>().BotPlayer, addedScore, 0, 0, 0, LeaderboardController.PointIncreaseSource.Mercenary);
 					}
 					break;			
 				}

@@ -4,7 +4,6 @@ using I2.Loc;
 using JalraRia.AlvaRia.Sound;
 using JalraRia.SwarmLogic;
 using JalraRia.Tutorial;
-using JalraRia.UpgradeSystem;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -126,7 +126,7 @@ namespace JalraRia.UI
             {
                 List<PlayerData> invitedPlayers = new List<PlayerData>();
                 invitedPlayers.Add(PlayerData);
-                NetworkController.Instance.JoinOrCreateRoomAndStartBattle(null, invitedPlayers);
+                NetworkController.Instance.JoinLobbyAndStartBattle(null, invitedPlayers);
             }
         }
 
@@ -138,13 +138,13 @@ namespace JalraRia.UI
                 // otherwise this acts like an invite.
                 if (PlayerData.PlayerStatus == PlayerStatus.Playing)
                 {
-                    NetworkController.Instance.JoinOrCreateRoomAndStartBattle(NetworkController.Instance.GetRoomInfoByName(PlayerData.RoomName));
+                    NetworkController.Instance.JoinLobbyAndStartBattle(NetworkController.Instance.GetRoomInfoByName(PlayerData.RoomName), null);
                 }
                 else
                 {
                     List<PlayerData> invitedPlayers = new List<PlayerData>();
                     invitedPlayers.Add(PlayerData);
-                    NetworkController.Instance.JoinOrCreateRoomAndStartBattle(null, invitedPlayers);
+                    NetworkController.Instance.JoinLobbyAndStartBattle(null, invitedPlayers);
                 }
             }
         }

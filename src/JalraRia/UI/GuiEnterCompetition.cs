@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using JalraRia;
 using JalraRia.SwarmLogic;
-using JalraRia.GameState;
 using JalraRia.UI;
 
 using TinyExtension;

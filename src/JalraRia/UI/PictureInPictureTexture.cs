@@ -26,11 +26,11 @@ namespace JalraRia.UI
         #endregion
 
         #region Event Handlers
-        private void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, int groupId, bool isActive)
+        private void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, bool isActive)
         {
             // Ignores other players' TerrorGoats, so only the local player's state changes the
             // display.
-            if(groupId != PhotonNetwork.player.ID)
+            if(terrorGoat.GroupId != PhotonNetwork.player.ID)
             {
                 return;
             }

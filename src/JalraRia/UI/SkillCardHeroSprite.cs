@@ -6,7 +6,7 @@ namespace JalraRia.UI
     [Serializable]
     public class SkillCardHeroSprite
     {
-        public Hero.Hero.HeroIds heroId;
+        public global::Hero.HeroIds heroId;
         public Sprite Sprite;
     }
 }

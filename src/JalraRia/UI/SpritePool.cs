@@ -87,7 +87,7 @@ namespace JalraRia.UI
             return skillCardAmountBackgroundSprites[0].Sprite;
         }
 
-        public Sprite GetHeroSprite(Hero.Hero.HeroIds currentHero)
+        public Sprite GetHeroSprite(global::Hero.HeroIds currentHero)
         {
             foreach (var cardSprite in skillCardHeroSprites)
             {

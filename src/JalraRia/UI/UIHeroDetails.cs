@@ -20,11 +20,11 @@ namespace JalraRia.UI
         /// </summary>
         void Awake()
         {
-            Hero.Hero.HeroIds currentSelectedHeroId = Hero.Hero.HeroIds.Vikings_Nurgrim;
+            global::Hero.HeroIds currentSelectedHeroId = global::Hero.HeroIds.Vikings_Nurgrim;
 
             if(Player.Instance.CurrentNation.GetCurrentHero() != null)
             {
-                currentSelectedHeroId = (Hero.Hero.HeroIds)Player.Instance.CurrentNation.GetCurrentHero().Id;
+                currentSelectedHeroId = (global::Hero.HeroIds)Player.Instance.CurrentNation.GetCurrentHero().Id;
             }
 
             HandleOnHeroCardSelected(currentSelectedHeroId);
@@ -40,7 +40,7 @@ namespace JalraRia.UI
             UIHeroSkillCard.OnHeroCardSelected -= HandleOnHeroCardSelected;
         }
 
-        void HandleOnHeroCardSelected(Hero.Hero.HeroIds selectedHero)
+        void HandleOnHeroCardSelected(global::Hero.HeroIds selectedHero)
         {
             // Underscores in the enum name become dots, e.g. Vikings_Nurgrim reads the key
             // "Hero.Vikings.Nurgrim".

@@ -10,7 +10,7 @@ namespace JalraRia.UI
 
         Vector3 spawnPosition;
 
-        Hero.Hero.HeroIds currentHero;
+        global::Hero.HeroIds currentHero;
 
         void Awake()
         {
@@ -19,11 +19,11 @@ namespace JalraRia.UI
 
             if(Player.Instance.CurrentNation.GetCurrentHero() != null)
             {
-                currentHero = (Hero.Hero.HeroIds)Player.Instance.CurrentNation.GetCurrentHero().Id;
+                currentHero = (global::Hero.HeroIds)Player.Instance.CurrentNation.GetCurrentHero().Id;
             }
             else
             {
-                currentHero = Hero.Hero.HeroIds.Vikings_Nurgrim;
+                currentHero = global::Hero.HeroIds.Vikings_Nurgrim;
             }
         }
 
@@ -40,7 +40,7 @@ namespace JalraRia.UI
             UIHeroSkillCard.OnHeroCardSelected -= HandleOnHeroCardSelected;    
         }
 
-        void HandleOnHeroCardSelected(Hero.Hero.HeroIds selectedHero)
+        void HandleOnHeroCardSelected(global::Hero.HeroIds selectedHero)
         {
             currentHero = selectedHero;
             // Scale and position are reset first so the larger, raised TerrorGoat layout does not
@@ -50,32 +50,32 @@ namespace JalraRia.UI
 
             switch(selectedHero)
             {
-                case Hero.Hero.HeroIds.Vikings_Nurgrim:
+                case global::Hero.HeroIds.Vikings_Nurgrim:
                 {
                     heroPreviewAnimator.SetTrigger("playNurgrim");
                     break;
                 }
-                case Hero.Hero.HeroIds.Vikings_Mjolnar:
+                case global::Hero.HeroIds.Vikings_Mjolnar:
                 {
                     heroPreviewAnimator.SetTrigger("playMjolnar");
                     break;
                 }
-                case Hero.Hero.HeroIds.Vikings_Bjoern:
+                case global::Hero.HeroIds.Vikings_Bjoern:
                 {
                     heroPreviewAnimator.SetTrigger("playBjorn");
                     break;
                 }
-                case Hero.Hero.HeroIds.Vikings_Voodoo:
+                case global::Hero.HeroIds.Vikings_Voodoo:
                 {
                     heroPreviewAnimator.SetTrigger("playBoatongo");
                     break;
                 }
-                case Hero.Hero.HeroIds.Vikings_Teleporter:
+                case global::Hero.HeroIds.Vikings_Teleporter:
                 {
                     heroPreviewAnimator.SetTrigger("playFreya");
                     break;
                 }
-                case Hero.Hero.HeroIds.Vikings_TerrorGoat:
+                case global::Hero.HeroIds.Vikings_TerrorGoat:
                 {
                     heroPreviewAnimator.SetTrigger("playBeastMaster");
 

@@ -19,15 +19,15 @@ namespace JalraRia.UI
             // Existing children are cleared first so repeated builds do not duplicate cards.
             Helpers.ClearSlot(heroCardsContent);
 
-            foreach (Hero.Hero.HeroIds heroType in System.Enum.GetValues(typeof(Hero.Hero.HeroIds)))
+            foreach (global::Hero.HeroIds heroType in System.Enum.GetValues(typeof(global::Hero.HeroIds)))
             {
                 // None marks an empty slot and gets no card.
-                if (heroType == Hero.Hero.HeroIds.None) continue;
+                if (heroType == global::Hero.HeroIds.None) continue;
                 CreateHeroEntry(heroType);
             }
         }
 
-        void CreateHeroEntry(Hero.Hero.HeroIds heroId)
+        void CreateHeroEntry(global::Hero.HeroIds heroId)
         {
             // Cards are parented after creation, then position and scale are reset so the layout
             // starts from local zero and unit scale.

@@ -6,7 +6,7 @@ namespace JalraRia.UI
 {
     public class UIHeroSkillCard : UISkillCard
     {
-		public delegate void OnHeroCardSelectedHandler(Hero.Hero.HeroIds selectedHero);
+		public delegate void OnHeroCardSelectedHandler(global::Hero.HeroIds selectedHero);
         /// <summary>
         /// Static event; every enabled hero card, the details panel and the preview listen to it.
         /// </summary>
@@ -25,7 +25,7 @@ namespace JalraRia.UI
         Text heroSkillCardTitleText;
 
         [SerializeField]
-        protected Hero.Hero.HeroIds currentHero;
+        protected global::Hero.HeroIds currentHero;
 
         /// <summary>
         /// Stays 1 unless this card is the current hero; the active hero uses 3 when bought,
@@ -44,10 +44,10 @@ namespace JalraRia.UI
             QuickPunchHighlightCard();
         }
 
-        public void InitSkillCard(Hero.Hero.HeroIds hero, bool animate = true)
+        public void InitSkillCard(global::Hero.HeroIds hero, bool animate = true)
         {
             currentHero = hero;
-            bool isEmpty = currentHero == Hero.Hero.HeroIds.None;
+            bool isEmpty = currentHero == global::Hero.HeroIds.None;
 
             if (goEmptySlot != null && goFilledSlot != null)
             {
@@ -75,7 +75,7 @@ namespace JalraRia.UI
 
             skillCardIconImage.sprite = SpritePool.Instance.GetHeroSprite(currentHero);
 
-            Hero.Hero heroData = Player.Instance.CurrentNation.GetHeroByID((int)currentHero);
+            global::Hero heroData = Player.Instance.CurrentNation.GetHeroByID((int)currentHero);
             if (imageBannerPurchased != null)
             {
                 imageBannerPurchased.gameObject.SetActive(heroData != null && heroData.IapUnlocked);
@@ -97,7 +97,7 @@ namespace JalraRia.UI
                     }
                 }
             }
-            else if (currentHero == Hero.Hero.HeroIds.Vikings_Nurgrim)
+            else if (currentHero == global::Hero.HeroIds.Vikings_Nurgrim)
             {
                 if (animate)
                 {
@@ -138,9 +138,9 @@ namespace JalraRia.UI
             UIHeroSkillSummonDetails.OnHeroSkillStarSelected -= HandleOnHeroSkillStarSelected;
         }
 
-        void HandleOnHeroSkillStarSelected(Hero.Hero.HeroIds selectedHero, int star)
+        void HandleOnHeroSkillStarSelected(global::Hero.HeroIds selectedHero, int star)
         {
-            Hero.Hero heroData = Player.Instance.CurrentNation.GetHeroByID((int)currentHero);
+            global::Hero heroData = Player.Instance.CurrentNation.GetHeroByID((int)currentHero);
             // Stored even when another hero's star changed; a bought hero always keeps 3 stars.
             currentStars = heroData.IapUnlocked ? 3 : star;
 
@@ -162,9 +162,9 @@ namespace JalraRia.UI
 			}
         }
 
-        void HandleOnHeroCardSelected(Hero.Hero.HeroIds selectedHero)
+        void HandleOnHeroCardSelected(global::Hero.HeroIds selectedHero)
         {
-            Hero.Hero heroData = Player.Instance.CurrentNation.GetHeroByID((int)currentHero);
+            global::Hero heroData = Player.Instance.CurrentNation.GetHeroByID((int)currentHero);
 
             if (currentHero == selectedHero)
             {

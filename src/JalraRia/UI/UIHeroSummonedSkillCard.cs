@@ -23,7 +23,7 @@ namespace JalraRia.UI
         [SerializeField] private Color colorSummonHero = new Color(1, 0.5f, 0);
 
         private Sequence pulseSequence;
-        [SerializeField] protected Hero.Hero.HeroIds currentHero;
+        [SerializeField] protected global::Hero.HeroIds currentHero;
 
         public delegate void OnSummonHeroAnimationStartedHandler();
 
@@ -33,7 +33,7 @@ namespace JalraRia.UI
         /// Card background and slot background take their star rating from the player's current
         /// hero, not from the hero passed in, so both must be set for the art to match.
         /// </summary>
-        public void InitSkillCard(Hero.Hero.HeroIds hero)
+        public void InitSkillCard(global::Hero.HeroIds hero)
         {
             currentHero = hero;
 
@@ -85,7 +85,7 @@ namespace JalraRia.UI
             SetTimer(Player.Instance.CurrentNation.GetCurrentHero());
             if (Player.Instance.CurrentNation.GetCurrentHero() != null)
             {
-                InitSkillCard((Hero.Hero.HeroIds) Player.Instance.CurrentNation.GetCurrentHero().Id);
+                InitSkillCard((global::Hero.HeroIds) Player.Instance.CurrentNation.GetCurrentHero().Id);
             }
             else
             {
@@ -105,11 +105,11 @@ namespace JalraRia.UI
         /// A null hero skips the card setup and only switches the slot to its summon state through
         /// SetTimer.
         /// </summary>
-        private void HandleOnCurrentHeroChanged(Hero.Hero hero)
+        private void HandleOnCurrentHeroChanged(global::Hero hero)
         {
             if (hero != null)
             {
-                InitSkillCard((Hero.Hero.HeroIds) hero.Id);
+                InitSkillCard((global::Hero.HeroIds) hero.Id);
                 AppearCard();
 
                 slotSkillCardObjects.SetActive(true);
@@ -147,7 +147,7 @@ namespace JalraRia.UI
         /// Name aside, this only toggles visibility: the card objects show when a hero is present,
         /// the summon-hero objects when it is null.
         /// </summary>
-        private void SetTimer(Hero.Hero hero)
+        private void SetTimer(global::Hero hero)
         {
             slotSkillCardObjects.SetActive(hero != null);
             if (slotSkillCardTopObjects != null)

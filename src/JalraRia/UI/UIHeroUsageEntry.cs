@@ -13,9 +13,9 @@ namespace JalraRia.UI
         [SerializeField] private Text heroNameText;
         [SerializeField] private Image heroUsageFillbar;
 
-        public void Init(Hero.Hero hero, float progress)
+        public void Init(global::Hero hero, float progress)
         {
-            Hero.Hero.HeroIds heroId = (Hero.Hero.HeroIds) hero.Id;
+            global::Hero.HeroIds heroId = (global::Hero.HeroIds) hero.Id;
 
             heroImage.sprite = SpritePool.Instance.GetHeroSprite(heroId);
             heroNameText.text = Helpers.GetLocalizedHeroNameFormHeroId(heroId);

@@ -104,8 +104,8 @@ namespace JalraRia.UI
             }
 
             /* HERO CARD */
-            Hero.Hero.HeroIds activeHeroId = enemySwarmGroupController.GetActiveHeroId();
-            if (activeHeroId == Hero.Hero.HeroIds.None)
+            global::Hero.HeroIds activeHeroId = enemySwarmGroupController.GetActiveHeroId();
+            if (activeHeroId == global::Hero.HeroIds.None)
             {
                 enemyHeroSkillCard.gameObject.SetActive(false);
             }

@@ -45,7 +45,7 @@ namespace JalraRia.UI
         {
             // We update the grid, but at the same time, we tell the backend that we would like to see the update
             InitScreen();
-            MainUIController.Instance.SetWaitingSpinner(true);
+            MainUIController.Instance.ShowWaitingSpinner();
             ServerCommunicationController.Instance.GetLeagueTeams();
 
             string outputString = ScriptLocalization.Get("League.StartsIn");
@@ -131,7 +131,7 @@ namespace JalraRia.UI
                 }
             }
 
-            MainUIController.Instance.SetWaitingSpinner(false);
+            MainUIController.Instance.HideWaitingSpinner();
         }
 
         void InitScreen()

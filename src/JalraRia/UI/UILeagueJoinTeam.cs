@@ -13,7 +13,7 @@ namespace JalraRia.UI
         public void ActionJoinTeam()
         {
             ServerCommunicationController.Instance.UpdateLeagueTeam();
-            MainUIController.Instance.SetWaitingSpinner(true);
+            MainUIController.Instance.ShowWaitingSpinner();
             ActionClose();
         }
 

@@ -52,7 +52,7 @@ namespace JalraRia.UI
             TimeController.OnTickAction += this.HandleOnTickAction;
             LeagueController.OnLeagueTeamsUpdated += InitLeagueTeamScore;
             LeagueController.OnLeagueTopPlayersUpdated += InitLeaguePlayerScore;
-            MainUIController.Instance.SetWaitingSpinner(true);
+            MainUIController.Instance.ShowWaitingSpinner();
             // Without a team there is no top-player request, so the player flag is set here or the
             // spinner would never close.
             if (LeagueController.LeagueJoinedTeamId != -1)
@@ -169,7 +169,7 @@ namespace JalraRia.UI
                     InitPlayerScores();
                 }
 
-                MainUIController.Instance.SetWaitingSpinner(false);
+                MainUIController.Instance.HideWaitingSpinner();
             }
         }
 

@@ -15,7 +15,7 @@ namespace JalraRia.UI
             bool updateTarget = false;
             if (CameraController.Instance.FollowSwarmTarget != null)
             {
-                this.currentFollowSwarmGroupID = CameraController.Instance.FollowSwarmTarget.GetGroupID();
+                this.currentFollowSwarmGroupID = CameraController.Instance.FollowSwarmTarget.GetGroupId();
 
                 // Set on reaching the followed swarm, so the search starts just after it.
                 bool skipFirstSwarm = false;
@@ -32,7 +32,7 @@ namespace JalraRia.UI
                     }
                     else
                     {
-                        if (this.currentFollowSwarmGroupID == swarmGroup.GetGroupID())
+                        if (this.currentFollowSwarmGroupID == swarmGroup.GetGroupId())
                         {
                             skipFirstSwarm = true;
                         }

@@ -1,5 +1,4 @@
 using JalraRia.LiveMission;
-using JalraRia.Mission;
 using JalraRia.SwarmLogic;
 using JalraRia.Tutorial;
 using TMPro;
@@ -137,13 +136,13 @@ namespace JalraRia.UI
             }
         }
 
-        private void HandleOnMissionCreated(Mission.Mission mission)
+        private void HandleOnMissionCreated(Mission mission)
         {
             // A new mission is shown through the same path as an update.
             HandleOnMissionUpdate(mission);
         }
 
-        private void HandleOnMissionUpdate(Mission.Mission mission)
+        private void HandleOnMissionUpdate(Mission mission)
         {
             // Only these mission IDs show progress here; IDs are compared as strings.
             switch (mission.MissionID)
@@ -162,7 +161,7 @@ namespace JalraRia.UI
             }
         }
 
-        private void HandleOnMissionComplete(Mission.Mission mission)
+        private void HandleOnMissionComplete(Mission mission)
         {
             // Outside the tutorial a completed mission leaves the text unchanged.
             if (TutorialController.Instance.IsInTutorial)

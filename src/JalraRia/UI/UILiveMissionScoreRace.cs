@@ -39,7 +39,7 @@ namespace JalraRia.UI
             LiveMissionScore.OnLiveMissionScoreChanged += HandleOnLiveMissionScoreChanged;
             GuiAnnouncer.OnFlyingAnimationComplete += HandleOnFlyingAnimationComplete;
 
-            LiveMission liveMission = LiveMissionController.Instance.GetCurrentLiveMission();
+            LiveMission.LiveMission liveMission = LiveMissionController.Instance.GetCurrentLiveMission();
             // The progress is reset only when the controller holds different mission data from the
             // last one seen, so re-enabling the panel during the same mission keeps the bar.
             if (currentMissionData != liveMission.LiveMissionData)
@@ -148,7 +148,7 @@ namespace JalraRia.UI
             }
 
             currentScore = score;
-            int localSwarmId = SwarmGroupController.Instance.GetGroupID();
+            int localSwarmId = SwarmGroupController.Instance.GetGroupId();
             // Keys are sorted so each swarm lands on the same dot on every update.
             List<int> keys = new List<int>(score.Keys.Count);
             int[] keysArray = new int[score.Keys.Count];

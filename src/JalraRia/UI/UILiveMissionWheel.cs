@@ -96,7 +96,7 @@ namespace JalraRia.UI
                 stringBuilder.Append(GetPlayerNameBySwarmId(keyValuePair.Key));
                 stringBuilder.Append(" : ");
                 stringBuilder.Append(keyValuePair.Value);
-                stringBuilder.Append(Environment.NewLine);
+                stringBuilder.Append(System.Environment.NewLine);
             }
 
             scoreText.text = stringBuilder.ToString();

@@ -1,5 +1,4 @@
 using JalraRia.ActiveSkills;
-using JalraRia.Extra;
 using JalraRia.LiveMission;
 using JalraRia.SwarmLogic;
 using JalraRia.Tutorial;

@@ -1,6 +1,5 @@
 using System;
 using JalraRia.Inapp_Billing;
-using JalraRia.Spawn;
 using JalraRia.SwarmLogic;
 using UnityEngine;
 using UnityEngine.UI;

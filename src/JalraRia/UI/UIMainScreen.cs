@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using JalraRia.ActiveSkills;
 using JalraRia.Hero;
-using JalraRia.Spawn;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -46,7 +46,7 @@ namespace JalraRia.UI
 
 		private void StartBattle()
 		{
-			NetworkController.Instance.StartBattle();
+			NetworkController.Instance.JoinLobbyAndStartBattle(null, null);
 		}
 	}
 }

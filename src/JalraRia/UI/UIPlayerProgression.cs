@@ -1,4 +1,3 @@
-using JalraRia.Extra;
 using JalraRia.SwarmLogic;
 using UnityEngine;
 using UnityEngine.UI;

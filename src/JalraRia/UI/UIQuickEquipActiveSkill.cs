@@ -29,7 +29,7 @@ namespace JalraRia.UI
 
 		public void ActionQuickEquipSkill(ActiveSkillData activeSkillData)
 		{
-			SwarmGroupController.Instance.QuickEquipActiveSkill(activeSkillData.ID);
+			SwarmGroupController.Instance.QuickEquipActiveSkill(activeSkillData.ID, skillToReplace);
 			// skillToReplace must be set by InitScreen before this runs. The chosen skill goes
 			// into both the swarm group and the saved selection.
 			SkillCardController.Instance.ReplaceSkillFromSelection(skillToReplace, activeSkillData.ID);

@@ -274,10 +274,13 @@ namespace JalraRia.UI
             fillImage.gameObject.SetActive(true);
             fillImage.fillAmount = 0;
 
-            // The base cooldown is scaled by the swarm upgrade multiplier. For example, 10 s × 0.8
-            // gives 8 s. The fill and the countdown both use this duration, so they finish
-            // together.
-            float adjustedDuration = CoolDown * SwarmGroupController.Instance.SwarmUpgrades.CoolDown;
+            // The base cooldown is scaled by the swarm upgrade multiplier of this button's skill
+            // (split, range attack, or else the hero skill). For example, 10 s × 0.8 gives 8 s.
+            // The fill and the countdown both use this duration, so they finish together.
+            ArmyUpgradeEffect upgrades = SwarmGroupController.Instance.SwarmUpgrades;
+            float upgradeCoolDown = SkillButtonType == ActiveSkillType.Split ? upgrades.SplitCoolDown
+                : SkillButtonType == ActiveSkillType.RangeAttack ? upgrades.RangeAttackCoolDown : upgrades.HeroSkillCoolDown;
+            float adjustedDuration = CoolDown * upgradeCoolDown;
 
             fillImageTweener = DOTween.To(SetFillAmount, 0, 1, adjustedDuration).SetEase(Ease.Linear).OnComplete(EnableButton);
 
@@ -294,7 +297,7 @@ namespace JalraRia.UI
             CurrentActiveSkillState = ActiveSkillState.CoolDown;
         }
 
-        protected virtual void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, int groupId, bool isActive)
+        protected virtual void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, bool isActive)
         {
             // Nothing to do here
         }

@@ -3,13 +3,10 @@ using JalraRia.ActiveSkills;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using JalraRia.GameResult;
 using JalraRia.Hero;
 using JalraRia.LiveMission;
 using JalraRia.SwarmLogic;
-using JalraRia.Statistics;
 using JalraRia.Tutorial;
-using JalraRia.Level;
 using JalraRia.FX;
 
 namespace JalraRia.UI
@@ -283,11 +280,11 @@ namespace JalraRia.UI
             InitSkillButtons(false, LiveMissionController.Instance.GetCurrentLiveMissionType());
         }
 
-        void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, int groupId, bool isActive)
+        void HandleOnTerrorGoatStateChanged(TerrorGoat terrorGoat, bool isActive)
         {
             // Terror Goat events fire for every group. Only the local player's own group, matched
             // by Photon player id, changes these buttons.
-            if (groupId != PhotonNetwork.player.ID)
+            if (terrorGoat.GroupId != PhotonNetwork.player.ID)
             {
                 return;
             }
@@ -386,7 +383,7 @@ namespace JalraRia.UI
                     rightActiveSkillType = currentSelectedSkillTypes[1];
                 }
             }
-            Hero.Hero currentHeroData = Player.Instance.CurrentNation.GetCurrentHero();
+            global::Hero currentHeroData = Player.Instance.CurrentNation.GetCurrentHero();
             if (currentHeroData != null)
             {
                 int activeHeroSkillId = currentHeroData.GetActiveHeroSkillDataId();

@@ -52,7 +52,7 @@ namespace JalraRia.UI
 		public virtual void ActionAddSkill()
 		{
 			QuickPunchHighlightCard();
-			UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.GambleOrUseSkillCard, activeSkillData, null);
+			UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.GambleOrUseSkillCard, activeSkillData);
 		}
 
 		public virtual void InitSkillCard(ActiveSkillData skillData, bool isInit)

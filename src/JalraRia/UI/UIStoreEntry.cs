@@ -205,7 +205,7 @@ namespace JalraRia.UI
                 // Only the first hero id of the pack is used for the name and skill line.
                 if (iabResult.HeroIds.Count > 0)
                 {
-                    var heroid = (Hero.Hero.HeroIds) iabResult.HeroIds[0];
+                    var heroid = (global::Hero.HeroIds) iabResult.HeroIds[0];
                     TextProductName.text = Helpers.GetLocalizedHeroNameFormHeroId(heroid);
 
                     var heroSkill = SkillCardController.Instance.GetHeroSkillDataByHeroId((int) heroid, 1);

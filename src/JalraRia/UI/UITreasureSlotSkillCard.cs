@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 
 using JalraRia.ActiveSkills;
-using JalraRia.Botb;
 using JalraRia.Inapp_Billing;
 using JalraRia.Utils;
 

@@ -110,7 +110,7 @@ namespace JalraRia.UI
         /// Only acts while dialog 43 is current, so picking a card at any other time does not
         /// advance the tutorial.
         /// </summary>
-        private void HandleOnHeroCardSelected(Hero.Hero.HeroIds selectedHero)
+        private void HandleOnHeroCardSelected(global::Hero.HeroIds selectedHero)
         {
             if(TutorialController.Instance.IsPlayingHeroTutorial == false)
                 return;
@@ -127,32 +127,32 @@ namespace JalraRia.UI
             // hero not listed opens no dialog and the tutorial waits.
             switch(selectedHero)
             {
-                case Hero.Hero.HeroIds.Vikings_Nurgrim:
+                case global::Hero.HeroIds.Vikings_Nurgrim:
                     FjordUIDialog.Instance.ShowTutorialDialog(44,
                                                               FjordDialogCharacter.HeroNurgrim,
                                                               FjordDialogLayout.TapContinue);
                     break;
-                case Hero.Hero.HeroIds.Vikings_Bjoern:
+                case global::Hero.HeroIds.Vikings_Bjoern:
                     FjordUIDialog.Instance.ShowTutorialDialog(44,
                                                               FjordDialogCharacter.HeroBjorn,
                                                               FjordDialogLayout.TapContinue);
                     break;
-                case Hero.Hero.HeroIds.Vikings_Mjolnar:
+                case global::Hero.HeroIds.Vikings_Mjolnar:
                     FjordUIDialog.Instance.ShowTutorialDialog(44,
                                                               FjordDialogCharacter.HeroMjolnar,
                                                               FjordDialogLayout.TapContinue);
                     break;
-                case Hero.Hero.HeroIds.Vikings_Teleporter:
+                case global::Hero.HeroIds.Vikings_Teleporter:
                     FjordUIDialog.Instance.ShowTutorialDialog(44,
                                                               FjordDialogCharacter.SoldierHappy,
                                                               FjordDialogLayout.TapContinue);
                     break;
-                case Hero.Hero.HeroIds.Vikings_Voodoo:
+                case global::Hero.HeroIds.Vikings_Voodoo:
                     FjordUIDialog.Instance.ShowTutorialDialog(44,
                                                               FjordDialogCharacter.HeroBoatongo,
                                                               FjordDialogLayout.TapContinue);
                     break;
-                case Hero.Hero.HeroIds.Vikings_TerrorGoat:
+                case global::Hero.HeroIds.Vikings_TerrorGoat:
                     FjordUIDialog.Instance.ShowTutorialDialog(44,
                                                               FjordDialogCharacter.HeroVaal,
                                                               FjordDialogLayout.TapContinue);
@@ -164,7 +164,7 @@ namespace JalraRia.UI
         /// Both star 2 and star 3 must be tapped, in any order, before the summon blocker is
         /// lifted; repeated taps on one star change nothing.
         /// </summary>
-        private void HandleOnHeroSkillStarSelected(Hero.Hero.HeroIds selectedHero, int star)
+        private void HandleOnHeroSkillStarSelected(global::Hero.HeroIds selectedHero, int star)
         {
             if(TutorialController.Instance.IsPlayingHeroTutorial == false)
                 return;
@@ -191,7 +191,7 @@ namespace JalraRia.UI
         /// Not gated by tutorial state: any summon while this is enabled clears all blockers and
         /// fingers.
         /// </summary>
-        private void HandleOnHeroSummoned(Hero.Hero.HeroIds summonedHero)
+        private void HandleOnHeroSummoned(global::Hero.HeroIds summonedHero)
         {
             StopAllCoroutines();
             HideAllFingers();
@@ -203,7 +203,7 @@ namespace JalraRia.UI
         private IEnumerator LoadFjordDialogAndStartHeroTutorial()
         {
             // activate loading spinner
-            MainUIController.Instance.SetWaitingSpinner(true);
+            MainUIController.Instance.ShowWaitingSpinner();
 
             // load fjord dialog scene in background
             AsyncOperation async = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("FjordDialog_Scene", UnityEngine.SceneManagement.LoadSceneMode.Additive);
@@ -230,7 +230,7 @@ namespace JalraRia.UI
             yield return async;
 
             // deactivate loading spinner
-            MainUIController.Instance.SetWaitingSpinner(false);
+            MainUIController.Instance.HideWaitingSpinner();
 
             FjordUIDialog.Instance.ShowTutorialDialog(41,
                                                       FjordDialogCharacter.SoldierHappy,

@@ -1,6 +1,5 @@
 using Enums;
 using I2.Loc;
-using JalraRia.Mission;
 using TMPro;
 using UnityEngine;
 
@@ -77,12 +76,12 @@ namespace JalraRia.UI
             tutorialMissionContent.SetActive(true);
         }
 
-        private void HandleOnMissionCreated(Mission.Mission mission)
+        private void HandleOnMissionCreated(Mission mission)
         {
             SetMission(mission);
         }
 
-        private void HandleOnMissionUpdate(Mission.Mission mission)
+        private void HandleOnMissionUpdate(Mission mission)
         {
             SetMission(mission);
         }
@@ -90,10 +89,10 @@ namespace JalraRia.UI
         /// <summary>
         /// Completion leaves the shown texts unchanged.
         /// </summary>
-        private void HandleOnMissionComplete(Mission.Mission mission)
+        private void HandleOnMissionComplete(Mission mission)
         {}
 
-        private void SetMission(Mission.Mission mission)
+        private void SetMission(Mission mission)
         {
             if(mission == null)
                 return;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JalraRia.Mission;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
@@ -38,12 +37,12 @@ namespace JalraRia.UI
             MissionController.OnMissionComplete -= HandleOnMissionComplete;
         }
 
-        private void HandleOnMissionCreated(Mission.Mission mission)
+        private void HandleOnMissionCreated(Mission mission)
         {
             ResetDots();
         }
 
-        private void HandleOnMissionUpdate(Mission.Mission mission)
+        private void HandleOnMissionUpdate(Mission mission)
         {
             KillPlayerDotTween();
 
@@ -54,7 +53,7 @@ namespace JalraRia.UI
             playerDots[0].transform.DOLocalMoveX(Helpers.FXLinear(currentValue, 0f, 1f, minBoundX, maxBoundX, true), 0.5f);
         }
 
-        private void HandleOnMissionComplete(Mission.Mission mission)
+        private void HandleOnMissionComplete(Mission mission)
         {
             ResetDots();
         }

@@ -83,7 +83,7 @@ namespace JalraRia.UI
             }
         }
 
-        private void HandleOnHeroSummoned(Hero.Hero.HeroIds summonedHero)
+        private void HandleOnHeroSummoned(global::Hero.HeroIds summonedHero)
         {
             tapBlocker.SetActive(false);
             heroTabObjects.SetActive(false);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
-using JalraRia.Managers;
 using UnityEngine;
 
 // ReSharper disable InconsistentNaming

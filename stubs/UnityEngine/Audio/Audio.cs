@@ -7,6 +7,9 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
+        /// Length in seconds; a clip with no sound data is 0 long.
+        public float length;
+
         public bool UnloadAudioData() { return true; }
     }
 

@@ -1,4 +1,3 @@
-using JalraRia.UpgradeSystem;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -47,7 +46,7 @@ namespace JalraRia.UI.Feedback
 			GuiForgeMenu.Instance.OfferWasSeen = true;
 			if (!CurrencyRuby.HasEnoughRubies(discountPrice))
 			{
-				UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.NotEnoughCurrency, new Reward(RewardType.Rubies, discountPrice, string.Empty), null);
+				UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.NotEnoughCurrency, new Reward(RewardType.Rubies, discountPrice, string.Empty));
 				return;
 			}
 			// Runs only after the ruby check has passed, so the rubies are always taken after the

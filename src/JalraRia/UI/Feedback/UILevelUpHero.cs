@@ -72,7 +72,7 @@ namespace JalraRia.UI.Feedback
 		private void InitLevelUpScreen()
 		{
 			Nation currentNation = Player.Instance.CurrentNation;
-			JalraRia.Hero.Hero currentHero = currentNation.GetCurrentHero();
+			global::Hero currentHero = currentNation.GetCurrentHero();
 			ImageHero.sprite = Resources.Load<Sprite>("HeroIcons/" + currentHero.Icon + "_Big");
 			// If the hero has no skill at this level, the screen falls back to a 2-ruby reward.
 			HeroSkill heroSkillByLevel = currentHero.GetHeroSkillByLevel(Level.PlayerLevel);

@@ -1,5 +1,4 @@
 using I2.Loc;
-using JalraRia.UpgradeSystem;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,0 +1,27 @@
+using CodeStage.AntiCheat.ObscuredTypes;
+
+namespace JalraRia
+{
+    /// <summary>
+    /// The player's globes, kept in ObscuredPrefs under "Globes" (0 until some are saved).
+    /// </summary>
+    public static class CurrencyGlobe
+    {
+        public delegate void OnPlayerGlobesChangedHandler(int globes, bool increase);
+
+        /// <summary>
+        /// The new balance, and whether it went up.
+        /// </summary>
+        public static event OnPlayerGlobesChangedHandler OnPlayerGlobesChanged;
+
+        public static int Globes
+        {
+            get { return ObscuredPrefs.GetInt("Globes", 0); }
+        }
+
+        public static bool HasEnoughGlobes(int amount)
+        {
+            return Globes >= amount;
+        }
+    }
+}

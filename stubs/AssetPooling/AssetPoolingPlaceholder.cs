@@ -1,0 +1,6 @@
+// Stand-in for the AssetPooling namespace: only a placeholder. src/UnitCreator.cs imports this namespace but
+// uses none of its members; a C# namespace can't exist without a type, so this one holds it.
+namespace AssetPooling
+{
+    public static class AssetPoolingPlaceholder { }
+}
