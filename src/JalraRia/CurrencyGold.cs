@@ -51,30 +51,6 @@ namespace JalraRia
             return true;
         }
 
-        /// <summary>
-        /// Brings the current nation's gold to the balance of a nation's cloud save, when it has
-        /// one.
-        /// </summary>
-        public static void LoadFromCloud(JSONObject jsonNation)
-        {
-            if (jsonNation == null || !jsonNation.HasField("Gold") || CurrentNation == null)
-            {
-                return;
-            }
-
-            int gold;
-            jsonNation.GetField(out gold, "Gold", Gold);
-            int difference = gold - Gold;
-            if (difference > 0)
-            {
-                CurrentNation.AddGold(difference);
-            }
-            else if (difference < 0)
-            {
-                CurrentNation.RemoveGold(-difference);
-            }
-        }
-
         private static void HandleOnNationGoldChanged(int gold, bool increase)
         {
             if (OnPlayerGoldChanged != null)

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -102,8 +103,10 @@ namespace UnityEngine
             string key = GetType().FullName + ":" + methodName;
             MethodInfo method;
             if (methods.TryGetValue(key, out method)) return method;
+            // Of overloads, the engine calls the one with the fewest parameters.
             for (Type t = GetType(); t != null && method == null && t != typeof(MonoBehaviour); t = t.BaseType)
-                method = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length).FirstOrDefault();
             methods[key] = method;
             return method;
         }

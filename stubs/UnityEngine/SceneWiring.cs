@@ -3,6 +3,7 @@
 // Image, Sprite, ...) with blank placeholder objects, children of the behaviour's GameObject.
 using System;
 using System.Collections;
+using System.IO;
 using System.Reflection;
 
 namespace UnityEngine
@@ -20,6 +21,19 @@ namespace UnityEngine
                 object placeholder = Placeholder(field.FieldType, field.Name, behaviour.transform);
                 if (placeholder != null) field.SetValue(behaviour, placeholder);
             }
+        }
+
+        /// A data asset the scene gives a behaviour: the file Data/Scene/[behaviour type].[field].*
+        /// beside the program, where one is shipped; else a blank text.
+        static TextAsset SceneData(MonoBehaviour[] owners, string field)
+        {
+            string folder = Path.Combine(AppContext.BaseDirectory, "Data", "Scene");
+            foreach (MonoBehaviour owner in owners)
+            {
+                string[] files = Directory.Exists(folder) ? Directory.GetFiles(folder, owner.GetType().Name + "." + field + ".*") : new string[0];
+                if (files.Length > 0) return new TextAsset(File.ReadAllText(files[0])) { name = field };
+            }
+            return new TextAsset { name = field };
         }
 
         static bool IsEngineType(Type type)
@@ -41,6 +55,7 @@ namespace UnityEngine
                 if (typeof(UI.Selectable).IsAssignableFrom(type)) go.AddComponent<UI.Image>();
                 return go.GetComponent(type) ?? go.AddComponent(type);
             }
+            if (type == typeof(TextAsset)) return SceneData(parent.GetComponents<MonoBehaviour>(), name);
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = name;
             return asset;
