@@ -15,7 +15,7 @@ using UnityEngine.UI;
 public class GUIController : MonoBehaviour
 {
     public delegate void OnGamePanelOpenCloseHandler(bool isAnyGamePanelOpen);
-    public delegate void OnShowInGameUIHandler();
+    public delegate void OnShowInGameUIHandler(bool afterRespawn);
     public delegate void OnHeroLevelUpScreenShownHandler();
     public delegate void OnNationLevelUpScreenShownHandler();
 
@@ -25,8 +25,7 @@ public class GUIController : MonoBehaviour
     /// </summary>
     public static event OnGamePanelOpenCloseHandler OnGamePanelOpenClose;
     /// <summary>
-    /// Raised each time the game UI is shown. (JalraRia.UI.GUIController.OnShowInGameUI also
-    /// tells whether it comes back after a respawn.)
+    /// Raised each time the game UI is shown, telling whether it comes back after a respawn.
     /// </summary>
     public static event OnShowInGameUIHandler OnShowInGameUI;
     public static event OnHeroLevelUpScreenShownHandler OnHeroLevelUpScreenShown;
@@ -93,8 +92,8 @@ public class GUIController : MonoBehaviour
     #region Game UI
 
     /// <summary>
-    /// Shows or hides the HUD. Showing it raises OnShowInGameUI; afterRespawn tells the JalraRia.UI
-    /// listeners that the player's army has just respawned.
+    /// Shows or hides the HUD. Showing it raises OnShowInGameUI; afterRespawn tells the listeners
+    /// that the player's army has just respawned.
     /// </summary>
     public void ShowGameUI(bool show, bool afterRespawn = false)
     {
@@ -111,9 +110,8 @@ public class GUIController : MonoBehaviour
 
         if (OnShowInGameUI != null)
         {
-            OnShowInGameUI();
+            OnShowInGameUI(afterRespawn);
         }
-        JalraRia.UI.GUIController.RaiseShowInGameUI(afterRespawn);
     }
 
     /// <summary>

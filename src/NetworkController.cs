@@ -868,8 +868,7 @@ public class NetworkController : Photon.MonoBehaviour {
             LogoAnimationCanvas.Instance.StartLogoAnimationTimer();
             isJoinRoomAfterRespawn = false;
             isTryToReconnect = false;
-        } else if (TutorialController.Instance.IsInTutorial && TutorialController.Instance.CurrentTutorialStep < 3) {
-            // Steps 0 to 2 hold the tutorial's practice matches.
+        } else if (TutorialController.Instance.IsInTutorial && TutorialController.Instance.CurrentTutorialStep < TutorialController.Step.StepYellowBaseStart) {
             GUIController.Instance.StartLogoAnimationTimer(true);
         }
 

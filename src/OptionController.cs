@@ -358,9 +358,9 @@ public class OptionController : MonoBehaviour
 
     internal void ReportUserChangedQualitySettings(Enums.Quality oldQualitySettings)
     {
-        // Relies on enum order, where a smaller value means lower quality. Only a downgrade by the
-        // user re-arms the real-match test.
-        if (CurrentQuality < oldQualitySettings)
+        // Relies on enum order, where a larger value means lower quality (High = 0, as the options
+        // dropdown lists them). Only a downgrade by the user re-arms the real-match test.
+        if (CurrentQuality > oldQualitySettings)
         {
             this.DidRealMatchPerformanceCheck = false;
         }

@@ -160,8 +160,10 @@ public class SwarmEnergy
         }
         else
         {
-            // No step of the tutorial withholds the circle refill.
-            AddEnergy(energyCost);
+            // The circle refill is withheld during this tutorial step, but the method still
+            // reports success.
+            if( TutorialController.Instance.CurrentTutorialStep != TutorialController.Step.MoveCircleThroughWater )
+                AddEnergy(energyCost);
         }
 
         return true;

@@ -175,7 +175,7 @@ public class SwarmIndicatorController : Photon.MonoBehaviour
 		canvasGroup.alpha = 0;
 	}
 
-	private void HandleOnShowInGameUI()
+	private void HandleOnShowInGameUI(bool afterRespawn)
 	{
 		canvasGroup.alpha = 1;
 	}

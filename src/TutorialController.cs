@@ -6,6 +6,16 @@ using UnityEngine;
 
 public class TutorialController : MonoBehaviour
 {
+    /// <summary>
+    /// The steps that other code names. Steps 0 to 2 hold the tutorial's practice matches; no step
+    /// of this tutorial moves a circle through water.
+    /// </summary>
+    public static class Step
+    {
+        public const int StepYellowBaseStart = 3;
+        public const int MoveCircleThroughWater = -1;
+    }
+
     public static TutorialController Instance = null;
 
     public delegate void OnCurrentTutorialStepChangedHandler(int currentTutorialStep);

@@ -72,7 +72,7 @@ namespace JalraRia
 			{
 				yield break;
 			}
-			if (SwarmLogic.Balancing.Instance.AreNonEuropeUserBlocked)
+			if (Balancing.Instance.AreNonEuropeUserBlocked)
 			{
 				// A region lock ends the sequence, so no later panel is shown.
 				yield return this.CheckRegionLock();
@@ -81,7 +81,7 @@ namespace JalraRia
 					yield break;
 				}
 			}
-			if (SwarmLogic.Balancing.Instance.IsAppLicensingCheckEnabled)
+			if (Balancing.Instance.IsAppLicensingCheckEnabled)
 			{
 				// CheckAppLicensing ends right after starting the request, so isAppLicensed may
 				// not be set yet when it is read here.
@@ -92,7 +92,7 @@ namespace JalraRia
 				}
 			}
 			// A signature mismatch shows the region-lock panel and ends the sequence.
-			if (SwarmLogic.Balancing.Instance.IsSignatureCheckEnabled && Helpers.GetSignatureHash() != SwarmLogic.Balancing.Instance.Signature)
+			if (Balancing.Instance.IsSignatureCheckEnabled && Helpers.GetSignatureHash() != Balancing.Instance.Signature)
 			{
 				UIFeedbackController.Instance.OpenRegionLock();
 				yield break;
@@ -272,7 +272,7 @@ namespace JalraRia
 			{
 				yield break;
 			}
-			if (!SwarmLogic.Balancing.Instance.DailyRubyChestsEnabled)
+			if (!Balancing.Instance.DailyRubyChestsEnabled)
 			{
 				yield break;
 			}
@@ -298,7 +298,7 @@ namespace JalraRia
 
 		private IEnumerator CheckDailyReward()
 		{
-			if (!SwarmLogic.Balancing.Instance.DailyReward7DaysEnabled)
+			if (!Balancing.Instance.DailyReward7DaysEnabled)
 			{
 				yield break;
 			}

@@ -669,7 +669,7 @@ namespace JalraRia.SwarmLogic
 		void OnEnable()
 		{
 			swarmGroups = new List<SwarmGroupController>();
-			UI.GUIController.OnGamePanelOpenClose += HandleOnGamePanelOpenClose;
+			GUIController.OnGamePanelOpenClose += HandleOnGamePanelOpenClose;
 			GameController.OnPrepareCancelGame += HandleOnPrepareCancelGame;
 			LiveMission.LiveMissionController.OnLiveMissionStarted += HandleOnLiveMissionStarted;
 			LiveMission.LiveMissionController.OnLiveMissionFinished += HandleOnLiveMissionFinished;
@@ -677,7 +677,7 @@ namespace JalraRia.SwarmLogic
 
 		void OnDisable()
 		{
-			UI.GUIController.OnGamePanelOpenClose -= HandleOnGamePanelOpenClose;
+			GUIController.OnGamePanelOpenClose -= HandleOnGamePanelOpenClose;
 			GameController.OnPrepareCancelGame -= HandleOnPrepareCancelGame;
 			LiveMission.LiveMissionController.OnLiveMissionStarted -= HandleOnLiveMissionStarted;
 			LiveMission.LiveMissionController.OnLiveMissionFinished -= HandleOnLiveMissionFinished;
