@@ -6,25 +6,36 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using JalraRia;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class GameStart
 {
-    // The singletons whose Instance other code reads at start, in the order the scene holds them.
+    // The singletons whose Instance other code reads at start, in the order the scene wakes them:
+    // Balancing before the skill card data that its Awake parses with Balancing's values, and
+    // HeroSkillController before Player, whose Start builds the heroes from the parsed skills, and
+    // FriendsController before AdjustIoController, whose OnEnable may hand it an influencer.
     static readonly string[] StartUpControllers =
     {
-        "Balancing", "GameState", "Player", "SaveController", "NetworkController", "AudioController",
-        "TimeController", "OptionController", "UpgradeController", "HeroSkillController", "IABController",
-        "BuffController", "MissionController", "TutorialController", "GUIController", "UIFeedbackController",
-        "MainUIController"
+        "Balancing", "GameState", "TimeController", "AudioController", "HeroSkillController", "UpgradeController",
+        "SkillCardController", "TreasureChestController", "MysteryChestController", "Player", "SaveController",
+        "NetworkController", "OptionController", "IABController", "BuffController", "LegionController",
+        "MissionController", "PlayerStats", "FriendsController", "TutorialController", "AppOfTheDayController",
+        "ServerCommunicationController", "PlayerOfferController", "ShareController", "PreOfferwallController",
+        "RemoteNotificationController", "LocalNotificationController", "OneSignalController", "AdjustIoController",
+        "AnalyticsController", "CompetitionController", "GameController", "FacebookController",
+        "FyberController", "AdsController", "OfferController", "EventController", "LiveMissionController",
+        "FjordDialogController", "WorldMapController", "SceneController", "LogoAnimationCanvas", "GUIController",
+        "UIFeedbackController", "FjordUIDialog", "MainUIController", "AppStartPanelsController"
     };
 
     // Components the scene puts beside a controller, which its Awake reads with GetComponent.
     static readonly Dictionary<string, Type[]> Companions = new Dictionary<string, Type[]>
     {
         { "MainUIController", new[] { typeof(GraphicRaycaster) } },
+        { "FjordUIDialog", new[] { typeof(GraphicRaycaster) } },
     };
 
     /// Creates and wakes the start-up controllers; returns them by type name.
@@ -39,6 +50,9 @@ public static class GameStart
             var go = new GameObject(name);
             go.SetActive(false);
             sceneObjects.Add(go);
+            // The scene keeps its controllers across the battle scenes' loads with the game's
+            // DontDestroyOnLoad component.
+            go.AddComponent<DontDestroyOnLoad>();
             Type[] companions;
             if (Companions.TryGetValue(name, out companions))
                 foreach (Type companion in companions) go.AddComponent(companion);
@@ -47,6 +61,26 @@ public static class GameStart
             controllers[name] = controller;
         }
         foreach (GameObject go in sceneObjects) go.SetActive(true);
+        return controllers;
+    }
+
+    /// Starts the game as a player past the tutorial and runs frames until the main screen is
+    /// open. A new player's first start goes into the tutorial's battle, which waits for the
+    /// player's taps: this presses the tutorial dialog's skip button (development builds), which
+    /// saves the finished tutorial, and starts the game again.
+    public static Dictionary<string, MonoBehaviour> BootPastTutorial()
+    {
+        Dictionary<string, MonoBehaviour> controllers = Boot();
+        EngineLoop.RunUntil(() => SaveController.Instance.SavegameLoaded, 300);
+        if (TutorialController.Instance.IsInTutorial)
+        {
+            Debug.Log("GameStart: a new player starts in the tutorial; skipping it and starting the game again");
+            TutorialController.Instance.SkipTutorial();
+            Application.Quit();
+            EngineLoop.Reset();
+            controllers = Boot();
+        }
+        EngineLoop.RunUntil(() => MainUIController.Instance.CurrentGameScreen == GameScreen.MainScreen, 300);
         return controllers;
     }
 }

@@ -329,9 +329,10 @@ public class GUIController : MonoBehaviour
 
     /// <summary>
     /// The round is over: the game UI and the panels of the match close, the HUD's buttons stop,
-    /// and the round finished panel names the winner. The game result follows when the logo
-    /// animation's end screen has gone (at once without a logo animation). Called again (e.g. when
-    /// the round ended during a respawn countdown), it leaves the result screens as they are.
+    /// and the round finished panel names the winner. The game result follows at once, while the
+    /// battle's leaderboard (which it ranks the player by) still stands: the room is left 2.5 s
+    /// after the round's end. Called again (e.g. when the round ended during a respawn countdown),
+    /// it leaves the result screens as they are.
     /// </summary>
     public void SetUiToHandleOnRoundFinished()
     {
@@ -356,7 +357,7 @@ public class GUIController : MonoBehaviour
         }
         UpdateGamePanelState();
 
-        if (!isGameResultShown && LogoAnimationCanvas.Instance == null)
+        if (!isGameResultShown)
         {
             ShowGameResult();
         }

@@ -3,8 +3,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The forge screen: the army upgrade tiles (GuiUpgradeSelector), the selected upgrade shown in
-/// GuiUpgradeDetails through OnSelectUpgrade, and after a match the offer to keep the upgrades
-/// rented last round.
+/// GuiUpgradeDetails through OnSelectUpgrade with its buy (rubies) and rent (gold and video)
+/// buttons, and after a match the offer to keep the upgrades rented last round.
 /// </summary>
 public class GuiForgeMenu : MonoBehaviour
 {
@@ -30,6 +30,8 @@ public class GuiForgeMenu : MonoBehaviour
 
 	[SerializeField]
 	private GameObject buttonContinue;
+
+	private Upgrade selectedUpgrade;
 
 	/// <summary>
 	/// An upgrade passed in comes back from the video mini game and is rented now, as the hero
@@ -73,10 +75,43 @@ public class GuiForgeMenu : MonoBehaviour
 
 	public void ActionSelectedUpgrade(Upgrade upgrade)
 	{
+		selectedUpgrade = upgrade;
 		if (OnSelectUpgrade != null)
 		{
 			OnSelectUpgrade(upgrade);
 		}
+	}
+
+	/// <summary>
+	/// The details' buy button: buys the selected upgrade's stage for rubies, or skips its running
+	/// upgrade (UpgradeController.SkipUpgrade picks the price).
+	/// </summary>
+	public void ActionBuyAndSkipUpgrade()
+	{
+		if (selectedUpgrade != null)
+		{
+			UpgradeController.Instance.SkipUpgrade(selectedUpgrade.ID);
+		}
+	}
+
+	/// <summary>
+	/// The details' rent button, as on the hero screen: gold is taken before the video mini game
+	/// opens; it returns here with the upgrade, and Init then rents it.
+	/// </summary>
+	public void ActionRentWithVideo()
+	{
+		if (selectedUpgrade == null)
+		{
+			return;
+		}
+		int price = selectedUpgrade.GetUpgradePrice();
+		if (!Player.Instance.CurrentNation.HasEnoughGold(price))
+		{
+			UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.NotEnoughCurrency, new JalraRia.Reward(RewardType.Gold, price));
+			return;
+		}
+		Player.Instance.CurrentNation.RemoveGold(price);
+		MainUIController.Instance.OpenScreen(GameScreen.ForgeVideoMiniGame, IsResultFlow, selectedUpgrade, GameScreen.Forge);
 	}
 
 	public void ActionClose()

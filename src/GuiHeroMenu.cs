@@ -453,6 +453,8 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 	/// </summary>
 	public void ActionStartSkillUpgrade()
 	{
+		// Kept apart, since the refresh below selects the hero's first active skill on its way.
+		HeroSkill skill = selectedHeroSkill;
 		if (HeroSkillController.Instance.CanDoSkillUpgrade())
 		{
 			Nation nation = Player.Instance.CurrentNation;
@@ -471,8 +473,8 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 			DebugController.Log("Can't start skill upgrade!");
 		}
 		SetSelectedHero(selectedHero);
-		SetSelectedHeroSkill(selectedHeroSkill);
-		AnalyticsController.Instance.LogEvent("HeroMenuAction", "Action", "SkillBuy_" + selectedHeroSkill.NameKey, true);
+		SetSelectedHeroSkill(skill);
+		AnalyticsController.Instance.LogEvent("HeroMenuAction", "Action", "SkillBuy_" + skill.NameKey, true);
 	}
 
 	public void ActionInstantSkillUpgrade()

@@ -167,7 +167,8 @@ public class GuiVideoMiniGameMenu : MonoBehaviour {
 			}
 			case GameScreen.Hero:
 			{
-				MainUIController.Instance.OpenScreen (GameScreen.Hero, isResultFlow, currentHeroSkill.HeroID, currentHeroSkill);
+				// The hero screen takes the hero as a HeroIds, so it opens on the skill's hero.
+				MainUIController.Instance.OpenScreen (GameScreen.Hero, isResultFlow, (Hero.HeroIds)currentHeroSkill.HeroID, currentHeroSkill);
 				break; 
 			}
 			case GameScreen.Shop:

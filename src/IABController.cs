@@ -386,7 +386,8 @@ public class IABController : MonoBehaviour
         var hero = Player.Instance.GetNationHeroByID(heroId);
         if (hero != null)
         {
-            hero.SetBought();
+            // A hero from the store is owned and marked as bought there (its skill has 3 stars).
+            hero.UnlockHero(false, true);
         }
     }
 

@@ -336,7 +336,7 @@ public class LeaderboardController : Photon.MonoBehaviour
         if (!foundEntry)
         {
             PhotonPlayer botPlayer = new PhotonPlayer(true, (botName.GetHashCode() + 1000), botName);
-            currentLeaderboard.Add(botPlayer, new PlayerScore(botScore, kills, deaths, status, -1, true));
+            currentLeaderboard.Add(botPlayer, new PlayerScore(botScore, kills, deaths, status, swarmGroupId, true));
         }
 
         if (OnLeaderboardChanged != null)
@@ -387,7 +387,7 @@ public class LeaderboardController : Photon.MonoBehaviour
                 }
                 else
                 {
-                    currentLeaderboard.Add(photonPlayer, new PlayerScore(playerScore, kills, deaths, status, -1));
+                    currentLeaderboard.Add(photonPlayer, new PlayerScore(playerScore, kills, deaths, status, swarmGroupId));
                     scoreDifference = playerScore;
                 }
 

@@ -48,6 +48,10 @@ public class MainUIController : MonoBehaviour
     private GameObject PanelOfferwallScreen;
     [SerializeField]
     private GameObject PanelOptionScreen;
+    [SerializeField]
+    private GameObject PanelLeagueJoinScreen;
+    [SerializeField]
+    private GameObject PanelLeagueProgressionScreen;
 
     [SerializeField]
     private GameObject WaitingSpinner;
@@ -406,6 +410,9 @@ public class MainUIController : MonoBehaviour
             case GameScreen.Options:
                 ShowOptionsScreen();
                 break;
+            case GameScreen.LeagueJoin:
+                ShowLeagueScreen();
+                break;
             case GameScreen.Battle:
                 ShowBattleScreen();
                 break;
@@ -439,6 +446,8 @@ public class MainUIController : MonoBehaviour
         PanelShopScreen.SetActive(false);
         PanelOptionScreen.SetActive(false);
         PanelOfferwallScreen.SetActive(false);
+        PanelLeagueJoinScreen.SetActive(false);
+        PanelLeagueProgressionScreen.SetActive(false);
         WaitingSpinner.SetActive(false);
     }
 
@@ -534,6 +543,25 @@ public class MainUIController : MonoBehaviour
         PanelOptionScreen.SetActive(true);
         RemoteNotificationController.Instance.ChangedNotificationSettings(true);
 
+    }
+
+    /// <summary>
+    /// The league's teams to join until the league plays, then its progression.
+    /// </summary>
+    private void ShowLeagueScreen()
+    {
+        PanelMainScreen.SetActive(false);
+        Phase phase = LeagueController.GetCurrentLeagueState();
+        if (phase == Phase.Playing || phase == Phase.Ended)
+        {
+            PanelLeagueProgressionScreen.SetActive(true);
+            PanelLeagueProgressionScreen.GetComponent<JalraRia.UI.UILeagueProgressionScreen>().Init();
+        }
+        else
+        {
+            PanelLeagueJoinScreen.SetActive(true);
+            PanelLeagueJoinScreen.GetComponent<JalraRia.UI.UILeagueJoinScreen>().Init();
+        }
     }
 
     private void ShowBattleScreen()

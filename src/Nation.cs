@@ -301,6 +301,10 @@ public class Nation {
 
     public void SetCurrentHero(Hero hero) {
         currentHero = hero;
+        // Summoning a hero starts (or, for the same skill, keeps) the nation's hero timer.
+        if (hero != null) {
+            HeroTimer.SetOrUpdateTimer(hero.GetActiveHeroSkillDataId());
+        }
         if (OnCurrentHeroChanged != null) {
             OnCurrentHeroChanged(hero);
         }
@@ -359,6 +363,7 @@ public class Nation {
         this.level = level;
         requiredXp = GetRequiredXpForLevel(Level);
         currentXp = xp;
+        HeroTimer.Deserialize(jsonNation.GetField("HeroTimer"));
         SetLevelProgress(false);
     }
 
@@ -378,6 +383,7 @@ public class Nation {
             jsonHeros.Add(hero.SaveHero());
         }
         jsonNation.AddField("Heros", jsonHeros);
+        jsonNation.AddField("HeroTimer", HeroTimer.Serialize());
 
         return jsonNation;
     }

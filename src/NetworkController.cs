@@ -844,6 +844,8 @@ public class NetworkController : Photon.MonoBehaviour {
                 PhotonNetwork.room.SetCustomProperties(GetCustomProperties());
 
             roomHashTable.Add("MatchMakingTier", Player.Instance.GetMatchMakingTier());
+            // The round's clock: TimeController counts the round down from the room's opening.
+            roomHashTable.Add("OpenRoomServerTimestamp", PhotonNetwork.ServerTimestamp);
             PhotonNetwork.room.SetCustomProperties(roomHashTable);
 
             if (!isPrivateRoom) {

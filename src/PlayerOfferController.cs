@@ -114,8 +114,8 @@ public class PlayerOfferController : MonoBehaviour {
                         return false;
                     }
 
-                    // only in Home screen
-                    if (MainUIController.Instance.CurrentGameScreen != GameScreen.Home) {
+                    // only on the main screen
+                    if (MainUIController.Instance.CurrentGameScreen != GameScreen.MainScreen) {
                         DebugController.Log("+++ PlayerOfferController.CheckStartPackageOffer() - in " + MainUIController.Instance.CurrentGameScreen + " screen, skip sale-panel! +++");
                         return false;
                     }

@@ -369,20 +369,20 @@ public class SwarmController : Photon.MonoBehaviour
         get { return currentSubSwarmState; }
         set
         {
-            // Invincibility events fire on entering and leaving Normal, with inverted meaning:
-            // OnInvincibleSwarm(true) when returning to Normal and (false) when leaving it.
-            // PowerStar events fire only on entering or leaving PowerStar.
+            // Invincibility events fire on leaving Normal, OnInvincibleSwarm(true), and on returning
+            // to it, OnInvincibleSwarm(false). PowerStar events fire only on entering or leaving
+            // PowerStar.
             _oldSubState = currentSubSwarmState;
             currentSubSwarmState = value;
 
             if (_oldSubState != SubSwarmState.Normal && currentSubSwarmState == SubSwarmState.Normal)
             {
-                if (OnInvincibleSwarm != null) { OnInvincibleSwarm.Invoke(this, true); }
+                if (OnInvincibleSwarm != null) { OnInvincibleSwarm.Invoke(this, false); }
             }
 
             if (_oldSubState == SubSwarmState.Normal && currentSubSwarmState != SubSwarmState.Normal)
             {
-                if (OnInvincibleSwarm != null) { OnInvincibleSwarm.Invoke(this, false); }
+                if (OnInvincibleSwarm != null) { OnInvincibleSwarm.Invoke(this, true); }
             }
 
             if (_oldSubState != SubSwarmState.PowerStar && currentSubSwarmState == SubSwarmState.PowerStar)
@@ -2474,6 +2474,8 @@ public class SwarmController : Photon.MonoBehaviour
 
                 moveSwarmToCenter = false;
                 StopSpeedUp();
+                // At rest at the group center: the state in which SwarmsController merges swarms.
+                if (CurrentSwarmState != SwarmState.TerrorGoat) { CurrentSwarmState = SwarmState.Idle; }
                 SetAnimationToBoids(SwarmAnimation.Idle, SwarmDirection);
             }
 

@@ -309,7 +309,11 @@ public class UpgradeController : MonoBehaviour
             }
         }
 
-        CurrentUpgrade = null;
+        // A running upgrade whose skip was not paid keeps running.
+        if (!IsUpgrading)
+        {
+            CurrentUpgrade = null;
+        }
     }
 
     public void RentUpgrade(Upgrade upgrade)

@@ -14,10 +14,12 @@ namespace JalraRia
 	{
 		private void OnEnable()
 		{
+			WorldMapController.OnWorldMapAnimationStateChanged += this.HandleOnWorldMapAnimationStateChanged;
 		}
 
 		private void OnDisable()
 		{
+			WorldMapController.OnWorldMapAnimationStateChanged -= this.HandleOnWorldMapAnimationStateChanged;
 		}
 
 		private void Awake()

@@ -42,6 +42,11 @@ namespace JalraRia
       Instance = this;
     }
 
+    void Start()
+    {
+      StartCoroutine(LoadAdditionalScene());
+    }
+
     void OnEnable()
     {
     }

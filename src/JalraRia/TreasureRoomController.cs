@@ -454,11 +454,10 @@ namespace JalraRia
             IsDoubleCardMode = isDoubleCard;
             foreach (var skillCardSlotState in skillCardSlotStates)
             {
-                // The flag marks slots that the new card mode applies to: ready, purchasable or
-                // video cards. It is set on those slots even when double mode is switched off, so
-                // listeners must also read IsDoubleCardMode.
-                skillCardSlotState.IsDoubleCard = (skillCardSlotState.State == TreasureChestState.ReadyToOpen)
-                                                  || skillCardSlotState.IsPurchasable || skillCardSlotState.IsVideoCard;
+                // The new card mode applies to ready, purchasable and video cards; single mode
+                // clears the flag, since a slot's own flag alone makes it pay twice.
+                skillCardSlotState.IsDoubleCard = isDoubleCard && ((skillCardSlotState.State == TreasureChestState.ReadyToOpen)
+                                                  || skillCardSlotState.IsPurchasable || skillCardSlotState.IsVideoCard);
             }
 
             if (OnTreasureRoomCardModeChanged != null) OnTreasureRoomCardModeChanged(isDoubleCard);

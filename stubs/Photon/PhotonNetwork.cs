@@ -1,10 +1,10 @@
 // Stand-in for Photon PUN's PhotonNetwork (and PhotonTargets, CloudRegionCode, DisconnectCause), which
 // runs in PUN's offline mode only: there is no server to reach. Setting offlineMode connects at once
-// (OnConnectedToMaster); creating or joining a room then makes a room of the one local player (actor 1),
-// who is its master client, and calls OnCreatedRoom / OnJoinedRoom on the behaviours that define them;
-// Instantiate creates through the engine and hands out view ids; an RPC runs at once on the local
-// player. Connecting online fails as an unreachable server does: OnFailedToConnectToPhoton, and
-// connected stays false.
+// (OnConnectedToMaster) with a user id of the client's own; creating or joining a room then makes a
+// room of the one local player (actor 1), who is its master client, and calls OnCreatedRoom /
+// OnJoinedRoom on the behaviours that define them; Instantiate creates through the engine and hands
+// out view ids; an RPC runs at once on the local player. Connecting online fails as an unreachable
+// server does: OnFailedToConnectToPhoton, and connected stays false.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +51,8 @@ public static class PhotonNetwork
             if (!value) { Disconnect(); return; }
             offline = true;
             player.ID = 1;
+            // The rooms publish user ids; with no server to hand one out, the client takes its own.
+            if (string.IsNullOrEmpty(player.UserId)) player.UserId = Guid.NewGuid().ToString();
             EngineLoop.Broadcast("OnConnectedToMaster");
         }
     }

@@ -17,7 +17,7 @@ public class PhotonPlayer
     public string NickName { get; set; }
     public string name { get { return NickName; } set { NickName = value; } }
 
-    // Given by the server (or the sign-in) when a room publishes user ids; offline there is none.
+    // Given by the server (or the sign-in) when a room publishes user ids; offline, the client takes its own.
     public string UserId { get; internal set; }
     public string userId { get { return UserId; } }
 

@@ -151,11 +151,20 @@ namespace UnityEngine
             EngineLoop.StopCoroutines(this, null);
         }
 
-        internal override void Dispose()
+        [NonSerialized] bool destroying;
+
+        internal void Destroying()
         {
+            if (destroying) return;
+            destroying = true;
             EngineLoop.StopCoroutines(this, null);
             EngineLoop.CancelInvokes(this, null);
             if (awoken) CallMessage("OnDestroy");
+        }
+
+        internal override void Dispose()
+        {
+            Destroying();
             base.Dispose();
         }
 

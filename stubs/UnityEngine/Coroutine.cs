@@ -128,7 +128,9 @@ namespace UnityEngine
     {
         internal Action onDone;
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
+        // A scene load held back by allowSceneActivation stops at 0.9 until it may activate.
+        internal bool loaded;
+        public float progress { get { return isDone ? 1f : loaded ? 0.9f : 0f; } }
         public bool allowSceneActivation { get; set; }
         public int priority { get; set; }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Unity player's frame loop: the one call that the host and tests make to run
-// frames. Each frame advances Time, runs Start before a behaviour's first Update, then Update,
-// Invoke, coroutines, LateUpdate, end-of-frame coroutines, and the Destroy calls that are due.
+// frames. Each frame advances Time, runs Start before a behaviour's first Update, FixedUpdate for
+// each physics step due, then Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, and
+// the Destroy calls that are due.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,13 +31,15 @@ namespace UnityEngine
             Time.Advance(deltaTime);
             foreach (AsyncOperation operation in operations.ToArray())
                 if (operation.allowSceneActivation) { operations.Remove(operation); operation.Finish(); }
+                else operation.loaded = true;
             foreach (MonoBehaviour b in Live())
             {
                 if (b.started || !b.isActiveAndEnabled || b.destroyed) continue;
                 b.started = true;
                 b.CallMessage("Start");
             }
-            Send("FixedUpdate");
+            // As the engine does, FixedUpdate runs once for each physics step that is due.
+            while (Time.StepFixed()) Send("FixedUpdate");
             Send("Update");
             RunInvokes();
             Resume(c => !c.endOfFrame);
@@ -67,6 +70,8 @@ namespace UnityEngine
         {
             foreach (GameObject go in GameObject.sceneObjects.ToArray())
                 if (go.transform.parent == null) go.DestroyNow();
+            // Objects left under assets (placeholders in prefabs) go too.
+            GameObject.sceneObjects.Clear();
             behaviours.Clear();
             coroutines.Clear();
             invokes.Clear();

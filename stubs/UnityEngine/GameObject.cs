@@ -238,6 +238,8 @@ namespace UnityEngine
             if (destroyed) return;
             if (activeInHierarchy) Deactivate();
             foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyNow();
+            // As the engine does, every behaviour hears OnDestroy while its siblings still stand.
+            foreach (MonoBehaviour b in components.OfType<MonoBehaviour>().ToArray()) b.Destroying();
             foreach (Component c in components.ToArray()) c.Dispose();
             if (transform.parent != null) transform.parent.children.Remove(transform);
             destroyed = true;

@@ -17,7 +17,8 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
-        public static float fixedTime { get { return time; } }
+        // The physics clock: it follows time in steps of fixedDeltaTime, one for each FixedUpdate.
+        public static float fixedTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
         internal static float levelLoadTime;
@@ -37,9 +38,16 @@ namespace UnityEngine
             frameCount++;
         }
 
+        internal static bool StepFixed()
+        {
+            if (time - fixedTime < fixedDeltaTime - 1e-5f) return false;
+            fixedTime += fixedDeltaTime;
+            return true;
+        }
+
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = levelLoadTime = 0f;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = levelLoadTime = fixedTime = 0f;
             frameCount = 0;
             scale = 1f;
         }

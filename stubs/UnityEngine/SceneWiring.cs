@@ -1,6 +1,7 @@
 // Stand-in for the scene wiring the engine does from its scene files: there are no scenes here, so
 // this fills a behaviour's null serialized fields of engine types (GameObject, Transform, Text,
-// Image, Sprite, ...) with blank placeholder objects, children of the behaviour's GameObject.
+// Image, Sprite, ...) with blank placeholder objects, children of the behaviour's GameObject, and
+// its null serialized arrays, lists and [Serializable] classes with empty or default ones.
 using System;
 using System.Collections;
 using System.IO;
@@ -17,7 +18,7 @@ namespace UnityEngine
             {
                 if (!Object.IsSerialized(field) || field.DeclaringType.Assembly == typeof(Object).Assembly) continue;
                 object value = field.GetValue(behaviour);
-                if (value is Object && (Object)value != null) continue;
+                if (value is Object ? (Object)value != null : value != null) continue;
                 object placeholder = Placeholder(field.FieldType, field.Name, behaviour.transform);
                 if (placeholder != null) field.SetValue(behaviour, placeholder);
             }
@@ -43,9 +44,15 @@ namespace UnityEngine
 
         static object Placeholder(Type type, string name, Transform parent)
         {
+            // As the engine's serializer does, a serialized array, list or [Serializable] class is
+            // never null: it is empty, or holds the class's defaults.
             if (type.IsArray)
-                return IsEngineType(type.GetElementType()) ? Array.CreateInstance(type.GetElementType(), 0) : null;
-            if (!typeof(Object).IsAssignableFrom(type) || !IsEngineType(type) || type.IsAbstract) return null;
+                return Array.CreateInstance(type.GetElementType(), 0);
+            if (!typeof(Object).IsAssignableFrom(type))
+                return (typeof(IList).IsAssignableFrom(type) || type.IsDefined(typeof(SerializableAttribute), false))
+                    && type.IsClass && !type.IsAbstract && type != typeof(object) && type.GetConstructor(Type.EmptyTypes) != null
+                    ? Activator.CreateInstance(type) : null;
+            if (!IsEngineType(type) || type.IsAbstract) return null;
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var go = new GameObject(name);

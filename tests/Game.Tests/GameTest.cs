@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -17,11 +18,16 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", dataPath);
             EngineLoop.Reset();
+            PhotonNetwork.Disconnect();
+            // A log listener that an earlier test added must not outlive it.
+            typeof(Debug).GetField("logged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         public virtual void Dispose()
         {
             EngineLoop.Reset();
+            // Leaves the offline room and connection, which Photon keeps across scenes.
+            PhotonNetwork.Disconnect();
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }

@@ -35,24 +35,26 @@ namespace JalraRia.ActiveSkills
 
         /// <summary>
         /// The buff is undone on destroy, not on disable, so a disable and re-enable keeps the
-        /// speed; the null check covers a controller torn down first.
+        /// speed: the speed that InitSkillData added is taken off again. The null check covers a
+        /// controller torn down first.
         /// </summary>
         private void OnDestroy()
         {
             if (SwarmGroupController != null)
             {
                 SwarmGroupController.HasHeroicWorkAttitude = false;
-                SwarmGroupController.ChangeSwarmUpgradeValue(BuffEffect.BuffEffectType.Speed, 1f);
+                SwarmGroupController.ChangeSwarmUpgradeValue(BuffEffect.BuffEffectType.Speed, -((100 + ActiveSkillData.Damage) / 100f));
             }
         }
 
         private void HandleOnTickAction()
         {
             TickCount++;
-            // If Optional is 0 or less, health drops on every tick.
+            // If Optional is 0 or less, health drops on every tick: the player's card for the
+            // player's army, the army's own copy for the others.
             if (TickCount >= ActiveSkillData.Optional)
             {
-                SkillCardController.Instance.ReduceSkillHealth(ActiveSkillData.ID);
+                ReduceSkillHealth();
                 TickCount = 0;
             }
         }

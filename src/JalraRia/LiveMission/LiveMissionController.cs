@@ -106,9 +106,12 @@ namespace JalraRia.LiveMission
             return CurrentLiveMission;
         }
 
+        /// <summary>
+        /// None while no mission runs; while OnLiveMissionFinished is raised, the finished one's.
+        /// </summary>
         public LiveMissionType GetCurrentLiveMissionType()
         {
-            return CurrentLiveMission.IsRunning ? CurrentLiveMission.LiveMissionType : LiveMissionType.None;
+            return CurrentLiveMission.LiveMissionType;
         }
 
         /// <summary>
@@ -159,7 +162,8 @@ namespace JalraRia.LiveMission
 
         /// <summary>
         /// Called by a mission when it ends: the winner gets the pot, the next mission is due after
-        /// the delay, and OnLiveMissionFinished is raised.
+        /// the delay, and OnLiveMissionFinished is raised while the finished mission is still the
+        /// current one (SinglePlayerLeagueController scores by its type), then it is stopped.
         /// </summary>
         public void OnMissionFinished(LiveMission mission, int winnerId)
         {
@@ -176,13 +180,16 @@ namespace JalraRia.LiveMission
                 scorePot = 0;
             }
             lastWinner = winnerName;
-
-            StopMission();
             ScheduleNextMission();
 
             if (OnLiveMissionFinished != null)
             {
                 OnLiveMissionFinished(winnerName, winnerId);
+            }
+
+            if (mission == CurrentLiveMission)
+            {
+                StopMission();
             }
         }
 

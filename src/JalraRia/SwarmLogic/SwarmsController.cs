@@ -165,21 +165,22 @@ namespace JalraRia.SwarmLogic
 				return;
 			}
 
-			if(firstSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Normal || secondSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Normal)
+			// No fight with an invincible swarm; only a protective shield with damage hits back.
+			if(firstSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Invincible || secondSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Invincible)
 			{
 				if(firstSwarmController.IsPlayerSwarm() && PhotonNetwork.player.Equals(firstSwarmController.photonView.owner)&& firstSwarmController.ParentGroup.CurrentActiveHeroEffectType == Enums.EffectType.ProtectiveShield)
 				{
 					MissionController.Instance.CheckMission(MissionType.Battle, MissionTarget.DefendWithBjornHeroSkill, 1);
 				}
 					
-				if(firstSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Normal && firstSwarmController.ParentGroup.HeroSkillData!=null
+				if(firstSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Invincible && firstSwarmController.ParentGroup.HeroSkillData!=null
 				   && firstSwarmController.IsInvincibleWithProtectiveShield && firstSwarmController.ParentGroup.HeroSkillData.SkillType==ActiveSkills.ActiveSkillType.ProtectiveShield
 				   && firstSwarmController.ParentGroup.HeroSkillData.Damage>0)
 				{
 					firstSwarmController.ParentGroup.SendFightSwarms(firstSwarmController.GetSwarmId(), secondSwarmController.GetSwarmId(), true,firstSwarmController.ParentGroup.HeroSkillData.Damage);
 				}
 
-				if(secondSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Normal && secondSwarmController.ParentGroup.HeroSkillData!=null
+				if(secondSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Invincible && secondSwarmController.ParentGroup.HeroSkillData!=null
 				   && secondSwarmController.IsInvincibleWithProtectiveShield && secondSwarmController.ParentGroup.HeroSkillData.SkillType==ActiveSkills.ActiveSkillType.ProtectiveShield
 				   && secondSwarmController.ParentGroup.HeroSkillData.Damage>0)
 				{
@@ -344,7 +345,7 @@ namespace JalraRia.SwarmLogic
 				return;
 			}
 
-			if(swarmCollider.CurrentSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Normal)
+			if(swarmCollider.CurrentSwarmController.CurrentSubSwarmState==SwarmController.SubSwarmState.Invincible)
 			{
 				return;
 			}

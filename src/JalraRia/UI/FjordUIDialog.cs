@@ -629,12 +629,13 @@ namespace JalraRia.UI
                 if (currentTrigger == Enums.FjordDialogTrigger.RatingStep1 ||
                     currentTrigger == Enums.FjordDialogTrigger.RatingStep2)
                 {
-                    // Labels the first Text found under the Continue button.
-                    buttonContinue.GetComponentInChildren<Text>().text = ScriptLocalization.Get("Button.Rate");
+                    // Labels the first Text under the Continue button, which SetButtons(false) has
+                    // just hidden, so inactive ones count.
+                    buttonContinue.GetComponentInChildren<Text>(true).text = ScriptLocalization.Get("Button.Rate");
                 }
                 else
                 {
-                    buttonContinue.GetComponentInChildren<Text>().text = ScriptLocalization.Get("Button.Continue");
+                    buttonContinue.GetComponentInChildren<Text>(true).text = ScriptLocalization.Get("Button.Continue");
                 }
             }
 

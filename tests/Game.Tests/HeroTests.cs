@@ -1,0 +1,170 @@
+using JalraRia;
+using JalraRia.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// Job 9: heroes, nations and hero skills.
+    public class HeroTests : MenuTest
+    {
+        /// The hero screen as the scene holds it: the main UI's hero panel, with one passive and one
+        /// active skill tile.
+        static GuiHeroMenu OpenHeroScreen()
+        {
+            var menu = Screen<GuiHeroMenu>(Get<GameObject>(MainUIController.Instance, "PanelHeroScreen"));
+            Set(menu, "passiveHeroSkillSelectors", new[] { Tile(menu) });
+            Set(menu, "activeHeroSkillSelectors", new[] { Tile(menu) });
+            MainUIController.Instance.OpenScreen(GameScreen.Hero);
+            return menu;
+        }
+
+        static GuiHeroSkillSelector Tile(GuiHeroMenu menu)
+        {
+            var tile = Screen<GuiHeroSkillSelector>(null, menu.transform);
+            tile.gameObject.SetActive(true);
+            return tile;
+        }
+
+        [Fact]
+        public void ThePlayerUsesTheHeroHisNationUnlockedOnTheHeroScreen()
+        {
+            BootReturningPlayer();
+            Player.Instance.AddReward(new Reward(RewardType.XP, 900));
+
+            GuiHeroMenu menu = OpenHeroScreen();
+            menu.ActionNextHero();
+            Assert.True(Get<Button>(menu, "ButtonUse").gameObject.activeSelf);
+            menu.ActionUseHero();
+
+            Assert.Equal(5, (int)Nation.Level);
+            Assert.Equal(101, Nation.GetCurrentHero().Id);
+            Assert.True(Nation.HeroTimer.IsTimerRunning);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void AHeroUnlocksAtItsNationLevelAndTheNextOneStaysLocked()
+        {
+            BootReturningPlayer();
+            Player.Instance.AddReward(new Reward(RewardType.XP, 899));
+            Assert.Equal(4, (int)Nation.Level);
+            Assert.Equal(LockState.Locked, Nation.GetHeroByID(101).LockState);
+            Assert.False(HeroSkillController.Instance.IsHeroLogicUnlocked());
+
+            Player.Instance.AddReward(new Reward(RewardType.XP, 1));
+
+            Assert.Equal(LockState.Unlocked, Nation.GetHeroByID(101).LockState);
+            Assert.Equal(LockState.Locked, Nation.GetHeroByID(102).LockState);
+            Assert.True(HeroSkillController.Instance.IsHeroLogicUnlocked());
+        }
+
+        [Fact]
+        public void UnlockingAndBuyingAHeroTakesItsRubiesOnlyWhenThePlayerHasThem()
+        {
+            BootReturningPlayer();
+            GuiHeroMenu menu = OpenHeroScreen();
+            menu.ActionSelectHero(Nation.GetHeroByID(102));
+
+            menu.ActionUnlockAndBuyHero();
+            Assert.Equal(FeedbackScreen.NotEnoughCurrency, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.Equal(20, (int)Player.Instance.Rubies);
+            Assert.Equal(LockState.Locked, Nation.GetHeroByID(102).LockState);
+
+            Player.Instance.AddRubies(150);
+            menu.ActionUnlockAndBuyHero();
+            Assert.Equal(20, (int)Player.Instance.Rubies);
+            Assert.Equal(Ownership.Owning, Nation.GetHeroByID(102).Ownership);
+            Assert.Equal(102, Nation.GetCurrentHero().Id);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void HeroSkillsUpgradeForGoldOneAtATimeAndTheRunningOneIsSkippedForRubies()
+        {
+            BootReturningPlayer();
+            GuiHeroMenu menu = OpenHeroScreen();
+            Hero nurgrim = Nation.GetHeroByID(100);
+            HeroSkill passive = nurgrim.GetHeroSkillByID(10001), active = nurgrim.GetHeroSkillByID(10002);
+            Nation.RemoveGold(450);
+
+            menu.ActionSelectSkill(passive);
+            menu.ActionStartSkillUpgrade();
+            Assert.Equal(FeedbackScreen.NotEnoughCurrency, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.Equal(SkillState.Open, passive.SkillState);
+
+            Nation.AddGold(450);
+            menu.ActionStartSkillUpgrade();
+            Assert.Equal(400, (int)Nation.Gold);
+            Assert.Equal(SkillState.Upgrading, passive.SkillState);
+            menu.ActionInstantSkillUpgrade();
+            Assert.Equal(15, (int)Player.Instance.Rubies);
+            Assert.Equal(SkillState.Rented, passive.SkillState);
+
+            menu.ActionSelectSkill(active);
+            menu.ActionStartSkillUpgrade();
+            menu.ActionSelectSkill(passive);
+            menu.ActionStartSkillUpgrade();
+            Assert.Equal(100, (int)Nation.Gold);
+            Assert.Equal(SkillState.Upgrading, active.SkillState);
+            Assert.Equal(SkillState.Rented, passive.SkillState);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void AHeroBoughtInTheStoreIsSummonedWithThreeStarsAndItsTimerIsSaved()
+        {
+            BootReturningPlayer();
+            Screen<SpritePool>().gameObject.SetActive(true);
+            var summon = Screen<UIHeroSkillSummonDetails>();
+            summon.gameObject.SetActive(true);
+            var bjoernCard = Screen<UIHeroSkillCard>();
+            Get<GameObject>(bjoernCard, "selectedPotionCardFx").AddComponent<Image>();
+            bjoernCard.gameObject.SetActive(true);
+            bjoernCard.InitSkillCard(Hero.HeroIds.Vikings_Bjoern, false);
+
+            bjoernCard.ActionSelectCard();
+            summon.ActionSummonHero();
+            Assert.Null(Nation.GetCurrentHero());
+
+            Billing.BillingService.TestNextPurchasePaid = true;
+            IABController.Instance.Purchase("tinyarmy.pack.bjoern");
+            bjoernCard.ActionSelectCard();
+            summon.ActionSelectStar(1);
+            summon.ActionSummonHero();
+
+            Hero bjoern = Nation.GetCurrentHero();
+            Assert.Equal(102, bjoern.Id);
+            Assert.Equal(1023, bjoern.GetActiveHeroSkillDataId());
+
+            SaveController.Instance.Save();
+            EngineLoop.Reset();
+            BootReturningPlayer();
+            Assert.True(Nation.GetHeroByID(102).IapUnlocked);
+            Assert.True(Nation.HeroTimer.IsTimerRunning);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void RentingAHeroSkillWithTheVideoGameBringsThePlayerBackToThatHero()
+        {
+            BootReturningPlayer();
+            Player.Instance.AddReward(new Reward(RewardType.XP, 900));
+            GuiHeroMenu menu = OpenHeroScreen();
+            GuiVideoMiniGameMenu game = VideoMiniGame();
+            menu.ActionNextHero();
+            HeroSkill skill = Nation.GetHeroByID(101).GetHeroSkillByID(10101);
+            menu.ActionSelectSkill(skill);
+
+            menu.ActionRentWithVideo();
+            for (int tap = 0; tap < 10; tap++) game.ActionOnReduceTapsToClose();
+
+            Assert.Equal(GameScreen.Hero, MainUIController.Instance.CurrentGameScreen);
+            Assert.Equal("Hero.Mjolnar.Name", Get<Text>(menu, "textHeroName").text);
+            Assert.Equal(SkillState.Rented, skill.SkillState);
+            Assert.Equal(400, (int)Nation.Gold);
+            AssertNoExceptions();
+        }
+    }
+}

@@ -1,0 +1,326 @@
+using System;
+using System.Linq;
+using GameServer;
+using JalraRia;
+using JalraRia.LiveMission;
+using JalraRia.SwarmLogic;
+using JalraRia.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class LeagueTests : SocialTest
+    {
+        const string Teams = "[{\"TeamId\":1,\"TeamName\":\"Kings\",\"LeagueType\":\"MissionKillerKing\",\"RequiredLevel\":0},"
+            + "{\"TeamId\":2,\"TeamName\":\"Archers\",\"LeagueType\":\"KillWithRangeAttack\",\"RequiredLevel\":0}]";
+
+        DateTime seasonStart;
+
+        public LeagueTests()
+        {
+            BackendServer.Instance = new BackendServer();
+        }
+
+        // A registered player in a single-player league season whose join window opened an hour ago
+        // and whose playing phase starts in four days.
+        void StartSeason(int maxTeamSize = 50)
+        {
+            BootReturningPlayer(() =>
+            {
+                seasonStart = TimeController.Instance.CurrentServerUTCTime.AddDays(4);
+                Balancing.Instance.LoadValues(new JSONObject("{\"LeagueSeasonId\":1,\"IsSinglePlayerLeagueActive\":true,\"MaxLeagueTeamSize\":" + maxTeamSize
+                    + ",\"LeagueTeams\":" + Teams
+                    + ",\"LeagueJoinStartedUnixTimestamp\":" + Helpers.UnixTimestampFromDateTime(seasonStart.AddDays(-4).AddHours(-1))
+                    + ",\"LeaguePlayingStartUnixTimestamp\":" + Helpers.UnixTimestampFromDateTime(seasonStart)
+                    + ",\"LeagueEndedUnixTimestamp\":" + Helpers.UnixTimestampFromDateTime(seasonStart.AddDays(6)) + "}"));
+            }, typeof(SpritePool));
+        }
+
+        // The player opens the league from the main screen. Its screens are on their panels with
+        // their prefabs, as the scene holds them.
+        static UILeagueJoinScreen OpenLeague()
+        {
+            var join = Panel<UILeagueJoinScreen>("PanelLeagueJoinScreen", "TeamEntryPrefab", typeof(UILeagueTeamEntry), typeof(UISinglePlayerLeagueEntry));
+            var progression = Panel<UILeagueProgressionScreen>("PanelLeagueProgressionScreen", "SinglePlayerRewardPrefab", typeof(UISinglePlayerLeagueReward));
+            Prefab(progression, "OwnPlayerEntryPrefab", typeof(UILeaguePlayerEntry));
+            Prefab(progression, "LeaguePlayerEntryPrefab", typeof(UILeaguePlayerEntry));
+            MainUIController.Instance.OpenLeague();
+            EngineLoop.Run(0.1f);
+            return join;
+        }
+
+        static T Panel<T>(string panelField, string prefabField, params Type[] prefabComponents) where T : MonoBehaviour
+        {
+            GameObject panel = Part(MainUIController.Instance, panelField);
+            T screen = panel.GetComponent<T>();
+            if (screen != null) return screen;
+            screen = panel.AddComponent<T>();
+            SceneWiring.Fill(screen);
+            Prefab(screen, prefabField, prefabComponents);
+            return screen;
+        }
+
+        static void Prefab(Component screen, string field, params Type[] components)
+        {
+            GameObject prefab = Part(screen, field);
+            foreach (Type type in components)
+                if (prefab.GetComponent(type) == null) SceneWiring.Fill(prefab.AddComponent(type));
+        }
+
+        static UISinglePlayerLeagueEntry Entry(UILeagueJoinScreen screen, int teamId)
+        {
+            return Part(screen, "TeamContent").GetComponentsInChildren<UISinglePlayerLeagueEntry>().Single(e => e.GetTeamEntryId() == teamId);
+        }
+
+        static void Wait(double seconds)
+        {
+            TimeController.Instance.CurrentServerUTCTime = TimeController.Instance.CurrentServerUTCTime.AddSeconds(seconds);
+        }
+
+        [Fact]
+        public void AppliedPlayerJoinsTheLeagueAfterTheVerificationTime()
+        {
+            StartSeason();
+            UILeagueJoinScreen screen = OpenLeague();
+
+            Entry(screen, 1).ActionOnApplyForTeam();
+            Assert.Equal(FeedbackScreen.LeagueApplicationVerification, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Wait(Balancing.Instance.LeagueJoinTeamLocalDelayInSeconds);
+            screen = OpenLeague();
+            Assert.True(Part(Entry(screen, 1), "joinTeamButton").activeSelf);
+            Entry(screen, 1).ActionOnJoinTeam();
+            Assert.Equal(FeedbackScreen.LeagueJoinTeam, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Screen<UILeagueJoinTeam>().ActionJoinTeam();
+            EngineLoop.Run(0.1f);
+
+            Assert.Equal(1, LeagueController.LeagueJoinedTeamId);
+            Assert.Equal(1, BackendServer.Instance.LeagueMemberships.Single().TeamId);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void TeamFilledDuringTheVerificationRefusesTheJoinAndShowsFull()
+        {
+            StartSeason(maxTeamSize: 1);
+            UILeagueJoinScreen screen = OpenLeague();
+            Entry(screen, 1).ActionOnApplyForTeam();
+            Wait(Balancing.Instance.LeagueJoinTeamLocalDelayInSeconds);
+            BackendServer.Instance.JoinLeagueTeam(OtherPlayer("Toad"), 1, 1);
+
+            Screen<UILeagueJoinTeam>().ActionJoinTeam();
+            EngineLoop.Run(0.1f);
+            screen = OpenLeague();
+
+            Assert.Equal(FeedbackScreen.LeagueJoinFailure, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.Equal(-1, LeagueController.LeagueJoinedTeamId);
+            Assert.Equal(-1, LeagueController.LeagueJoinRequestedTeamId);
+            Assert.True(Part(Entry(screen, 1), "goLeagueFull").activeSelf);
+            Assert.True(Part(Entry(screen, 2), "applyForTeamButton").GetComponent<UnityEngine.UI.Button>().interactable);
+            AssertNoErrors();
+        }
+
+        // Joins the team at the last minute, as the team entry's apply does then, and plays a match in
+        // the league's playing phase.
+        void JoinTeamAndPlay(int teamId)
+        {
+            LeagueController.StartJoinTeamPeriode(teamId);
+            ServerCommunicationController.Instance.UpdateLeagueTeam();
+            EngineLoop.Run(0.1f);
+            TimeController.Instance.CurrentServerUTCTime = seasonStart.AddHours(1);
+            StartMatchWithLiveMissions(2);
+            Need<SinglePlayerLeagueController>();
+        }
+
+        [Fact]
+        public void PlayingLeagueShowsThePlayersRankAmongTheBestOfHisLeague()
+        {
+            StartSeason();
+            string toad = OtherPlayer("Toad");
+            BackendServer.Instance.JoinLeagueTeam(toad, 1, 1);
+            BackendServer.Instance.AddLeagueScore(toad, 1, 5);
+            JoinTeamAndPlay(1);
+            ServerCommunicationController.Instance.UpdateSinglePlayerLeagueScore(3);
+            EngineLoop.Run(0.1f);
+
+            OpenLeague();
+            Transform content = Part(Part(MainUIController.Instance, "PanelLeagueProgressionScreen").GetComponent<UILeagueProgressionScreen>(), "Content").transform;
+            string[] rows = content.GetComponentsInChildren<UILeaguePlayerEntry>()
+                .Select(row => Part(row, "playerRankText").GetComponent<UnityEngine.UI.Text>().text + " " + Part(row, "playerNameText").GetComponent<UnityEngine.UI.Text>().text).ToArray();
+
+            Assert.Equal(new[] { "2. Frog", "1. Toad", "2. Frog" }, rows);
+            Assert.Single(content.GetComponentsInChildren<UISinglePlayerLeagueReward>());
+            AssertNoErrors();
+        }
+
+        static int ServerScore()
+        {
+            return BackendServer.Instance.LeagueMemberships.Single().Score;
+        }
+
+        static void Kill(int victim, int killer, SwarmController.HitByType hitBy)
+        {
+            Raise(typeof(SwarmGroupController), "OnPlayerKilled", victim, killer, true, hitBy);
+            EngineLoop.Run(0.1f);
+        }
+
+        [Fact]
+        public void MissionLeagueScoresTheLiveMissionsOfItsTypeThatThePlayerWins()
+        {
+            StartSeason();
+            JoinTeamAndPlay(1);
+            int me = PhotonNetwork.player.ID;
+
+            LiveMissionController.Instance.TriggerLiveMission(LiveMissionType.KillerKing);
+            Kill(7, me, SwarmController.HitByType.Bomb);
+            Kill(8, me, SwarmController.HitByType.Dragon);
+            Assert.Equal(1, ServerScore());
+            LiveMissionController.Instance.TriggerLiveMission(LiveMissionType.KillerKing);
+            Kill(me, 7, SwarmController.HitByType.Bomb);
+            Kill(8, 7, SwarmController.HitByType.Bomb);
+
+            Assert.Equal(1, ServerScore());
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void KillLeagueScoresOnlyThePlayersKillsOfItsAttack()
+        {
+            StartSeason();
+            JoinTeamAndPlay(2);
+            int me = PhotonNetwork.player.ID;
+
+            Kill(7, me, SwarmController.HitByType.RangeAttack);
+            Kill(8, me, SwarmController.HitByType.Bomb);
+            Kill(me, me, SwarmController.HitByType.RangeAttack);
+            Kill(me, 7, SwarmController.HitByType.RangeAttack);
+
+            Assert.Equal(1, ServerScore());
+            AssertNoErrors();
+        }
+
+        // A match against bots whose live mission is a minute of killer king.
+        static LiveMissionController StartMatchWithLiveMissions(int targetKills)
+        {
+            EnterOfflineRoom();
+            var missions = Need<LiveMissionController>();
+            missions.LiveMissions.Clear();
+            missions.LiveMissions.Add(new LiveMissionData { LiveMissionType = LiveMissionType.KillerKing, TargetValue = targetKills, DurationInSeconds = 60 });
+            return missions;
+        }
+
+        // Live missions come 5 s apart.
+        static void MissionDelay()
+        {
+            Balancing.Instance.LoadValues(new JSONObject("{\"LiveMissionDelayBetweenMissions\":5}"));
+        }
+
+        [Fact]
+        public void FirstAtTheTargetWinsTheMissionAndTheNextStartsAfterTheDelay()
+        {
+            BootReturningPlayer(MissionDelay);
+            LiveMissionController missions = StartMatchWithLiveMissions(2);
+
+            missions.TriggerLiveMission(LiveMissionType.KillerKing);
+            Kill(7, 3, SwarmController.HitByType.Bomb);
+            Kill(8, 4, SwarmController.HitByType.Dragon);
+            Kill(9, 3, SwarmController.HitByType.RangeAttack);
+            Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
+            Assert.Equal(0, missions.GetCurrentScorePot());
+            EngineLoop.Run(4.5f);
+            Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
+            EngineLoop.Run(1f);
+
+            Assert.Equal(LiveMissionType.KillerKing, missions.GetCurrentLiveMissionType());
+            Assert.Equal(100, missions.GetCurrentScorePot());
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void AtTheEndOfItsTimeTheLeaderWinsAndAMissionWithoutScoreLeavesThePot()
+        {
+            BootReturningPlayer(MissionDelay);
+            LiveMissionController missions = StartMatchWithLiveMissions(10);
+            var winners = new System.Collections.Generic.List<int>();
+            LiveMissionController.OnLiveMissionFinishedHandler finished = (name, id) => winners.Add(id);
+            LiveMissionController.OnLiveMissionFinished += finished;
+            try
+            {
+                missions.TriggerLiveMission(LiveMissionType.KillerKing);
+                EngineLoop.Run(61f);
+                EngineLoop.RunUntil(() => missions.GetCurrentLiveMissionType() != LiveMissionType.None);
+                Kill(7, 3, SwarmController.HitByType.Bomb);
+                Kill(8, 4, SwarmController.HitByType.Bomb);
+                Kill(9, 4, SwarmController.HitByType.Bomb);
+                int pot = missions.GetCurrentScorePot();
+                EngineLoop.Run(61f);
+
+                Assert.Equal(new[] { -1, 4 }, winners);
+                Assert.Equal(200, pot);
+            }
+            finally
+            {
+                LiveMissionController.OnLiveMissionFinished -= finished;
+            }
+            AssertNoErrors();
+        }
+
+        // A training match against bots with the live scoreboard on screen.
+        static LeaderboardUI StartMatchWithScoreboard()
+        {
+            EnterOfflineRoom();
+            Need(typeof(LeaderboardController), typeof(PhotonView));
+            Need<SwarmsController>();
+            return Screen<LeaderboardUI>(board =>
+            {
+                GameObject row = Part(board, "leaderboardItemData");
+                row.AddComponent<CanvasGroup>();
+                SceneWiring.Fill(row.AddComponent<LeaderboardItemData>());
+                var toggle = new GameObject("signToggle");
+                toggle.transform.SetParent(board.transform);
+                Part(board, "signText").transform.SetParent(toggle.transform);
+            });
+        }
+
+        static string[] Rows(LeaderboardUI board)
+        {
+            return Part(board, "content").GetComponentsInChildren<LeaderboardItemData>()
+                .OrderBy(row => row.transform.GetSiblingIndex()).Select(row => row.Name + " " + row.Score).ToArray();
+        }
+
+        [Fact]
+        public void ScoreboardListsTheScoresBestFirst()
+        {
+            BootReturningPlayer(null);
+            LeaderboardUI board = StartMatchWithScoreboard();
+            LeaderboardController scores = LeaderboardController.Instance;
+
+            scores.AddScoreToBot(11, "Rookie", 30);
+            scores.AddScoreToBot(12, "Recruit", 50);
+            scores.AddScoreToBot(13, "Squire", 10);
+            scores.AddScoreToBot(11, "Rookie", 40);
+
+            Assert.Equal(new[] { "Rookie 70", "Recruit 50", "Squire 10" }, Rows(board));
+            Assert.Equal(2, scores.CalcCurrentPlayerRank("Recruit", true));
+            Assert.Equal("Recruit", scores.GetPlayerName(12));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void FirstToThePointsNeededWinsTheRoundAndLaterPointsDoNotCount()
+        {
+            BootReturningPlayer(null);
+            StartMatchWithScoreboard();
+            LeaderboardController scores = LeaderboardController.Instance;
+
+            scores.AddScoreToBot(11, "Rookie", 60);
+            scores.AddScoreToBot(12, "Recruit", Balancing.Instance.PointsNeededToWinRound);
+            scores.AddScoreToBot(11, "Rookie", 90);
+
+            Assert.Equal("Recruit", GameController.Instance.PlayerOfTheMatch.name);
+            Assert.False(scores.HasPlayerWonRound);
+            Assert.Equal(60, scores.GetCurrentLeaderboard().Single(entry => entry.Key.name == "Rookie").Value.Score);
+            AssertNoErrors();
+        }
+    }
+}

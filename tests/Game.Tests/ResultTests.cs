@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using JalraRia.SwarmLogic;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.BattlePrefabs;
+
+namespace Game.Tests
+{
+    /// Job 6: the match result and its rewards.
+    public class ResultTests : GameTest
+    {
+        static GameObject Panel(string name) { return GUIController.Instance.transform.Find(name).gameObject; }
+
+        /// A short round, with the start scene's gold for the ranks.
+        static void PlayShortRound()
+        {
+            BootReturningPlayer();
+            Balancing.Instance.RoundTimeInSeconds = 20;
+            GameController.Instance.GoldMatchRanking = new List<int> { 100, 50, 25 };
+            PlayFromMainScreen();
+        }
+
+        static void Collect(SwarmController swarm, int soldierGroups)
+        {
+            foreach (Mercenary soldiers in UnitCreator.Instance.Mercenaries.Where(m => m.gameObject.activeInHierarchy).Take(soldierGroups).ToList())
+                Touch(soldiers, swarm.GetComponentInChildren<CollectSwarmCollider>());
+        }
+
+        static int Gold { get { return Player.Instance.CurrentNation.Gold; } }
+
+        [Fact]
+        public void AWonMatchShowsItsResultThenPaysTheRankGoldOnceAndTheXp()
+        {
+            PlayShortRound();
+            Nation nation = Player.Instance.CurrentNation;
+            int gold = Gold, level = nation.Level, xp = nation.GetCurrentXp();
+            Collect(SwarmGroupController.Instance.GetSwarms()[0], 2);
+
+            Assert.True(EngineLoop.RunUntil(() => Panel("GuiGameResult").activeSelf, 1500));
+            Assert.Equal(1, GameController.Instance.CurrentRank);
+            Assert.Equal(PhotonNetwork.player, GameController.Instance.PlayerOfTheMatch);
+
+            Panel("GuiGameResult").GetComponent<GuiGameResult>().ActionClose();
+            Assert.True(Panel("GuiLeaderboardResult").activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => Gold != gold, 600));
+            EngineLoop.Run(5f);
+            Assert.Equal(gold + 100, Gold);
+
+            Panel("GuiLeaderboardResult").GetComponent<GuiLeaderboardResult>().ActionClose();
+            Assert.True(nation.Level > level || nation.GetCurrentXp() > xp);
+        }
+
+        [Fact]
+        public void ThePlayerBehindABotEarnsTheGoldOfTheSecondRank()
+        {
+            PlayShortRound();
+            int gold = Gold;
+            SwarmController bot = SwarmsController.Instance.GetAllSwarmGroups().First(g => !g.IsPlayerGroup()).GetSwarms()[0];
+            Collect(bot, 3);
+
+            Assert.True(EngineLoop.RunUntil(() => Panel("GuiGameResult").activeSelf, 1500));
+            Assert.Equal(2, GameController.Instance.CurrentRank);
+            Assert.NotEqual(PhotonNetwork.player, GameController.Instance.PlayerOfTheMatch);
+            Panel("GuiGameResult").GetComponent<GuiGameResult>().ActionClose();
+            Assert.True(EngineLoop.RunUntil(() => Gold != gold, 600));
+            Assert.Equal(gold + 50, Gold);
+        }
+    }
+}

@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using System.Linq;
+using Billing;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// The shop (job 12): products bought from the shop's tiles, the store's billing stand-in that
+    /// answers unpaid unless the test says paid, currency packs, potions and their effects.
+    public class ShopTests : MenuTest
+    {
+        static int Rubies { get { return Player.Instance.Rubies; } }
+        static int Gold { get { return Nation.Gold; } }
+
+        /// The shop screen opened from the main screen's shop menu.
+        static GameObject OpenShop()
+        {
+            Screen<GuiShopMenu>().ActionOpenCurrencyShop();
+            Assert.Equal(GameScreen.Shop, MainUIController.Instance.CurrentGameScreen);
+            return Get<GameObject>(MainUIController.Instance, "PanelShopScreen");
+        }
+
+        /// A product's tile in the shop's list, as the shop lists it.
+        static GuiInappProduct Tile(GameObject shop, string productId)
+        {
+            var tile = Screen<GuiInappProduct>(null, shop.transform);
+            tile.Setup(IABController.Instance.GetItemInfo(productId));
+            return tile;
+        }
+
+        [Fact]
+        public void ARubyPackBoughtInTheShopIsGivenOnlyWhenTheStoreSaysPaid()
+        {
+            BootReturningPlayer();
+            GuiInappProduct rubyPack = Tile(OpenShop(), "tinyarmy.ruby.480");
+            int rubies = Rubies;
+
+            rubyPack.ActionPurchaseClicked();
+            Assert.Equal(rubies, Rubies);
+            Assert.NotEqual(FeedbackScreen.ShopBought, UIFeedbackController.Instance.CurrentFeedbackScreen);
+
+            BillingService.TestNextPurchasePaid = true;
+            rubyPack.ActionPurchaseClicked();
+            Assert.Equal(rubies + 480, Rubies);
+            Assert.Equal(FeedbackScreen.ShopBought, UIFeedbackController.Instance.CurrentFeedbackScreen);
+        }
+
+        [Fact]
+        public void AGoldPackCostsItsRubiesAndIsRefusedWhenTheyDoNotReach()
+        {
+            BootReturningPlayer();
+            GuiInappProduct goldPack = Tile(OpenShop(), "tinyarmy.gold.1000");
+            Player.Instance.RemoveRubies(Rubies);
+            Player.Instance.AddRubies(30);
+            int gold = Gold;
+
+            goldPack.ActionPurchaseClicked();
+            Assert.Equal(10, Rubies);
+            Assert.Equal(gold + 1000, Gold);
+            UIFeedbackController.Instance.CloseAllFeedbackScreens();
+
+            goldPack.ActionPurchaseClicked();
+            Assert.Equal(10, Rubies);
+            Assert.Equal(gold + 1000, Gold);
+            Assert.Equal(FeedbackScreen.NotEnoughCurrency, UIFeedbackController.Instance.CurrentFeedbackScreen);
+        }
+
+        [Fact]
+        public void APotionBoughtWithGoldShowsOnTheWheelAndItsUseBoostsXp()
+        {
+            BootReturningPlayer();
+            // The scene's potion (BuffController.Buffs): 3 a purchase for 100 gold, +20 % XP for 10 minutes.
+            var potion = new Buff { Id = 7, Title = "Potion.Xp", Currency = RewardType.Gold, Price = 100, Usages = 3 };
+            potion.Effect = new BuffEffect { EffectType = BuffEffect.BuffEffectType.XP, EffectValue = 0.2f, DurationInSeconds = 600 };
+            BuffController.Instance.Buffs.Add(potion);
+            GuiInappProduct tile = Tile(OpenShop(), potion.Id.ToString());
+            // The respawn screen's potion wheel with two buttons.
+            var wheel = Screen<ScrollRectSnap>();
+            var buttons = new[] { Screen<GuiPotionButton>(null, wheel.transform), Screen<GuiPotionButton>(null, wheel.transform) };
+            Set(wheel, "potionButtons", buttons);
+            wheel.gameObject.SetActive(true);
+            Nation.RemoveGold(Gold);
+            Nation.AddGold(150);
+            var boosts = new List<float>();
+            BuffController.OnBuffModifierChangedHandler onBoost = (type, value) => boosts.Add(value);
+            BuffController.OnBuffModifierChanged += onBoost;
+            try
+            {
+                tile.ActionPurchaseClicked();
+                tile.ActionPurchaseClicked();
+                Assert.Equal(50, Gold);
+                Assert.Equal(3, buttons[0].Amount);
+                Assert.Equal(-1, buttons[1].PotionId);
+
+                buttons[0].Clicked();
+                BuffController.Instance.UseSelectedPotion();
+                Assert.Equal(2, BuffController.Instance.GetPotionAmount(potion.Id));
+                Assert.Equal(new[] { 1.2f }, boosts);
+                Assert.Equal(1.2f, BuffController.Instance.GetAllActiveBuffEffects().Xp, 3);
+            }
+            finally
+            {
+                BuffController.OnBuffModifierChanged -= onBoost;
+            }
+        }
+
+        [Fact]
+        public void ARestoreGivesBackOnlyThePackagesNotOwnedHere()
+        {
+            BootReturningPlayer();
+            int rubies = Rubies;
+
+            BillingService.TestRestoredProductIds = new List<string> { "tinyarmy.pack.norrofen" };
+            IABController.Instance.RestoreCompletedTransactions();
+            BillingService.TestRestoredProductIds = new List<string> { "tinyarmy.pack.norrofen" };
+            IABController.Instance.RestoreCompletedTransactions();
+
+            Assert.Equal(rubies + 500, Rubies);
+            Assert.True(IABController.Instance.IsOwningPackage("tinyarmy.pack.norrofen.sale"));
+        }
+
+        [Fact]
+        public void TheShopListsItsCategoriesButNotOwnedPacksOrVideosWithoutAnAd()
+        {
+            BootReturningPlayer();
+            BillingService.TestRestoredProductIds = new List<string> { "tinyarmy.pack.constant25xp" };
+            IABController.Instance.RestoreCompletedTransactions();
+            var shop = Screen<GuiIabShop>(OpenShop());
+            Set(shop, "InappProductPrefab", Screen<GuiInappProduct>().gameObject);
+            Set(shop, "FilterButtonPrefab", Screen<GuiShopCategoryFilterButton>().gameObject);
+            Set(shop, "IabShops", new[] { new IabShop { ShopType = Enums.IabShopType.Packages,
+                ListedIabCategories = new[] { Enums.IABCategory.Pack, Enums.IABCategory.FreeCoin }, Filter = new Enums.InappShopFilter[0] } });
+            shop.gameObject.SetActive(true);
+
+            shop.OpenShop(Enums.IabShopType.Packages, Enums.InappShopFilter.All);
+
+            IEnumerable<string> listed = Get<GameObject>(shop, "Content").GetComponentsInChildren<GuiInappProduct>(true)
+                .Select(tile => Get<string>(tile, "productId"));
+            Assert.Equal(new[] { "tinyarmy.pack.norrofen", "tinyarmy.pack.norrofen.sale", "tinyarmy.pack.constant25gold" }, listed);
+        }
+    }
+}

@@ -1,0 +1,183 @@
+using System.Linq;
+using JalraRia.ActiveSkills;
+using JalraRia.SwarmLogic;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.BattlePrefabs;
+
+namespace Game.Tests
+{
+    /// Job 4: active skills (dragon, shield, sword, speed, split, range attack, terror goat).
+    public class SkillTests : GameTest
+    {
+        static SwarmGroupController Me { get { return SwarmGroupController.Instance; } }
+
+        static SwarmController BotSwarm()
+        {
+            return SwarmsController.Instance.GetAllSwarmGroups().First(g => !g.IsPlayerGroup()).GetSwarms()[0];
+        }
+
+        /// The player owns and selects the cards in the skill card menu, then plays.
+        static void PlayWithCards(params ActiveSkillType[] types)
+        {
+            BootReturningPlayer();
+            SkillCardController cards = SkillCardController.Instance;
+            foreach (ActiveSkillType type in types)
+            {
+                int id = cards.GetAllSkillDatas().Values.First(d => d.SkillType == type).ID;
+                cards.AddSkillCardToInventory(id, 1, false);
+                Assert.True(cards.AddSkillToSelection(id));
+            }
+            PlayFromMainScreen();
+        }
+
+        static int CardId(ActiveSkillType type)
+        {
+            return SkillCardController.Instance.GetAllSkillDatas().Values.First(d => d.SkillType == type).ID;
+        }
+
+        [Fact]
+        public void TheSelectedCardsGoIntoBattleAndTheShieldAndSwordWork()
+        {
+            PlayWithCards(ActiveSkillType.Schild, ActiveSkillType.Sword);
+            ActiveSkill shield = Me.GetActiveSkill(ActiveSkillType.Schild), sword = Me.GetActiveSkill(ActiveSkillType.Sword);
+            Assert.NotNull(shield);
+            Assert.NotNull(sword);
+
+            Assert.True(shield.UseSkill());
+            Assert.All(Me.GetSwarms(), s => Assert.Equal(shield.GetActiveSkillData().Stars, s.ShieldCount));
+            Assert.Equal(ActiveSkillState.CoolDown, shield.GetActiveSkillState());
+            Assert.False(shield.UseSkill());
+
+            SwarmController bot = BotSwarm();
+            int botBoids = bot.GetCurrentBoidCount();
+            Assert.True(sword.UseSkill(null));
+            EngineLoop.Run(0.3f);
+            Touch(Me.GetSwarms()[0].GetComponentInChildren<ActiveSkillSwordAttackCollider>(), bot.GetComponentInChildren<SwarmCollider>());
+            Assert.Equal(botBoids - Mathf.Min(botBoids, sword.GetActiveSkillData().Damage), bot.GetCurrentBoidCount());
+        }
+
+        [Fact]
+        public void AShieldTakesTheLossOfAFightInsteadOfTheSoldiers()
+        {
+            PlayWithCards(ActiveSkillType.Schild);
+            SwarmController mine = Me.GetSwarms()[0], bot = BotSwarm();
+            bot.AddBoids(mine.GetCurrentBoidCount() * 2);
+            Me.GetActiveSkill(ActiveSkillType.Schild).UseSkill();
+            int shields = mine.ShieldCount, myBoids = mine.GetCurrentBoidCount();
+            UntilVulnerable(mine, bot);
+
+            Touch(mine.GetComponentInChildren<SwarmCollider>(), bot.GetComponentInChildren<SwarmCollider>());
+
+            Assert.Equal(shields - 1, mine.ShieldCount);
+            Assert.Equal(myBoids, mine.GetCurrentBoidCount());
+            Assert.True(mine.IsInvincible());
+        }
+
+        [Fact]
+        public void TheSpeedCardsBoostEndsWhenTheCardIsPutAway()
+        {
+            PlayWithCards(ActiveSkillType.Speed);
+            float boosted = Me.SwarmUpgrades.Speed;
+            Assert.True(boosted > 1f);
+
+            Me.QuickEquipActiveSkill(CardId(ActiveSkillType.Schild), ActiveSkillType.Speed);
+            EngineLoop.Run(0.1f);
+
+            Assert.Null(Me.GetActiveSkill(ActiveSkillType.Speed));
+            Assert.Equal(1f, Me.SwarmUpgrades.Speed, 3);
+        }
+
+        [Fact]
+        public void TheSplitCardSplitsTheArmyAndItsShockWaveSlowsTheEnemiesItHits()
+        {
+            PlayWithCards(ActiveSkillType.Split);
+            ActiveSkill split = Me.GetActiveSkill(ActiveSkillType.Split);
+            SwarmController mine = Me.GetSwarms()[0], bot = BotSwarm();
+            bool slowed = false;
+            SwarmController.OnSlowDownSwarmHandler onSlowDown = (swarm, isSlowedDown) => slowed |= swarm == bot && isSlowedDown;
+            SwarmController.OnSlowDown += onSlowDown;
+            try
+            {
+                Assert.True(split.UseSkill(null));
+                Assert.Equal(2, Me.GetSwarms().Count);
+                Touch(mine.GetComponentInChildren<SwarmSplitShockWaveCollider>(), bot.GetComponentInChildren<WholeSwarmCollider>());
+                EngineLoop.Run(0.6f);
+            }
+            finally { SwarmController.OnSlowDown -= onSlowDown; }
+            Assert.True(slowed);
+        }
+
+        [Fact]
+        public void TheDragonsFireBurnsTheEnemySwarmsOnItsWay()
+        {
+            PlayWithCards(ActiveSkillType.Dragon);
+            ActiveSkill dragon = Me.GetActiveSkill(ActiveSkillType.Dragon);
+            SwarmController bot = BotSwarm();
+            int botBoids = bot.GetCurrentBoidCount(), points = (int)GameController.Instance.GamePoints;
+            SwarmGroupController army = bot.ParentGroup;
+            UntilVulnerable(bot);
+
+            Assert.True(dragon.UseSkill(null));
+            DragonAttackTargetZone fire = Object.FindObjectOfType<DragonAttackTargetZone>();
+            Assert.NotNull(fire);
+            Touch(fire, bot.GetComponentInChildren<WholeSwarmCollider>());
+            EngineLoop.RunUntil(() => fire == null, 600);
+
+            // Its damage is above the bot's soldiers: the bot's army burns, and its soldiers and the
+            // kill count as the player's points.
+            Assert.True(dragon.GetActiveSkillData().Damage >= botBoids);
+            Assert.DoesNotContain(bot, army.GetSwarms());
+            Assert.Equal(points + botBoids + Balancing.Instance.PointsPerKill, (int)GameController.Instance.GamePoints);
+        }
+
+        [Fact]
+        public void AnotherArmysSpeedCardWearsItsOwnCopyNotThePlayersCard()
+        {
+            PlayWithCards(ActiveSkillType.Speed);
+            ActiveSkillData card = SkillCardController.Instance.GetSkillDataById(CardId(ActiveSkillType.Speed));
+            foreach (SwarmGroupController bot in SwarmsController.Instance.GetAllSwarmGroups().Where(g => !g.IsPlayerGroup()))
+            {
+                ActiveSkillType equipped = System.Enum.GetValues(typeof(ActiveSkillType)).Cast<ActiveSkillType>().FirstOrDefault(t => bot.GetActiveSkill(t) != null);
+                bot.QuickEquipActiveSkill(card.ID, equipped);
+                Assert.NotNull(bot.GetActiveSkill(ActiveSkillType.Speed));
+            }
+            int health = card.Health, ticks = 0;
+            TimeController.TickAction tick = () => ticks++;
+            TimeController.OnTickAction += tick;
+            try { EngineLoop.Run(3f); }
+            finally { TimeController.OnTickAction -= tick; }
+
+            Assert.Equal(health - ticks * card.UsageCost, card.Health);
+        }
+
+        [Fact]
+        public void TheTerrorGoatRunsIntoSwarmsButSparesAnInvincibleOne()
+        {
+            // The player summons the terror goat hero, levelled up to its active skill.
+            BootReturningPlayer();
+            Nation nation = Player.Instance.CurrentNation;
+            Hero hero = nation.GetHeroByID((int)Hero.HeroIds.Vikings_TerrorGoat);
+            hero.UnlockHero();
+            HeroSkill goatSkill = hero.GetHighestActiveHeroSkill();
+            hero.AddXp(hero.GetRequiredXpForLevel(goatSkill.UnlockLevel) * goatSkill.UnlockLevel);
+            hero.FinishSkillUpgrade(goatSkill.ID, true);
+            nation.SetCurrentHero(hero);
+            PlayFromMainScreen();
+            SwarmController mine = Me.GetSwarms()[0], bot = BotSwarm();
+            UntilVulnerable(mine, bot);
+
+            Assert.True(Me.UseHeroSkill());
+            TerrorGoatCollider goat = Me.GroupTerrorGoat.GetComponentInChildren<TerrorGoatCollider>();
+            Assert.True(goat.gameObject.activeInHierarchy);
+            // The army hides from the goat, invincible, while it runs.
+            Assert.True(mine.IsInvincible());
+            Touch(goat, mine.GetComponentInChildren<WholeSwarmCollider>());
+            Assert.Equal(20, mine.GetCurrentBoidCount());
+
+            int botBoids = bot.GetCurrentBoidCount();
+            Touch(goat, bot.GetComponentInChildren<WholeSwarmCollider>());
+            Assert.True(bot.GetCurrentBoidCount() < botBoids || !bot.gameObject.activeInHierarchy);
+        }
+    }
+}

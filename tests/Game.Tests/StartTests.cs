@@ -1,0 +1,100 @@
+using CodeStage.AntiCheat.ObscuredTypes;
+using JalraRia;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// Job 1: the start and the start panels.
+    public class StartTests : GameTest
+    {
+        /// The world map's animation after app start runs the start panels, which wait until the
+        /// player has closed the open feedback screens (the change log).
+        static void RunStartPanels()
+        {
+            // The starter pack's sale panel opens when the logo goes idle, about 5 s after the main screen.
+            EngineLoop.Run(6f);
+            WorldMapController.Instance.IsWorldMapAnimationActive = true;
+            UIFeedbackController.Instance.CloseAllFeedbackScreens();
+            EngineLoop.Run(5f);
+        }
+
+        [Fact]
+        public void StartOpensTheMainScreenAndTheStartPanelsStopAtTheLicenceCheck()
+        {
+            GameStart.BootPastTutorial();
+            Assert.Equal(GameScreen.MainScreen, MainUIController.Instance.CurrentGameScreen);
+
+            RunStartPanels();
+
+            Assert.Equal(FeedbackScreen.RegionLock, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.False(FjordDialogController.Instance.IsFjordDialogOpen);
+        }
+
+        [Fact]
+        public void TheSignatureCheckRefusesAloneAndAMatchingOneLetsThePanelsGoOn()
+        {
+            GameStart.BootPastTutorial();
+            Balancing.Instance.LoadValues(new JSONObject("{\"IsAppLicensingCheckEnabled\": false}"));
+            RunStartPanels();
+            Assert.Equal(FeedbackScreen.RegionLock, UIFeedbackController.Instance.CurrentFeedbackScreen);
+
+            EngineLoop.Reset();
+            GameStart.BootPastTutorial();
+            Balancing.Instance.LoadValues(new JSONObject("{\"IsAppLicensingCheckEnabled\": false, \"Signature\": \"" + Helpers.GetSignatureHash() + "\"}"));
+            RunStartPanels();
+            // Past the checks the panels go on to the update panel, which shows the change log again.
+            Assert.Equal(FeedbackScreen.ChangeLog, UIFeedbackController.Instance.CurrentFeedbackScreen);
+        }
+
+        [Fact]
+        public void TheStartPanelsRunOnlyAfterAppStartOutsideTheTutorial()
+        {
+            // A player who left the tutorial at its first menu step starts on the main screen.
+            ObscuredPrefs.SetInt("TutorialStep", 1);
+            GameStart.Boot();
+            Assert.True(EngineLoop.RunUntil(() => MainUIController.Instance.CurrentGameScreen == GameScreen.MainScreen));
+            RunStartPanels();
+            Assert.Equal(FeedbackScreen.None, UIFeedbackController.Instance.CurrentFeedbackScreen);
+
+            // Back from a battle, the map's animation shows the conquest, not the start panels.
+            EngineLoop.Reset();
+            GameStart.BootPastTutorial();
+            MainUIController.Instance.OpenScreen(GameScreen.Battle);
+            MainUIController.Instance.OpenScreen(GameScreen.MainScreen);
+            RunStartPanels();
+            Assert.Equal(FeedbackScreen.None, UIFeedbackController.Instance.CurrentFeedbackScreen);
+        }
+
+        [Fact]
+        public void AMissingSaveStartsAFreshPlayerInTheTutorialBattle()
+        {
+            GameStart.Boot();
+            Assert.True(EngineLoop.RunUntil(() => SaveController.Instance.SavegameLoaded));
+
+            Assert.Equal(Balancing.Instance.RubiesAtStart, (int)Player.Instance.Rubies);
+            Assert.Equal(Balancing.Instance.GoldAtStart, (int)Player.Instance.CurrentNation.Gold);
+            Assert.Equal(1, (int)Player.Instance.CurrentNation.Level);
+            Assert.Equal(6, Player.Instance.CurrentNation.Heroes.Count);
+            Assert.Equal(0, TutorialController.Instance.CurrentTutorialStep);
+            Assert.Equal(GameScreen.Battle, MainUIController.Instance.CurrentGameScreen);
+        }
+
+        [Fact]
+        public void TheAdditionalScenesLoadAtStart()
+        {
+            bool loaded = false;
+            SceneController.OnSceneLoadFinishedHandler handler = () => loaded = true;
+            SceneController.OnSceneLoadFinished += handler;
+            try
+            {
+                GameStart.Boot();
+                Assert.True(EngineLoop.RunUntil(() => loaded, 30));
+            }
+            finally
+            {
+                SceneController.OnSceneLoadFinished -= handler;
+            }
+        }
+    }
+}

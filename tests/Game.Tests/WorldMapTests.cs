@@ -1,0 +1,205 @@
+using System.Collections.Generic;
+using Gamelogic.Grids2;
+using JalraRia.ActiveSkills;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// The world hex map and the missions (job 11): a world picked on the main screen shows its
+    /// fields, a won battle takes the selected field if it borders the player's, and the player's
+    /// rank follows the fields; the mission counts the game's events, and a done one opens the chest.
+    public class WorldMapTests : MenuTest
+    {
+        static WorldMapController Worlds { get { return WorldMapController.Instance; } }
+
+        /// The map scene's parts: the hex grid with its builder, and Nurgrim's map, a hex of radius 1
+        /// around (1,1): (1,1) and its six neighbours.
+        static HexGridBehaviour MapScene()
+        {
+            var grid = Screen<HexGridBehaviour>();
+            Set(grid, "hexMapBuilder", Screen<HexMapBuilder>(null, grid.transform));
+            Set(Worlds, "hexGridBehaviour", grid);
+            HexMap map = ScriptableObject.CreateInstance<HexMap>();
+            map.World = WorldMapController.World.Nurgrim;
+            foreach (int[] corner in new[] { new[] { 1, 0 }, new[] { 2, 0 }, new[] { 2, 1 }, new[] { 1, 2 }, new[] { 0, 2 }, new[] { 0, 1 } })
+                map.MapShape.Add(new InspectableGridPoint2(corner[0], corner[1]));
+            Get<List<HexMap>>(Worlds, "hexMaps").Add(map);
+            return grid;
+        }
+
+        /// The main screen's button of a world that opens at the given nation level.
+        static GuiWorld WorldButton(WorldMapController.World world, int requiredLevel)
+        {
+            var button = Screen<GuiWorld>();
+            Set(button, "currentWorld", world);
+            Set(button, "requiredNationLevel", requiredLevel);
+            button.gameObject.SetActive(true);
+            return button;
+        }
+
+        static HexMapTile Field(HexGridBehaviour grid, int x, int y)
+        {
+            return grid.GetHexMapTile(new GridPoint2(x, y));
+        }
+
+        /// The field tapped, then the battle's end; the progression panel ends the map's animation.
+        static void Battle(HexGridBehaviour grid, int x, int y, bool won)
+        {
+            Field(grid, x, y).ActionSelectTile();
+            Worlds.StartConquerAnimation(won);
+            Worlds.IsWorldMapAnimationActive = false;
+        }
+
+        [Fact]
+        public void APickedWorldShowsItsFieldsAndAWonBattleTakesTheSelectedOne()
+        {
+            BootReturningPlayer();
+            HexGridBehaviour grid = MapScene();
+            WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
+            Assert.Equal(WorldMapController.World.Nurgrim, Worlds.CurrentWorld);
+            Assert.Equal(7, grid.GetHexMapTiles().Count);
+
+            Battle(grid, 1, 1, true);
+
+            Assert.True(Field(grid, 1, 1).IsOwnedByPlayer());
+            Assert.Equal(1, Worlds.GetOwnPlayerScore());
+        }
+
+        [Fact]
+        public void AWorldAboveTheNationsLevelStaysLockedAndShowsNoMap()
+        {
+            BootReturningPlayer();
+            HexGridBehaviour grid = MapScene();
+            bool lockedTapped = false;
+            GuiWorld.OnLockedWorldTappedHandler onLocked = () => lockedTapped = true;
+            GuiWorld.OnLockedWorldTapped += onLocked;
+            try
+            {
+                WorldButton(WorldMapController.World.Nurgrim, Nation.Level + 1).ActionSelectWorld();
+            }
+            finally
+            {
+                GuiWorld.OnLockedWorldTapped -= onLocked;
+            }
+            Assert.True(lockedTapped);
+            Assert.Equal(WorldMapController.World.Training, Worlds.CurrentWorld);
+            Assert.Empty(grid.GetHexMapTiles());
+        }
+
+        [Fact]
+        public void OnlyAFieldNextToTheFirstConqueredOneCanBeTakenAndAFieldPaysItsRubiesOnce()
+        {
+            BootReturningPlayer();
+            HexGridBehaviour grid = MapScene();
+            Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
+            Worlds.LoadWorld(WorldMapController.World.Nurgrim);
+            Field(grid, 1, 0).RubyReward = 15;
+            int rubies = Player.Instance.Rubies;
+
+            Battle(grid, 1, 0, false);
+            Assert.False(Field(grid, 1, 0).IsOwnedByPlayer());
+            Battle(grid, 1, 0, true);
+            Assert.Equal(rubies + 15, (int)Player.Instance.Rubies);
+
+            // (1,2) is two steps from (1,0); (0,1) borders it.
+            Battle(grid, 1, 2, true);
+            Assert.False(Field(grid, 1, 2).IsOwnedByPlayer());
+            Battle(grid, 0, 1, true);
+            Assert.True(Field(grid, 0, 1).IsOwnedByPlayer());
+
+            Battle(grid, 1, 0, true);
+            Assert.Equal(rubies + 15, (int)Player.Instance.Rubies);
+            Assert.Equal(2, Worlds.GetOwnPlayerScore());
+        }
+
+        [Fact]
+        public void TheRankCountsThePlayersWithMoreFieldsAndTheRivalIsTheClosestOfThem()
+        {
+            BootReturningPlayer();
+            HexGridBehaviour grid = MapScene();
+            Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
+            Worlds.LoadWorld(WorldMapController.World.Nurgrim);
+            Worlds.UpdateWorldData(new JSONObject(
+                "{\"World\":\"Nurgrim\",\"Players\":[{\"playerId\":\"a\",\"name\":\"Astrid\"},{\"playerId\":\"b\",\"name\":\"Bo\"}]," +
+                "\"Tiles\":[{\"x\":2,\"y\":0,\"owner\":\"a\"},{\"x\":2,\"y\":1,\"owner\":\"a\"},{\"x\":1,\"y\":2,\"owner\":\"a\"},{\"x\":0,\"y\":2,\"owner\":\"b\"}]}"));
+            Assert.Equal(3, Worlds.GetCurrentHighscoreRank());
+            Assert.Equal("Bo", Worlds.CalcNextPlayer().PlayerName);
+
+            Field(grid, 1, 0).ActionSelectTile();
+            Assert.Equal(2, Worlds.GetVirtualHighscoreRank());
+            Battle(grid, 1, 0, true);
+            Battle(grid, 1, 1, true);
+
+            Assert.Equal(2, Worlds.GetCurrentHighscoreRank());
+            Assert.Equal("Astrid", Worlds.CalcNextPlayer().PlayerName);
+            Assert.Equal(3, Worlds.GetNextPlayerScore());
+        }
+
+        static MissionController Missions { get { return MissionController.Instance; } }
+
+        /// A player past the tutorial in a battle (the play mode the battle's start sets), whose
+        /// mission is the potion mission of the shipped missions (the 9th: one respawn with a
+        /// potion). The player owns two potions and has picked one for the next respawn.
+        static void BattleWithPotionMission()
+        {
+            GameStart.BootPastTutorial();
+            GameState.Instance.CurrentPlayMode = GameState.PlayMode.Battle;
+            MainUIController.Instance.OpenScreen(GameScreen.Battle);
+            Missions.GenerateBattleQuest(8);
+            Assert.Equal("109", Missions.GetCurrentMission().MissionID);
+            var potion = new Buff { Id = 7, Effect = new BuffEffect { EffectType = BuffEffect.BuffEffectType.Attack, EffectValue = 0.1f } };
+            BuffController.Instance.Buffs.Add(potion);
+            BuffController.Instance.AddPotionToInventory(potion.Id, 2);
+            BuffController.Instance.SelectedPotionId = potion.Id;
+        }
+
+        [Fact]
+        public void AMissionDoneInBattleOpensTheChestAtTheNextBattlesStart()
+        {
+            BattleWithPotionMission();
+            Screen<GuiMission>().gameObject.SetActive(true);
+            int skillCards = SkillCardController.Instance.GetSkillDataById(1).Amount;
+
+            BuffController.Instance.UseSelectedPotion();
+            Assert.True(Missions.GetCurrentMission().IsDone());
+            Assert.Equal(skillCards, SkillCardController.Instance.GetSkillDataById(1).Amount);
+
+            MainUIController.Instance.OpenScreen(GameScreen.MainScreen);
+            Missions.CheckCurrentMission();
+            // The first mystery chest holds a skill card; the mission banner hands it out.
+            Assert.Equal(skillCards + 1, SkillCardController.Instance.GetSkillDataById(1).Amount);
+            Assert.NotEqual("109", Missions.GetCurrentMission().MissionID);
+            Assert.False(Missions.GetCurrentMission().IsDone());
+        }
+
+        [Fact]
+        public void NothingCountsTowardTheMissionInTraining()
+        {
+            BattleWithPotionMission();
+            GameState.Instance.CurrentPlayMode = GameState.PlayMode.Training;
+
+            BuffController.Instance.UseSelectedPotion();
+
+            Assert.Equal(0, Missions.GetCurrentMission().CurrentValue);
+        }
+
+        [Fact]
+        public void AMissionsProgressComesBackAfterARestart()
+        {
+            BattleWithPotionMission();
+            Missions.GenerateBattleQuest(1);
+            Missions.CheckMission(MissionType.Battle, MissionTarget.Move, 4);
+
+            // The player sends the game to the background (which saves) and starts it again.
+            EngineLoop.Broadcast("OnApplicationPause", true);
+            Application.Quit();
+            EngineLoop.Reset();
+            GameStart.Boot();
+            Assert.True(EngineLoop.RunUntil(() => JalraRia.SaveController.Instance.SavegameLoaded, 300));
+
+            Assert.Equal("102", Missions.GetCurrentMission().MissionID);
+            Assert.Equal(4, Missions.GetCurrentMission().CurrentValue);
+        }
+    }
+}
