@@ -13,11 +13,6 @@ namespace Game.Tests
     {
         static SwarmController PlayerSwarm { get { return SwarmGroupController.Instance.GetSwarms()[0]; } }
 
-        static SwarmController BotSwarm()
-        {
-            return SwarmsController.Instance.GetAllSwarmGroups().First(g => !g.IsPlayerGroup()).GetSwarms()[0];
-        }
-
         static int Boids(SwarmGroupController group) { return group.GetSwarms().Sum(s => s.GetCurrentBoidCount()); }
 
         static void Fight(SwarmController a, SwarmController b)

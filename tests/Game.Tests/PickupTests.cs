@@ -11,13 +11,6 @@ namespace Game.Tests
     /// Job 5: pickups and hazards (power-ups, bombs, poison clouds, barrels, trees, rocks, mercenaries).
     public class PickupTests : GameTest
     {
-        static SwarmGroupController Me { get { return SwarmGroupController.Instance; } }
-
-        static SwarmController BotSwarm()
-        {
-            return SwarmsController.Instance.GetAllSwarmGroups().First(g => !g.IsPlayerGroup()).GetSwarms()[0];
-        }
-
         static PowerUp PlacePowerUp(PowerUp.PowerUpType type, Vector3 position)
         {
             PowerUp powerUp = Place<PowerUp>(position, typeof(SphereCollider));

@@ -10,13 +10,6 @@ namespace Game.Tests
     /// Job 4: active skills (dragon, shield, sword, speed, split, range attack, terror goat).
     public class SkillTests : GameTest
     {
-        static SwarmGroupController Me { get { return SwarmGroupController.Instance; } }
-
-        static SwarmController BotSwarm()
-        {
-            return SwarmsController.Instance.GetAllSwarmGroups().First(g => !g.IsPlayerGroup()).GetSwarms()[0];
-        }
-
         /// The player owns and selects the cards in the skill card menu, then plays.
         static void PlayWithCards(params ActiveSkillType[] types)
         {
