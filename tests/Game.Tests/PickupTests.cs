@@ -178,7 +178,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheLevelsRocksAreLaidOutFromTheRoomsSeedAndTheArmiesKeepAwayFromThem()
+        public void TheLevelsRocksAndBarrelsAreLaidOutFromTheRoomsSeedAndTheArmiesKeepAwayFromTheRocks()
         {
             BootReturningPlayer();
             PlayFromMainScreen();
@@ -188,10 +188,15 @@ namespace Game.Tests
             rock.tag = "Obstacle";
             Set(rocks.AddComponent<RockController>(), "rockPrefab", rock);
             Wake(rocks);
+            var barrels = new GameObject("Barrels");
+            barrels.SetActive(false);
+            Set(barrels.AddComponent<BarrelController>(), "barrelPrefab", Prefab("Barrel"));
+            Wake(barrels);
 
             EnvironmentController.Instance.InitEnvironment();
             Vector3[] laidOut = rocks.GetComponentsInChildren<JalraRia.Environment.Obstacle>().Select(o => o.transform.position).ToArray();
             Assert.Equal(100, laidOut.Length);
+            Assert.Equal(49, barrels.transform.childCount);
             foreach (Transform child in rocks.transform.Cast<Transform>().ToList()) Object.DestroyImmediate(child.gameObject);
             EnvironmentController.Instance.InitEnvironment();
             Assert.Equal(laidOut, rocks.GetComponentsInChildren<JalraRia.Environment.Obstacle>().Select(o => o.transform.position).ToArray());

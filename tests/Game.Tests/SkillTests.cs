@@ -125,6 +125,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheRangeAttackCardAimsThenItsArrowsHitTheSwarmsInTheTargetZone()
+        {
+            PlayWithCards(ActiveSkillType.RangeAttack);
+            ActiveSkill rangeAttack = Me.GetActiveSkill(ActiveSkillType.RangeAttack);
+            SwarmController bot = BotSwarm();
+            SwarmGroupController army = bot.ParentGroup;
+            UntilVulnerable(bot);
+
+            Assert.True(rangeAttack.UseSkill(null));
+            Assert.Equal(SwarmController.SwarmState.RangeAttack, Me.GetCurrentSwarmState());
+            Assert.True(rangeAttack.UseSkill(bot.GetSwarmPosition()));
+            Assert.Equal(SwarmController.SwarmState.Normal, Me.GetCurrentSwarmState());
+            RangeAttackTargetZone zone = Object.FindObjectOfType<RangeAttackTargetZone>();
+            Touch(zone, bot.GetComponentInChildren<WholeSwarmCollider>());
+            EngineLoop.RunUntil(() => zone == null, 600);
+
+            // The arrows' damage is above the bot's soldiers: its swarm falls.
+            Assert.True(rangeAttack.GetActiveSkillData().Damage >= bot.BoidCount);
+            Assert.DoesNotContain(bot, army.GetSwarms());
+            Assert.Equal(ActiveSkillState.CoolDown, rangeAttack.GetActiveSkillState());
+        }
+
+        [Fact]
         public void AnotherArmysSpeedCardWearsItsOwnCopyNotThePlayersCard()
         {
             PlayWithCards(ActiveSkillType.Speed);

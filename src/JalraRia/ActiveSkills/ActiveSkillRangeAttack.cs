@@ -245,11 +245,11 @@ namespace JalraRia.ActiveSkills
         {
             // Sent to all clients including the sender, so the sender also toggles through the RPC
             // rather than by a direct call.
-            PhotonNetwork.RPC(photonView, "RequestOnRangeAttack", PhotonTargets.All, false);
+            PhotonNetwork.RPC(photonView, "RequestOnPrepareRangeAttack", PhotonTargets.All, false);
         }
 
         [PunRPC]
-        void RequestOnRangeAttack()
+        void RequestOnPrepareRangeAttack()
         {
             PrepareRangeAttack();
         }
