@@ -249,8 +249,8 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Notes XP won in the match and gives it (with the bonus of the player's XP multiplier) to the
-    /// player's nation and hero.
+    /// Notes XP won in the match, with the bonus of the player's XP multiplier; the leaderboard
+    /// result gives the match's XP to the nation and hero when it closes.
     /// </summary>
     public void RegisterAndGiveXpGain(int xp)
     {
@@ -259,19 +259,8 @@ public class GameController : MonoBehaviour
             return;
         }
 
-        int bonus = GetBonusPart(xp, GetPlayerModifiers() == null ? 1f : GetPlayerModifiers().Xp);
         XpGetSession += xp;
-        BonusXpGetSession += bonus;
-
-        if (Player.Instance != null && Player.Instance.CurrentNation != null)
-        {
-            Nation nation = Player.Instance.CurrentNation;
-            nation.AddNationXp(xp + bonus);
-            if (nation.GetCurrentHero() != null)
-            {
-                nation.GetCurrentHero().AddXp(xp + bonus);
-            }
-        }
+        BonusXpGetSession += GetBonusPart(xp, GetPlayerModifiers() == null ? 1f : GetPlayerModifiers().Xp);
     }
 
     /// <summary>

@@ -47,6 +47,8 @@ namespace Game.Tests
             EngineLoop.Run(5f);
             Assert.Equal(gold + 100, Gold);
 
+            // The match's XP is given once, when the result closes.
+            Assert.Equal(xp, nation.GetCurrentXp());
             Panel("GuiLeaderboardResult").GetComponent<GuiLeaderboardResult>().ActionClose();
             Assert.True(nation.Level > level || nation.GetCurrentXp() > xp);
         }
