@@ -38,18 +38,12 @@ namespace com.adjust.sdk
     {
         public AdjustConfig(string appToken, AdjustEnvironment environment)
         {
-            this.appToken = appToken;
-            this.environment = environment;
         }
 
-        public readonly string appToken;
-        public readonly AdjustEnvironment environment;
-        public AdjustLogLevel logLevel { get; private set; }
         public Action<AdjustAttribution> attributionChangedDelegate { get; private set; }
 
         public void setLogLevel(AdjustLogLevel logLevel)
         {
-            this.logLevel = logLevel;
         }
 
         // The scene name told the native side which object to call back; there is no native side here.

@@ -1,4 +1,4 @@
-// Stand-in for Code Stage Anti-Cheat Toolkit's ObscuredString (CodeStage.AntiCheat.ObscuredTypes): a string kept as it is, converting to and from string.
+// Stand-in for Code Stage Anti-Cheat Toolkit's ObscuredString (CodeStage.AntiCheat.ObscuredTypes): a string kept as it is, converting from string.
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
     public sealed class ObscuredString
@@ -11,7 +11,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         }
 
         public static implicit operator ObscuredString(string value) { return value == null ? null : new ObscuredString(value); }
-        public static implicit operator string(ObscuredString value) { return value == null ? null : value.value; }
 
         public override bool Equals(object obj) { return obj is ObscuredString && ((ObscuredString)obj).value == value; }
         public override int GetHashCode() { return value.GetHashCode(); }

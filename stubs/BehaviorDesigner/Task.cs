@@ -14,10 +14,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 
     public abstract class Task
     {
-        public virtual void OnAwake() { }
-        public virtual void OnStart() { }
         public virtual TaskStatus OnUpdate() { return TaskStatus.Success; }
-        public virtual void OnEnd() { }
         public virtual void OnReset() { }
     }
 
@@ -32,15 +29,13 @@ namespace BehaviorDesigner.Runtime.Tasks
     [AttributeUsage(AttributeTargets.Class)]
     public class TaskCategoryAttribute : Attribute
     {
-        public readonly string Category;
-        public TaskCategoryAttribute(string category) { Category = category; }
+        public TaskCategoryAttribute(string category) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TaskDescriptionAttribute : Attribute
     {
-        public readonly string Description;
-        public TaskDescriptionAttribute(string description) { Description = description; }
+        public TaskDescriptionAttribute(string description) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -51,7 +46,6 @@ namespace BehaviorDesigner.Runtime.Tasks
     [AttributeUsage(AttributeTargets.Field)]
     public class TooltipAttribute : Attribute
     {
-        public readonly string Tooltip;
-        public TooltipAttribute(string tooltip) { Tooltip = tooltip; }
+        public TooltipAttribute(string tooltip) { }
     }
 }

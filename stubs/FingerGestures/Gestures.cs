@@ -1,5 +1,5 @@
-// Stand-in for FingerGestures' gestures: what a recognizer hands to its listeners. A gesture's
-// State is set by whoever feeds it; a continuous gesture's Phase follows from that State.
+// Stand-in for FingerGestures' gestures: what a recognizer hands to its listeners (none here: there
+// is no touch input). A continuous gesture's Phase follows from its State.
 using UnityEngine;
 
 public enum GestureRecognitionState

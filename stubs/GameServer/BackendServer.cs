@@ -1,4 +1,4 @@
-// Stand-in for the game's backend server (players, league teams and scores, competitions, share invites, finished offers): an in-process store that keeps what the game's client (ServerCommunicationController) sends and answers from it, in JSON, instead of over the network.
+// Stand-in for the game's backend server (players, league teams and scores, competitions, share invites, finished offers): an in-process store that keeps what the game's client (ServerCommunicationController) sends, as far as its answers need it, and answers from it, in JSON, instead of over the network.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,11 +38,9 @@ namespace GameServer
         public int Level;
         public int PrestigeLevel;
         public string FacebookId;
-        public string Email;
         // The player whose invite this player accepted (null when none).
         public string ReferrerId;
         public List<FinishedOffer> PendingOffers = new List<FinishedOffer>();
-        public List<FinishedOffer> DeliveredOffers = new List<FinishedOffer>();
     }
 
     public class LeagueMembership
@@ -57,16 +55,11 @@ namespace GameServer
     {
         public string UserId;
         public string Hashtag;
-        public int Score;
-        public int Minutes;
-        public string Email;
     }
 
     public class ShareInvite
     {
-        public string UserId;
         public string ReferrerId;
-        public string Network;
     }
 
     public class FinishedOffer
@@ -143,7 +136,6 @@ namespace GameServer
             ServerUser user = FindUser(userId);
             if (user == null) return ServerResponse.Refused("unknown user");
             if (string.IsNullOrEmpty(email) || !email.Contains("@")) return ServerResponse.Refused("invalid email");
-            user.Email = email;
             return ServerResponse.Ok(UserJson(user));
         }
 
@@ -239,7 +231,7 @@ namespace GameServer
             if (string.IsNullOrEmpty(hashtag) || hashtag == "#") return ServerResponse.Refused("hashtag missing");
             if (CompetitionEntries.Any(e => e.UserId == userId && e.Hashtag == hashtag)) return ServerResponse.Refused("already entered");
 
-            CompetitionEntries.Add(new CompetitionEntry { UserId = userId, Hashtag = hashtag, Score = score, Minutes = minutes, Email = user.Email });
+            CompetitionEntries.Add(new CompetitionEntry { UserId = userId, Hashtag = hashtag });
             JSONObject body = new JSONObject(JSONObject.Type.OBJECT);
             body.AddField("hashtag", hashtag);
             body.AddField("score", score);
@@ -260,7 +252,7 @@ namespace GameServer
 
             int inviteIndex = ShareInvites.Count(invite => invite.ReferrerId == referrerId);
             user.ReferrerId = referrerId;
-            ShareInvites.Add(new ShareInvite { UserId = userId, ReferrerId = referrerId, Network = network });
+            ShareInvites.Add(new ShareInvite { ReferrerId = referrerId });
             if (inviteIndex < InviteRewards.Count)
             {
                 AddFinishedOffer(referrerId, "invite", InviteRewards[inviteIndex].Value, InviteRewards[inviteIndex].Key);
@@ -297,7 +289,6 @@ namespace GameServer
                 jsonOffer.AddField("currency", offer.Currency);
                 transactions.Add(jsonOffer);
             }
-            user.DeliveredOffers.AddRange(user.PendingOffers);
             user.PendingOffers.Clear();
             JSONObject body = new JSONObject(JSONObject.Type.OBJECT);
             body.AddField("transactions", transactions);

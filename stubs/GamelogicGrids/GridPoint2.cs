@@ -7,8 +7,6 @@ namespace Gamelogic.Grids2
     [Serializable]
     public struct GridPoint2 : IEquatable<GridPoint2>
     {
-        public static readonly GridPoint2 Zero = new GridPoint2(0, 0);
-
         public readonly int X;
         public readonly int Y;
 
@@ -20,8 +18,6 @@ namespace Gamelogic.Grids2
 
         public static GridPoint2 operator +(GridPoint2 p, GridPoint2 q) { return new GridPoint2(p.X + q.X, p.Y + q.Y); }
         public static GridPoint2 operator -(GridPoint2 p, GridPoint2 q) { return new GridPoint2(p.X - q.X, p.Y - q.Y); }
-        public static GridPoint2 operator -(GridPoint2 p) { return new GridPoint2(-p.X, -p.Y); }
-        public static GridPoint2 operator *(GridPoint2 p, int factor) { return new GridPoint2(p.X * factor, p.Y * factor); }
         public static bool operator ==(GridPoint2 p, GridPoint2 q) { return p.X == q.X && p.Y == q.Y; }
         public static bool operator !=(GridPoint2 p, GridPoint2 q) { return !(p == q); }
 

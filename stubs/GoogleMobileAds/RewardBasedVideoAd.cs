@@ -21,22 +21,14 @@ namespace GoogleMobileAds.Api
     {
         public AdFailedToLoadEventArgs(string message)
         {
-            Message = message;
         }
-
-        public string Message { get; private set; }
     }
 
     public class AdMobReward : EventArgs
     {
         public AdMobReward(string type, double amount)
         {
-            Type = type;
-            Amount = amount;
         }
-
-        public string Type { get; private set; }
-        public double Amount { get; private set; }
     }
 
     public class RewardBasedVideoAd

@@ -182,7 +182,6 @@ public class JSONObject
     public void AddField(string name, int value) { AddField(name, NumberObject((long)value)); }
     public void AddField(string name, long value) { AddField(name, NumberObject(value)); }
     public void AddField(string name, float value) { AddField(name, NumberObject(value)); }
-    public void AddField(string name, double value) { AddField(name, NumberObject(value)); }
     public void AddField(string name, bool value) { AddField(name, BoolObject(value)); }
 
     public bool HasField(string name)
@@ -233,13 +232,6 @@ public class JSONObject
     {
         JSONObject value = GetTyped(name, Type.NUMBER);
         field = value != null ? value.n : fallback;
-        return value != null;
-    }
-
-    public bool GetField(out double field, string name, double fallback = 0)
-    {
-        JSONObject value = GetTyped(name, Type.NUMBER);
-        field = value != null ? (value.isInteger ? value.integer : value.number) : fallback;
         return value != null;
     }
 

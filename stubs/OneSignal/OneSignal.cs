@@ -1,5 +1,5 @@
-// Stand-in for the OneSignal push SDK (OneSignal, its UnityBuilder, OSNotificationOpenedResult): the init
-// settings, tags and push registration are kept, nothing is sent, and no push ids are ever handed out.
+// Stand-in for the OneSignal push SDK (OneSignal, its UnityBuilder, OSNotificationOpenedResult): the init's
+// notification handler is kept, nothing is sent, and no push ids are ever handed out.
 // Tests alone can open a notification, through TestOpenNotification.
 using System.Collections.Generic;
 
@@ -30,15 +30,10 @@ public class OneSignal
 
     public class UnityBuilder
     {
-        public string appID;
-        public string googleProjectNumber;
-        public Dictionary<string, bool> iOSSettings;
         public NotificationOpened notificationOpenedDelegate;
-        public OSInFocusDisplayOption inFocusDisplayOption;
 
         public UnityBuilder Settings(Dictionary<string, bool> settings)
         {
-            iOSSettings = settings;
             return this;
         }
 
@@ -50,7 +45,6 @@ public class OneSignal
 
         public UnityBuilder InFocusDisplaying(OSInFocusDisplayOption display)
         {
-            inFocusDisplayOption = display;
             return this;
         }
 
@@ -63,36 +57,22 @@ public class OneSignal
     // The builder of the last finished init, or null before any.
     public static UnityBuilder initializedWith { get; private set; }
 
-    public static bool registeredForPushNotifications { get; private set; }
-
-    public static readonly Dictionary<string, string> tags = new Dictionary<string, string>();
-
-    // Kept, never called: without the service there are no ids.
-    public static IdsAvailableCallback idsAvailableDelegate { get; private set; }
-
     public static UnityBuilder StartInit(string appID, string googleProjectNumber = null)
     {
-        return new UnityBuilder { appID = appID, googleProjectNumber = googleProjectNumber };
+        return new UnityBuilder();
     }
 
     public static void RegisterForPushNotifications()
     {
-        registeredForPushNotifications = true;
     }
 
     public static void SendTag(string tagName, string tagValue)
     {
-        tags[tagName] = tagValue;
     }
 
-    public static void DeleteTag(string key)
-    {
-        tags.Remove(key);
-    }
-
+    // Never called back: without the service there are no ids.
     public static void IdsAvailable(IdsAvailableCallback inIdsAvailableDelegate)
     {
-        idsAvailableDelegate = inIdsAvailableDelegate;
     }
 
     // Test-only: the player opens a notification carrying this data, as the service would report it.

@@ -7,13 +7,11 @@ public class PhotonPlayer
 {
     public PhotonPlayer(bool isLocal, int actorID, string name)
     {
-        IsLocal = isLocal;
         ID = actorID;
         NickName = name;
     }
 
     public int ID { get; internal set; }
-    public bool IsLocal { get; private set; }
     public string NickName { get; set; }
     public string name { get { return NickName; } set { NickName = value; } }
 

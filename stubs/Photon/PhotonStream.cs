@@ -1,18 +1,12 @@
-// Stand-in for Photon PUN's PhotonStream, the stream OnPhotonSerializeView writes to or reads from:
-// a writing stream collects what SendNext gets; a reading stream built on those values gives them
-// back in order through ReceiveNext.
+// Stand-in for Photon PUN's PhotonStream, the stream OnPhotonSerializeView writes to or reads from.
+// Offline no view is serialized, so no stream is made here; a stream would read back in order what
+// was sent to it.
 using System.Collections.Generic;
 using UnityEngine;
 
 public class PhotonStream
 {
-    readonly List<object> data;
-
-    public PhotonStream(bool write, object[] incomingData)
-    {
-        isWriting = write;
-        data = incomingData == null ? new List<object>() : new List<object>(incomingData);
-    }
+    readonly List<object> data = new List<object>();
 
     public bool isWriting { get; private set; }
     public int Count { get { return data.Count; } }
@@ -29,6 +23,4 @@ public class PhotonStream
         if (isWriting) { Debug.LogError("Error: you cannot read this stream that you are writing!"); return null; }
         return data[currentItem++];
     }
-
-    public object[] ToArray() { return data.ToArray(); }
 }

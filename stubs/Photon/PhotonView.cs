@@ -16,14 +16,10 @@ public struct PhotonMessageInfo
 {
     public PhotonMessageInfo(PhotonPlayer player, double timestamp, PhotonView view)
     {
-        sender = player;
         this.timestamp = timestamp;
-        photonView = view;
     }
 
-    public readonly PhotonPlayer sender;
     public readonly double timestamp;
-    public readonly PhotonView photonView;
 }
 
 public class PhotonView : MonoBehaviour

@@ -29,9 +29,6 @@ public class Room : RoomInfo
     }
 
     public override int playerCount { get { return players.Count; } }
-    public int PlayerCount { get { return playerCount; } }
-    public bool IsOpen { get { return open; } set { open = value; } }
-    public bool IsVisible { get { return visible; } set { visible = value; } }
 
     public void SetCustomProperties(Hashtable propertiesToSet)
     {

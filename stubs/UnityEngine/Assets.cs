@@ -1,12 +1,11 @@
-// Stand-in for Unity's assets (UnityEngine): ScriptableObject, TextAsset, Texture, Sprite, Material,
-// Mesh and the like. There is no art here: an asset is a blank placeholder that keeps its values.
+// Stand-in for Unity's assets (UnityEngine): ScriptableObject, TextAsset, Texture, Sprite, Material
+// and the like. There is no art here: an asset is a blank placeholder that keeps its values.
 // Resources.Load gives a TextAsset from a file under the output's Data/Resources folder where one is
 // shipped, and a blank placeholder of the asked type for art.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -24,7 +23,6 @@ namespace UnityEngine
         public TextAsset(string text) { content = text ?? ""; }
 
         public string text { get { return content; } }
-        public byte[] bytes { get { return Encoding.UTF8.GetBytes(content); } }
         public override string ToString() { return content; }
     }
 
@@ -36,30 +34,18 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-    }
-
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; } = new Texture2D();
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite();
         }
     }
 
     public class Shader : Object
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Material : Object
@@ -67,7 +53,6 @@ namespace UnityEngine
         // The shader properties the game sets, by name (floats, colours, textures, texture offsets).
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             shader = source.shader; color = source.color; mainTexture = source.mainTexture;
@@ -85,8 +70,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { properties[name] = value; }
         public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST"] = value; }
     }
-
-    public class Mesh : Object { }
 
     public static class Resources
     {
@@ -113,6 +96,5 @@ namespace UnityEngine
             return asset;
         }
 
-        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
     }
 }

@@ -17,6 +17,5 @@ namespace UnityEngine
     {
         public readonly Type[] Types;
         public RequireComponent(Type requiredComponent) { Types = new[] { requiredComponent }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { Types = new[] { requiredComponent, requiredComponent2 }; }
     }
 }

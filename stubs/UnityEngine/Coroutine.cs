@@ -1,6 +1,6 @@
 // Stand-in for Unity's coroutines (UnityEngine): Coroutine and the yield instructions the game waits
-// on (null, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitUntil, WaitWhile, nested
-// IEnumerator and Coroutine, AsyncOperation), resumed by EngineLoop.
+// on (null, WaitForSeconds, WaitForEndOfFrame, WaitForFixedUpdate, nested IEnumerator and Coroutine,
+// AsyncOperation, a CustomYieldInstruction such as WWW), resumed by EngineLoop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace UnityEngine
         {
             if (waitingOn == null) return true;
             if (waitingOn is WaitForSeconds) return Time.time >= waitUntil;
-            if (waitingOn is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= waitUntil;
             if (waitingOn is Coroutine) return ((Coroutine)waitingOn).done;
             if (waitingOn is AsyncOperation) return ((AsyncOperation)waitingOn).isDone;
             if (waitingOn is CustomYieldInstruction) return !((CustomYieldInstruction)waitingOn).keepWaiting;
@@ -72,7 +71,6 @@ namespace UnityEngine
         {
             waitingOn = instruction;
             if (instruction is WaitForSeconds) waitUntil = Time.time + ((WaitForSeconds)instruction).seconds;
-            if (instruction is WaitForSecondsRealtime) waitUntil = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)instruction).seconds;
             if (instruction is WaitForEndOfFrame) { endOfFrame = true; waitingOn = null; }
             if (instruction is CustomYieldInstruction && !((CustomYieldInstruction)instruction).keepWaiting) waitingOn = null;
         }
@@ -96,34 +94,6 @@ namespace UnityEngine
         public void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        internal readonly float seconds;
-        readonly float end;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            seconds = time;
-            end = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < end; } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         internal Action onDone;
@@ -132,7 +102,6 @@ namespace UnityEngine
         internal bool loaded;
         public float progress { get { return isDone ? 1f : loaded ? 0.9f : 0f; } }
         public bool allowSceneActivation { get; set; }
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 

@@ -25,7 +25,7 @@ namespace UnityEngine
             public float repeat;
         }
 
-        /// Runs one frame of deltaTime seconds (scaled by Time.timeScale for game time).
+        /// Runs one frame of deltaTime seconds.
         public static void Frame(float deltaTime = 1f / 30f)
         {
             Time.Advance(deltaTime);
@@ -140,11 +140,6 @@ namespace UnityEngine
         internal static void CancelInvokes(MonoBehaviour owner, string method)
         {
             invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Any(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
         }
 
         static void RunInvokes()

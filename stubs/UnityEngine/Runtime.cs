@@ -9,31 +9,19 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float scale = 1f;
-
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         // The physics clock: it follows time in steps of fixedDeltaTime, one for each FixedUpdate.
         public static float fixedTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
-        internal static float levelLoadTime;
-
-        public static float timeScale
-        {
-            get { return scale; }
-            set { scale = Mathf.Max(0f, value); }
-        }
 
         internal static void Advance(float delta)
         {
-            unscaledDeltaTime = delta;
             unscaledTime += delta;
-            deltaTime = delta * scale;
+            deltaTime = delta;
             time += deltaTime;
             frameCount++;
         }
@@ -47,9 +35,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = levelLoadTime = fixedTime = 0f;
+            time = deltaTime = unscaledTime = fixedTime = 0f;
             frameCount = 0;
-            scale = 1f;
         }
     }
 
@@ -63,21 +50,9 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Write(message, LogType.Log); }
-        public static void Log(object message, Object context) { Write(message, LogType.Log); }
-        public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Log); }
         public static void LogWarning(object message) { Write(message, LogType.Warning); }
-        public static void LogWarning(object message, Object context) { Write(message, LogType.Warning); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Warning); }
         public static void LogError(object message) { Write(message, LogType.Error); }
-        public static void LogError(object message, Object context) { Write(message, LogType.Error); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Error); }
         public static void LogException(Exception exception) { Write(exception, LogType.Exception); }
-
-        public static void Assert(bool condition) { if (!condition) Write("Assertion failed", LogType.Assert); }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 
         static void Write(object message, LogType type)
         {
@@ -91,25 +66,16 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
 
-    public enum SystemLanguage { English = 10, German = 15, French = 14, Spanish = 34, Italian = 21, Portuguese = 28, Russian = 30, Arabic = 1, Turkish = 37, Chinese = 6, Japanese = 22, Korean = 23, Unknown = 42 }
-
     public static class Application
     {
         /// Pages the game asked to open; there is no browser here.
         public static readonly List<string> openedUrls = new List<string>();
 
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static string version { get { return "1.0"; } }
-        public static string productName { get { return "Game"; } }
         public static string dataPath { get { return AppContext.BaseDirectory; } }
-        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 
         /// The folder PlayerPrefs and the game's files are kept in: GAME_PERSISTENT_DATA_PATH, if set.
         public static string persistentDataPath
@@ -133,7 +99,6 @@ namespace UnityEngine
     {
         public int width = 1280;
         public int height = 720;
-        public int refreshRate = 60;
     }
 
     public static class Screen
@@ -151,38 +116,29 @@ namespace UnityEngine
         }
     }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
-
     public static class SystemInfo
     {
         public static int systemMemorySize { get { return 4096; } }
         public static int processorCount { get { return Environment.ProcessorCount; } }
         public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
-        public static string deviceModel { get { return "Host"; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
     }
 
     public static class QualitySettings
     {
         public static int level { get; private set; } = 3;
         public static void DecreaseLevel() { if (level > 0) level--; }
-        public static void IncreaseLevel() { level++; }
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, A = 97, D = 100, E = 101, Q = 113, R = 114, S = 115, W = 119, Menu = 319 }
 
-    /// No input device here: no key or button is ever down, unless a test presses one.
+    /// No input device here: no key or button is ever down.
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         public static Vector3 mousePosition { get; set; }
-        public static int touchCount { get { return 0; } }
-        public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
     }
 
     public struct LayerMask
@@ -199,14 +155,5 @@ namespace UnityEngine
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames) if (NameToLayer(n) >= 0) mask |= 1 << NameToLayer(n);
-            return mask;
-        }
     }
 }

@@ -11,13 +11,11 @@ public class LocalNotificationTemplate
     {
         this.id = id;
         this.title = title;
-        this.message = message;
         this.fireDate = fireDate;
     }
 
     public readonly int id;
     public readonly string title;
-    public readonly string message;
     public readonly DateTime fireDate;
 }
 

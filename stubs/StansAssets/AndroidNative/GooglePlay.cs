@@ -1,6 +1,6 @@
 // Stand-in for Stan's Assets Android Native's Google Play Games services (GooglePlayManager, GooglePlayEvents,
 // GP_Event, GooglePlayResult, GooglePlaySavedGamesManager): the player is never signed in. Achievements and
-// events the game submits are kept, nothing is sent; loading events answers failed; no saved-games UI is shown.
+// events the game submits are not sent; loading events answers failed; no saved-games UI is shown.
 using System;
 using System.Collections.Generic;
 using SA.Common.Models;
@@ -13,23 +13,14 @@ public class GooglePlayResult : Result
 
 public class GP_Event
 {
-    public GP_Event(string id, string description)
-    {
-        Id = id;
-        Description = description;
-    }
-
     public string Id { get; private set; }
     public string Description { get; private set; }
 }
 
 public class GooglePlayManager : Singleton<GooglePlayManager>
 {
-    public readonly HashSet<string> UnlockedAchievementIds = new HashSet<string>();
-
     public void UnlockAchievementById(string achievementId)
     {
-        UnlockedAchievementIds.Add(achievementId);
     }
 }
 
@@ -39,9 +30,6 @@ public class GooglePlayEvents : Singleton<GooglePlayEvents>
 
     // The events as loaded from the service: none, since it is never reached.
     public readonly List<GP_Event> Events = new List<GP_Event>();
-
-    // Submitted increments by event id.
-    public readonly Dictionary<string, int> SubmittedCounts = new Dictionary<string, int>();
 
     public void LoadEvents()
     {
@@ -56,9 +44,6 @@ public class GooglePlayEvents : Singleton<GooglePlayEvents>
 
     public void SumbitEvent(string eventId, int count)
     {
-        int current;
-        SubmittedCounts.TryGetValue(eventId, out current);
-        SubmittedCounts[eventId] = current + count;
     }
 }
 

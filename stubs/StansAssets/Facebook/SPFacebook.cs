@@ -24,13 +24,6 @@ public class FB_Result : Result
 
 public class FB_UserInfo
 {
-    public FB_UserInfo(string id, string name, string firstName)
-    {
-        Id = id;
-        Name = name;
-        FirstName = firstName;
-    }
-
     public string Id { get; private set; }
     public string Name { get; private set; }
     public string FirstName { get; private set; }

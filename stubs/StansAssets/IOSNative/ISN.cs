@@ -14,10 +14,5 @@ public class ISN_CheckUrlResult : Result
 
 public class ISN_LocalNotification
 {
-    public ISN_LocalNotification(int id)
-    {
-        Id = id;
-    }
-
     public int Id { get; private set; }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's navigation mesh queries (UnityEngine.AI): there is no baked mesh here; the
-// whole ground plane (height 0) counts as walkable, so a path is the straight line between its ends
+// whole ground plane (height 0) counts as walkable, so a path between any two points is complete
 // and a sampled point is the nearest point on the ground within reach.
-using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {
@@ -14,10 +13,7 @@ namespace UnityEngine.AI
 
     public class NavMeshPath
     {
-        internal readonly List<Vector3> points = new List<Vector3>();
-
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-        public Vector3[] corners { get { return points.ToArray(); } }
     }
 
     public static class NavMesh
@@ -33,9 +29,6 @@ namespace UnityEngine.AI
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.points.Clear();
-            path.points.Add(new Vector3(sourcePosition.x, 0f, sourcePosition.z));
-            path.points.Add(new Vector3(targetPosition.x, 0f, targetPosition.z));
             path.status = NavMeshPathStatus.PathComplete;
             return true;
         }

@@ -1,14 +1,10 @@
-// Stand-in for Unity's legacy Animation component (UnityEngine): no clips play here; it keeps the
-// name of the clip it was told to play until it is stopped.
+// Stand-in for Unity's legacy Animation component (UnityEngine): no clips play here; a play is taken
+// as started.
 namespace UnityEngine
 {
     public class Animation : Behaviour
     {
-        string playing;
-
-        public bool isPlaying { get { return playing != null; } }
-
-        public bool Play(string animation) { playing = animation; return true; }
-        public void Stop() { playing = null; }
+        public bool Play(string animation) { return true; }
+        public void Stop() { }
     }
 }

@@ -10,16 +10,6 @@ namespace UnityEngine
         public float value;
         public float inTangent;
         public float outTangent;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
-        }
     }
 
     [Serializable]
@@ -41,8 +31,6 @@ namespace UnityEngine
                 Array.Sort(keyframes, (a, b) => a.time.CompareTo(b.time));
             }
         }
-
-        public int length { get { return keyframes.Length; } }
 
         public float Evaluate(float time)
         {

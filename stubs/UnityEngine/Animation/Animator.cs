@@ -1,7 +1,6 @@
 // Stand-in for Unity's Animator and its controller assets (UnityEngine): there are no animation
-// clips or state machines here, so the animator keeps the parameter values and triggers it is given
-// (a trigger reads as a bool, as in the engine) and its current state stays the one last played.
-using System.Collections.Generic;
+// clips or state machines here, so the parameters and triggers it is given change nothing and it is
+// in no state (a state hash of 0).
 
 namespace UnityEngine
 {
@@ -16,9 +15,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        AnimatorStateInfo state;
-
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
 
@@ -35,20 +31,12 @@ namespace UnityEngine
             }
         }
 
-        public void SetTrigger(string name) { parameters[name] = true; }
-        public void ResetTrigger(string name) { parameters[name] = false; }
-        public void SetBool(string name, bool value) { parameters[name] = value; }
-        public void SetFloat(string name, float value) { parameters[name] = value; }
-        public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
+        public void SetTrigger(string name) { }
+        public void ResetTrigger(string name) { }
+        public void SetBool(string name, bool value) { }
+        public void SetFloat(string name, float value) { }
 
-        /// Makes the named state (of the base layer, unless the name gives its layer) the current one.
-        public void Play(string stateName)
-        {
-            string fullName = stateName.Contains(".") ? stateName : "Base Layer." + stateName;
-            state = new AnimatorStateInfo { fullPathHash = StringToHash(fullName) };
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return state; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject

@@ -1,6 +1,6 @@
 // Stand-in for Unity's event system (UnityEngine.EventSystems): UIBehaviour, the EventSystem with its
 // selected object, the event data and the pointer handler interfaces. There is no pointer device
-// here: a test delivers a pointer event by calling a handler with a new PointerEventData.
+// here, so no pointer event is delivered.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -38,17 +38,14 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 
     public interface IEventSystemHandler { }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 }

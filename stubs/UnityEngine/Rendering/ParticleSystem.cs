@@ -1,29 +1,23 @@
 // Stand-in for Unity's ParticleSystem (UnityEngine): no particles are drawn. It keeps its settings
-// (the main, shape and emission modules as the game uses them) and knows when it plays and for how
-// long it is alive: while playing, or until its duration and the particles' lifetime have passed.
+// (the main and shape modules as the game uses them) and knows when it plays and for how long it is
+// alive: while playing (it loops, as by default), and until the particles' lifetime has passed after
+// it stops.
 namespace UnityEngine
 {
     public class ParticleSystem : Component
     {
         float duration = 5f;
         float startLifetime = 5f;
-        bool loop = true;
         float radius = 1f;
-        Burst[] bursts = new Burst[0];
         bool emitting = true;
         bool playing;
-        float playTime;
         float stopTime = float.NegativeInfinity;
 
         public bool playOnAwake = true;
 
         public struct Burst
         {
-            public float time;
-            public short minCount;
-            public short maxCount;
-
-            public Burst(float time, short minCount, short maxCount) { this.time = time; this.minCount = minCount; this.maxCount = maxCount; }
+            public Burst(float time, short minCount, short maxCount) { }
         }
 
         public struct MainModule
@@ -33,7 +27,6 @@ namespace UnityEngine
 
             public float duration { get { return system.duration; } set { system.duration = value; } }
             public float startLifetime { get { return system.startLifetime; } set { system.startLifetime = value; } }
-            public bool loop { get { return system.loop; } set { system.loop = value; } }
         }
 
         public struct ShapeModule
@@ -46,27 +39,23 @@ namespace UnityEngine
 
         public struct EmissionModule
         {
-            readonly ParticleSystem system;
-            internal EmissionModule(ParticleSystem system) { this.system = system; }
-
-            public void SetBursts(Burst[] bursts) { system.bursts = (Burst[])bursts.Clone(); }
+            public void SetBursts(Burst[] bursts) { }
         }
 
         public MainModule main { get { return new MainModule(this); } }
         public ShapeModule shape { get { return new ShapeModule(this); } }
-        public EmissionModule emission { get { return new EmissionModule(this); } }
+        public EmissionModule emission { get { return new EmissionModule(); } }
 
         public bool enableEmission { get { return emitting; } set { emitting = value; } }
 
         public void Play()
         {
             playing = true;
-            playTime = Time.time;
         }
 
         public void Stop()
         {
-            if (playing) stopTime = Mathf.Min(Time.time, loop ? Time.time : playTime + duration);
+            if (playing) stopTime = Time.time;
             playing = false;
         }
 
@@ -81,7 +70,7 @@ namespace UnityEngine
 
         bool IsAliveSelf()
         {
-            if (playing) return loop || Time.time < playTime + duration + startLifetime;
+            if (playing) return true;
             return Time.time < stopTime + startLifetime;
         }
 

@@ -10,24 +10,17 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded { get { return true; } }
-        public bool IsValid() { return name != null; }
     }
 
     public static class SceneManager
     {
-        static Scene active = new Scene { name = "Start", buildIndex = 0 };
+        static Scene active = new Scene { name = "Start" };
 
         public static Scene GetActiveScene() { return active; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
-        public static void LoadScene(int sceneBuildIndex) { Load(null, sceneBuildIndex, LoadSceneMode.Single); }
-
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(sceneName, -1, mode); }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -42,8 +35,7 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Additive) return;
             foreach (GameObject go in GameObject.sceneObjects.ToArray())
                 if (go.transform.parent == null && !go.dontDestroyOnLoad) go.DestroyNow();
-            active = new Scene { name = sceneName ?? "Scene" + buildIndex, buildIndex = buildIndex };
-            Time.levelLoadTime = Time.time;
+            active = new Scene { name = sceneName ?? "Scene" + buildIndex };
         }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         float groupAlpha = 1f;
 
         public bool interactable = true;
-        public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
 
         public float alpha { get { return groupAlpha; } set { groupAlpha = Mathf.Clamp01(value); } }

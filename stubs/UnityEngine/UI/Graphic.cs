@@ -35,13 +35,11 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         float fill = 1f;
 
         public Sprite sprite;
-        public Type type;
         public FillMethod fillMethod = FillMethod.Radial360;
         public bool fillClockwise = true;
 

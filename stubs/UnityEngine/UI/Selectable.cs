@@ -1,9 +1,8 @@
-// Stand-in for Unity's UI controls (UnityEngine.UI): Selectable, Button, Toggle with ToggleGroup,
-// Slider, Scrollbar and Dropdown keep their values and raise their UnityEvents when a value changes
-// (Button.onClick on a click). A test clicks a Button or Toggle through OnPointerClick.
+// Stand-in for Unity's UI controls (UnityEngine.UI): Selectable, Button, Toggle, Slider, Scrollbar and
+// Dropdown keep their values and raise their UnityEvents when a value changes; Button.onClick is a
+// UnityEvent that a test can invoke as a click would.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -43,91 +42,34 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
 
         [NonSerialized] ButtonClickedEvent clicked = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick { get { return clicked; } set { clicked = value; } }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && IsInteractable()) onClick.Invoke();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
 
         [NonSerialized] ToggleEvent changed = new ToggleEvent();
-        [NonSerialized] ToggleGroup registeredIn;
-        ToggleGroup toggleGroup;
         bool on;
 
         public ToggleEvent onValueChanged { get { return changed; } set { changed = value; } }
 
-        /// Turning a toggle on switches off the others of its group; the group keeps one on
-        /// unless it allows switching off.
+        /// A change raises onValueChanged.
         public bool isOn
         {
             get { return on; }
             set
             {
-                bool grouped = registeredIn != null && registeredIn.isActiveAndEnabled;
-                if (!value && grouped && !registeredIn.allowSwitchOff && !registeredIn.AnyOtherOn(this)) value = true;
                 if (on == value) return;
                 on = value;
-                if (value && grouped) registeredIn.SwitchOffOthers(this);
                 onValueChanged.Invoke(value);
             }
-        }
-
-        public ToggleGroup group
-        {
-            get { return toggleGroup; }
-            set
-            {
-                toggleGroup = value;
-                if (!IsActive()) return;
-                Register();
-                if (on && registeredIn != null && registeredIn.isActiveAndEnabled) registeredIn.SwitchOffOthers(this);
-            }
-        }
-
-        void Register()
-        {
-            if (registeredIn != null) registeredIn.toggles.Remove(this);
-            registeredIn = toggleGroup;
-            if (registeredIn != null && !registeredIn.toggles.Contains(this)) registeredIn.toggles.Add(this);
-        }
-
-        protected override void OnEnable() { Register(); }
-
-        protected override void OnDisable()
-        {
-            if (registeredIn != null) registeredIn.toggles.Remove(this);
-            registeredIn = null;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && IsInteractable()) isOn = !isOn;
-        }
-    }
-
-    public class ToggleGroup : UIBehaviour
-    {
-        [NonSerialized] internal readonly List<Toggle> toggles = new List<Toggle>();
-
-        public bool allowSwitchOff;
-
-        internal bool AnyOtherOn(Toggle toggle) { return toggles.Any(t => t != toggle && t.isOn); }
-
-        internal void SwitchOffOthers(Toggle toggle)
-        {
-            foreach (Toggle t in toggles.ToArray()) if (t != toggle) t.isOn = false;
         }
     }
 
@@ -136,21 +78,17 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
 
         [NonSerialized] SliderEvent changed = new SliderEvent();
-        float min;
-        float max = 1f;
         float current;
 
         public SliderEvent onValueChanged { get { return changed; } set { changed = value; } }
-        public float minValue { get { return min; } set { min = value; this.value = current; } }
-        public float maxValue { get { return max; } set { max = value; this.value = current; } }
 
-        /// Kept between minValue and maxValue; a change raises onValueChanged.
+        /// Kept between the slider's default bounds, 0 and 1; a change raises onValueChanged.
         public float value
         {
             get { return current; }
             set
             {
-                float clamped = Mathf.Clamp(value, Mathf.Min(min, max), Mathf.Max(min, max));
+                float clamped = Mathf.Clamp01(value);
                 if (clamped == current) return;
                 current = clamped;
                 onValueChanged.Invoke(current);
