@@ -34,9 +34,7 @@ public class Buff
         string value = string.Empty;
         if (withValue && Effect != null)
         {
-            value = Effect.EffectType == BuffEffect.BuffEffectType.Energy
-                ? "+" + Mathf.RoundToInt(Effect.EffectValue)
-                : "+" + Mathf.RoundToInt(Effect.EffectValue * 100f) + "%";
+            value = "+" + Mathf.RoundToInt(Effect.EffectValue * 100f) + "%";
         }
 
         return text.Replace("[value]", value).Trim();

@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// What a buff (potion) does: which army value it changes, by how much (0.2 = +20 %, or energy
-/// points for Energy) and, for a timed buff, for how many seconds; 0 seconds lasts one life.
+/// What a buff (potion) does: which army value it changes, by how much (0.2 = +20 %) and, for a
+/// timed buff, for how many seconds; 0 seconds lasts one life.
 /// </summary>
 [Serializable]
 public class BuffEffect

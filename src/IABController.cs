@@ -68,11 +68,6 @@ public class IABController : MonoBehaviour
         get { return Path.Combine(AppContext.BaseDirectory, "Data", "IabCatalogue.json"); }
     }
 
-    /// <summary>
-    /// Set by a product whose content removes the ads.
-    /// </summary>
-    public bool IsAdFree { get; private set; }
-
     void Awake()
     {
         Instance = this;
@@ -625,6 +620,8 @@ public class IABController : MonoBehaviour
             return;
         }
         CompletePurchase(item, result.PurchaseTime);
+        // After the content was given: the log reads the balances after the purchase.
+        AnalyticsController.Instance.LogIAP(item.ProductID, new IabResult(item));
     }
 
     private void HandleOnPurchasesRestored(List<string> productIds)
@@ -695,10 +692,6 @@ public class IABController : MonoBehaviour
         if (item.IabCategory == Enums.IABCategory.Pack)
         {
             AddOwnedPackage(item.ProductID);
-        }
-        if (content.AdFree)
-        {
-            IsAdFree = true;
         }
     }
 
@@ -866,10 +859,6 @@ public class IABController : MonoBehaviour
                 }
             }
         }
-
-        bool isAdFree;
-        jsonIab.GetField(out isAdFree, "AdFree", false);
-        IsAdFree = isAdFree;
     }
 
     public JSONObject SaveValues()
@@ -881,7 +870,6 @@ public class IABController : MonoBehaviour
             jsonPackages.Add(package);
         }
         jsonIab.AddField("OwnedPackages", jsonPackages);
-        jsonIab.AddField("AdFree", IsAdFree);
 
         ObscuredPrefs.SetString(SaveKey, jsonIab.ToString());
         return jsonIab;

@@ -3,7 +3,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 namespace JalraRia
 {
     /// <summary>
-    /// The player's globes, kept in ObscuredPrefs under "Globes" (0 until some are saved).
+    /// The player's globes, kept in ObscuredPrefs under "Globes" (0 until some are given).
     /// </summary>
     public static class CurrencyGlobe
     {
@@ -22,6 +22,16 @@ namespace JalraRia
         public static bool HasEnoughGlobes(int amount)
         {
             return Globes >= amount;
+        }
+
+        public static void AddGlobes(int amount)
+        {
+            int globes = Globes + amount;
+            ObscuredPrefs.SetInt("Globes", globes);
+            if (OnPlayerGlobesChanged != null)
+            {
+                OnPlayerGlobesChanged(globes, true);
+            }
         }
     }
 }

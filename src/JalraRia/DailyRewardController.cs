@@ -89,8 +89,10 @@ namespace JalraRia
             {
                 case RewardType.Gold:
                 case RewardType.Rubies:
-                case RewardType.Globes:
                     Player.Instance.AddReward(new Reward(rewardType, amount, string.Empty));
+                    break;
+                case RewardType.Globes:
+                    CurrencyGlobe.AddGlobes(amount);
                     break;
                 case RewardType.Skill:
                     GiveRandomSkillCards(amount);

@@ -77,10 +77,5 @@ namespace JalraRia
             json.AddField("Payload", Payload ?? string.Empty);
             return json;
         }
-
-        public override string ToString()
-        {
-            return RewardValue + " " + RewardType + (string.IsNullOrEmpty(Payload) ? string.Empty : " (" + Payload + ")");
-        }
     }
 }

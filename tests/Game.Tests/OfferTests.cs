@@ -160,6 +160,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AChestsPotionShowsItsEffectInPercent()
+        {
+            BootReturningPlayer();
+            var preview = FeedbackPanel<GuiChestPreview>("ChestPreview");
+            BuffController.Instance.Buffs.Add(new Buff { Id = 7, Description = "Energy [value]",
+                Effect = new BuffEffect { EffectType = BuffEffect.BuffEffectType.Energy, EffectValue = 0.2f } });
+            ChestOffer chest = Balancing.Instance.ChestPowerUp.Clone();
+            chest.ChestContents.Clear();
+            chest.ChestContents.Add(new ChestContent { Type = RewardType.Potion, ProductID = "7", Probability = 100 });
+            chest.CurrencyType = RewardType.Gold;
+            chest.Price = 0;
+            var tile = Screen<GuiChestOffer>();
+            tile.InitChestOffer(chest);
+
+            tile.ActionBuy();
+
+            Assert.Equal("Energy +20%", Get<UnityEngine.UI.Text>(preview, "textResult").text);
+        }
+
+        [Fact]
         public void OfferWallRewardsArePaidOneAtATimeAndATransactionOnlyOnce()
         {
             BootReturningPlayer();
@@ -176,6 +196,18 @@ namespace Game.Tests
             Assert.Equal(rubies + 42, Rubies);
             OfferController.Instance.ReceivedFinishedOffers(new JSONObject(transactions));
             Assert.Equal(rubies + 42, Rubies);
+        }
+
+        [Fact]
+        public void OfferWallGlobesAreAddedToThePlayersGlobes()
+        {
+            BootReturningPlayer();
+            int globes = CurrencyGlobe.Globes;
+
+            OfferController.Instance.ReceivedFinishedOffers(new JSONObject(
+                "{\"transactions\": [{\"transactionId\": \"g1\", \"amount\": 5, \"type\": \"custom\", \"currency\": \"globes\"}]}"));
+
+            Assert.Equal(globes + 5, CurrencyGlobe.Globes);
         }
     }
 }

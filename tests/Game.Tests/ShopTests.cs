@@ -47,6 +47,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnlyAPurchaseTheStorePaysMarksAPayingPlayer()
+        {
+            BootReturningPlayer();
+            GuiInappProduct rubyPack = Tile(OpenShop(), "tinyarmy.ruby.480");
+
+            rubyPack.ActionPurchaseClicked();
+            Assert.False(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("PayingUser"));
+
+            BillingService.TestNextPurchasePaid = true;
+            rubyPack.ActionPurchaseClicked();
+            Assert.True(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("PayingUser"));
+        }
+
+        [Fact]
         public void AGoldPackCostsItsRubiesAndIsRefusedWhenTheyDoNotReach()
         {
             BootReturningPlayer();
