@@ -6,16 +6,6 @@ using UnityEngine;
 /// </summary>
 public class DebugController : MonoBehaviour
 {
-    /// <summary>
-    /// Set in Awake; the last instance to wake wins.
-    /// </summary>
-    public static DebugController Instance;
-
-    void Awake()
-    {
-        Instance = this;
-    }
-
     public static void Log(object message)
     {
         if (Debug.isDebugBuild)

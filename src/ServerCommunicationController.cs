@@ -350,6 +350,9 @@ public class ServerCommunicationController : MonoBehaviour
     private void Awake()
     {
         Instance = this;
+        // Known from the start: SaveController loads GameState first, whose saved-device-id
+        // event asks AdjustIoController whether the player is registered.
+        LoadValues();
     }
 
     private void OnEnable()

@@ -103,6 +103,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARegisteredPlayersNextStartStartsTheAttributionServiceAgain()
+        {
+            BootReturningPlayer(null);
+            EngineLoop.Broadcast("OnApplicationPause", true);
+            Restart();
+
+            Adjust.startedConfig.attributionChangedDelegate(new AdjustAttribution { network = "Organic", trackerToken = "t1" });
+            EngineLoop.Run(0.2f);
+
+            Assert.Equal("t1", AdjustIoController.Instance.CurrentTracker);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void ShareMakesAnInvitePendingAndTheFriendsInstallRewardsItAtTheNextStart()
         {
             BootReturningPlayer(null, typeof(AppPackageController));
