@@ -3676,9 +3676,11 @@ public class SwarmGroupController :
         {
             return;
         }
-        // One star for each active skill of the hero that is learned.
+        // The player's own hero has the stars it was summoned with (as the hero menu and skill
+        // button show them); another army's hero one star for each active skill it learned.
         int stars = Mathf.Clamp(HeroSkillController.GetCountOfAvailableActiveHeroUpgrades(hero), 1, 3);
-        HeroSkillData = SkillCardController.Instance.GetHeroSkillDataByHeroId(hero.Id, stars);
+        HeroSkillData = IsMine() ? SkillCardController.Instance.GetHeroSkillDataById(hero.GetActiveHeroSkillDataId())
+            : SkillCardController.Instance.GetHeroSkillDataByHeroId(hero.Id, stars);
     }
 
     private void InitActiveSkills(List<int> skillIds, bool useOwnCards)

@@ -265,6 +265,47 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        [Fact]
+        public void TheNextMatchWaitsTheDelayBeforeItsFirstLiveMission()
+        {
+            BootReturningPlayer(MissionDelay);
+            LiveMissionController missions = StartMatchWithLiveMissions(2);
+            missions.TriggerLiveMission(LiveMissionType.KillerKing);
+            Kill(7, 3, SwarmController.HitByType.Bomb);
+            Kill(8, 3, SwarmController.HitByType.Bomb);
+            PhotonNetwork.LeaveRoom();
+            EngineLoop.Run(10f);
+
+            EnterOfflineRoom();
+            EngineLoop.Run(1f);
+            Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
+            EngineLoop.Run(5f);
+            Assert.Equal(LiveMissionType.KillerKing, missions.GetCurrentLiveMissionType());
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void ABotThatWinsALiveMissionGetsThePotAsPoints()
+        {
+            BattlePrefabs.BootReturningPlayer();
+            BattlePrefabs.PlayFromMainScreen();
+            SwarmController bot = BattlePrefabs.BotSwarm();
+            int botId = bot.GetGroupId();
+            Func<int> botScore = () => LeaderboardController.Instance.GetCurrentLeaderboard().Where(e => e.Value.SwarmGroupID == botId).Sum(e => e.Value.Score);
+            int score = botScore();
+            LiveMissionController missions = LiveMissionController.Instance;
+            missions.TriggerLiveMission(LiveMissionType.GoldRush);
+            int pot = missions.GetCurrentScorePot();
+            // The bot picks up gold worth the mission's target.
+            var gold = BattlePrefabs.Place<JalraRia.Pickups.Gold>(bot.GetSwarmPosition(), typeof(SphereCollider));
+            BattlePrefabs.Set(gold, "amount", missions.GetCurrentLiveMission().LiveMissionData.TargetValue);
+            BattlePrefabs.Touch(gold, bot.GetComponentInChildren<SwarmCollider>());
+
+            Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
+            Assert.Equal(score + pot, botScore());
+            AssertNoErrors();
+        }
+
         // A training match against bots with the live scoreboard on screen.
         static LeaderboardUI StartMatchWithScoreboard()
         {

@@ -137,5 +137,21 @@ namespace Game.Tests
             Assert.Equal(0, card.Amount);
             Assert.False(Cards.IsSkillCardSelected(card));
         }
+
+        [Fact]
+        public void ABrokenCardIsReportedWhileItStillHoldsItsSlotForTheBreakEffect()
+        {
+            BootReturningPlayer();
+            Cards.AddSkillCardToInventory(1, 1, false);
+            Cards.AddSkillToSelection(1);
+            bool heldItsSlot = false;
+            SkillCardController.OnSkillCardBrokenHandler broken = data => heldItsSlot = Cards.GetCurrentSelectedSkillTypes().Contains(data.SkillType);
+            SkillCardController.OnSkillCardBroken += broken;
+            try { for (int use = 0; use < 10; use++) Cards.ReduceSkillHealth(1); }
+            finally { SkillCardController.OnSkillCardBroken -= broken; }
+
+            Assert.True(heldItsSlot);
+            Assert.False(Cards.IsSkillCardSelected(Cards.GetSkillDataById(1)));
+        }
     }
 }

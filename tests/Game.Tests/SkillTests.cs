@@ -168,6 +168,50 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASkillPutAsideForAnArrowFestivalCoolsDownMeanwhile()
+        {
+            PlayWithCards(ActiveSkillType.Schild);
+            ActiveSkill shield = Me.GetActiveSkill(ActiveSkillType.Schild);
+            var missions = JalraRia.LiveMission.LiveMissionController.Instance;
+            missions.LiveMissions.Add(new JalraRia.LiveMission.LiveMissionData { LiveMissionType = JalraRia.LiveMission.LiveMissionType.ArrowFestival, DurationInSeconds = 5 });
+            Assert.True(shield.UseSkill());
+            missions.TriggerLiveMission(JalraRia.LiveMission.LiveMissionType.ArrowFestival);
+            Assert.Null(Me.GetActiveSkill(ActiveSkillType.Schild));
+
+            EngineLoop.Run(shield.GetActiveSkillData().CoolDown + 1f);
+
+            Assert.Same(shield, Me.GetActiveSkill(ActiveSkillType.Schild));
+            Assert.Equal(ActiveSkillState.CanUse, shield.GetActiveSkillState());
+        }
+
+        [Fact]
+        public void AHeroSummonedWithThreeStarsStrikesBackWithItsThreeStarProtectiveShield()
+        {
+            BootReturningPlayer();
+            Nation nation = Player.Instance.CurrentNation;
+            Hero hero = nation.GetHeroByID((int)Hero.HeroIds.Vikings_Bjoern);
+            hero.UnlockHero();
+            HeroSkill shieldSkill = hero.GetHighestActiveHeroSkill();
+            hero.AddXp(hero.GetRequiredXpForLevel(shieldSkill.UnlockLevel) * shieldSkill.UnlockLevel);
+            hero.FinishSkillUpgrade(shieldSkill.ID, true);
+            nation.SetCurrentHero(hero);
+            // The summon panel, on the current hero: three stars.
+            var summon = new GameObject("HeroSummon").AddComponent<JalraRia.UI.UIHeroSkillSummonDetails>();
+            summon.ActionSelectStar(3);
+            summon.ActionSummonHero();
+            PlayFromMainScreen();
+            SwarmController mine = Me.GetSwarms()[0], bot = BotSwarm();
+            bot.AddBoids(100);
+            UntilVulnerable(mine, bot);
+
+            Assert.True(Me.UseHeroSkill());
+            int botBoids = bot.GetCurrentBoidCount();
+            Touch(mine.GetComponentInChildren<SwarmCollider>(), bot.GetComponentInChildren<SwarmCollider>());
+
+            Assert.Equal(botBoids - SkillCardController.Instance.GetHeroSkillDataByHeroId(hero.Id, 3).Damage, bot.GetCurrentBoidCount());
+        }
+
+        [Fact]
         public void TheTerrorGoatRunsIntoSwarmsButSparesAnInvincibleOne()
         {
             // The player summons the terror goat hero, levelled up to its active skill.

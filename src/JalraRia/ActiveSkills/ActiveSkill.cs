@@ -51,9 +51,11 @@ namespace JalraRia.ActiveSkills
             }
         }
 
+        /// <summary>
+        /// A skill put aside (disabled) keeps cooling down: the invoke of EndCoolDown runs on.
+        /// </summary>
         protected virtual void OnDisable()
         {
-            CancelInvoke("EndCoolDown");
         }
 
         /// <summary>

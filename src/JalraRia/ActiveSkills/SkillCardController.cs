@@ -42,8 +42,7 @@ namespace JalraRia.ActiveSkills
         private readonly List<int> selectedSkillIds = new List<int>();
 
         /// <summary>
-        /// Copies given for the running live mission only: they can be used, but are not saved and
-        /// RemoveTemporarySkillCards takes them back.
+        /// Copies given for the running live mission only: they can be used, but are not saved.
         /// </summary>
         private readonly Dictionary<int, int> temporaryAmounts = new Dictionary<int, int>();
 
@@ -195,32 +194,6 @@ namespace JalraRia.ActiveSkills
         }
 
         /// <summary>
-        /// Takes back the copies added for the live mission (as far as they are left).
-        /// </summary>
-        public void RemoveTemporarySkillCards()
-        {
-            foreach (KeyValuePair<int, int> pair in temporaryAmounts)
-            {
-                ActiveSkillData data = GetSkillDataById(pair.Key);
-                if (data == null)
-                {
-                    continue;
-                }
-                data.IsTemporaryAdded = false;
-                data.Amount = Mathf.Max(0, data.Amount - pair.Value);
-                if (data.Amount == 0)
-                {
-                    RemoveFromSelection(data);
-                }
-                if (OnSkillCardAmountChanged != null)
-                {
-                    OnSkillCardAmountChanged(data);
-                }
-            }
-            temporaryAmounts.Clear();
-        }
-
-        /// <summary>
         /// Wears down the health of a card by its usage cost. When the health is spent one copy
         /// breaks (OnSkillCardBroken) and the next one starts at full health; the last copy leaves
         /// the selection.
@@ -253,20 +226,22 @@ namespace JalraRia.ActiveSkills
                 return;
             }
 
+            if (OnSkillCardAmountChanged != null)
+            {
+                OnSkillCardAmountChanged(data);
+            }
+            // Raised while the card still holds its slot: the skill buttons place the break
+            // effect by the slot of its type.
+            if (OnSkillCardBroken != null)
+            {
+                OnSkillCardBroken(data);
+            }
+
             if (data.Amount <= 0)
             {
                 RemoveFromSelection(data);
             }
             SaveValues();
-
-            if (OnSkillCardAmountChanged != null)
-            {
-                OnSkillCardAmountChanged(data);
-            }
-            if (OnSkillCardBroken != null)
-            {
-                OnSkillCardBroken(data);
-            }
         }
 
         #endregion Inventory

@@ -241,6 +241,14 @@ namespace JalraRia.LiveMission
             }
         }
 
+        /// <summary>
+        /// Each match starts with the delay before its first mission.
+        /// </summary>
+        private void OnJoinedRoom()
+        {
+            ScheduleNextMission();
+        }
+
         private void OnPhotonPlayerConnected(PhotonPlayer newPlayer)
         {
             if (PhotonNetwork.isMasterClient && CurrentLiveMission.IsRunning && photonView != null)
@@ -283,7 +291,8 @@ namespace JalraRia.LiveMission
             }
 
             SwarmGroupController winner = SwarmsController.Instance.GetSwarmGroupByID(winnerId);
-            if (winner == null || winner.photonView == null || winner.photonView.owner == null)
+            // A bot's group is a scene object, without an owner.
+            if (winner == null || winner.photonView == null || (winner.IsPlayerGroup() && winner.photonView.owner == null))
             {
                 return;
             }
@@ -294,7 +303,7 @@ namespace JalraRia.LiveMission
             }
             else
             {
-                LeaderboardController.Instance.AddScoreToBot(winnerId, winner.GetPlayerName(), scorePot, 0, 0, 0, LeaderboardController.PointIncreaseSource.LiveMission);
+                LeaderboardController.Instance.AddScoreToBot(winnerId, winner.GetComponent<SwarmGroupAIController>().BotPlayer, scorePot, 0, 0, 0, LeaderboardController.PointIncreaseSource.LiveMission);
             }
         }
 
