@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// The battle camera: keeps its offset to the centre of the army group it follows, moving there
 /// smoothly or at once. The tutorial can override the followed group for a while; when the
-/// player's last swarm falls it closes in on that spot.
+/// player's last swarm falls it closes in on that spot until the army respawns.
 /// </summary>
 public class CameraController : MonoBehaviour
 {
@@ -76,21 +76,24 @@ public class CameraController : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops following and closes in on where the last swarm fell.
+    /// Closes in on where the last swarm fell, until the followed group is alive again (respawned).
     /// </summary>
     public void ZoomToLastSwarm(Vector3 lastSwarmPosition)
     {
-        followSwarmTarget = null;
         focusPoint = lastSwarmPosition;
         zoom = deathZoomFactor;
     }
 
+    /// <summary>
+    /// A group without swarms (beaten, not yet respawned) is not followed: the camera stays.
+    /// </summary>
     void LateUpdate()
     {
         SwarmGroupController target = FollowSwarmTarget;
-        if (target != null)
+        if (target != null && target.IsAlive())
         {
             focusPoint = target.GetGroupCenter();
+            zoom = 1f;
         }
 
         Vector3 wanted = focusPoint + offset * zoom;

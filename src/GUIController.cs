@@ -389,7 +389,8 @@ public class GUIController : MonoBehaviour
     }
 
     /// <summary>
-    /// Leaves the battle and goes on to the forge.
+    /// Leaves the battle and goes on to the forge, in the result flow (its continue button leads
+    /// to the next match, and it offers to keep last round's rented upgrades).
     /// </summary>
     public void ActionForwardToForge()
     {
@@ -397,7 +398,7 @@ public class GUIController : MonoBehaviour
 
         if (MainUIController.Instance != null)
         {
-            MainUIController.Instance.OpenScreen(GameScreen.Forge);
+            MainUIController.Instance.OpenScreen(GameScreen.Forge, true);
         }
     }
 

@@ -8,7 +8,7 @@ using UnityEngine;
 /// The running match of the local player: restart and cancel with their events, the player's
 /// kills, deaths and points, the boids, gold and XP gained in the session (the part from buff
 /// multipliers kept apart as bonus), the rank and its rewards, and what the player conquered.
-/// The session's gold and points are saved, so a match cut short still pays out on the next start.
+/// The session's gold and points are saved with the game.
 /// </summary>
 public class GameController : MonoBehaviour
 {
@@ -48,8 +48,7 @@ public class GameController : MonoBehaviour
     private uint gamePoints;
 
     /// <summary>
-    /// Set while the match is being left (or the leave dialog is open); a canceled match gets no
-    /// rank rewards.
+    /// Set when the match is left (CancelGame); a canceled match gets no rank rewards.
     /// </summary>
     public bool GameCanceled { get; set; }
 
@@ -221,11 +220,6 @@ public class GameController : MonoBehaviour
         ConqueredBuffs++;
     }
 
-    public void RegisterConqueredTreasure()
-    {
-        ConqueredTreasures++;
-    }
-
     public void AddCollectedBoids(int amount)
     {
         if (amount > 0)
@@ -249,8 +243,8 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Notes XP won in the match, with the bonus of the player's XP multiplier; the leaderboard
-    /// result gives the match's XP to the nation and hero when it closes.
+    /// Notes XP won in the match and gives it (with the bonus of the player's XP multiplier) to the
+    /// player's nation and hero, so the game result shows the level it reached.
     /// </summary>
     public void RegisterAndGiveXpGain(int xp)
     {
@@ -259,8 +253,19 @@ public class GameController : MonoBehaviour
             return;
         }
 
+        int bonus = GetBonusPart(xp, GetPlayerModifiers() == null ? 1f : GetPlayerModifiers().Xp);
         XpGetSession += xp;
-        BonusXpGetSession += GetBonusPart(xp, GetPlayerModifiers() == null ? 1f : GetPlayerModifiers().Xp);
+        BonusXpGetSession += bonus;
+
+        if (Player.Instance != null && Player.Instance.CurrentNation != null)
+        {
+            Nation nation = Player.Instance.CurrentNation;
+            nation.AddNationXp(xp + bonus);
+            if (nation.GetCurrentHero() != null)
+            {
+                nation.GetCurrentHero().AddXp(xp + bonus);
+            }
+        }
     }
 
     /// <summary>

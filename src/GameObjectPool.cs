@@ -26,8 +26,6 @@ public class GameObjectPool
         }
     }
 
-    public int FreeCount { get { return free.Count; } }
-
     public bool Contains(GameObject pooledObject)
     {
         return inUse.ContainsKey(pooledObject) || free.Contains(pooledObject);

@@ -30,20 +30,9 @@ public class HexGridBehaviour : MonoBehaviour
 	[SerializeField]
 	private HexMapHero playerHero;
 
-	private HexMap currentHexMap;
 	private IGrid<GridPoint2, TileCell> grid;
 	private readonly List<HexMapTile> tiles = new List<HexMapTile>();
 	private HexMapTile selectedHexMapTile;
-
-	public HexMap CurrentHexMap
-	{
-		get { return currentHexMap; }
-	}
-
-	public IGrid<GridPoint2, TileCell> Grid
-	{
-		get { return grid; }
-	}
 
 	public List<HexMapTile> GetHexMapTiles()
 	{
@@ -55,7 +44,6 @@ public class HexGridBehaviour : MonoBehaviour
 	/// </summary>
 	public void LoadMap(HexMap hexMap, Dictionary<GridPoint2, string> owners)
 	{
-		currentHexMap = hexMap;
 		tiles.Clear();
 		selectedHexMapTile = null;
 		grid = null;

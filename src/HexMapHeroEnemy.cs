@@ -24,13 +24,6 @@ public class HexMapHeroEnemy : MonoBehaviour
 
 	protected IEnumerator MoveToHexTaskEnumerator;
 
-	public int HeroId { get; private set; }
-
-	public GridPoint2 CurrentHeroPoint
-	{
-		get { return currentHeroPoint; }
-	}
-
 	protected void OnEnable()
 	{
 		if (resetHeroPosition != Vector3.zero)
@@ -46,7 +39,7 @@ public class HexMapHeroEnemy : MonoBehaviour
 	/// </summary>
 	protected void InitHero(Hero hero)
 	{
-		HeroId = hero == null ? 0 : hero.Id;
+		int heroId = hero == null ? 0 : hero.Id;
 		if (heroModels == null)
 		{
 			return;
@@ -55,21 +48,8 @@ public class HexMapHeroEnemy : MonoBehaviour
 		{
 			if (heroModels[i] != null)
 			{
-				heroModels[i].SetActive(HeroId - 100 == i);
+				heroModels[i].SetActive(heroId - 100 == i);
 			}
 		}
-	}
-
-	/// <summary>
-	/// Puts the figure on a field at once.
-	/// </summary>
-	public void PlaceOnHex(HexMapTile hexMapTile)
-	{
-		if (hexMapTile == null)
-		{
-			return;
-		}
-		currentHeroPoint = hexMapTile.ID;
-		transform.position = hexMapTile.transform.position;
 	}
 }

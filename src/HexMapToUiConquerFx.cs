@@ -14,8 +14,6 @@ public class HexMapToUiConquerFx : MonoBehaviour
 		Ruby
 	}
 
-	public PathTargetType TargetType { get; private set; }
-
 	private Tween currentTween;
 
 	/// <summary>
@@ -23,7 +21,6 @@ public class HexMapToUiConquerFx : MonoBehaviour
 	/// </summary>
 	public void Init(Vector3 startPosition, Vector3 endPosition, float duration, PathTargetType targetType)
 	{
-		TargetType = targetType;
 		StartFlight(startPosition);
 		currentTween = transform.DOMove(endPosition, duration).SetEase(Ease.InOutSine).OnComplete(FinishFlight);
 	}
@@ -35,7 +32,6 @@ public class HexMapToUiConquerFx : MonoBehaviour
 	public void Init(Vector3 startPosition, Vector3 endPosition, Vector3 secondStartPosition, Vector3 secondEndPosition,
 		float duration, float delay, float secondDuration)
 	{
-		TargetType = PathTargetType.OwnPlayer;
 		StartFlight(startPosition);
 		currentTween = transform.DOMove(endPosition, duration).SetEase(Ease.InOutSine).OnComplete(() =>
 		{

@@ -347,17 +347,22 @@ public class WorldMapController : MonoBehaviour
 	/// </summary>
 	public int GetCurrentHighscoreRank()
 	{
-		return GetRank(GetOwnPlayerScore());
+		return GetRank(GetScores(), GetOwnPlayerScore());
 	}
 
 	/// <summary>
-	/// The rank the player gets by conquering the selected tile (the current rank when it can't
-	/// be attacked).
+	/// The rank the player gets by conquering the selected tile, which its holder loses (the
+	/// current rank when it can't be attacked).
 	/// </summary>
 	public int GetVirtualHighscoreRank()
 	{
-		bool canConquer = hexGridBehaviour != null && hexGridBehaviour.GetSelectedHexMapTile(true) != null;
-		return GetRank(GetOwnPlayerScore() + (canConquer ? 1 : 0));
+		HexMapTile tile = hexGridBehaviour == null ? null : hexGridBehaviour.GetSelectedHexMapTile(true);
+		Dictionary<string, int> scores = GetScores();
+		if (tile != null && scores.ContainsKey(tile.Owner))
+		{
+			scores[tile.Owner]--;
+		}
+		return GetRank(scores, GetOwnPlayerScore() + (tile != null ? 1 : 0));
 	}
 
 	/// <summary>
@@ -426,11 +431,11 @@ public class WorldMapController : MonoBehaviour
 		return GetScores().TryGetValue(playerId ?? string.Empty, out score) ? score : 0;
 	}
 
-	private int GetRank(int ownScore)
+	private int GetRank(Dictionary<string, int> scores, int ownScore)
 	{
 		string ownId = GetOwnPlayerId();
 		int rank = 1;
-		foreach (KeyValuePair<string, int> pair in GetScores())
+		foreach (KeyValuePair<string, int> pair in scores)
 		{
 			if (pair.Key != ownId && pair.Value > ownScore)
 			{
@@ -466,21 +471,16 @@ public class WorldMapController : MonoBehaviour
 	#region Save / Load
 
 	/// <summary>
-	/// Restores unlocked worlds, seen intros, tile owners and rivals, from ObscuredPrefs when json
-	/// is null.
+	/// Restores unlocked worlds, seen intros, tile owners and rivals from ObscuredPrefs.
 	/// </summary>
-	public void LoadValues(JSONObject json = null)
+	private void LoadValues()
 	{
-		bool fromPrefs = json == null;
-		if (fromPrefs)
+		string saved = ObscuredPrefs.GetString("WorldMapData", string.Empty);
+		if (string.IsNullOrEmpty(saved))
 		{
-			string saved = ObscuredPrefs.GetString("WorldMapData", string.Empty);
-			if (string.IsNullOrEmpty(saved))
-			{
-				return;
-			}
-			json = new JSONObject(saved);
+			return;
 		}
+		JSONObject json = new JSONObject(saved);
 
 		unlockedWorlds.Clear();
 		JSONObject unlocked = json.GetField("Unlocked");
@@ -532,14 +532,9 @@ public class WorldMapController : MonoBehaviour
 				knownPlayers[player.PlayerID] = player;
 			}
 		}
-
-		if (!fromPrefs)
-		{
-			SaveValues();
-		}
 	}
 
-	public JSONObject SaveValues()
+	private void SaveValues()
 	{
 		JSONObject json = new JSONObject(JSONObject.Type.OBJECT);
 
@@ -584,7 +579,6 @@ public class WorldMapController : MonoBehaviour
 		json.AddField("Players", players);
 
 		ObscuredPrefs.SetString("WorldMapData", json.ToString());
-		return json;
 	}
 
 	#endregion Save / Load

@@ -1,11 +1,9 @@
-using CodeStage.AntiCheat.ObscuredTypes;
-
 namespace JalraRia
 {
     /// <summary>
     /// The player's level as the new screens read it: level, XP and progress are those of the
-    /// player's current nation (which gains the XP of rewards), with their events passed on; the
-    /// prestige level (from 1) is kept here, saved in ObscuredPrefs and read from the cloud save.
+    /// player's current nation (which gains the XP of rewards), with their events passed on. The
+    /// nation's level stops at its max level and never starts over, so the prestige level stays 1.
     /// </summary>
     public static class Level
     {
@@ -18,7 +16,8 @@ namespace JalraRia
         /// </summary>
         public static event OnProgressChangedHandler OnProgressChanged;
 
-        private static int prestigeLevel = -1;
+        // The nation's level-ups since its last progress event, which follows them.
+        private static int levelUps;
 
         static Level()
         {
@@ -43,19 +42,7 @@ namespace JalraRia
 
         public static int PrestigeLevel
         {
-            get
-            {
-                if (prestigeLevel < 1)
-                {
-                    prestigeLevel = ObscuredPrefs.GetInt("PrestigeLevel", 1);
-                }
-                return prestigeLevel;
-            }
-            private set
-            {
-                prestigeLevel = value < 1 ? 1 : value;
-                ObscuredPrefs.SetInt("PrestigeLevel", prestigeLevel);
-            }
+            get { return 1; }
         }
 
         public static int GetRequiredXp()
@@ -68,21 +55,9 @@ namespace JalraRia
             return CurrentNation != null ? CurrentNation.GetLevelProgress() : 0f;
         }
 
-        /// <summary>
-        /// Takes the prestige level of a nation's cloud save, when it has one.
-        /// </summary>
-        public static void LoadFromCloud(JSONObject jsonNation)
-        {
-            if (jsonNation != null && jsonNation.HasField("PrestigeLevel"))
-            {
-                int prestige;
-                jsonNation.GetField(out prestige, "PrestigeLevel", 1);
-                PrestigeLevel = prestige;
-            }
-        }
-
         private static void HandleOnNationLevelUp(int level)
         {
+            levelUps++;
             if (OnLevelUp != null)
             {
                 OnLevelUp(level);
@@ -91,9 +66,11 @@ namespace JalraRia
 
         private static void HandleOnNationProgressChanged(float progress, bool levelUp)
         {
+            int gained = levelUp ? levelUps : 0;
+            levelUps = 0;
             if (OnProgressChanged != null)
             {
-                OnProgressChanged(progress, levelUp ? 1 : 0);
+                OnProgressChanged(progress, gained);
             }
         }
     }

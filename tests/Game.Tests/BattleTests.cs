@@ -105,6 +105,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheCameraFollowsThePlayersArmyAgainOnceItRespawnsAfterItWasBeaten()
+        {
+            BootReturningPlayer();
+            PlayFromMainScreen();
+            SwarmGroupController me = SwarmGroupController.Instance;
+            Transform camera = CameraController.Instance.transform;
+            EngineLoop.Run(3f);
+            Vector3 offset = camera.position - me.GetGroupCenter();
+
+            SwarmController bot = BotSwarm();
+            bot.AddBoids(20);
+            for (int fight = 0; fight < 20 && me.IsAlive(); fight++)
+            {
+                UntilVulnerable(PlayerSwarm, bot);
+                SwarmCollider mine = PlayerSwarm.GetComponentInChildren<SwarmCollider>(), his = bot.GetComponentInChildren<SwarmCollider>();
+                Touch(his, mine);
+                Touch(mine, his);
+            }
+            Assert.False(me.IsAlive());
+
+            // The killed-by screen leads to the respawn screen, whose continue button respawns.
+            EngineLoop.Run(8f);
+            GUIController.Instance.ActionRespawn();
+            Assert.True(EngineLoop.RunUntil(() => me.IsAlive(), 600));
+            EngineLoop.Run(3f);
+            Assert.True(Vector3.Distance(offset, camera.position - me.GetGroupCenter()) < 1f);
+        }
+
+        [Fact]
         public void TheSplitButtonHalvesTheArmyAndItsSwarmsMergeAtTheGroupCenter()
         {
             BootReturningPlayer();

@@ -47,10 +47,52 @@ namespace Game.Tests
             EngineLoop.Run(5f);
             Assert.Equal(gold + 100, Gold);
 
-            // The match's XP is given once, when the result closes.
-            Assert.Equal(xp, nation.GetCurrentXp());
             Panel("GuiLeaderboardResult").GetComponent<GuiLeaderboardResult>().ActionClose();
             Assert.True(nation.Level > level || nation.GetCurrentXp() > xp);
+        }
+
+        [Fact]
+        public void XpWorthTwoLevelsTellsTheRewardAnimationBothLevelUps()
+        {
+            BootReturningPlayer();
+            Nation nation = Player.Instance.CurrentNation;
+            int level = nation.Level;
+            int xp = nation.GetRequiredXp() - nation.GetCurrentXp() + nation.GetRequiredXpForLevel(level + 1);
+            var levelUps = new List<int>();
+            JalraRia.Level.OnProgressChangedHandler progress = (fill, gained) => levelUps.Add(gained);
+            JalraRia.Level.OnProgressChanged += progress;
+            try
+            {
+                // As the match result's rewards give the match's XP.
+                Player.Instance.AddReward(new JalraRia.Reward(RewardType.XP, xp, string.Empty));
+            }
+            finally
+            {
+                JalraRia.Level.OnProgressChanged -= progress;
+            }
+            Assert.Equal(level + 2, (int)nation.Level);
+            Assert.Equal(new[] { 2 }, levelUps);
+        }
+
+        [Fact]
+        public void ContinuingFromTheLeaderboardResultOpensTheForgeInTheResultFlow()
+        {
+            PlayShortRound();
+            // The main UI's forge panel, with its continue button.
+            var forge = new GameObject("PanelForgeScreen");
+            forge.SetActive(false);
+            forge.transform.SetParent(MainUIController.Instance.transform, false);
+            GameObject continueButton = Child(forge, "ButtonContinue");
+            Set(forge.AddComponent<GuiForgeMenu>(), "buttonContinue", continueButton);
+            Set(MainUIController.Instance, "PanelForgeScreen", forge);
+
+            Assert.True(EngineLoop.RunUntil(() => Panel("GuiGameResult").activeSelf, 1500));
+            Panel("GuiGameResult").GetComponent<GuiGameResult>().ActionClose();
+            Panel("GuiLeaderboardResult").GetComponent<GuiLeaderboardResult>().ActionContinueGame();
+            EngineLoop.Run(0.5f);
+
+            Assert.Equal(GameScreen.Forge, MainUIController.Instance.CurrentGameScreen);
+            Assert.True(continueButton.activeSelf);
         }
 
         [Fact]

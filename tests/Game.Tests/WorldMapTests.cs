@@ -136,6 +136,25 @@ namespace Game.Tests
             Assert.Equal(3, Worlds.GetNextPlayerScore());
         }
 
+        [Fact]
+        public void TheRankAConquestPromisesCountsTheFieldItsHolderLoses()
+        {
+            BootReturningPlayer();
+            HexGridBehaviour grid = MapScene();
+            Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
+            Worlds.LoadWorld(WorldMapController.World.Nurgrim);
+            Worlds.UpdateWorldData(new JSONObject("{\"World\":\"Nurgrim\",\"Tiles\":[{\"x\":2,\"y\":0,\"owner\":\"a\"}," +
+                "{\"x\":2,\"y\":1,\"owner\":\"a\"},{\"x\":1,\"y\":2,\"owner\":\"a\"},{\"x\":0,\"y\":2,\"owner\":\"a\"}]}"));
+            Battle(grid, 1, 1, true);
+            Battle(grid, 1, 0, true);
+
+            // 2 fields against a's 4: taking one of a's makes it 3 against 3.
+            Field(grid, 2, 1).ActionSelectTile();
+            Assert.Equal(1, Worlds.GetVirtualHighscoreRank());
+            Battle(grid, 2, 1, true);
+            Assert.Equal(1, Worlds.GetCurrentHighscoreRank());
+        }
+
         static MissionController Missions { get { return MissionController.Instance; } }
 
         /// A player past the tutorial in a battle (the play mode the battle's start sets), whose

@@ -75,14 +75,6 @@ namespace JalraRia.ConquerObject
         protected float conquerProgress;
 
         /// <summary>
-        /// Share of the conquering done by the current owner, 0..1.
-        /// </summary>
-        public float GetConquerProgress()
-        {
-            return conquerTime > 0f ? Mathf.Clamp01(conquerProgress / conquerTime) : 0f;
-        }
-
-        /// <summary>
         /// Opens the object again at once, ending a cooldown or a conquering.
         /// </summary>
         public virtual void Reset()

@@ -27,11 +27,6 @@ namespace JalraRia.ConquerObject
         [SerializeField]
         private bool randomize;
 
-        public PowerUpType Type
-        {
-            get { return powerUpType; }
-        }
-
         protected override void OnConquered(int groupId)
         {
             if (OnPowerUpCollected != null)

@@ -31,20 +31,8 @@ namespace JalraRia.UI
 
         private Sequence levelUpSequence;
 
-        public int PrestigeLevel { get; private set; }
-
-        public int PlayerLevel { get; private set; }
-
-        /// <summary>
-        /// The Facebook id of the other player shown, empty for the own player and bots.
-        /// </summary>
-        public string OtherPlayerFacebookId { get; private set; }
-
         public void SetPrestigeLevel(int prestigeLevel, int playerLevel, bool isOwnPlayer)
         {
-            PrestigeLevel = prestigeLevel;
-            PlayerLevel = playerLevel;
-
             if (SpritePool.Instance != null)
             {
                 LevelSprite levelSprite = SpritePool.Instance.GetPrestigeLevelSprite(prestigeLevel, playerLevel);
@@ -74,10 +62,9 @@ namespace JalraRia.UI
         /// </summary>
         public void SetOtherPlayerFacebookAvatar(string facebookId)
         {
-            OtherPlayerFacebookId = (string.IsNullOrEmpty(facebookId) || facebookId == "-1") ? string.Empty : facebookId;
             if (otherPlayerAvatarObject != null)
             {
-                otherPlayerAvatarObject.SetActive(OtherPlayerFacebookId.Length > 0);
+                otherPlayerAvatarObject.SetActive(!string.IsNullOrEmpty(facebookId) && facebookId != "-1");
             }
         }
 

@@ -16,8 +16,6 @@ namespace JalraRia.UI
         [SerializeField]
         private GameObject blockerObject;
 
-        public bool IsBlocking { get; private set; }
-
         private void Awake()
         {
             Instance = this;
@@ -26,7 +24,6 @@ namespace JalraRia.UI
 
         public void SetActive(bool isBlocking)
         {
-            IsBlocking = isBlocking;
             if (blockerObject != null)
             {
                 blockerObject.SetActive(isBlocking);
