@@ -28,6 +28,14 @@ public class MainUIController : MonoBehaviour
     public delegate void OnPotionWheelVisibilityChangedHandler(bool visible);
     public static event OnPotionWheelVisibilityChangedHandler OnPotionWheelVisibilityChanged;
 
+    public static void PotionWheelVisibilityChanged(bool visible)
+    {
+        if (OnPotionWheelVisibilityChanged != null)
+        {
+            OnPotionWheelVisibilityChanged(visible);
+        }
+    }
+
     [SerializeField]
     private GameObject PanelMainScreen;
     [SerializeField]

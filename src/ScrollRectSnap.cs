@@ -25,11 +25,13 @@ public class ScrollRectSnap : MonoBehaviour
 	{
 		BuffController.OnPotionInventoryChanged += HandleOnPotionInventoryChanged;
 		InitButtons();
+		MainUIController.PotionWheelVisibilityChanged(true);
 	}
 
 	private void OnDisable()
 	{
 		BuffController.OnPotionInventoryChanged -= HandleOnPotionInventoryChanged;
+		MainUIController.PotionWheelVisibilityChanged(false);
 	}
 
 	private void OnDestroy()

@@ -93,7 +93,12 @@ namespace Game.Tests
             var wheel = Screen<ScrollRectSnap>();
             var buttons = new[] { Screen<GuiPotionButton>(null, wheel.transform), Screen<GuiPotionButton>(null, wheel.transform) };
             Set(wheel, "potionButtons", buttons);
+            // A skill button of the battle screen dims while the wheel is open.
+            var skillButton = Screen<JalraRia.UI.UISkillButton>();
+            skillButton.gameObject.SetActive(true);
             wheel.gameObject.SetActive(true);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(0.5f, Get<UnityEngine.UI.Image>(skillButton, "normalImage").color.a, 2);
             Nation.RemoveGold(Gold);
             Nation.AddGold(150);
             var boosts = new List<float>();
