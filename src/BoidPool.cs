@@ -37,14 +37,15 @@ public class BoidPool : MonoBehaviour
 
     public List<PoolEntry> Pools = new List<PoolEntry>();
 
-    private readonly Dictionary<PoolType, GameObjectPool> pools = new Dictionary<PoolType, GameObjectPool>();
+    private GameObjectPools<PoolType> pools;
 
     void Awake()
     {
         Instance = this;
+        pools = new GameObjectPools<PoolType>(CreatePool);
         foreach (PoolEntry entry in Pools)
         {
-            GetPool(entry.Type);
+            pools.Get(entry.Type);
         }
     }
 
@@ -53,7 +54,7 @@ public class BoidPool : MonoBehaviour
     /// </summary>
     public GameObject GetPooledObject(PoolType type)
     {
-        GameObjectPool pool = GetPool(type);
+        GameObjectPool pool = pools.Get(type);
         if (pool == null)
         {
             Debug.LogWarning("BoidPool has no prefab for " + type);
@@ -74,34 +75,12 @@ public class BoidPool : MonoBehaviour
         }
 
         boid.IsCurrentlyInBoidPool = false;
-        foreach (GameObjectPool pool in pools.Values)
-        {
-            if (pool.Contains(boid.gameObject))
-            {
-                pool.Free(boid.gameObject);
-                return;
-            }
-        }
-
-        boid.gameObject.SetActive(false);
+        pools.Free(boid.gameObject);
     }
 
-    private GameObjectPool GetPool(PoolType type)
+    private GameObjectPool CreatePool(PoolType type)
     {
-        GameObjectPool pool;
-        if (pools.TryGetValue(type, out pool))
-        {
-            return pool;
-        }
-
         PoolEntry entry = Pools.Find(anEntry => anEntry.Type == type && anEntry.Prefab != null);
-        if (entry == null)
-        {
-            return null;
-        }
-
-        pool = new GameObjectPool(entry.Prefab, transform, entry.InitialAmount, false);
-        pools.Add(type, pool);
-        return pool;
+        return entry != null ? new GameObjectPool(entry.Prefab, transform, entry.InitialAmount, false) : null;
     }
 }

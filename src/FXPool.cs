@@ -63,14 +63,15 @@ public class FXPool : MonoBehaviour
 
     public List<PoolEntry> Pools = new List<PoolEntry>();
 
-    private readonly Dictionary<PoolType, GameObjectPool> pools = new Dictionary<PoolType, GameObjectPool>();
+    private GameObjectPools<PoolType> pools;
 
     void Awake()
     {
         Instance = this;
+        pools = new GameObjectPools<PoolType>(CreatePool);
         foreach (PoolEntry entry in Pools)
         {
-            GetPool(entry.Type);
+            pools.Get(entry.Type);
         }
     }
 
@@ -79,7 +80,7 @@ public class FXPool : MonoBehaviour
     /// </summary>
     public GameObject GetPooledObject(PoolType type)
     {
-        GameObjectPool pool = GetPool(type);
+        GameObjectPool pool = pools.Get(type);
         if (pool == null)
         {
             Debug.LogWarning("FXPool has no prefab for " + type);
@@ -99,34 +100,12 @@ public class FXPool : MonoBehaviour
             return;
         }
 
-        foreach (GameObjectPool pool in pools.Values)
-        {
-            if (pool.Contains(pooledObject))
-            {
-                pool.Free(pooledObject);
-                return;
-            }
-        }
-
-        pooledObject.SetActive(false);
+        pools.Free(pooledObject);
     }
 
-    private GameObjectPool GetPool(PoolType type)
+    private GameObjectPool CreatePool(PoolType type)
     {
-        GameObjectPool pool;
-        if (pools.TryGetValue(type, out pool))
-        {
-            return pool;
-        }
-
         PoolEntry entry = Pools.Find(anEntry => anEntry.Type == type && anEntry.Prefab != null);
-        if (entry == null)
-        {
-            return null;
-        }
-
-        pool = new GameObjectPool(entry.Prefab, transform, entry.InitialAmount, true);
-        pools.Add(type, pool);
-        return pool;
+        return entry != null ? new GameObjectPool(entry.Prefab, transform, entry.InitialAmount, true) : null;
     }
 }

@@ -116,3 +116,49 @@ public class GameObjectPool
         return copy;
     }
 }
+
+/// <summary>
+/// A scene pool's GameObjectPools, one per type, each made by createPool when first asked for (none
+/// while createPool makes none). An object is freed into the pool that holds it.
+/// </summary>
+public class GameObjectPools<TType>
+{
+    private readonly Dictionary<TType, GameObjectPool> pools = new Dictionary<TType, GameObjectPool>();
+    private readonly System.Func<TType, GameObjectPool> createPool;
+
+    public GameObjectPools(System.Func<TType, GameObjectPool> createPool)
+    {
+        this.createPool = createPool;
+    }
+
+    public GameObjectPool Get(TType type)
+    {
+        GameObjectPool pool;
+        if (!pools.TryGetValue(type, out pool))
+        {
+            pool = createPool(type);
+            if (pool != null)
+            {
+                pools.Add(type, pool);
+            }
+        }
+        return pool;
+    }
+
+    /// <summary>
+    /// Returns the object to the pool that holds it; an object of no pool is switched off.
+    /// </summary>
+    public void Free(GameObject pooledObject)
+    {
+        foreach (GameObjectPool pool in pools.Values)
+        {
+            if (pool.Contains(pooledObject))
+            {
+                pool.Free(pooledObject);
+                return;
+            }
+        }
+
+        pooledObject.SetActive(false);
+    }
+}
