@@ -1,6 +1,6 @@
 // Stand-in for Unity's UI controls (UnityEngine.UI): Selectable, Button, Toggle, Slider, Scrollbar and
-// Dropdown keep their values and raise their UnityEvents when a value changes; Button.onClick is a
-// UnityEvent that a test can invoke as a click would.
+// Dropdown keep their values; all but the slider raise their UnityEvents when a value changes.
+// Button.onClick is a UnityEvent that a test can invoke as a click would.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -75,25 +75,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float> { }
-
-        [NonSerialized] SliderEvent changed = new SliderEvent();
-        float current;
-
-        public SliderEvent onValueChanged { get { return changed; } set { changed = value; } }
-
-        /// Kept between the slider's default bounds, 0 and 1; a change raises onValueChanged.
-        public float value
-        {
-            get { return current; }
-            set
-            {
-                float clamped = Mathf.Clamp01(value);
-                if (clamped == current) return;
-                current = clamped;
-                onValueChanged.Invoke(current);
-            }
-        }
+        public float value { get; set; }
     }
 
     public class Scrollbar : Selectable
