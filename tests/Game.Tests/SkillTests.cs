@@ -24,6 +24,20 @@ namespace Game.Tests
             PlayFromMainScreen();
         }
 
+        /// The player's nation uses the hero, unlocked and levelled up to its active skill.
+        static Hero UseHeroWithItsActiveSkill(Hero.HeroIds id)
+        {
+            BootReturningPlayer();
+            Nation nation = Player.Instance.CurrentNation;
+            Hero hero = nation.GetHeroByID((int)id);
+            hero.UnlockHero();
+            HeroSkill skill = hero.GetHighestActiveHeroSkill();
+            hero.AddXp(hero.GetRequiredXpForLevel(skill.UnlockLevel) * skill.UnlockLevel);
+            hero.FinishSkillUpgrade(skill.ID, true);
+            nation.SetCurrentHero(hero);
+            return hero;
+        }
+
         static int CardId(ActiveSkillType type)
         {
             return SkillCardController.Instance.GetAllSkillDatas().Values.First(d => d.SkillType == type).ID;
@@ -187,14 +201,7 @@ namespace Game.Tests
         [Fact]
         public void AHeroSummonedWithThreeStarsStrikesBackWithItsThreeStarProtectiveShield()
         {
-            BootReturningPlayer();
-            Nation nation = Player.Instance.CurrentNation;
-            Hero hero = nation.GetHeroByID((int)Hero.HeroIds.Vikings_Bjoern);
-            hero.UnlockHero();
-            HeroSkill shieldSkill = hero.GetHighestActiveHeroSkill();
-            hero.AddXp(hero.GetRequiredXpForLevel(shieldSkill.UnlockLevel) * shieldSkill.UnlockLevel);
-            hero.FinishSkillUpgrade(shieldSkill.ID, true);
-            nation.SetCurrentHero(hero);
+            Hero hero = UseHeroWithItsActiveSkill(Hero.HeroIds.Vikings_Bjoern);
             // The summon panel, on the current hero: three stars.
             var summon = new GameObject("HeroSummon").AddComponent<JalraRia.UI.UIHeroSkillSummonDetails>();
             summon.ActionSelectStar(3);
@@ -214,15 +221,7 @@ namespace Game.Tests
         [Fact]
         public void TheTerrorGoatRunsIntoSwarmsButSparesAnInvincibleOne()
         {
-            // The player summons the terror goat hero, levelled up to its active skill.
-            BootReturningPlayer();
-            Nation nation = Player.Instance.CurrentNation;
-            Hero hero = nation.GetHeroByID((int)Hero.HeroIds.Vikings_TerrorGoat);
-            hero.UnlockHero();
-            HeroSkill goatSkill = hero.GetHighestActiveHeroSkill();
-            hero.AddXp(hero.GetRequiredXpForLevel(goatSkill.UnlockLevel) * goatSkill.UnlockLevel);
-            hero.FinishSkillUpgrade(goatSkill.ID, true);
-            nation.SetCurrentHero(hero);
+            UseHeroWithItsActiveSkill(Hero.HeroIds.Vikings_TerrorGoat);
             PlayFromMainScreen();
             SwarmController mine = Me.GetSwarms()[0], bot = BotSwarm();
             UntilVulnerable(mine, bot);
