@@ -27,6 +27,9 @@ public static class GameStart
         "RemoteNotificationController", "LocalNotificationController", "OneSignalController", "AdjustIoController",
         "AnalyticsController", "CompetitionController", "GameController", "FacebookController",
         "FyberController", "AdsController", "OfferController", "EventController", "LiveMissionController",
+        "DynamicMusicController", "SinglePlayerLeagueController", "SpecialOfferController", "TreasureRoomController",
+        "SpritePool", "UpgradesInputBlocker", "ExitController", "AppPackageController", "PerformanceMonitorController",
+        "AiDirector",
         "FjordDialogController", "WorldMapController", "SceneController", "LogoAnimationCanvas", "GUIController",
         "UIFeedbackController", "FjordUIDialog", "MainUIController", "AppStartPanelsController"
     };

@@ -116,7 +116,6 @@ namespace Game.Tests
         public void AHeroBoughtInTheStoreIsSummonedWithThreeStarsAndItsTimerIsSaved()
         {
             BootReturningPlayer();
-            Screen<SpritePool>().gameObject.SetActive(true);
             var summon = Screen<UIHeroSkillSummonDetails>();
             summon.gameObject.SetActive(true);
             var bjoernCard = Screen<UIHeroSkillCard>();

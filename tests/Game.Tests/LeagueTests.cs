@@ -34,7 +34,7 @@ namespace Game.Tests
                     + ",\"LeagueJoinStartedUnixTimestamp\":" + Helpers.UnixTimestampFromDateTime(seasonStart.AddDays(-4).AddHours(-1))
                     + ",\"LeaguePlayingStartUnixTimestamp\":" + Helpers.UnixTimestampFromDateTime(seasonStart)
                     + ",\"LeagueEndedUnixTimestamp\":" + Helpers.UnixTimestampFromDateTime(seasonStart.AddDays(6)) + "}"));
-            }, typeof(SpritePool));
+            });
         }
 
         // The player opens the league from the main screen. Its screens are on their panels with
@@ -129,7 +129,6 @@ namespace Game.Tests
             EngineLoop.Run(0.1f);
             TimeController.Instance.CurrentServerUTCTime = seasonStart.AddHours(1);
             StartMatchWithLiveMissions(2);
-            Need<SinglePlayerLeagueController>();
         }
 
         [Fact]

@@ -78,9 +78,6 @@ namespace Game.Tests
         public void AHerosTrialRunningOutOffersItsPackAtTheOffersPriceUntilItIsBought()
         {
             BootReturningPlayer();
-            // Not among the start-up controllers yet: created as the start creates those.
-            var offers = Screen<SpecialOfferController>();
-            offers.gameObject.SetActive(true);
             try
             {
                 // The player tried Bjoern; two hours later his trial hour has run out.
@@ -116,10 +113,10 @@ namespace Game.Tests
         public void ADailyPotionOfferCostsTheDailyPriceAndNothingWithoutTheGold()
         {
             BootReturningPlayer();
-            BuffController.Instance.Buffs.Add(new Buff { Id = 7, Title = "Potion.Speed", Currency = RewardType.Rubies, Price = 40, Usages = 2 });
+            // The scene's speed potion: 2 a purchase, for 40 rubies in the shop.
             DailyOffer daily = ScriptableObject.CreateInstance<DailyOffer>();
             daily.OfferType = DailyOfferType.Potion;
-            daily.ProductID = "7";
+            daily.ProductID = "20";
             daily.CurrencyType = RewardType.Gold;
             daily.Price = 300;
             var tile = Screen<GuiDailyOffer>();
@@ -133,7 +130,7 @@ namespace Game.Tests
 
             Assert.Equal(200, (int)Nation.Gold);
             Assert.Equal(rubies, Rubies);
-            Assert.Equal(2, BuffController.Instance.GetPotionAmount(7));
+            Assert.Equal(2, BuffController.Instance.GetPotionAmount(20));
         }
 
         [Fact]
@@ -164,11 +161,10 @@ namespace Game.Tests
         {
             BootReturningPlayer();
             var preview = FeedbackPanel<GuiChestPreview>("ChestPreview");
-            BuffController.Instance.Buffs.Add(new Buff { Id = 7, Description = "Energy [value]",
-                Effect = new BuffEffect { EffectType = BuffEffect.BuffEffectType.Energy, EffectValue = 0.2f } });
             ChestOffer chest = Balancing.Instance.ChestPowerUp.Clone();
             chest.ChestContents.Clear();
-            chest.ChestContents.Add(new ChestContent { Type = RewardType.Potion, ProductID = "7", Probability = 100 });
+            // The scene's energy potion: +25 % energy.
+            chest.ChestContents.Add(new ChestContent { Type = RewardType.Potion, ProductID = "30", Probability = 100 });
             chest.CurrencyType = RewardType.Gold;
             chest.Price = 0;
             var tile = Screen<GuiChestOffer>();
@@ -176,7 +172,7 @@ namespace Game.Tests
 
             tile.ActionBuy();
 
-            Assert.Equal("Energy +20%", Get<UnityEngine.UI.Text>(preview, "textResult").text);
+            Assert.Equal("Army energy +25%", Get<UnityEngine.UI.Text>(preview, "textResult").text);
         }
 
         [Fact]

@@ -86,24 +86,6 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
-        // The scene's audio controller with its sound database: the main theme and two battle themes.
-        static AudioController AudioWithMusic()
-        {
-            foreach (AudioController booted in Object.FindObjectsOfType<AudioController>()) Object.Destroy(booted.gameObject);
-            EngineLoop.Frame();
-            var go = new GameObject("AudioController");
-            go.SetActive(false);
-            var audio = go.AddComponent<AudioController>();
-            var music = new SoundEffectGroup { GroupName = "Music" };
-            music.Sounds.Add(new SoundEffect { UniqueName = "MainTheme", UniqueSoundId = (uint)SoundId.MainTheme, Type = SoundEffect.SoundType.MainMusic, Path = "Music/MainTheme" });
-            music.Sounds.Add(new SoundEffect { UniqueName = "BattleTheme01", UniqueSoundId = (uint)SoundId.BattleTheme01, Type = SoundEffect.SoundType.BattleMusic, Path = "Music/BattleTheme01" });
-            music.Sounds.Add(new SoundEffect { UniqueName = "BattleTheme02", UniqueSoundId = (uint)SoundId.BattleTheme02, Type = SoundEffect.SoundType.BattleMusic, Path = "Music/BattleTheme02" });
-            audio.GetSoundEffectGroupList().Add(music);
-            SceneWiring.Fill(audio);
-            go.SetActive(true);
-            return audio;
-        }
-
         static float Volume(AudioController audio, string channel)
         {
             float volume;
@@ -115,8 +97,7 @@ namespace Game.Tests
         public void MusicFollowsTheLiveMissionsAndTheMainScreen()
         {
             BootReturningPlayer(null);
-            AudioController audio = AudioWithMusic();
-            Need<JalraRia.AlvaRia.Sound.DynamicMusicController>();
+            var audio = (AudioController)AudioLocator.GetAudio();
             AudioSource battle = Part(audio, "musicBattleAudioSource").GetComponent<AudioSource>();
             AudioSource main = Part(audio, "musicMainAudioSource").GetComponent<AudioSource>();
 

@@ -12,12 +12,11 @@ namespace Game.Tests
     {
         static GameObject Panel(string name) { return GUIController.Instance.transform.Find(name).gameObject; }
 
-        /// A short round, with the start scene's gold for the ranks.
+        /// A short round; the start scene's gold for the ranks pays 100 for the first, 75 for the second.
         static void PlayShortRound()
         {
             BootReturningPlayer();
             Balancing.Instance.RoundTimeInSeconds = 20;
-            GameController.Instance.GoldMatchRanking = new List<int> { 100, 50, 25 };
             PlayFromMainScreen();
         }
 
@@ -108,7 +107,7 @@ namespace Game.Tests
             Assert.NotEqual(PhotonNetwork.player, GameController.Instance.PlayerOfTheMatch);
             Panel("GuiGameResult").GetComponent<GuiGameResult>().ActionClose();
             Assert.True(EngineLoop.RunUntil(() => Gold != gold, 600));
-            Assert.Equal(gold + 50, Gold);
+            Assert.Equal(gold + 75, Gold);
         }
     }
 }

@@ -119,7 +119,7 @@ namespace Game.Tests
         [Fact]
         public void ShareMakesAnInvitePendingAndTheFriendsInstallRewardsItAtTheNextStart()
         {
-            BootReturningPlayer(null, typeof(AppPackageController));
+            BootReturningPlayer(null);
             string me = GameState.Instance.UserIdFromServer;
             var topBar = Screen<GuiTopBar>();
             int gold = Player.Instance.CurrentNation.Gold;

@@ -84,10 +84,8 @@ namespace Game.Tests
         public void APotionBoughtWithGoldShowsOnTheWheelAndItsUseBoostsXp()
         {
             BootReturningPlayer();
-            // The scene's potion (BuffController.Buffs): 3 a purchase for 100 gold, +20 % XP for 10 minutes.
-            var potion = new Buff { Id = 7, Title = "Potion.Xp", Currency = RewardType.Gold, Price = 100, Usages = 3 };
-            potion.Effect = new BuffEffect { EffectType = BuffEffect.BuffEffectType.XP, EffectValue = 0.2f, DurationInSeconds = 600 };
-            BuffController.Instance.Buffs.Add(potion);
+            // The scene's XP potion (BuffController.Buffs): 3 a purchase for 100 gold, +20 % XP for 10 minutes.
+            Buff potion = BuffController.Instance.GetBuffByID(23);
             GuiInappProduct tile = Tile(OpenShop(), potion.Id.ToString());
             // The respawn screen's potion wheel with two buttons.
             var wheel = Screen<ScrollRectSnap>();

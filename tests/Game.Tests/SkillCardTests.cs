@@ -14,18 +14,13 @@ namespace Game.Tests
     {
         static SkillCardController Cards { get { return SkillCardController.Instance; } }
 
-        /// The treasure room as the upgrades screen holds it: its controller, the eight card slots
-        /// and the bonus slot, the reward animation, and the sprite pool and input blocker it uses.
+        /// The treasure room as the upgrades screen holds it: the eight card slots and the bonus slot
+        /// and the reward animation (its controller, sprite pool and input blocker are the start's).
         static UITreasureSlotSkillCard[] OpenTreasureRoom()
         {
             // The room's purchase counters are static: a fresh player's, as a new save game has them.
             TreasureRoomController.ResetOnGameStart();
             TreasureRoomController.LoadValues(new JSONObject("{\"BonusItemProbability\": 0, \"SkillCardsPurchased\": 0}"));
-            new GameObject("TreasureRoomController").AddComponent<TreasureRoomController>();
-            var sprites = Screen<SpritePool>();
-            Get<List<SkillCardAmountBackgroundSprite>>(sprites, "skillCardAmountBackgroundSprites").Add(new SkillCardAmountBackgroundSprite());
-            sprites.gameObject.SetActive(true);
-            Screen<UpgradesInputBlocker>().gameObject.SetActive(true);
             var upgradeScreen = Screen<UIUpgradeScreen>();
             var room = Screen<UiTreasureRoom>(null, upgradeScreen.transform);
             Set(upgradeScreen, "treasureRoom", room);

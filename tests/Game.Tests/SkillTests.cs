@@ -187,12 +187,11 @@ namespace Game.Tests
             PlayWithCards(ActiveSkillType.Schild);
             ActiveSkill shield = Me.GetActiveSkill(ActiveSkillType.Schild);
             var missions = JalraRia.LiveMission.LiveMissionController.Instance;
-            missions.LiveMissions.Add(new JalraRia.LiveMission.LiveMissionData { LiveMissionType = JalraRia.LiveMission.LiveMissionType.ArrowFestival, DurationInSeconds = 5 });
             Assert.True(shield.UseSkill());
             missions.TriggerLiveMission(JalraRia.LiveMission.LiveMissionType.ArrowFestival);
             Assert.Null(Me.GetActiveSkill(ActiveSkillType.Schild));
 
-            EngineLoop.Run(shield.GetActiveSkillData().CoolDown + 1f);
+            EngineLoop.Run(Mathf.Max(shield.GetActiveSkillData().CoolDown, missions.GetCurrentLiveMission().LiveMissionData.DurationInSeconds) + 1f);
 
             Assert.Same(shield, Me.GetActiveSkill(ActiveSkillType.Schild));
             Assert.Equal(ActiveSkillState.CanUse, shield.GetActiveSkillState());

@@ -35,12 +35,11 @@ namespace Game.Tests
 
         /// Boots the game for a returning player (tutorial done, named, so registered on the server at
         /// the save load); beforeSaveLoad sets what the server sends first (balancing values).
-        protected void BootReturningPlayer(Action beforeSaveLoad, params Type[] sceneControllers)
+        protected void BootReturningPlayer(Action beforeSaveLoad)
         {
             ObscuredPrefs.SetInt("TutorialStep", 6);
             ObscuredPrefs.SetString("PlayerName", "Frog");
             GameStart.Boot();
-            foreach (Type type in sceneControllers) Need(type);
             EngineLoop.RunUntil(() => TimeController.Instance.CurrentServerUTCTime != default(DateTime));
             if (beforeSaveLoad != null) beforeSaveLoad();
             EngineLoop.RunUntil(() => SaveController.Instance.SavegameLoaded);

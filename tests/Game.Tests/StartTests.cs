@@ -20,7 +20,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StartOpensTheMainScreenAndTheStartPanelsStopAtTheLicenceCheck()
+        public void StartOpensTheMainScreenAndTheStartPanelsStopAtTheLicenceCheckWhoseOkSavesAndQuits()
         {
             GameStart.BootPastTutorial();
             Assert.Equal(GameScreen.MainScreen, MainUIController.Instance.CurrentGameScreen);
@@ -29,6 +29,18 @@ namespace Game.Tests
 
             Assert.Equal(FeedbackScreen.RegionLock, UIFeedbackController.Instance.CurrentFeedbackScreen);
             Assert.False(FjordDialogController.Instance.IsFjordDialogOpen);
+
+            // The region lock panel's OK opens the game's page, saves and quits.
+            var regionLock = UIFeedbackController.Instance.transform.Find("RegionLock").gameObject.AddComponent<JalraRia.UI.Feedback.UIRegionLock>();
+            Player.Instance.AddRubies(7);
+            int rubies = Player.Instance.Rubies;
+            Application.openedUrls.Clear();
+            regionLock.ActionOkay();
+            Assert.Single(Application.openedUrls);
+            EngineLoop.Reset();
+            GameStart.Boot();
+            Assert.True(EngineLoop.RunUntil(() => SaveController.Instance.SavegameLoaded));
+            Assert.Equal(rubies, (int)Player.Instance.Rubies);
         }
 
         [Fact]

@@ -167,10 +167,9 @@ namespace Game.Tests
             MainUIController.Instance.OpenScreen(GameScreen.Battle);
             Missions.GenerateBattleQuest(8);
             Assert.Equal("109", Missions.GetCurrentMission().MissionID);
-            var potion = new Buff { Id = 7, Effect = new BuffEffect { EffectType = BuffEffect.BuffEffectType.Attack, EffectValue = 0.1f } };
-            BuffController.Instance.Buffs.Add(potion);
-            BuffController.Instance.AddPotionToInventory(potion.Id, 2);
-            BuffController.Instance.SelectedPotionId = potion.Id;
+            // The scene's attack potion.
+            BuffController.Instance.AddPotionToInventory(4, 2);
+            BuffController.Instance.SelectedPotionId = 4;
         }
 
         [Fact]
