@@ -65,6 +65,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATapOnACardsButtonUsesTheCard()
+        {
+            PlayWithCards(ActiveSkillType.Schild);
+            ActiveSkill shield = Me.GetActiveSkill(ActiveSkillType.Schild);
+            // The battle screen's shield button with its press handler, and the sprite pool it
+            // draws on, as the scene holds them.
+            var sprites = new GameObject("SpritePool");
+            sprites.SetActive(false);
+            sprites.AddComponent<JalraRia.UI.SpritePool>();
+            Wake(sprites);
+            var go = new GameObject("SkillShieldButton");
+            go.SetActive(false);
+            Set(go.AddComponent<JalraRia.UI.UISkillButton>(), "SkillButtonType", ActiveSkillType.Schild);
+            var press = go.AddComponent<JalraRia.UI.UILongPressButton>();
+            Wake(go);
+
+            press.OnPointerDown(null);
+            press.OnPointerUp(null);
+
+            Assert.All(Me.GetSwarms(), s => Assert.Equal(shield.GetActiveSkillData().Stars, s.ShieldCount));
+            Assert.Equal(ActiveSkillState.CoolDown, shield.GetActiveSkillState());
+        }
+
+        [Fact]
         public void AShieldTakesTheLossOfAFightInsteadOfTheSoldiers()
         {
             PlayWithCards(ActiveSkillType.Schild);

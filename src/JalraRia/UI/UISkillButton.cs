@@ -86,6 +86,13 @@ namespace JalraRia.UI
 
         public virtual void UseButton()
         {
+            // A card's skill is used; its state change then starts the button's cool-down.
+            ActiveSkill activeSkill = SwarmGroupController.Instance.GetActiveSkill(SkillButtonType);
+            if (activeSkill != null)
+            {
+                activeSkill.UseSkill();
+                return;
+            }
             StartCoolDown();
         }
 
