@@ -181,7 +181,7 @@ public class BombImpactZone : Photon.MonoBehaviour
 				{
 					num = ((targets[i].BoidCount <= damage) ? (num + targets[i].BoidCount) : (num + damage));
 				}
-				targets[i].HitByRangeAttack(swarmGroupID, damage, energyDmg, (!isRemoteTriggered) ? SwarmController.HitByType.BombExploded : SwarmController.HitByType.BombExplodedByRemote);
+				targets[i].HitByRangeAttack(swarmGroupID, damage, energyDmg, (!isRemoteTriggered) ? SwarmController.HitByType.Bomb : SwarmController.HitByType.BombExplodedByRemote);
 			}
 		}
 		foreach (BombImpactZone otherBomb in otherBombs)

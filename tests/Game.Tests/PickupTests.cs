@@ -90,6 +90,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABombsKillCountsAsABombKillOfTheArmyThatDroppedIt()
+        {
+            BootReturningPlayer();
+            PlayFromMainScreen();
+            Conquer(PlacePowerUp(PowerUp.PowerUpType.Bomb, Me.GetGroupCenter()), Me.GetSwarms()[0]);
+            GuiGame.Instance.ActionUsePowerUp();
+            BombImpactZone bomb = Object.FindObjectOfType<BombImpactZone>();
+            SwarmController bot = BotSwarm();
+            UntilVulnerable(bot);
+            var kills = new System.Collections.Generic.List<SwarmController.HitByType>();
+            SwarmGroupController.OnPlayerKilledHandler onKill = (victim, killer, victimWasPlayer, hitBy) => { if (killer == Me.GetGroupId()) kills.Add(hitBy); };
+            SwarmGroupController.OnPlayerKilled += onKill;
+            try
+            {
+                Touch(bomb.GetComponentInChildren<BombEnterImpactZone>(), bot.GetComponentInChildren<WholeSwarmCollider>());
+                Touch(bomb.GetComponentInChildren<BombTrigger>(), bot.GetComponentInChildren<WholeSwarmCollider>());
+                EngineLoop.Run(Balancing.Instance.PowerUpBombTimeTillArmed + 0.5f);
+            }
+            finally { SwarmGroupController.OnPlayerKilled -= onKill; }
+
+            Assert.Equal(new[] { SwarmController.HitByType.Bomb }, kills);
+        }
+
+        [Fact]
         public void APoisonCloudWearsDownEverySwarmInsideEachSecondAndItsCasterScoresTheOthersLosses()
         {
             BootReturningPlayer();
