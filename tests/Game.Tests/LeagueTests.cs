@@ -296,13 +296,50 @@ namespace Game.Tests
             LiveMissionController missions = LiveMissionController.Instance;
             missions.TriggerLiveMission(LiveMissionType.GoldRush);
             int pot = missions.GetCurrentScorePot();
+            string winner = null;
+            LiveMissionController.OnLiveMissionFinishedHandler finished = (name, id) => winner = name;
+            LiveMissionController.OnLiveMissionFinished += finished;
             // The bot picks up gold worth the mission's target.
             var gold = BattlePrefabs.Place<JalraRia.Pickups.Gold>(bot.GetSwarmPosition(), typeof(SphereCollider));
             BattlePrefabs.Set(gold, "amount", missions.GetCurrentLiveMission().LiveMissionData.TargetValue);
-            BattlePrefabs.Touch(gold, bot.GetComponentInChildren<SwarmCollider>());
+            try { BattlePrefabs.Touch(gold, bot.GetComponentInChildren<SwarmCollider>()); }
+            finally { LiveMissionController.OnLiveMissionFinished -= finished; }
 
             Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
             Assert.Equal(score + pot, botScore());
+            // Announced by name, though the bot had no points before.
+            Assert.Equal(bot.ParentGroup.GetComponent<SwarmGroupAIController>().BotPlayer, winner);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void ThePlayersArrowsThatFellAnArmyWinTheArrowFestival()
+        {
+            BattlePrefabs.BootReturningPlayer();
+            BattlePrefabs.PlayFromMainScreen();
+            LiveMissionController missions = LiveMissionController.Instance;
+            missions.LiveMissions.Add(new LiveMissionData { LiveMissionType = LiveMissionType.ArrowFestival, TargetValue = 1, DurationInSeconds = 60 });
+            SwarmController bot = BattlePrefabs.BotSwarm();
+            var winners = new System.Collections.Generic.List<int>();
+            LiveMissionController.OnLiveMissionFinishedHandler finished = (name, id) => winners.Add(id);
+            LiveMissionController.OnLiveMissionFinished += finished;
+            try
+            {
+                missions.TriggerLiveMission(LiveMissionType.ArrowFestival);
+                // A kill by a bomb counts nothing.
+                Kill(7, bot.GetGroupId(), SwarmController.HitByType.Bomb);
+                BattlePrefabs.UntilVulnerable(bot);
+                // The festival's bow: aimed, then shot at the bot.
+                JalraRia.ActiveSkills.ActiveSkill bow = BattlePrefabs.Me.GetActiveSkill(JalraRia.ActiveSkills.ActiveSkillType.RangeAttack);
+                bow.UseSkill(null);
+                bow.UseSkill(bot.GetSwarmPosition());
+                RangeAttackTargetZone zone = UnityEngine.Object.FindObjectOfType<RangeAttackTargetZone>();
+                BattlePrefabs.Touch(zone, bot.GetComponentInChildren<WholeSwarmCollider>());
+                EngineLoop.RunUntil(() => zone == null, 600);
+            }
+            finally { LiveMissionController.OnLiveMissionFinished -= finished; }
+
+            Assert.Equal(new[] { BattlePrefabs.Me.GetGroupId() }, winners);
             AssertNoErrors();
         }
 

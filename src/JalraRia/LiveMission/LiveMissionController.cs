@@ -61,6 +61,7 @@ namespace JalraRia.LiveMission
             MercenaryCamp.OnMercenaryCampConquered += HandleOnMercenaryCampConquered;
             Pickups.Gold.OnGoldCollected += HandleOnGoldCollected;
             GameController.OnCancelGame += HandleOnCancelGame;
+            SwarmGroupController.OnPlayerKilled += HandleOnPlayerKilled;
             ScheduleNextMission();
         }
 
@@ -69,6 +70,7 @@ namespace JalraRia.LiveMission
             MercenaryCamp.OnMercenaryCampConquered -= HandleOnMercenaryCampConquered;
             Pickups.Gold.OnGoldCollected -= HandleOnGoldCollected;
             GameController.OnCancelGame -= HandleOnCancelGame;
+            SwarmGroupController.OnPlayerKilled -= HandleOnPlayerKilled;
             StopMission();
         }
 
@@ -175,8 +177,8 @@ namespace JalraRia.LiveMission
             string winnerName = string.Empty;
             if (winnerId >= 0)
             {
-                winnerName = LeaderboardController.Instance != null ? LeaderboardController.Instance.GetPlayerName(winnerId) : winnerId.ToString();
                 AwardScorePot(winnerId);
+                winnerName = LeaderboardController.Instance != null ? LeaderboardController.Instance.GetPlayerName(winnerId) : winnerId.ToString();
                 scorePot = 0;
             }
             lastWinner = winnerName;
@@ -273,6 +275,18 @@ namespace JalraRia.LiveMission
             }
         }
 
+        /// <summary>
+        /// An arrow festival counts the kills by arrows (a self-kill scores nothing).
+        /// </summary>
+        private void HandleOnPlayerKilled(int victimId, int killerId, bool victimWasPlayer, SwarmController.HitByType hitByType)
+        {
+            if (CurrentLiveMission.IsRunning && CurrentLiveMission.LiveMissionType == LiveMissionType.ArrowFestival
+                && hitByType == SwarmController.HitByType.RangeAttack && victimId != killerId)
+            {
+                CurrentLiveMission.AddScore(killerId, 1);
+            }
+        }
+
         private void HandleOnCancelGame(bool forceCancel)
         {
             StopMission();
@@ -323,8 +337,8 @@ namespace JalraRia.LiveMission
         }
 
         /// <summary>
-        /// The mission of the type: golden goat, killer king, last man standing, the arrow festival
-        /// (kills by bombs, as in the mine marathon); others score through the controller.
+        /// The mission of the type: golden goat, killer king, last man standing; others (the arrow
+        /// festival among them) score through the controller.
         /// </summary>
         private LiveMission CreateMission(LiveMissionType type)
         {
@@ -339,9 +353,6 @@ namespace JalraRia.LiveMission
                     break;
                 case LiveMissionType.LastManStanding:
                     mission = new LiveMissionLastManStanding();
-                    break;
-                case LiveMissionType.ArrowFestival:
-                    mission = new LiveMissionMineMarathon();
                     break;
                 default:
                     mission = new LiveMission();
