@@ -543,7 +543,6 @@ public class GUIController : MonoBehaviour
     private void ShowGameResult()
     {
         isGameResultShown = true;
-        SetActive(guiRoundFinished, false);
 
         if (guiGameResult != null)
         {

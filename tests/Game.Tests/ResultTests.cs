@@ -38,6 +38,7 @@ namespace Game.Tests
             Collect(SwarmGroupController.Instance.GetSwarms()[0], 2);
 
             Assert.True(EngineLoop.RunUntil(() => Panel("GuiGameResult").activeSelf, 1500));
+            Assert.True(Panel("GuiRoundFinished").activeSelf);
             Assert.Equal(1, GameController.Instance.CurrentRank);
             Assert.Equal(PhotonNetwork.player, GameController.Instance.PlayerOfTheMatch);
 
