@@ -56,6 +56,14 @@ public class GuiForgeMenu : MonoBehaviour
 			upgrade = UpgradeController.Instance.GetNextAvailableUpgrade(ArmyUpgradeCategory.Combat);
 		}
 
+		// The tiles show the army upgrades in the order of their IDs.
+		GuiUpgradeSelector[] tiles = GetComponentsInChildren<GuiUpgradeSelector>(true);
+		System.Collections.Generic.List<ArmyUpgrade> upgrades = UpgradeController.Instance.GetListOfUpgradesByType(ArmyUpgradeCategory.Combat);
+		for (int i = 0; i < tiles.Length && i < upgrades.Count; i++)
+		{
+			tiles[i].InitUpgradeSelector(upgrades[i], upgrades[i] == upgrade);
+		}
+
 		if (upgrade != null)
 		{
 			ActionSelectedUpgrade(upgrade);

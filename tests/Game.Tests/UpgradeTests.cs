@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using JalraRia;
 using UnityEngine;
 using Xunit;
@@ -13,6 +14,18 @@ namespace Game.Tests
         {
             var forge = Screen<GuiForgeMenu>(Get<GameObject>(MainUIController.Instance, "PanelForgeScreen"));
             Screen<GuiUpgradeDetails>(null, forge.transform).gameObject.SetActive(true);
+            // Two of its upgrade tiles, each progress pip in its own holder.
+            for (int i = 0; i < 2; i++)
+            {
+                var tile = Screen<GuiUpgradeSelector>(null, forge.transform);
+                foreach (string pip in new[] { "SkillProgress1Done", "SkillProgress2Done", "SkillProgress3Done" })
+                {
+                    var holder = new GameObject(pip + "Holder");
+                    holder.transform.SetParent(tile.transform, false);
+                    Get<UnityEngine.UI.Image>(tile, pip).transform.SetParent(holder.transform, false);
+                }
+                tile.gameObject.SetActive(true);
+            }
             MainUIController.Instance.OpenScreen(GameScreen.Forge);
             return forge;
         }
@@ -40,6 +53,20 @@ namespace Game.Tests
 
             Assert.Equal(10, (int)Player.Instance.Rubies);
             Assert.Equal(UpgradeState.Premium, attack.GetState());
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheForgesTilesShowTheArmyUpgradesInOrderAndATapSelectsOne()
+        {
+            BootReturningPlayer();
+            GuiForgeMenu forge = OpenForge();
+            GuiUpgradeSelector[] tiles = forge.GetComponentsInChildren<GuiUpgradeSelector>();
+
+            tiles[1].ActionSelectUpgrade();
+
+            Assert.Equal(new[] { Upgrade(1000), Upgrade(1002) }, tiles.Select(tile => tile.Upgrade));
+            Assert.Same(Upgrade(1002), Get<Upgrade>(forge, "selectedUpgrade"));
             AssertNoExceptions();
         }
 
