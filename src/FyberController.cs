@@ -1,12 +1,13 @@
 using System.Collections.Generic;
+using FyberPlugin;
 using JalraRia;
 using JalraRia.SwarmLogic;
 using UnityEngine;
 
 /// <summary>
 /// The project's wrapper of the Fyber offer wall: the offers a player can take for a reward, and the
-/// featured app of the day among them. No offer wall service is reachable, so the list stays empty:
-/// no offers are available and there is no app of the day.
+/// featured app of the day among them. At its start it asks the offer wall service for the offers and
+/// keeps what it answers; each pays its rubies.
 /// </summary>
 public class FyberController : MonoBehaviour
 {
@@ -48,5 +49,19 @@ public class FyberController : MonoBehaviour
     void Awake()
     {
         Instance = this;
+    }
+
+    void Start()
+    {
+        OfferApi.Request(offers =>
+        {
+            allOffers.Clear();
+            foreach (Offer offer in offers)
+            {
+                allOffers.Add(new AppOfTheDayData { Title = offer.Title, Description = offer.Teaser, URL = offer.Link,
+                    IconURL = offer.IconUrl, OfferID = offer.OfferId, AdvertID = offer.AdvertiserId, ShowReward = true,
+                    RewardType = (int)RewardType.Rubies, RewardValue = offer.Payout, FyberPayout = offer.Payout });
+            }
+        });
     }
 }

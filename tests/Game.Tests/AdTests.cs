@@ -1,13 +1,16 @@
+using System.Collections.Generic;
+using FyberPlugin;
 using GoogleMobileAds.Api;
 using JalraRia.Inapp_Billing;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
     /// The ads (job 14): rewarded videos, which the ad stand-in never loads or rewards unless the
-    /// test says so, the tap mini-game that opens an ad chest, and the offer wall, which has no
-    /// offers here.
+    /// test says so, the tap mini-game that opens an ad chest, and the offer wall, which has the
+    /// offers the test sets.
     public class AdTests : MenuTest
     {
         static int Gold { get { return Nation.Gold; } }
@@ -106,21 +109,41 @@ namespace Game.Tests
             Assert.True(Gold - gold >= 50 || Player.Instance.Rubies - (rubies - 5) >= 1);
         }
 
-        [Fact]
-        public void WithoutOffersTheOfferWallListsNothingAndItsAppOfTheDayHasNoButton()
+        /// The offer wall screen with its list (an entry prefab per offer) and its app of the day.
+        static void OpenOfferWall(out GuiOfferwallMenu wall, out GuiAppOfTheDay appOfTheDay)
         {
-            StartGame(false, false);
             GameObject wallPanel = Get<GameObject>(MainUIController.Instance, "PanelOfferwallScreen");
-            var wall = Screen<GuiOfferwallMenu>(wallPanel);
-            var appOfTheDay = Screen<GuiAppOfTheDay>(null, wallPanel.transform);
+            wall = Screen<GuiOfferwallMenu>(wallPanel);
+            Set(wall, "offerListItem", Screen<GuiOfferwallItem>().gameObject);
+            appOfTheDay = Screen<GuiAppOfTheDay>(null, wallPanel.transform);
             appOfTheDay.gameObject.SetActive(true);
-
             MainUIController.Instance.OpenScreen(GameScreen.Offerwall);
+        }
+
+        [Fact]
+        public void TheOfferWallListsTheOffersTheServiceAnswersAndFeaturesTheFirst()
+        {
+            GuiOfferwallMenu wall;
+            GuiAppOfTheDay appOfTheDay;
+            StartGame(false, false);
+            OpenOfferWall(out wall, out appOfTheDay);
             Assert.Equal(0, Get<GameObject>(wall, "offerListContent").transform.childCount);
             Assert.False(Get<GameObject>(appOfTheDay, "ButtonInOut").activeSelf);
-
             wall.ActionClose();
             Assert.Equal(GameScreen.Shop, MainUIController.Instance.CurrentGameScreen);
+
+            OfferApi.TestNextOffers = new List<Offer>
+            {
+                new Offer { Title = "Farm", Link = "https://example.com/farm", IconUrl = "https://example.com/farm.png", OfferId = "1", AdvertiserId = "7", Payout = 30 },
+                new Offer { Title = "Race", Link = "https://example.com/race", IconUrl = "https://example.com/race.png", OfferId = "2", AdvertiserId = "7", Payout = 20 },
+            };
+            StartGame(false, false);
+            OpenOfferWall(out wall, out appOfTheDay);
+            Assert.Equal(2, Get<GameObject>(wall, "offerListContent").transform.childCount);
+            Assert.True(Get<GameObject>(appOfTheDay, "ButtonInOut").activeSelf);
+            Assert.Equal("Farm", Get<Text>(appOfTheDay, "TextAppTitle").text);
+            Assert.Contains("30", Get<Text>(appOfTheDay, "TextAppReward").text);
+            AssertNoExceptions();
         }
     }
 }
