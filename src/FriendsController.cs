@@ -91,8 +91,9 @@ public class FriendsController : MonoBehaviour
     }
 
     /// <summary>
-    /// Sorts the multiplayer network's friends into online, playing and offline again; unless
-    /// forced, not sooner than the search interval after the last search.
+    /// Asks the multiplayer network for the known friends' state; its answer (OnUpdatedFriendList)
+    /// sorts them into online, playing and offline. Unless forced, not sooner than the search
+    /// interval after the last search.
     /// </summary>
     public void SearchFriends(bool force)
     {
@@ -102,10 +103,7 @@ public class FriendsController : MonoBehaviour
         }
 
         lastSearchTime = Time.realtimeSinceStartup;
-        if (NetworkController.Instance != null)
-        {
-            NetworkController.Instance.FilterFriends();
-        }
+        PhotonNetwork.FindFriends(friends.ConvertAll(friend => friend.PlayerID).ToArray());
     }
 
     public void LoadValues()

@@ -3,8 +3,9 @@
 // (OnConnectedToMaster) with a user id of the client's own; creating or joining a room then makes a
 // room of the one local player (actor 1), who is its master client, and calls OnCreatedRoom /
 // OnJoinedRoom on the behaviours that define them; Instantiate creates through the engine and hands
-// out view ids; an RPC runs at once on the local player. Connecting online fails as an unreachable
-// server does: OnFailedToConnectToPhoton, and connected stays false.
+// out view ids; an RPC runs at once on the local player; FindFriends finds each friend offline.
+// Connecting online fails as an unreachable server does: OnFailedToConnectToPhoton, and connected
+// stays false.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,6 +72,15 @@ public static class PhotonNetwork
     public static bool SendOutgoingCommands() { return false; }
     public static RoomInfo[] GetRoomList() { return new RoomInfo[0]; }
     public static void LoadLevel(string levelName) { SceneManager.LoadScene(levelName); }
+
+    // No other player is on this network: each friend asked for is not online. The answer reaches the
+    // behaviours through OnUpdatedFriendList, as PUN's does.
+    public static bool FindFriends(string[] friendsToFind)
+    {
+        Friends = friendsToFind.Select(name => new FriendInfo { Name = name }).ToList();
+        EngineLoop.Broadcast("OnUpdatedFriendList");
+        return true;
+    }
 
     public static bool ConnectToRegion(CloudRegionCode region, string gameVersion) { return FailToConnect("ConnectToRegion"); }
     public static bool ConnectToBestCloudServer(string gameVersion) { return FailToConnect("ConnectToBestCloudServer"); }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// Job 7: rooms, lobby and invitations on the multiplayer stand-in (PUN's offline mode).
+    /// Job 7: rooms, lobby, friends and invitations on the multiplayer stand-in (PUN's offline mode).
     public class LobbyTests : MenuTest
     {
         static readonly PlayerData Astrid = new PlayerData("42", "Astrid", string.Empty, 3, Enums.NationType.Vikings, PlayerStatus.Online);
@@ -61,6 +61,19 @@ namespace Game.Tests
             lobby.ActionRemoveInvite(Astrid);
             EngineLoop.Frame();
             Assert.Single(rows.GetComponentsInChildren<FriendsListItem>());
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ASearchForTheKnownFriendsListsThemOfflineWithTheirNames()
+        {
+            BootReturningPlayer();
+            FriendsController.Instance.AddFriend(new PlayerData("42", "Astrid", string.Empty, 3, Enums.NationType.Vikings, PlayerStatus.Online));
+            FriendsController.Instance.AddFriend(new PlayerData("43", "Bjorn", string.Empty, 5, Enums.NationType.Vikings, PlayerStatus.Online));
+
+            FriendsController.Instance.SearchFriends(true);
+
+            Assert.Equal(new[] { "Astrid", "Bjorn" }, NetworkController.Instance.GetOfflineFriends().ConvertAll(friend => friend.PlayerName));
             AssertNoExceptions();
         }
 
