@@ -214,7 +214,8 @@ public partial class BuffController : MonoBehaviour
     /// <summary>
     /// Buys one purchase (Usages potions) of the potion productId names, for the price given, or
     /// the potion's own price when currencyType is None. Gold and rubies are taken if the player
-    /// has enough; returns whether the potions were added.
+    /// has enough, else the missing amount is shown; a purchase shows the bought screen. Returns
+    /// whether the potions were added.
     /// </summary>
     public bool Purchase(string productId, RewardType currencyType = RewardType.None, int price = 0)
     {
@@ -237,6 +238,7 @@ public partial class BuffController : MonoBehaviour
             case RewardType.Gold:
                 if (!Player.Instance.CurrentNation.HasEnoughGold(price))
                 {
+                    UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.NotEnoughCurrency, new JalraRia.Reward(RewardType.Gold, price - Player.Instance.CurrentNation.Gold));
                     return false;
                 }
                 Player.Instance.CurrentNation.RemoveGold(price);
@@ -244,6 +246,7 @@ public partial class BuffController : MonoBehaviour
             case RewardType.Rubies:
                 if (!Player.Instance.HasEnoughRubies(price))
                 {
+                    UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.NotEnoughCurrency, new JalraRia.Reward(RewardType.Rubies, price - Player.Instance.Rubies));
                     return false;
                 }
                 Player.Instance.RemoveRubies(price, SinkType.Potion);
@@ -254,6 +257,7 @@ public partial class BuffController : MonoBehaviour
         }
 
         AddPotionToInventory(buff.Id, Mathf.Max(1, buff.Usages));
+        UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.ShopBought, GetGenericIabItemForBuff(buff));
         return true;
     }
 

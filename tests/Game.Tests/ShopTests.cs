@@ -81,7 +81,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APotionBoughtWithGoldShowsOnTheWheelAndItsUseBoostsXp()
+        public void APotionBoughtFromItsTileIsShownBoughtOrMissingGoldAndItsUseBoostsXp()
         {
             BootReturningPlayer();
             // The scene's potion (BuffController.Buffs): 3 a purchase for 100 gold, +20 % XP for 10 minutes.
@@ -107,7 +107,10 @@ namespace Game.Tests
             try
             {
                 tile.ActionPurchaseClicked();
+                Assert.Equal(FeedbackScreen.ShopBought, UIFeedbackController.Instance.CurrentFeedbackScreen);
+                UIFeedbackController.Instance.CloseAllFeedbackScreens();
                 tile.ActionPurchaseClicked();
+                Assert.Equal(FeedbackScreen.NotEnoughCurrency, UIFeedbackController.Instance.CurrentFeedbackScreen);
                 Assert.Equal(50, Gold);
                 Assert.Equal(3, buttons[0].Amount);
                 Assert.Equal(-1, buttons[1].PotionId);
