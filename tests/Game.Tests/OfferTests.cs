@@ -160,6 +160,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheXpAndPowerUpChestsPayForEachOpening()
+        {
+            BootReturningPlayer();
+            FeedbackPanel<GuiChestPreview>("ChestPreview");
+            // The XP chest holds the XP bonus pack, once owned 200 to 399 gold in its stead; the
+            // power-up chest 10 legions or 200 to 399 gold.
+            foreach (ChestOffer chest in new[] { Balancing.Instance.ChestXp, Balancing.Instance.ChestPowerUp })
+            {
+                var tile = Screen<GuiChestOffer>();
+                tile.InitChestOffer(chest.Clone());
+                for (int opening = 0; opening < 6; opening++)
+                {
+                    Player.Instance.AddRubies(chest.Price);
+                    int gold = Nation.Gold, legions = LegionController.Instance.Legions;
+                    bool xpBonus = IABController.Instance.IsOwningPackage("tinyarmy.pack.constant25xp");
+
+                    tile.ActionBuy();
+
+                    Assert.Equal(FeedbackScreen.ChestResult, OpenFeedback);
+                    Assert.True(Nation.Gold > gold || LegionController.Instance.Legions > legions
+                        || xpBonus != IABController.Instance.IsOwningPackage("tinyarmy.pack.constant25xp"));
+                    UIFeedbackController.Instance.CloseAllFeedbackScreens();
+                }
+            }
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void AChestsPotionShowsItsEffectInPercent()
         {
             BootReturningPlayer();
