@@ -1,5 +1,5 @@
 // Stand-in for the Flurry analytics plug-in (namespace Analytics: Flurry, FlurryAndroid, FlurryIOS,
-// MonoSingleton<T>): the calls are taken and nothing is sent.
+// MonoSingleton<T>): the calls are taken and nothing is sent; the events logged are kept, in order.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,8 +34,11 @@ namespace Analytics
     {
         public void StartSession(string iosApiKey, string androidApiKey) { }
         public void LogUserID(string userId) { }
-        public void LogEvent(string eventName) { }
-        public void LogEvent(string eventName, Dictionary<string, string> parameters) { }
+        // Each event logged: its name and its parameters (empty for none).
+        public readonly List<KeyValuePair<string, Dictionary<string, string>>> loggedEvents = new List<KeyValuePair<string, Dictionary<string, string>>>();
+
+        public void LogEvent(string eventName) { LogEvent(eventName, new Dictionary<string, string>()); }
+        public void LogEvent(string eventName, Dictionary<string, string> parameters) { loggedEvents.Add(new KeyValuePair<string, Dictionary<string, string>>(eventName, parameters)); }
         public void BeginLogEvent(string eventName) { }
         public void BeginLogEvent(string eventName, Dictionary<string, string> parameters) { }
         public void EndLogEvent(string eventName) { }

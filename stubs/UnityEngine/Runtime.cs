@@ -1,5 +1,5 @@
 // Stand-in for Unity's static engine classes (UnityEngine): Time (advanced by EngineLoop), Debug
-// (writes to the console), Application (no internet here), Screen, SystemInfo, Input (no input
+// (writes to the console; a development build unless a setting says otherwise), Application (no internet here), Screen, SystemInfo, Input (no input
 // device), LayerMask over a fixed table of the layer names the game uses.
 using System;
 using System.Collections.Generic;
@@ -47,7 +47,15 @@ namespace UnityEngine
         /// Every line the game logs, with its type, for the host and tests to read.
         public static event Action<string, LogType> logged;
 
-        public static bool isDebugBuild { get { return true; } }
+        /// A development build unless GAME_DEVELOPMENT_BUILD says "false" (or "0"): a release build.
+        public static bool isDebugBuild
+        {
+            get
+            {
+                string value = Environment.GetEnvironmentVariable("GAME_DEVELOPMENT_BUILD");
+                return value != "0" && !"false".Equals(value, StringComparison.OrdinalIgnoreCase);
+            }
+        }
 
         public static void Log(object message) { Write(message, LogType.Log); }
         public static void LogWarning(object message) { Write(message, LogType.Warning); }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Billing;
@@ -58,6 +59,29 @@ namespace Game.Tests
             BillingService.TestNextPurchasePaid = true;
             rubyPack.ActionPurchaseClicked();
             Assert.True(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("PayingUser"));
+        }
+
+        [Fact]
+        public void InAReleaseBuildALevelUpAndAPaidPurchaseReachTheAnalytics()
+        {
+            Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", "false");
+            try
+            {
+                BootReturningPlayer();
+                Nation.AddNationXp(Nation.GetRequiredXp() - Nation.GetCurrentXp());
+                BillingService.TestNextPurchasePaid = true;
+                Tile(OpenShop(), "tinyarmy.ruby.480").ActionPurchaseClicked();
+
+                // Leaving the app sends what the analytics queued.
+                EngineLoop.Broadcast("OnApplicationPause", true);
+                var logged = Analytics.MonoSingleton<Analytics.Flurry>.Instance.loggedEvents;
+                Assert.Contains(logged, e => e.Key == "LevelUp" && e.Value["Level"] == Nation.Level.ToString());
+                Assert.Contains(logged, e => e.Key == "ShopIAPFinished" && e.Value["Product"] == "tinyarmy.ruby.480");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", null);
+            }
         }
 
         [Fact]
