@@ -87,10 +87,15 @@ namespace Game.Tests
             return added;
         }
 
-        /// The placeholder that wiring gave the screen's field of this name.
+        /// The placeholder that wiring gave the screen's field of this name (not a namesake that
+        /// another component of its object was given).
         protected static GameObject Part(Component screen, string field)
         {
-            return screen.transform.Find(field).gameObject;
+            FieldInfo info = null;
+            for (Type type = screen.GetType(); info == null; type = type.BaseType)
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            object part = info.GetValue(screen);
+            return part as GameObject ?? ((Component)part).gameObject;
         }
 
         /// Raises a static event of the game as the class that owns it does (e.g. a kill in the battle).
