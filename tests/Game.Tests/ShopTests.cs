@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Billing;
@@ -61,6 +62,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InAReleaseBuildALevelUpAndAPaidPurchaseReachTheAnalytics()
+        {
+            Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", "false");
+            try
+            {
+                BootReturningPlayer();
+                Nation.AddNationXp(Nation.GetRequiredXp() - Nation.GetCurrentXp());
+                BillingService.TestNextPurchasePaid = true;
+                Tile(OpenShop(), "tinyarmy.ruby.480").ActionPurchaseClicked();
+
+                // Leaving the app sends what the analytics queued.
+                EngineLoop.Broadcast("OnApplicationPause", true);
+                var logged = Analytics.MonoSingleton<Analytics.Flurry>.Instance.loggedEvents;
+                Assert.Contains(logged, e => e.Key == "LevelUp" && e.Value["Level"] == Nation.Level.ToString());
+                Assert.Contains(logged, e => e.Key == "ShopIAPFinished" && e.Value["Product"] == "tinyarmy.ruby.480");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", null);
+            }
+        }
+
+        [Fact]
         public void AGoldPackCostsItsRubiesAndIsRefusedWhenTheyDoNotReach()
         {
             BootReturningPlayer();
@@ -81,7 +105,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APotionBoughtWithGoldShowsOnTheWheelAndItsUseBoostsXp()
+        public void APotionBoughtFromItsTileIsShownBoughtOrMissingGoldAndItsUseBoostsXp()
         {
             BootReturningPlayer();
             // The scene's XP potion (BuffController.Buffs): 3 a purchase for 100 gold, +20 % XP for 10 minutes.
@@ -105,7 +129,10 @@ namespace Game.Tests
             try
             {
                 tile.ActionPurchaseClicked();
+                Assert.Equal(FeedbackScreen.ShopBought, UIFeedbackController.Instance.CurrentFeedbackScreen);
+                UIFeedbackController.Instance.CloseAllFeedbackScreens();
                 tile.ActionPurchaseClicked();
+                Assert.Equal(FeedbackScreen.NotEnoughCurrency, UIFeedbackController.Instance.CurrentFeedbackScreen);
                 Assert.Equal(50, Gold);
                 Assert.Equal(3, buttons[0].Amount);
                 Assert.Equal(-1, buttons[1].PotionId);
