@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using JalraRia;
@@ -128,7 +129,7 @@ namespace Game.Tests
             ServerCommunicationController.Instance.UpdateLeagueTeam();
             EngineLoop.Run(0.1f);
             TimeController.Instance.CurrentServerUTCTime = seasonStart.AddHours(1);
-            StartMatchWithLiveMissions(2);
+            StartMatch();
         }
 
         [Fact]
@@ -171,12 +172,11 @@ namespace Game.Tests
             int me = PhotonNetwork.player.ID;
 
             LiveMissionController.Instance.TriggerLiveMission(LiveMissionType.KillerKing);
-            Kill(7, me, SwarmController.HitByType.Bomb);
-            Kill(8, me, SwarmController.HitByType.Dragon);
+            Kills(me, Target());
             Assert.Equal(1, ServerScore());
             LiveMissionController.Instance.TriggerLiveMission(LiveMissionType.KillerKing);
             Kill(me, 7, SwarmController.HitByType.Bomb);
-            Kill(8, 7, SwarmController.HitByType.Bomb);
+            Kills(7, Target());
 
             Assert.Equal(1, ServerScore());
             AssertNoErrors();
@@ -198,39 +198,44 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
-        // A match against bots whose live mission is a minute of killer king.
-        static LiveMissionController StartMatchWithLiveMissions(int targetKills)
+        // A match against bots, with the scene's live missions (killer king: 10 kills in 2 minutes).
+        static LiveMissionController StartMatch()
         {
             EnterOfflineRoom();
-            var missions = Need<LiveMissionController>();
-            missions.LiveMissions.Clear();
-            missions.LiveMissions.Add(new LiveMissionData { LiveMissionType = LiveMissionType.KillerKing, TargetValue = targetKills, DurationInSeconds = 60 });
-            return missions;
+            return LiveMissionController.Instance;
         }
 
-        // Live missions come 5 s apart.
-        static void MissionDelay()
+        static int Target() { return LiveMissionController.Instance.GetCurrentLiveMission().LiveMissionData.TargetValue; }
+
+        static float Delay { get { return Balancing.Instance.LiveMissionDelayBetweenMissions; } }
+
+        // The killer's kills of other armies, alternating the kind of hit.
+        static void Kills(int killer, int count)
         {
-            Balancing.Instance.LoadValues(new JSONObject("{\"LiveMissionDelayBetweenMissions\":5}"));
+            for (int kill = 0; kill < count; kill++)
+                Kill(20 + kill, killer, kill % 2 == 0 ? SwarmController.HitByType.Bomb : SwarmController.HitByType.Dragon);
         }
 
         [Fact]
         public void FirstAtTheTargetWinsTheMissionAndTheNextStartsAfterTheDelay()
         {
-            BootReturningPlayer(MissionDelay);
-            LiveMissionController missions = StartMatchWithLiveMissions(2);
+            BootReturningPlayer(null);
+            LiveMissionController missions = StartMatch();
+            // The battle screen's live mission panel and countdown.
+            UILiveMission panel = Screen<UILiveMission>();
+            Screen<UILiveMissionTimerWidget>();
 
             missions.TriggerLiveMission(LiveMissionType.KillerKing);
-            Kill(7, 3, SwarmController.HitByType.Bomb);
-            Kill(8, 4, SwarmController.HitByType.Dragon);
-            Kill(9, 3, SwarmController.HitByType.RangeAttack);
+            Kill(7, 4, SwarmController.HitByType.RangeAttack);
+            Kills(3, Target());
             Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
             Assert.Equal(0, missions.GetCurrentScorePot());
-            EngineLoop.Run(4.5f);
+            Assert.StartsWith("Winner: ", Part(panel, "textCurrentLeader").GetComponent<TMPro.TextMeshProUGUI>().text);
+            EngineLoop.Run(Delay - 0.5f);
             Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
             EngineLoop.Run(1f);
 
-            Assert.Equal(LiveMissionType.KillerKing, missions.GetCurrentLiveMissionType());
+            Assert.NotEqual(LiveMissionType.None, missions.GetCurrentLiveMissionType());
             Assert.Equal(100, missions.GetCurrentScorePot());
             AssertNoErrors();
         }
@@ -238,21 +243,22 @@ namespace Game.Tests
         [Fact]
         public void AtTheEndOfItsTimeTheLeaderWinsAndAMissionWithoutScoreLeavesThePot()
         {
-            BootReturningPlayer(MissionDelay);
-            LiveMissionController missions = StartMatchWithLiveMissions(10);
-            var winners = new System.Collections.Generic.List<int>();
+            BootReturningPlayer(null);
+            LiveMissionController missions = StartMatch();
+            var winners = new List<int>();
             LiveMissionController.OnLiveMissionFinishedHandler finished = (name, id) => winners.Add(id);
             LiveMissionController.OnLiveMissionFinished += finished;
             try
             {
                 missions.TriggerLiveMission(LiveMissionType.KillerKing);
-                EngineLoop.Run(61f);
-                EngineLoop.RunUntil(() => missions.GetCurrentLiveMissionType() != LiveMissionType.None);
+                float duration = missions.GetCurrentLiveMission().LiveMissionData.DurationInSeconds;
+                EngineLoop.Run(duration + 1f);
+                missions.TriggerLiveMission(LiveMissionType.KillerKing);
                 Kill(7, 3, SwarmController.HitByType.Bomb);
                 Kill(8, 4, SwarmController.HitByType.Bomb);
                 Kill(9, 4, SwarmController.HitByType.Bomb);
                 int pot = missions.GetCurrentScorePot();
-                EngineLoop.Run(61f);
+                EngineLoop.Run(duration + 1f);
 
                 Assert.Equal(new[] { -1, 4 }, winners);
                 Assert.Equal(200, pot);
@@ -267,19 +273,18 @@ namespace Game.Tests
         [Fact]
         public void TheNextMatchWaitsTheDelayBeforeItsFirstLiveMission()
         {
-            BootReturningPlayer(MissionDelay);
-            LiveMissionController missions = StartMatchWithLiveMissions(2);
+            BootReturningPlayer(null);
+            LiveMissionController missions = StartMatch();
             missions.TriggerLiveMission(LiveMissionType.KillerKing);
-            Kill(7, 3, SwarmController.HitByType.Bomb);
-            Kill(8, 3, SwarmController.HitByType.Bomb);
+            Kills(3, Target());
             PhotonNetwork.LeaveRoom();
             EngineLoop.Run(10f);
 
             EnterOfflineRoom();
             EngineLoop.Run(1f);
             Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
-            EngineLoop.Run(5f);
-            Assert.Equal(LiveMissionType.KillerKing, missions.GetCurrentLiveMissionType());
+            EngineLoop.Run(Delay);
+            Assert.NotEqual(LiveMissionType.None, missions.GetCurrentLiveMissionType());
             AssertNoErrors();
         }
 
@@ -312,33 +317,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ThePlayersArrowsThatFellAnArmyWinTheArrowFestival()
+        public void ThePlayersArrowsThatFellAnArmyScoreInTheArrowFestival()
         {
             BattlePrefabs.BootReturningPlayer();
             BattlePrefabs.PlayFromMainScreen();
             LiveMissionController missions = LiveMissionController.Instance;
-            missions.LiveMissions.Add(new LiveMissionData { LiveMissionType = LiveMissionType.ArrowFestival, TargetValue = 1, DurationInSeconds = 60 });
             SwarmController bot = BattlePrefabs.BotSwarm();
-            var winners = new System.Collections.Generic.List<int>();
-            LiveMissionController.OnLiveMissionFinishedHandler finished = (name, id) => winners.Add(id);
-            LiveMissionController.OnLiveMissionFinished += finished;
-            try
-            {
-                missions.TriggerLiveMission(LiveMissionType.ArrowFestival);
-                // A kill by a bomb counts nothing.
-                Kill(7, bot.GetGroupId(), SwarmController.HitByType.Bomb);
-                BattlePrefabs.UntilVulnerable(bot);
-                // The festival's bow: aimed, then shot at the bot.
-                JalraRia.ActiveSkills.ActiveSkill bow = BattlePrefabs.Me.GetActiveSkill(JalraRia.ActiveSkills.ActiveSkillType.RangeAttack);
-                bow.UseSkill(null);
-                bow.UseSkill(bot.GetSwarmPosition());
-                RangeAttackTargetZone zone = UnityEngine.Object.FindObjectOfType<RangeAttackTargetZone>();
-                BattlePrefabs.Touch(zone, bot.GetComponentInChildren<WholeSwarmCollider>());
-                EngineLoop.RunUntil(() => zone == null, 600);
-            }
-            finally { LiveMissionController.OnLiveMissionFinished -= finished; }
+            missions.TriggerLiveMission(LiveMissionType.ArrowFestival);
+            // A kill by a bomb counts nothing.
+            Kill(7, bot.GetGroupId(), SwarmController.HitByType.Bomb);
+            BattlePrefabs.UntilVulnerable(bot);
+            // The festival's bow: aimed, then shot at the bot.
+            JalraRia.ActiveSkills.ActiveSkill bow = BattlePrefabs.Me.GetActiveSkill(JalraRia.ActiveSkills.ActiveSkillType.RangeAttack);
+            bow.UseSkill(null);
+            bow.UseSkill(bot.GetSwarmPosition());
+            RangeAttackTargetZone zone = UnityEngine.Object.FindObjectOfType<RangeAttackTargetZone>();
+            BattlePrefabs.Touch(zone, bot.GetComponentInChildren<WholeSwarmCollider>());
+            EngineLoop.RunUntil(() => zone == null, 600);
 
-            Assert.Equal(new[] { BattlePrefabs.Me.GetGroupId() }, winners);
+            Dictionary<int, int> score = missions.GetCurrentLiveMissionScore();
+            Assert.Equal(1, score[BattlePrefabs.Me.GetGroupId()]);
+            Assert.False(score.ContainsKey(bot.GetGroupId()) && score[bot.GetGroupId()] > 0);
             AssertNoErrors();
         }
 

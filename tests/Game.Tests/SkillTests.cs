@@ -69,12 +69,7 @@ namespace Game.Tests
         {
             PlayWithCards(ActiveSkillType.Schild);
             ActiveSkill shield = Me.GetActiveSkill(ActiveSkillType.Schild);
-            // The battle screen's shield button with its press handler, and the sprite pool it
-            // draws on, as the scene holds them.
-            var sprites = new GameObject("SpritePool");
-            sprites.SetActive(false);
-            sprites.AddComponent<JalraRia.UI.SpritePool>();
-            Wake(sprites);
+            // The battle screen's shield button with its press handler, as the scene holds it.
             var go = new GameObject("SkillShieldButton");
             go.SetActive(false);
             Set(go.AddComponent<JalraRia.UI.UISkillButton>(), "SkillButtonType", ActiveSkillType.Schild);
