@@ -139,9 +139,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FacebookLoginAnswersCancelledAndGivesNoReward()
+        public void FacebookLoginAnswersCancelledAndGivesNoRewardThatThePanelOffers()
         {
             BootReturningPlayer(null);
+            // The not-connected panel offers the scene's reward for connecting.
+            var notConnected = Screen<JalraRia.UI.Feedback.UINotConnectedToFacebook>();
+            EngineLoop.Frame();
+            Assert.Equal("+50", Part(notConnected, "rewardValueText").GetComponent<UnityEngine.UI.Text>().text);
             GameObject panel = Part(MainUIController.Instance, "PanelOptionScreen");
             var menu = panel.GetComponent<GuiOptionMenu>() ?? panel.AddComponent<GuiOptionMenu>();
             SceneWiring.Fill(menu);
