@@ -29,8 +29,6 @@ namespace JalraRia
         private bool isAttributionChanged;
         private AdjustAttribution currentAttribution;
 
-        private string CheckInfluencer;
-
         /// <summary>
         /// Only stores the attribution and raises a flag; Update processes it on the next frame. If
         /// several attributions arrive before then, only the latest one is handled.
@@ -86,7 +84,7 @@ namespace JalraRia
             GameState.OnDeviceIdFetched += HandleOnDeviceIdFetched;
             GameState.OnSavedDeviceIdLoaded += HandleOnSavedDeviceIdLoaded;
             Level.OnLevelUp += HandleOnNationLevelUp;
-            // Runs once per enable; it is not subscribed to any event here.
+            Balancing.OnBalancingUpdated += HandleOnBalancingUpdated;
             HandleOnBalancingUpdated();
         }
 
@@ -95,6 +93,7 @@ namespace JalraRia
             GameState.OnDeviceIdFetched -= HandleOnDeviceIdFetched;
             GameState.OnSavedDeviceIdLoaded -= HandleOnSavedDeviceIdLoaded;
             Level.OnLevelUp -= HandleOnNationLevelUp;
+            Balancing.OnBalancingUpdated -= HandleOnBalancingUpdated;
         }
 
         void StartAttribution(AdjustAttribution attribution) {
@@ -161,7 +160,7 @@ namespace JalraRia
             List<InfluencerFriend> influencerAsFriendList = Balancing.Instance.TrackerFriends;
 
             // Does nothing unless there is both a list and a tracker to match against.
-            if (influencerAsFriendList == null || string.IsNullOrEmpty(CheckInfluencer)) {
+            if (influencerAsFriendList == null || string.IsNullOrEmpty(CurrentTracker)) {
                 return;
             }
 
@@ -170,7 +169,7 @@ namespace JalraRia
             }
 
             foreach (InfluencerFriend influencerFriend in influencerAsFriendList) {
-                if (influencerFriend.InfluencerTracker != CheckInfluencer) {
+                if (influencerFriend.InfluencerTracker != CurrentTracker) {
                     continue;
                 }
 

@@ -65,19 +65,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASearchForTheKnownFriendsListsThemOfflineWithTheirNames()
-        {
-            BootReturningPlayer();
-            FriendsController.Instance.AddFriend(new PlayerData("42", "Astrid", string.Empty, 3, Enums.NationType.Vikings, PlayerStatus.Online));
-            FriendsController.Instance.AddFriend(new PlayerData("43", "Bjorn", string.Empty, 5, Enums.NationType.Vikings, PlayerStatus.Online));
-
-            FriendsController.Instance.SearchFriends(true);
-
-            Assert.Equal(new[] { "Astrid", "Bjorn" }, NetworkController.Instance.GetOfflineFriends().ConvertAll(friend => friend.PlayerName));
-            AssertNoExceptions();
-        }
-
-        [Fact]
         public void TheInvitationPopupDeclinesAndClosesWhenNoInvitationIsPending()
         {
             BootReturningPlayer();

@@ -103,6 +103,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APlayerFromAnInfluencersTrackerGetsTheInfluencersFriendsListedOffline()
+        {
+            BootReturningPlayer(null);
+            Adjust.startedConfig.attributionChangedDelegate(new AdjustAttribution { network = "Influencer", creative = "astrid", trackerToken = "t1" });
+            EngineLoop.Run(0.2f);
+
+            // The server's balancing names the friends of each influencer's tracker.
+            Balancing.Instance.LoadValues(new JSONObject("{\"TrackerFriends\": [{\"InfluencerTracker\": \"t2\", \"Friends\": [{\"PlayerID\": \"41\", \"PlayerName\": \"Sven\"}]},"
+                + " {\"InfluencerTracker\": \"t1\", \"Friends\": [{\"PlayerID\": \"42\", \"PlayerName\": \"Astrid\"}, {\"PlayerID\": \"43\", \"PlayerName\": \"Bjorn\"}]}]}"));
+
+            Assert.Equal(new[] { "Astrid", "Bjorn" }, NetworkController.Instance.GetOfflineFriends().ConvertAll(friend => friend.PlayerName));
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void ARegisteredPlayersNextStartStartsTheAttributionServiceAgain()
         {
             BootReturningPlayer(null);
