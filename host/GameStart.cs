@@ -16,7 +16,9 @@ public static class GameStart
     // The singletons whose Instance other code reads at start, in the order the scene wakes them:
     // Balancing before the skill card data that its Awake parses with Balancing's values, and
     // HeroSkillController before Player, whose Start builds the heroes from the parsed skills, and
-    // FriendsController before AdjustIoController, whose OnEnable may hand it an influencer.
+    // FriendsController before AdjustIoController, whose OnEnable may hand it an influencer, the hex
+    // grid before WorldMapController, whose scene data names it, and HexMapCamera after
+    // MainUIController, whose screen its OnEnable reads.
     static readonly string[] StartUpControllers =
     {
         "Balancing", "GameState", "TimeController", "AudioController", "HeroSkillController", "UpgradeController",
@@ -30,15 +32,19 @@ public static class GameStart
         "DynamicMusicController", "SinglePlayerLeagueController", "SpecialOfferController", "TreasureRoomController",
         "SpritePool", "UpgradesInputBlocker", "ExitController", "AppPackageController", "PerformanceMonitorController",
         "AiDirector",
-        "FjordDialogController", "WorldMapController", "SceneController", "LogoAnimationCanvas", "GUIController",
-        "UIFeedbackController", "FjordUIDialog", "MainUIController", "AppStartPanelsController"
+        "FjordDialogController", "HexGridBehaviour", "WorldMapController", "SceneController", "LogoAnimationCanvas",
+        "GUIController", "UIFeedbackController", "FjordUIDialog", "MainUIController", "HexMapCamera",
+        "AppStartPanelsController"
     };
 
-    // Components the scene puts beside a controller, which its Awake reads with GetComponent.
+    // Components the scene puts beside a controller, which it reads with GetComponent or through its
+    // scene data.
     static readonly Dictionary<string, Type[]> Companions = new Dictionary<string, Type[]>
     {
         { "MainUIController", new[] { typeof(GraphicRaycaster) } },
         { "FjordUIDialog", new[] { typeof(GraphicRaycaster) } },
+        { "HexGridBehaviour", new[] { typeof(HexMapBuilder) } },
+        { "HexMapCamera", new[] { typeof(Camera), typeof(DragRecognizer) } },
     };
 
     /// Creates and wakes the start-up controllers; returns them by type name.

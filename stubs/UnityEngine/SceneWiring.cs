@@ -57,7 +57,8 @@ namespace UnityEngine
 
         /// A serialized value as the scene holds it: numbers, texts, enums by name, arrays and
         /// lists, and the serialized fields of structs, [Serializable] classes and data assets; a
-        /// reference to an engine object (a clip, a sprite, ...) is a blank placeholder of that name.
+        /// reference to an engine object (a clip, a sprite, ...) is a blank placeholder of that name,
+        /// one to a game component the one on the scene's object of that name.
         static object FromJson(JsonElement json, Type type, string name, Transform parent)
         {
             if (json.ValueKind == JsonValueKind.Null) return null;
@@ -79,6 +80,8 @@ namespace UnityEngine
                 foreach (JsonElement item in json.EnumerateArray()) list.Add(FromJson(item, type.GetGenericArguments()[0], name, parent));
                 return list;
             }
+            if (typeof(Component).IsAssignableFrom(type) && !IsEngineType(type))
+                return GameObject.sceneObjects.Where(g => g.name == json.GetString()).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
             if (typeof(Object).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type))
                 return Placeholder(type, json.GetString(), parent);
             object value = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Activator.CreateInstance(type, true);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Gamelogic.Grids2;
 using JalraRia.ActiveSkills;
 using UnityEngine;
@@ -13,20 +12,9 @@ namespace Game.Tests
     {
         static WorldMapController Worlds { get { return WorldMapController.Instance; } }
 
-        /// The map scene's parts: the hex grid with its builder, and Nurgrim's map, a hex of radius 1
-        /// around (1,1): (1,1) and its six neighbours.
-        static HexGridBehaviour MapScene()
-        {
-            var grid = Screen<HexGridBehaviour>();
-            Set(grid, "hexMapBuilder", Screen<HexMapBuilder>(null, grid.transform));
-            Set(Worlds, "hexGridBehaviour", grid);
-            HexMap map = ScriptableObject.CreateInstance<HexMap>();
-            map.World = WorldMapController.World.Nurgrim;
-            foreach (int[] corner in new[] { new[] { 1, 0 }, new[] { 2, 0 }, new[] { 2, 1 }, new[] { 1, 2 }, new[] { 0, 2 }, new[] { 0, 1 } })
-                map.MapShape.Add(new InspectableGridPoint2(corner[0], corner[1]));
-            Get<List<HexMap>>(Worlds, "hexMaps").Add(map);
-            return grid;
-        }
+        /// The start's hex grid; each world's map (the start's data) is a hex of radius 1 around
+        /// (1,1): (1,1) and its six neighbours.
+        static HexGridBehaviour Grid { get { return Worlds.GetHexGridBehaviour(); } }
 
         /// The main screen's button of a world that opens at the given nation level.
         static GuiWorld WorldButton(WorldMapController.World world, int requiredLevel)
@@ -38,15 +26,15 @@ namespace Game.Tests
             return button;
         }
 
-        static HexMapTile Field(HexGridBehaviour grid, int x, int y)
+        static HexMapTile Field(int x, int y)
         {
-            return grid.GetHexMapTile(new GridPoint2(x, y));
+            return Grid.GetHexMapTile(new GridPoint2(x, y));
         }
 
         /// The field tapped, then the battle's end; the progression panel ends the map's animation.
-        static void Battle(HexGridBehaviour grid, int x, int y, bool won)
+        static void Battle(int x, int y, bool won)
         {
-            Field(grid, x, y).ActionSelectTile();
+            Field(x, y).ActionSelectTile();
             Worlds.StartConquerAnimation(won);
             Worlds.IsWorldMapAnimationActive = false;
         }
@@ -55,14 +43,13 @@ namespace Game.Tests
         public void APickedWorldShowsItsFieldsAndAWonBattleTakesTheSelectedOne()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
             Assert.Equal(WorldMapController.World.Nurgrim, Worlds.CurrentWorld);
-            Assert.Equal(7, grid.GetHexMapTiles().Count);
+            Assert.Equal(7, Grid.GetHexMapTiles().Count);
 
-            Battle(grid, 1, 1, true);
+            Battle(1, 1, true);
 
-            Assert.True(Field(grid, 1, 1).IsOwnedByPlayer());
+            Assert.True(Field(1, 1).IsOwnedByPlayer());
             Assert.Equal(1, Worlds.GetOwnPlayerScore());
         }
 
@@ -70,7 +57,6 @@ namespace Game.Tests
         public void AWorldAboveTheNationsLevelStaysLockedAndShowsNoMap()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             bool lockedTapped = false;
             GuiWorld.OnLockedWorldTappedHandler onLocked = () => lockedTapped = true;
             GuiWorld.OnLockedWorldTapped += onLocked;
@@ -84,31 +70,30 @@ namespace Game.Tests
             }
             Assert.True(lockedTapped);
             Assert.Equal(WorldMapController.World.Training, Worlds.CurrentWorld);
-            Assert.Empty(grid.GetHexMapTiles());
+            Assert.Empty(Grid.GetHexMapTiles());
         }
 
         [Fact]
         public void OnlyAFieldNextToTheFirstConqueredOneCanBeTakenAndAFieldPaysItsRubiesOnce()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
             Worlds.LoadWorld(WorldMapController.World.Nurgrim);
-            Field(grid, 1, 0).RubyReward = 15;
+            Field(1, 0).RubyReward = 15;
             int rubies = Player.Instance.Rubies;
 
-            Battle(grid, 1, 0, false);
-            Assert.False(Field(grid, 1, 0).IsOwnedByPlayer());
-            Battle(grid, 1, 0, true);
+            Battle(1, 0, false);
+            Assert.False(Field(1, 0).IsOwnedByPlayer());
+            Battle(1, 0, true);
             Assert.Equal(rubies + 15, (int)Player.Instance.Rubies);
 
             // (1,2) is two steps from (1,0); (0,1) borders it.
-            Battle(grid, 1, 2, true);
-            Assert.False(Field(grid, 1, 2).IsOwnedByPlayer());
-            Battle(grid, 0, 1, true);
-            Assert.True(Field(grid, 0, 1).IsOwnedByPlayer());
+            Battle(1, 2, true);
+            Assert.False(Field(1, 2).IsOwnedByPlayer());
+            Battle(0, 1, true);
+            Assert.True(Field(0, 1).IsOwnedByPlayer());
 
-            Battle(grid, 1, 0, true);
+            Battle(1, 0, true);
             Assert.Equal(rubies + 15, (int)Player.Instance.Rubies);
             Assert.Equal(2, Worlds.GetOwnPlayerScore());
         }
@@ -117,7 +102,6 @@ namespace Game.Tests
         public void TheRankCountsThePlayersWithMoreFieldsAndTheRivalIsTheClosestOfThem()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
             Worlds.LoadWorld(WorldMapController.World.Nurgrim);
             Worlds.UpdateWorldData(new JSONObject(
@@ -126,10 +110,10 @@ namespace Game.Tests
             Assert.Equal(3, Worlds.GetCurrentHighscoreRank());
             Assert.Equal("Bo", Worlds.CalcNextPlayer().PlayerName);
 
-            Field(grid, 1, 0).ActionSelectTile();
+            Field(1, 0).ActionSelectTile();
             Assert.Equal(2, Worlds.GetVirtualHighscoreRank());
-            Battle(grid, 1, 0, true);
-            Battle(grid, 1, 1, true);
+            Battle(1, 0, true);
+            Battle(1, 1, true);
 
             Assert.Equal(2, Worlds.GetCurrentHighscoreRank());
             Assert.Equal("Astrid", Worlds.CalcNextPlayer().PlayerName);
@@ -140,18 +124,17 @@ namespace Game.Tests
         public void TheRankAConquestPromisesCountsTheFieldItsHolderLoses()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
             Worlds.LoadWorld(WorldMapController.World.Nurgrim);
             Worlds.UpdateWorldData(new JSONObject("{\"World\":\"Nurgrim\",\"Tiles\":[{\"x\":2,\"y\":0,\"owner\":\"a\"}," +
                 "{\"x\":2,\"y\":1,\"owner\":\"a\"},{\"x\":1,\"y\":2,\"owner\":\"a\"},{\"x\":0,\"y\":2,\"owner\":\"a\"}]}"));
-            Battle(grid, 1, 1, true);
-            Battle(grid, 1, 0, true);
+            Battle(1, 1, true);
+            Battle(1, 0, true);
 
             // 2 fields against a's 4: taking one of a's makes it 3 against 3.
-            Field(grid, 2, 1).ActionSelectTile();
+            Field(2, 1).ActionSelectTile();
             Assert.Equal(1, Worlds.GetVirtualHighscoreRank());
-            Battle(grid, 2, 1, true);
+            Battle(2, 1, true);
             Assert.Equal(1, Worlds.GetCurrentHighscoreRank());
         }
 
