@@ -63,6 +63,33 @@ public class GuiRivalScreen : MonoBehaviour {
     audioSystem = AudioLocator.GetAudio();
   }
 
+  private void OnEnable() {
+    UiHexMapProgression.OnNextPlayerFound += HandleOnNextPlayerFound;
+    GuiMapResult.OnGameHasCorrectFinished += HandleOnGameHasCorrectFinished;
+  }
+
+  private void OnDisable() {
+    UiHexMapProgression.OnNextPlayerFound -= HandleOnNextPlayerFound;
+    GuiMapResult.OnGameHasCorrectFinished -= HandleOnGameHasCorrectFinished;
+  }
+
+  private void HandleOnNextPlayerFound(PlayerData playerData, int heroId) {
+    Init(playerData, ConquerAnimationType.NextPlayer);
+  }
+
+  /// <summary>
+  /// A won battle shows the climb in rank when conquering the selected tile promises one.
+  /// </summary>
+  private void HandleOnGameHasCorrectFinished(bool isSuccessful) {
+    if (!isSuccessful) {
+      Init(currentPlayerData, ConquerAnimationType.Failure);
+    } else if (WorldMapController.Instance.GetVirtualHighscoreRank() < WorldMapController.Instance.GetCurrentHighscoreRank()) {
+      Init(currentPlayerData, ConquerAnimationType.RankUp);
+    } else {
+      Init(currentPlayerData, ConquerAnimationType.Successful);
+    }
+  }
+
   #region ANIMATION SOUNDS
 
   public void HighScoreAppearSound() {

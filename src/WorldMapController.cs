@@ -62,6 +62,7 @@ public class WorldMapController : MonoBehaviour
 	private readonly Dictionary<World, Dictionary<GridPoint2, string>> tileOwners = new Dictionary<World, Dictionary<GridPoint2, string>>();
 	private readonly Dictionary<string, PlayerData> knownPlayers = new Dictionary<string, PlayerData>();
 	private int nextPlayerHero = -1;
+	private bool isBattleWon;
 
 	public World CurrentWorld
 	{
@@ -94,6 +95,25 @@ public class WorldMapController : MonoBehaviour
 	{
 		Instance = this;
 		LoadValues();
+	}
+
+	private void OnEnable()
+	{
+		GuiMapResult.OnGameHasCorrectFinished += HandleOnGameHasCorrectFinished;
+	}
+
+	private void OnDisable()
+	{
+		GuiMapResult.OnGameHasCorrectFinished -= HandleOnGameHasCorrectFinished;
+	}
+
+	/// <summary>
+	/// The map's result screen tells how the battle ended; a won one lets the next conquest take
+	/// the selected tile.
+	/// </summary>
+	private void HandleOnGameHasCorrectFinished(bool isSuccessful)
+	{
+		isBattleWon = isSuccessful;
 	}
 
 	#region Worlds
@@ -294,7 +314,8 @@ public class WorldMapController : MonoBehaviour
 	#region Conquest and highscore
 
 	/// <summary>
-	/// After a battle: a won one takes the selected tile if it can be attacked. Listeners show the
+	/// After a battle: a won one takes the selected tile if it can be attacked; the rival screen's
+	/// other animations (the rival's after the app's start) conquer nothing. Listeners show the
 	/// conquest; with nothing conquered the map animation ends at once.
 	/// </summary>
 	public void StartConquerAnimation(bool successful)
@@ -302,8 +323,9 @@ public class WorldMapController : MonoBehaviour
 		IsWorldMapAnimationActive = true;
 
 		List<HexMapTile> conquered = new List<HexMapTile>();
-		if (successful && hexGridBehaviour != null)
+		if (successful && isBattleWon && hexGridBehaviour != null)
 		{
+			isBattleWon = false;
 			conquered = hexGridBehaviour.ConquerSelectedTile(GetOwnPlayerId());
 			Dictionary<GridPoint2, string> owners = GetTileOwners(currentWorld);
 			foreach (HexMapTile tile in conquered)

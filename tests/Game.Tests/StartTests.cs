@@ -8,13 +8,14 @@ namespace Game.Tests
     /// Job 1: the start and the start panels.
     public class StartTests : GameTest
     {
-        /// The world map's animation after app start runs the start panels, which wait until the
+        /// The rival screen's animation after the app's start ends with its clip event, which
+        /// starts the world map's animation; that runs the start panels, which wait until the
         /// player has closed the open feedback screens (the change log).
         static void RunStartPanels()
         {
             // The starter pack's sale panel opens when the logo goes idle, about 5 s after the main screen.
             EngineLoop.Run(6f);
-            WorldMapController.Instance.IsWorldMapAnimationActive = true;
+            WorldMapTests.RivalScreen().SendMessage("StartHexMapConquerAnimation");
             UIFeedbackController.Instance.CloseAllFeedbackScreens();
             EngineLoop.Run(5f);
         }
@@ -24,11 +25,16 @@ namespace Game.Tests
         {
             GameStart.BootPastTutorial();
             Assert.Equal(GameScreen.MainScreen, MainUIController.Instance.CurrentGameScreen);
+            WorldMapTests.WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
+            HexMapTile field = WorldMapController.Instance.GetHexGridBehaviour().GetHexMapTiles()[0];
+            field.ActionSelectTile();
 
             RunStartPanels();
 
             Assert.Equal(FeedbackScreen.RegionLock, UIFeedbackController.Instance.CurrentFeedbackScreen);
             Assert.False(FjordDialogController.Instance.IsFjordDialogOpen);
+            // No battle was won: the rival's animation took no field.
+            Assert.False(field.IsOwnedByPlayer());
 
             // The region lock panel's OK opens the game's page, saves and quits.
             var regionLock = UIFeedbackController.Instance.transform.Find("RegionLock").gameObject.AddComponent<JalraRia.UI.Feedback.UIRegionLock>();

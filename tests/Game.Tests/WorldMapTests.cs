@@ -1,3 +1,4 @@
+using CodeStage.AntiCheat.ObscuredTypes;
 using Gamelogic.Grids2;
 using JalraRia.ActiveSkills;
 using UnityEngine;
@@ -17,7 +18,7 @@ namespace Game.Tests
         static HexGridBehaviour Grid { get { return Worlds.GetHexGridBehaviour(); } }
 
         /// The main screen's button of a world that opens at the given nation level.
-        static GuiWorld WorldButton(WorldMapController.World world, int requiredLevel)
+        internal static GuiWorld WorldButton(WorldMapController.World world, int requiredLevel)
         {
             var button = Screen<GuiWorld>();
             Set(button, "currentWorld", world);
@@ -31,26 +32,104 @@ namespace Game.Tests
             return Grid.GetHexMapTile(new GridPoint2(x, y));
         }
 
-        /// The field tapped, then the battle's end; the progression panel ends the map's animation.
-        static void Battle(int x, int y, bool won)
+        /// The main UI's rival screen, with a portrait and background per hero.
+        internal static GuiRivalScreen RivalScreen()
         {
+            var rival = Screen<GuiRivalScreen>(null, MainUIController.Instance.transform);
+            Get<GameObject>(rival, "nextPlayerObject").AddComponent<FacebookAvatarImage>();
+            Get<GameObject>(rival, "nextPlayerTweenObject").AddComponent<FacebookAvatarImage>();
+            Set(rival, "heroSprites", HeroSprites());
+            Set(rival, "heroBackgroundSprites", HeroSprites());
+            rival.gameObject.SetActive(true);
+            return rival;
+        }
+
+        /// The map's progression panel: the player's fields and the rival to overtake.
+        internal static void ProgressionPanel()
+        {
+            var panel = Screen<UiHexMapProgression>();
+            Set(panel, "heroBackgroundSprites", HeroSprites());
+            Set(panel, "heroFaceSprites", HeroSprites());
+            Get<GameObject>(panel, "ownPlayerObject").AddComponent<UnityEngine.UI.Button>();
+            Get<GameObject>(panel, "fillProgressBarFx").SetActive(false);
+            panel.gameObject.SetActive(true);
+        }
+
+        static Sprite[] HeroSprites()
+        {
+            return new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite() };
+        }
+
+        /// The end of the rival screen's animation: the animator sends its clip event, if an Init
+        /// started one.
+        internal static void EndRivalAnimation(GuiRivalScreen rival)
+        {
+            if (Get<GuiRivalScreen.ConquerAnimationType>(rival, "currentConquerAnimationType") != GuiRivalScreen.ConquerAnimationType.None)
+                rival.SendMessage("StartHexMapConquerAnimation");
+        }
+
+        GuiRivalScreen rival;
+        GuiMapResult mapResult;
+
+        /// The field tapped, then the battle's end with the player first (won) or second: the map's
+        /// result screen opens, the rival screen's animation ends, and the progression panel ends
+        /// the map's animation.
+        void Battle(int x, int y, bool won)
+        {
+            rival = rival ?? RivalScreen();
+            mapResult = mapResult ?? Screen<GuiMapResult>();
             Field(x, y).ActionSelectTile();
-            Worlds.StartConquerAnimation(won);
+            GameController.Instance.SetPlayerRank(won ? 1 : 2);
+            mapResult.gameObject.SetActive(true);
+            mapResult.gameObject.SetActive(false);
+            EndRivalAnimation(rival);
             Worlds.IsWorldMapAnimationActive = false;
         }
 
         [Fact]
-        public void APickedWorldShowsItsFieldsAndAWonBattleTakesTheSelectedOne()
+        public void APickedWorldShowsItsFieldsAndAWonMatchTakesTheSelectedOneThroughTheMapsResult()
         {
-            BootReturningPlayer();
+            BattlePrefabs.BootReturningPlayer();
+            GuiRivalScreen rivalScreen = RivalScreen();
+            // The leaderboard result shows the world map: the map's result screen.
+            GameObject leaderboardResult = GUIController.Instance.transform.Find("GuiLeaderboardResult").gameObject;
+            leaderboardResult.AddComponent<GuiMapResult>();
             WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
             Assert.Equal(WorldMapController.World.Nurgrim, Worlds.CurrentWorld);
             Assert.Equal(7, Grid.GetHexMapTiles().Count);
+            Field(1, 1).ActionSelectTile();
 
-            Battle(1, 1, true);
+            Balancing.Instance.RoundTimeInSeconds = 20;
+            BattlePrefabs.PlayFromMainScreen();
+            foreach (Mercenary soldiers in UnitCreator.Instance.Mercenaries.FindAll(m => m.gameObject.activeInHierarchy).GetRange(0, 2))
+                BattlePrefabs.Touch(soldiers, BattlePrefabs.Me.GetSwarms()[0].GetComponentInChildren<CollectSwarmCollider>());
+            GameObject gameResult = GUIController.Instance.transform.Find("GuiGameResult").gameObject;
+            Assert.True(EngineLoop.RunUntil(() => gameResult.activeSelf, 1500));
+            gameResult.GetComponent<GuiGameResult>().ActionClose();
+            Assert.True(leaderboardResult.activeSelf);
+            EndRivalAnimation(rivalScreen);
 
             Assert.True(Field(1, 1).IsOwnedByPlayer());
             Assert.Equal(1, Worlds.GetOwnPlayerScore());
+            // The map's camera has moved in for the conquest.
+            EngineLoop.Run(1.5f);
+            Assert.Equal(45f, HexMapCamera.Instance.GetComponent<Camera>().fieldOfView);
+        }
+
+        [Fact]
+        public void TheRivalTheProgressionPanelFindsIsTheOneTheRivalScreenShows()
+        {
+            // The progression panel follows the map's data past the map's tutorial steps (6 and 7).
+            ObscuredPrefs.SetInt("TutorialStep", 8);
+            GameStart.Boot();
+            Assert.True(EngineLoop.RunUntil(() => MainUIController.Instance.CurrentGameScreen == GameScreen.MainScreen, 600));
+            GuiRivalScreen rivalScreen = RivalScreen();
+            ProgressionPanel();
+
+            // The map's data as the server sends it: Astrid holds a field of the training world.
+            Worlds.UpdateWorldData(new JSONObject("{\"Players\":[{\"playerId\":\"a\",\"name\":\"Astrid\"}],\"Tiles\":[{\"x\":2,\"y\":0,\"owner\":\"a\"}]}"));
+
+            Assert.Equal("Astrid", Get<UnityEngine.UI.Text>(rivalScreen, "rivalText").text);
         }
 
         [Fact]
@@ -136,6 +215,8 @@ namespace Game.Tests
             Assert.Equal(1, Worlds.GetVirtualHighscoreRank());
             Battle(2, 1, true);
             Assert.Equal(1, Worlds.GetCurrentHighscoreRank());
+            // The rival screen showed the climb.
+            Assert.Equal("1 position up", Get<UnityEngine.UI.Text>(rival, "rankUpPositionText").text);
         }
 
         static MissionController Missions { get { return MissionController.Instance; } }
