@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using CodeStage.AntiCheat.ObscuredTypes;
 using Gamelogic.Grids2;
 using JalraRia.ActiveSkills;
 using UnityEngine;
@@ -13,23 +13,12 @@ namespace Game.Tests
     {
         static WorldMapController Worlds { get { return WorldMapController.Instance; } }
 
-        /// The map scene's parts: the hex grid with its builder, and Nurgrim's map, a hex of radius 1
-        /// around (1,1): (1,1) and its six neighbours.
-        static HexGridBehaviour MapScene()
-        {
-            var grid = Screen<HexGridBehaviour>();
-            Set(grid, "hexMapBuilder", Screen<HexMapBuilder>(null, grid.transform));
-            Set(Worlds, "hexGridBehaviour", grid);
-            HexMap map = ScriptableObject.CreateInstance<HexMap>();
-            map.World = WorldMapController.World.Nurgrim;
-            foreach (int[] corner in new[] { new[] { 1, 0 }, new[] { 2, 0 }, new[] { 2, 1 }, new[] { 1, 2 }, new[] { 0, 2 }, new[] { 0, 1 } })
-                map.MapShape.Add(new InspectableGridPoint2(corner[0], corner[1]));
-            Get<List<HexMap>>(Worlds, "hexMaps").Add(map);
-            return grid;
-        }
+        /// The start's hex grid; each world's map (the start's data) is a hex of radius 1 around
+        /// (1,1): (1,1) and its six neighbours.
+        static HexGridBehaviour Grid { get { return Worlds.GetHexGridBehaviour(); } }
 
         /// The main screen's button of a world that opens at the given nation level.
-        static GuiWorld WorldButton(WorldMapController.World world, int requiredLevel)
+        internal static GuiWorld WorldButton(WorldMapController.World world, int requiredLevel)
         {
             var button = Screen<GuiWorld>();
             Set(button, "currentWorld", world);
@@ -38,39 +27,115 @@ namespace Game.Tests
             return button;
         }
 
-        static HexMapTile Field(HexGridBehaviour grid, int x, int y)
+        static HexMapTile Field(int x, int y)
         {
-            return grid.GetHexMapTile(new GridPoint2(x, y));
+            return Grid.GetHexMapTile(new GridPoint2(x, y));
         }
 
-        /// The field tapped, then the battle's end; the progression panel ends the map's animation.
-        static void Battle(HexGridBehaviour grid, int x, int y, bool won)
+        /// The main UI's rival screen, with a portrait and background per hero.
+        internal static GuiRivalScreen RivalScreen()
         {
-            Field(grid, x, y).ActionSelectTile();
-            Worlds.StartConquerAnimation(won);
+            var rival = Screen<GuiRivalScreen>(null, MainUIController.Instance.transform);
+            Get<GameObject>(rival, "nextPlayerObject").AddComponent<FacebookAvatarImage>();
+            Get<GameObject>(rival, "nextPlayerTweenObject").AddComponent<FacebookAvatarImage>();
+            Set(rival, "heroSprites", HeroSprites());
+            Set(rival, "heroBackgroundSprites", HeroSprites());
+            rival.gameObject.SetActive(true);
+            return rival;
+        }
+
+        /// The map's progression panel: the player's fields and the rival to overtake.
+        internal static void ProgressionPanel()
+        {
+            var panel = Screen<UiHexMapProgression>();
+            Set(panel, "heroBackgroundSprites", HeroSprites());
+            Set(panel, "heroFaceSprites", HeroSprites());
+            Get<GameObject>(panel, "ownPlayerObject").AddComponent<UnityEngine.UI.Button>();
+            Get<GameObject>(panel, "fillProgressBarFx").SetActive(false);
+            panel.gameObject.SetActive(true);
+        }
+
+        static Sprite[] HeroSprites()
+        {
+            return new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite() };
+        }
+
+        /// The end of the rival screen's animation: the animator sends its clip event, if an Init
+        /// started one.
+        internal static void EndRivalAnimation(GuiRivalScreen rival)
+        {
+            if (Get<GuiRivalScreen.ConquerAnimationType>(rival, "currentConquerAnimationType") != GuiRivalScreen.ConquerAnimationType.None)
+                rival.SendMessage("StartHexMapConquerAnimation");
+        }
+
+        GuiRivalScreen rival;
+        GuiMapResult mapResult;
+
+        /// The field tapped, then the battle's end with the player first (won) or second: the map's
+        /// result screen opens, the rival screen's animation ends, and the progression panel ends
+        /// the map's animation.
+        void Battle(int x, int y, bool won)
+        {
+            rival = rival ?? RivalScreen();
+            mapResult = mapResult ?? Screen<GuiMapResult>();
+            Field(x, y).ActionSelectTile();
+            GameController.Instance.SetPlayerRank(won ? 1 : 2);
+            mapResult.gameObject.SetActive(true);
+            mapResult.gameObject.SetActive(false);
+            EndRivalAnimation(rival);
             Worlds.IsWorldMapAnimationActive = false;
         }
 
         [Fact]
-        public void APickedWorldShowsItsFieldsAndAWonBattleTakesTheSelectedOne()
+        public void APickedWorldShowsItsFieldsAndAWonMatchTakesTheSelectedOneThroughTheMapsResult()
         {
-            BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
+            BattlePrefabs.BootReturningPlayer();
+            GuiRivalScreen rivalScreen = RivalScreen();
+            // The leaderboard result shows the world map: the map's result screen.
+            GameObject leaderboardResult = GUIController.Instance.transform.Find("GuiLeaderboardResult").gameObject;
+            leaderboardResult.AddComponent<GuiMapResult>();
             WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
             Assert.Equal(WorldMapController.World.Nurgrim, Worlds.CurrentWorld);
-            Assert.Equal(7, grid.GetHexMapTiles().Count);
+            Assert.Equal(7, Grid.GetHexMapTiles().Count);
+            Field(1, 1).ActionSelectTile();
 
-            Battle(grid, 1, 1, true);
+            Balancing.Instance.RoundTimeInSeconds = 20;
+            BattlePrefabs.PlayFromMainScreen();
+            foreach (Mercenary soldiers in UnitCreator.Instance.Mercenaries.FindAll(m => m.gameObject.activeInHierarchy).GetRange(0, 2))
+                BattlePrefabs.Touch(soldiers, BattlePrefabs.Me.GetSwarms()[0].GetComponentInChildren<CollectSwarmCollider>());
+            GameObject gameResult = GUIController.Instance.transform.Find("GuiGameResult").gameObject;
+            Assert.True(EngineLoop.RunUntil(() => gameResult.activeSelf, 1500));
+            gameResult.GetComponent<GuiGameResult>().ActionClose();
+            Assert.True(leaderboardResult.activeSelf);
+            EndRivalAnimation(rivalScreen);
 
-            Assert.True(Field(grid, 1, 1).IsOwnedByPlayer());
+            Assert.True(Field(1, 1).IsOwnedByPlayer());
             Assert.Equal(1, Worlds.GetOwnPlayerScore());
+            // The map's camera has moved in for the conquest.
+            EngineLoop.Run(1.5f);
+            Assert.Equal(45f, HexMapCamera.Instance.GetComponent<Camera>().fieldOfView);
+        }
+
+        [Fact]
+        public void TheRivalTheProgressionPanelFindsIsTheOneTheRivalScreenShows()
+        {
+            // The progression panel follows the map's data past the map's tutorial steps (6 and 7).
+            ObscuredPrefs.SetInt("TutorialStep", 8);
+            GameStart.Boot();
+            Assert.True(EngineLoop.RunUntil(() => MainUIController.Instance.CurrentGameScreen == GameScreen.MainScreen, 600));
+            GuiRivalScreen rivalScreen = RivalScreen();
+            ProgressionPanel();
+
+            // The map's data as the server sends it: Astrid holds a field of the training world.
+            Worlds.UpdateWorldData(new JSONObject("{\"Players\":[{\"playerId\":\"a\",\"name\":\"Astrid\"}],\"Tiles\":[{\"x\":2,\"y\":0,\"owner\":\"a\"}]}"));
+
+            Assert.Equal("Astrid", Get<UnityEngine.UI.Text>(rivalScreen, "rivalText").text);
         }
 
         [Fact]
         public void AWorldAboveTheNationsLevelStaysLockedAndShowsNoMap()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             bool lockedTapped = false;
             GuiWorld.OnLockedWorldTappedHandler onLocked = () => lockedTapped = true;
             GuiWorld.OnLockedWorldTapped += onLocked;
@@ -84,31 +149,30 @@ namespace Game.Tests
             }
             Assert.True(lockedTapped);
             Assert.Equal(WorldMapController.World.Training, Worlds.CurrentWorld);
-            Assert.Empty(grid.GetHexMapTiles());
+            Assert.Empty(Grid.GetHexMapTiles());
         }
 
         [Fact]
         public void OnlyAFieldNextToTheFirstConqueredOneCanBeTakenAndAFieldPaysItsRubiesOnce()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
             Worlds.LoadWorld(WorldMapController.World.Nurgrim);
-            Field(grid, 1, 0).RubyReward = 15;
+            Field(1, 0).RubyReward = 15;
             int rubies = Player.Instance.Rubies;
 
-            Battle(grid, 1, 0, false);
-            Assert.False(Field(grid, 1, 0).IsOwnedByPlayer());
-            Battle(grid, 1, 0, true);
+            Battle(1, 0, false);
+            Assert.False(Field(1, 0).IsOwnedByPlayer());
+            Battle(1, 0, true);
             Assert.Equal(rubies + 15, (int)Player.Instance.Rubies);
 
             // (1,2) is two steps from (1,0); (0,1) borders it.
-            Battle(grid, 1, 2, true);
-            Assert.False(Field(grid, 1, 2).IsOwnedByPlayer());
-            Battle(grid, 0, 1, true);
-            Assert.True(Field(grid, 0, 1).IsOwnedByPlayer());
+            Battle(1, 2, true);
+            Assert.False(Field(1, 2).IsOwnedByPlayer());
+            Battle(0, 1, true);
+            Assert.True(Field(0, 1).IsOwnedByPlayer());
 
-            Battle(grid, 1, 0, true);
+            Battle(1, 0, true);
             Assert.Equal(rubies + 15, (int)Player.Instance.Rubies);
             Assert.Equal(2, Worlds.GetOwnPlayerScore());
         }
@@ -117,7 +181,6 @@ namespace Game.Tests
         public void TheRankCountsThePlayersWithMoreFieldsAndTheRivalIsTheClosestOfThem()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
             Worlds.LoadWorld(WorldMapController.World.Nurgrim);
             Worlds.UpdateWorldData(new JSONObject(
@@ -126,10 +189,10 @@ namespace Game.Tests
             Assert.Equal(3, Worlds.GetCurrentHighscoreRank());
             Assert.Equal("Bo", Worlds.CalcNextPlayer().PlayerName);
 
-            Field(grid, 1, 0).ActionSelectTile();
+            Field(1, 0).ActionSelectTile();
             Assert.Equal(2, Worlds.GetVirtualHighscoreRank());
-            Battle(grid, 1, 0, true);
-            Battle(grid, 1, 1, true);
+            Battle(1, 0, true);
+            Battle(1, 1, true);
 
             Assert.Equal(2, Worlds.GetCurrentHighscoreRank());
             Assert.Equal("Astrid", Worlds.CalcNextPlayer().PlayerName);
@@ -140,19 +203,20 @@ namespace Game.Tests
         public void TheRankAConquestPromisesCountsTheFieldItsHolderLoses()
         {
             BootReturningPlayer();
-            HexGridBehaviour grid = MapScene();
             Worlds.UnlockWorld(WorldMapController.World.Nurgrim);
             Worlds.LoadWorld(WorldMapController.World.Nurgrim);
             Worlds.UpdateWorldData(new JSONObject("{\"World\":\"Nurgrim\",\"Tiles\":[{\"x\":2,\"y\":0,\"owner\":\"a\"}," +
                 "{\"x\":2,\"y\":1,\"owner\":\"a\"},{\"x\":1,\"y\":2,\"owner\":\"a\"},{\"x\":0,\"y\":2,\"owner\":\"a\"}]}"));
-            Battle(grid, 1, 1, true);
-            Battle(grid, 1, 0, true);
+            Battle(1, 1, true);
+            Battle(1, 0, true);
 
             // 2 fields against a's 4: taking one of a's makes it 3 against 3.
-            Field(grid, 2, 1).ActionSelectTile();
+            Field(2, 1).ActionSelectTile();
             Assert.Equal(1, Worlds.GetVirtualHighscoreRank());
-            Battle(grid, 2, 1, true);
+            Battle(2, 1, true);
             Assert.Equal(1, Worlds.GetCurrentHighscoreRank());
+            // The rival screen showed the climb.
+            Assert.Equal("1 position up", Get<UnityEngine.UI.Text>(rival, "rankUpPositionText").text);
         }
 
         static MissionController Missions { get { return MissionController.Instance; } }
