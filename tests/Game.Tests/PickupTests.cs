@@ -67,22 +67,34 @@ namespace Game.Tests
             Assert.Equal(PowerUp.PowerUpType.Bomb, Me.CurrentPowerUpManager.CurrentPowerUpType);
         }
 
-        [Fact]
-        public void ADroppedBombBlowsUpTheSwarmsInItsAreaOnceArmed()
+        /// The player's army conquers a bomb and drops it where it stands.
+        static BombImpactZone DropBomb()
         {
             BootReturningPlayer();
             PlayFromMainScreen();
             Conquer(PlacePowerUp(PowerUp.PowerUpType.Bomb, Me.GetGroupCenter()), Me.GetSwarms()[0]);
             GuiGame.Instance.ActionUsePowerUp();
-            BombImpactZone bomb = Object.FindObjectOfType<BombImpactZone>();
+            return Object.FindObjectOfType<BombImpactZone>();
+        }
+
+        /// The swarm walks into the bomb's area and trigger.
+        static void EnterBomb(BombImpactZone bomb, SwarmController swarm)
+        {
+            Touch(bomb.GetComponentInChildren<BombEnterImpactZone>(), swarm.GetComponentInChildren<WholeSwarmCollider>());
+            Touch(bomb.GetComponentInChildren<BombTrigger>(), swarm.GetComponentInChildren<WholeSwarmCollider>());
+        }
+
+        [Fact]
+        public void ADroppedBombBlowsUpTheSwarmsInItsAreaOnceArmed()
+        {
+            BombImpactZone bomb = DropBomb();
             Assert.NotNull(bomb);
 
             SwarmController bot = BotSwarm();
             bot.AddBoids(Balancing.Instance.PowerUpBombDamage * 2);
             UntilVulnerable(bot);
             int botBoids = bot.GetCurrentBoidCount();
-            Touch(bomb.GetComponentInChildren<BombEnterImpactZone>(), bot.GetComponentInChildren<WholeSwarmCollider>());
-            Touch(bomb.GetComponentInChildren<BombTrigger>(), bot.GetComponentInChildren<WholeSwarmCollider>());
+            EnterBomb(bomb, bot);
             Assert.Equal(botBoids, bot.GetCurrentBoidCount());
 
             EngineLoop.Run(Balancing.Instance.PowerUpBombTimeTillArmed + 0.5f);
@@ -92,11 +104,7 @@ namespace Game.Tests
         [Fact]
         public void ABombsKillCountsAsABombKillOfTheArmyThatDroppedIt()
         {
-            BootReturningPlayer();
-            PlayFromMainScreen();
-            Conquer(PlacePowerUp(PowerUp.PowerUpType.Bomb, Me.GetGroupCenter()), Me.GetSwarms()[0]);
-            GuiGame.Instance.ActionUsePowerUp();
-            BombImpactZone bomb = Object.FindObjectOfType<BombImpactZone>();
+            BombImpactZone bomb = DropBomb();
             SwarmController bot = BotSwarm();
             UntilVulnerable(bot);
             var kills = new System.Collections.Generic.List<SwarmController.HitByType>();
@@ -104,8 +112,7 @@ namespace Game.Tests
             SwarmGroupController.OnPlayerKilled += onKill;
             try
             {
-                Touch(bomb.GetComponentInChildren<BombEnterImpactZone>(), bot.GetComponentInChildren<WholeSwarmCollider>());
-                Touch(bomb.GetComponentInChildren<BombTrigger>(), bot.GetComponentInChildren<WholeSwarmCollider>());
+                EnterBomb(bomb, bot);
                 EngineLoop.Run(Balancing.Instance.PowerUpBombTimeTillArmed + 0.5f);
             }
             finally { SwarmGroupController.OnPlayerKilled -= onKill; }
