@@ -30,8 +30,7 @@ public static class GameStart
         "AnalyticsController", "CompetitionController", "GameController", "FacebookController",
         "FyberController", "AdsController", "OfferController", "EventController", "LiveMissionController",
         "DynamicMusicController", "SinglePlayerLeagueController", "SpecialOfferController", "TreasureRoomController",
-        "SpritePool", "UpgradesInputBlocker", "ExitController", "AppPackageController", "PerformanceMonitorController",
-        "AiDirector",
+        "SpritePool", "UpgradesInputBlocker", "ExitController", "AppPackageController", "AiDirector",
         "FjordDialogController", "HexGridBehaviour", "WorldMapController", "SceneController", "LogoAnimationCanvas",
         "GUIController", "UIFeedbackController", "FjordUIDialog", "MainUIController", "HexMapCamera",
         "AppStartPanelsController"

@@ -196,5 +196,25 @@ namespace Game.Tests
             Assert.Equal(PhotonNetwork.player, winner);
             Assert.True(LeaderboardController.Instance.HasPlayerWonRound);
         }
+
+        [Fact]
+        public void TheAiDirectorMakesTheBotsSmarterWhileThePlayerLeadsByTheServersMargin()
+        {
+            BootReturningPlayer();
+            // The server's margin: a lead of 2 points.
+            Balancing.Instance.BestPlayerScoreLeadToBuffAi = 2;
+            PlayFromMainScreen();
+            SwarmGroupController bots = SwarmsController.Instance.GetAllSwarmGroups().First(g => !g.IsPlayerGroup());
+            float smartness = Balancing.Instance.BotDifficulties.First(d => d.Strength == bots.AiStrength).SkillSet.Smartness;
+            // The bot collects one group of soldiers, the player three.
+            List<Mercenary> free = UnitCreator.Instance.Mercenaries.Where(m => m.gameObject.activeInHierarchy).Take(4).ToList();
+            Touch(free[0], bots.GetSwarms()[0].GetComponentInChildren<CollectSwarmCollider>());
+            foreach (Mercenary soldiers in free.Skip(1))
+                Touch(soldiers, PlayerSwarm.GetComponentInChildren<CollectSwarmCollider>());
+
+            EngineLoop.Run(Balancing.Instance.AiDirectorFirstTickDelay + 1f);
+
+            Assert.Equal(Mathf.Min(smartness + 0.1f, 1f), bots.AiVision.BotDifficulty.SkillSet.Smartness, 3);
+        }
     }
 }
