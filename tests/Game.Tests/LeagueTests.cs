@@ -198,10 +198,13 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
-        // A match against bots, with the scene's live missions (killer king: 10 kills in 2 minutes).
+        // A match against bots, with the scene's live missions (killer king: 10 kills in 2 minutes),
+        // and the level's leaderboard and swarms that they read.
         static LiveMissionController StartMatch()
         {
             EnterOfflineRoom();
+            Need(typeof(LeaderboardController), typeof(PhotonView));
+            Need<SwarmsController>();
             return LiveMissionController.Instance;
         }
 
