@@ -206,11 +206,13 @@ namespace Game.Tests
             PlayFromMainScreen();
             SwarmGroupController bots = SwarmsController.Instance.GetAllSwarmGroups().First(g => !g.IsPlayerGroup());
             float smartness = Balancing.Instance.BotDifficulties.First(d => d.Strength == bots.AiStrength).SkillSet.Smartness;
-            // The bot collects one group of soldiers, the player three.
-            List<Mercenary> free = UnitCreator.Instance.Mercenaries.Where(m => m.gameObject.activeInHierarchy).Take(4).ToList();
+            // The bot collects a group of soldiers; the player collects until he leads by the margin.
+            List<Mercenary> free = UnitCreator.Instance.Mercenaries.Where(m => m.gameObject.activeInHierarchy).ToList();
             Touch(free[0], bots.GetSwarms()[0].GetComponentInChildren<CollectSwarmCollider>());
-            foreach (Mercenary soldiers in free.Skip(1))
+            System.Func<int> lead = () => LeaderboardController.Instance.GetCurrentLeaderboard().Values.Sum(p => p.IsBot ? -(int)p.Score : (int)p.Score);
+            foreach (Mercenary soldiers in free.Skip(1).TakeWhile(soldiers => lead() < 2))
                 Touch(soldiers, PlayerSwarm.GetComponentInChildren<CollectSwarmCollider>());
+            Assert.True(lead() >= 2);
 
             EngineLoop.Run(Balancing.Instance.AiDirectorFirstTickDelay + 1f);
 
