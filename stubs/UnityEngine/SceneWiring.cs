@@ -35,8 +35,8 @@ namespace UnityEngine
             }
         }
 
-        static readonly string[] SceneDataFiles = Directory.Exists(Path.Combine(AppContext.BaseDirectory, "Data", "Scene"))
-            ? Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data", "Scene")) : new string[0];
+        static readonly string SceneDataFolder = Path.Combine(AppContext.BaseDirectory, "Data", "Scene");
+        static readonly string[] SceneDataFiles = Directory.Exists(SceneDataFolder) ? Directory.GetFiles(SceneDataFolder) : new string[0];
 
         static string SceneDataFile(Type owner, string field)
         {

@@ -347,9 +347,7 @@ namespace Game.Tests
         // A training match against bots with the live scoreboard on screen.
         static LeaderboardUI StartMatchWithScoreboard()
         {
-            EnterOfflineRoom();
-            Need(typeof(LeaderboardController), typeof(PhotonView));
-            Need<SwarmsController>();
+            StartMatch();
             return Screen<LeaderboardUI>(board =>
             {
                 GameObject row = Part(board, "leaderboardItemData");
