@@ -394,12 +394,13 @@ public class GUIController : MonoBehaviour
     /// </summary>
     public void ActionForwardToForge()
     {
-        LeaveBattle();
-
+        // The forge opens first, so the battle is left from it and not for the main screen.
         if (MainUIController.Instance != null)
         {
             MainUIController.Instance.OpenScreen(GameScreen.Forge, true);
         }
+
+        LeaveBattle();
     }
 
     #endregion
@@ -524,7 +525,9 @@ public class GUIController : MonoBehaviour
             NetworkController.Instance.LeaveRoom();
         }
 
-        if (MainUIController.Instance != null && MainUIController.Instance.CurrentGameScreen == GameScreen.Battle)
+        // From the battle, or from the match result that ends it on the leaderboard screen.
+        if (MainUIController.Instance != null && (MainUIController.Instance.CurrentGameScreen == GameScreen.Battle
+            || MainUIController.Instance.CurrentGameScreen == GameScreen.Leaderboard))
         {
             MainUIController.Instance.OpenScreen(GameScreen.MainScreen);
         }

@@ -29,7 +29,7 @@ namespace Game.Tests
         static int Gold { get { return Player.Instance.CurrentNation.Gold; } }
 
         [Fact]
-        public void AWonMatchShowsItsResultThenPaysTheRankGoldOnceAndTheXp()
+        public void AWonMatchShowsItsResultPaysTheRankGoldOnceAndTheXpAndItsOkLeadsToTheMainScreen()
         {
             PlayShortRound();
             Nation nation = Player.Instance.CurrentNation;
@@ -47,8 +47,13 @@ namespace Game.Tests
             EngineLoop.Run(5f);
             Assert.Equal(gold + 100, Gold);
 
+            // The leaderboard result's OK: its close, and the leave of the battle.
             Panel("GuiLeaderboardResult").GetComponent<GuiLeaderboardResult>().ActionClose();
+            GUIController.Instance.ActionLeaveBattle();
             Assert.True(nation.Level > level || nation.GetCurrentXp() > xp);
+            EngineLoop.Run(1f);
+            Assert.Equal(GameScreen.MainScreen, MainUIController.Instance.CurrentGameScreen);
+            Assert.False(PhotonNetwork.inRoom);
         }
 
         [Fact]
