@@ -161,9 +161,12 @@ public class AdsController : MonoBehaviour
         OnRewardedVideoFailedToLoad?.Invoke();
     }
 
+    /// <summary>
+    /// A shown ad is used up: the next one is asked for as this one closes.
+    /// </summary>
     void HandleRewardBasedVideoClosed(object sender, System.EventArgs args)
     {
         OnRewardedVideoClosed?.Invoke();
-
+        RequestRewardBasedVideo();
     }
 }

@@ -84,6 +84,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASecondVideoIsReadyAfterTheFirstHasClosed()
+        {
+            StartGame(true, true);
+            int gold = Gold, rubies = Player.Instance.Rubies;
+            // The ad network fills the next request too.
+            RewardBasedVideoAd.TestNextLoadSucceeds = true;
+            WatchFreeGoldVideo();
+            Assert.Equal(gold + 100, Gold);
+            Assert.True(AdsController.Instance.IsRewardedVideoReady());
+
+            RewardBasedVideoAd.TestNextReward = new AdMobReward("coins", 1);
+            BuyAdChest();
+            Assert.Equal(FeedbackScreen.ChestResult, OpenFeedback);
+            Assert.True(Gold - gold >= 150 || Player.Instance.Rubies - rubies >= 1);
+        }
+
+        [Fact]
         public void TheTapMiniGameOpensTheAdChestAtItsLastTap()
         {
             StartGame(false, false);
