@@ -292,6 +292,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALiveMissionStartsByItselfWithinAMatch()
+        {
+            BattlePrefabs.BootReturningPlayer();
+            BattlePrefabs.PlayFromMainScreen();
+            LiveMissionController missions = LiveMissionController.Instance;
+
+            EngineLoop.RunUntil(() => missions.GetCurrentLiveMissionType() != LiveMissionType.None || !TimeController.Instance.IsGameRunning);
+
+            Assert.NotEqual(LiveMissionType.None, missions.GetCurrentLiveMissionType());
+            Assert.True(TimeController.Instance.IsGameRunning);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void ABotThatWinsALiveMissionGetsThePotAsPoints()
         {
             BattlePrefabs.BootReturningPlayer();
