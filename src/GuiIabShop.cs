@@ -124,6 +124,20 @@ public class GuiIabShop : MonoBehaviour
         chestXp = Balancing.Instance.ChestXp.Clone();
         chestPowerUp = Balancing.Instance.ChestPowerUp.Clone();
         dailyOffers = Balancing.Instance.DailyOffers;
+
+        // The screen's chest tiles show the gold, XP and power-up chest, its daily tiles the daily
+        // offers in their order; a tile without an offer stays hidden.
+        GuiChestOffer[] chestTiles = GetComponentsInChildren<GuiChestOffer>(true);
+        ChestOffer[] chests = { chestGold, chestXp, chestPowerUp };
+        for (int i = 0; i < chestTiles.Length && i < chests.Length; i++)
+            chestTiles[i].InitChestOffer(chests[i]);
+        GuiDailyOffer[] dailyTiles = GetComponentsInChildren<GuiDailyOffer>(true);
+        for (int i = 0; i < dailyTiles.Length; i++)
+        {
+            dailyTiles[i].gameObject.SetActive(i < dailyOffers.Count);
+            if (i < dailyOffers.Count)
+                dailyTiles[i].InitDailyOffer(dailyOffers[i]);
+        }
     }
 
     /// <summary>

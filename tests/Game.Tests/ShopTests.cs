@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Billing;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -147,6 +148,52 @@ namespace Game.Tests
             {
                 BuffController.OnBuffModifierChanged -= onBoost;
             }
+        }
+
+        [Fact]
+        public void TheShopsChestAndDailyTilesShowTheirOffersAndSellThem()
+        {
+            BootReturningPlayer();
+            FeedbackPanel<GuiChestPreview>("ChestPreview");
+            // The shop screen with its three chest tiles and four daily offer tiles.
+            GameObject panel = Get<GameObject>(MainUIController.Instance, "PanelShopScreen");
+            Screen<GuiIabShop>(panel);
+            GuiChestOffer[] chests = Enumerable.Range(0, 3).Select(i => Screen<GuiChestOffer>(null, panel.transform)).ToArray();
+            GuiDailyOffer[] dailies = Enumerable.Range(0, 4).Select(i => Screen<GuiDailyOffer>(null, panel.transform)).ToArray();
+            foreach (GuiChestOffer chest in chests) chest.gameObject.SetActive(true);
+            Player.Instance.RemoveRubies(Rubies);
+            Player.Instance.AddRubies(100);
+            int gold = Gold, potions = BuffController.Instance.GetPotionAmount(20);
+            OpenShop();
+
+            // The gold chest for 25 rubies, the XP chest for 25, the power-up chest for 30.
+            Assert.Equal(new[] { "25", "25", "30" }, chests.Select(c => Get<Text>(c, "TextPrice").text));
+            Assert.Equal(Get<Sprite>(chests[1], "spriteXpChestLock"), Get<Image>(chests[1], "ImageChestLock").sprite);
+            chests[0].ActionBuy();
+            Assert.Equal(FeedbackScreen.ChestResult, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.Equal(75, Rubies);
+            Assert.True(Gold >= gold + 100);
+            UIFeedbackController.Instance.CloseAllFeedbackScreens();
+
+            // Unlimited legions for 20 rubies instead of 30, a ruby pack at its store price, the speed
+            // potion for 30 rubies instead of 40; no offer wall tile without offers.
+            string storePrice = IABController.Instance.GetItemInfo("tinyarmy.ruby.480.sale").LocalizedPriceString;
+            Assert.Equal(new[] { "20", storePrice, "30" }, dailies.Take(3).Select(d => Get<Text>(d, "TextPrice").text));
+            Assert.Equal(new[] { "Unlimited legions (24 h)", "480 Rubies", "Speed Potion" }, dailies.Take(3).Select(d => Get<Text>(d, "TextName").text));
+            Assert.Equal(new[] { true, false, true }, dailies.Take(3).Select(d => Get<GameObject>(d, "goOldPrice").activeSelf));
+            Assert.False(dailies[3].gameObject.activeSelf);
+            dailies[0].ActionBuy();
+            Assert.True(LegionController.Instance.InfiniteLegionsActive());
+            Assert.Equal(55, Rubies);
+            UIFeedbackController.Instance.CloseAllFeedbackScreens();
+            BillingService.TestNextPurchasePaid = true;
+            dailies[1].ActionBuy();
+            Assert.Equal(535, Rubies);
+            UIFeedbackController.Instance.CloseAllFeedbackScreens();
+            dailies[2].ActionBuy();
+            Assert.Equal(505, Rubies);
+            Assert.Equal(potions + 2, BuffController.Instance.GetPotionAmount(20));
+            AssertNoExceptions();
         }
 
         [Fact]

@@ -20,7 +20,8 @@ namespace JalraRia.Inapp_Billing
         public int Price;
         public string LocalizedPriceString = string.Empty;
         /// <summary>
-        /// The kind of offer where it is not a plain store product, e.g. "Video" or "AppOfTheDay".
+        /// The kind of product: "consumable" or "non-consumable" (a store product), "Exchange"
+        /// (bought with the game's currency), "Video", "AppOfTheDay".
         /// </summary>
         public string Type = string.Empty;
         public Enums.IabItemTag Tag;
