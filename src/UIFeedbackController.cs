@@ -88,6 +88,15 @@ public class UIFeedbackController : MonoBehaviour
 
 	[SerializeField] GameObject InappSale;
 
+	[SerializeField] GameObject AllowNotifications;
+	[SerializeField] GameObject SpecialOfferAnnouncer;
+	[SerializeField] GameObject QuickEquipSkillCard;
+
+	[SerializeField] GameObject LeagueJoinTeam;
+	[SerializeField] GameObject LeagueJoinFailure;
+	[SerializeField] GameObject LeagueInviteProcessing;
+	[SerializeField] GameObject LeagueApplicationVerification;
+
 	[SerializeField] GameObject RegionLock;
 
 	FeedbackScreen currentFeedbackScreen;
@@ -205,6 +214,27 @@ public class UIFeedbackController : MonoBehaviour
 				break;
 			case FeedbackScreen.DailyRubyChest:
 				OpenDailyRubyChest(param);
+				break;
+			case FeedbackScreen.AllowNotifications:
+				AllowNotifications.SetActive(true);
+				break;
+			case FeedbackScreen.SpecialOfferAnnouncer:
+				SpecialOfferAnnouncer.SetActive(true);
+				break;
+			case FeedbackScreen.QuickEquipSkillCard:
+				OpenQuickEquipSkillCard(param);
+				break;
+			case FeedbackScreen.LeagueJoinTeam:
+				LeagueJoinTeam.SetActive(true);
+				break;
+			case FeedbackScreen.LeagueJoinFailure:
+				LeagueJoinFailure.SetActive(true);
+				break;
+			case FeedbackScreen.LeagueInviteProcessing:
+				LeagueInviteProcessing.SetActive(true);
+				break;
+			case FeedbackScreen.LeagueApplicationVerification:
+				LeagueApplicationVerification.SetActive(true);
 				break;
 			case FeedbackScreen.RegionLock:
 				RegionLock.SetActive(true);
@@ -497,6 +527,14 @@ public class UIFeedbackController : MonoBehaviour
 			return;
 		}
 		DailyRubyChest.SetActive(true);
+	}
+
+	void OpenQuickEquipSkillCard(object param)
+	{
+		// The long-pressed skill button hands over the type of the skill that the chosen card
+		// replaces.
+		QuickEquipSkillCard.SetActive(true);
+		QuickEquipSkillCard.GetComponent<JalraRia.UI.UIQuickEquipActiveSkill>().InitScreen((JalraRia.ActiveSkills.ActiveSkillType)param);
 	}
 
 	#endregion Open Screens

@@ -69,6 +69,18 @@ namespace Game.Tests
                 if (prefab.GetComponent(type) == null) SceneWiring.Fill(prefab.AddComponent(type));
         }
 
+        // A feedback panel of the scene: its behaviour on the feedback controller's panel, closed.
+        static T Feedback<T>(string field) where T : MonoBehaviour
+        {
+            GameObject panel = Part(UIFeedbackController.Instance, field);
+            panel.SetActive(false);
+            T screen = panel.AddComponent<T>();
+            SceneWiring.Fill(screen);
+            return screen;
+        }
+
+        static FeedbackScreen OpenFeedback { get { return UIFeedbackController.Instance.CurrentFeedbackScreen; } }
+
         static UISinglePlayerLeagueEntry Entry(UILeagueJoinScreen screen, int teamId)
         {
             return Part(screen, "TeamContent").GetComponentsInChildren<UISinglePlayerLeagueEntry>().Single(e => e.GetTeamEntryId() == teamId);
@@ -83,18 +95,31 @@ namespace Game.Tests
         public void AppliedPlayerJoinsTheLeagueAfterTheVerificationTime()
         {
             StartSeason();
+            var verification = Feedback<UILeagueApplicationVerification>("LeagueApplicationVerification");
+            var allow = Feedback<JalraRia.UI.Feedback.UIAllowNotifications>("AllowNotifications");
+            var join = Feedback<UILeagueJoinTeam>("LeagueJoinTeam");
+            // The player declined notifications (the tutorial's last dialog).
+            RemoteNotificationController.Instance.ChangedNotificationSettings(false);
             UILeagueJoinScreen screen = OpenLeague();
 
             Entry(screen, 1).ActionOnApplyForTeam();
-            Assert.Equal(FeedbackScreen.LeagueApplicationVerification, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.True(verification.gameObject.activeSelf);
+            verification.ActionOnOk();
+            Assert.False(verification.gameObject.activeSelf);
+            Assert.True(allow.gameObject.activeSelf);
+            allow.ActionAllow();
+            Assert.True(OptionController.Instance.IsNotificationActivate);
+            Assert.False(allow.gameObject.activeSelf);
             Wait(Balancing.Instance.LeagueJoinTeamLocalDelayInSeconds);
             screen = OpenLeague();
             Assert.True(Part(Entry(screen, 1), "joinTeamButton").activeSelf);
             Entry(screen, 1).ActionOnJoinTeam();
-            Assert.Equal(FeedbackScreen.LeagueJoinTeam, UIFeedbackController.Instance.CurrentFeedbackScreen);
-            Screen<UILeagueJoinTeam>().ActionJoinTeam();
+            Assert.Equal(FeedbackScreen.LeagueJoinTeam, OpenFeedback);
+            Assert.True(join.gameObject.activeSelf);
+            join.ActionJoinTeam();
             EngineLoop.Run(0.1f);
 
+            Assert.False(join.gameObject.activeSelf);
             Assert.Equal(1, LeagueController.LeagueJoinedTeamId);
             Assert.Equal(1, BackendServer.Instance.LeagueMemberships.Single().TeamId);
             AssertNoErrors();
@@ -104,16 +129,25 @@ namespace Game.Tests
         public void TeamFilledDuringTheVerificationRefusesTheJoinAndShowsFull()
         {
             StartSeason(maxTeamSize: 1);
+            var join = Feedback<UILeagueJoinTeam>("LeagueJoinTeam");
+            var failure = Feedback<UILeagueJoinFailure>("LeagueJoinFailure");
+            var verification = Feedback<UILeagueApplicationVerification>("LeagueApplicationVerification");
             UILeagueJoinScreen screen = OpenLeague();
             Entry(screen, 1).ActionOnApplyForTeam();
+            verification.ActionOnOk();
             Wait(Balancing.Instance.LeagueJoinTeamLocalDelayInSeconds);
+            screen = OpenLeague();
             BackendServer.Instance.JoinLeagueTeam(OtherPlayer("Toad"), 1, 1);
 
-            Screen<UILeagueJoinTeam>().ActionJoinTeam();
+            Entry(screen, 1).ActionOnJoinTeam();
+            join.ActionJoinTeam();
             EngineLoop.Run(0.1f);
+            Assert.True(failure.gameObject.activeSelf);
+            failure.ActionOnOk();
             screen = OpenLeague();
 
-            Assert.Equal(FeedbackScreen.LeagueJoinFailure, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.Equal(FeedbackScreen.None, OpenFeedback);
+            Assert.False(failure.gameObject.activeSelf);
             Assert.Equal(-1, LeagueController.LeagueJoinedTeamId);
             Assert.Equal(-1, LeagueController.LeagueJoinRequestedTeamId);
             Assert.True(Part(Entry(screen, 1), "goLeagueFull").activeSelf);
