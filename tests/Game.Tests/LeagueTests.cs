@@ -155,6 +155,30 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        [Fact]
+        public void AnInviteSharedFromItsCardIsShownAsBeingChecked()
+        {
+            BootReturningPlayer(null);
+            var processing = Feedback<UILeagueInviteProcessing>("LeagueInviteProcessing");
+            // The invite grid with its first card, as the scene holds it.
+            UILeagueInviteEntry card = null;
+            Screen<UILeagueInviteGrid>(grid =>
+            {
+                card = Screen<UILeagueInviteEntry>();
+                BattlePrefabs.Set(grid, "inviteEntries", new List<UILeagueInviteEntry> { card });
+            });
+
+            card.ActionInvite();
+            EngineLoop.Run(1.1f);
+            Assert.True(processing.gameObject.activeSelf);
+            processing.ActionOnOk();
+
+            Assert.False(processing.gameObject.activeSelf);
+            Assert.Equal(FeedbackScreen.None, OpenFeedback);
+            Assert.Equal(LeagueController.InviteState.Checking, LeagueController.GetInviteSlotState(0));
+            AssertNoErrors();
+        }
+
         // Joins the team at the last minute, as the team entry's apply does then, and plays a match in
         // the league's playing phase.
         void JoinTeamAndPlay(int teamId)
