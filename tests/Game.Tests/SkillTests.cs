@@ -69,18 +69,54 @@ namespace Game.Tests
         {
             PlayWithCards(ActiveSkillType.Schild);
             ActiveSkill shield = Me.GetActiveSkill(ActiveSkillType.Schild);
-            // The battle screen's shield button with its press handler, as the scene holds it.
-            var go = new GameObject("SkillShieldButton");
-            go.SetActive(false);
-            Set(go.AddComponent<JalraRia.UI.UISkillButton>(), "SkillButtonType", ActiveSkillType.Schild);
-            var press = go.AddComponent<JalraRia.UI.UILongPressButton>();
-            Wake(go);
+            var press = SkillButton(ActiveSkillType.Schild);
 
             press.OnPointerDown(null);
             press.OnPointerUp(null);
 
             Assert.All(Me.GetSwarms(), s => Assert.Equal(shield.GetActiveSkillData().Stars, s.ShieldCount));
             Assert.Equal(ActiveSkillState.CoolDown, shield.GetActiveSkillState());
+        }
+
+        /// The battle screen's button of the card's type with its press handler, as the scene holds it.
+        static JalraRia.UI.UILongPressButton SkillButton(ActiveSkillType type)
+        {
+            var go = new GameObject("Skill" + type + "Button");
+            go.SetActive(false);
+            Set(go.AddComponent<JalraRia.UI.UISkillButton>(), "SkillButtonType", type);
+            var press = go.AddComponent<JalraRia.UI.UILongPressButton>();
+            Wake(go);
+            return press;
+        }
+
+        [Fact]
+        public void ALongPressOnACardsButtonOpensTheQuickEquipWhoseCardTakesItsPlace()
+        {
+            PlayWithCards(ActiveSkillType.Speed);
+            // The player owns a shield card too, not selected.
+            SkillCardController.Instance.AddSkillCardToInventory(CardId(ActiveSkillType.Schild), 1, false);
+            // The feedback controller's quick equip panel, with its card prefab.
+            var panel = (GameObject)typeof(UIFeedbackController).GetField("QuickEquipSkillCard", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(UIFeedbackController.Instance);
+            panel.SetActive(false);
+            var quickEquip = panel.AddComponent<JalraRia.UI.UIQuickEquipActiveSkill>();
+            SceneWiring.Fill(quickEquip);
+            GameObject card = Prefab("QuickEquipCard", typeof(JalraRia.UI.UISkillCard));
+            SceneWiring.Fill(card.GetComponent<JalraRia.UI.UISkillCard>());
+            Set(quickEquip, "skillEntryPref", card);
+
+            SkillButton(ActiveSkillType.Speed).OnPointerDown(null);
+            EngineLoop.Run(0.7f);
+            Assert.True(panel.activeSelf);
+            JalraRia.UI.UISkillCard shieldCard = panel.GetComponentsInChildren<JalraRia.UI.UISkillCard>()
+                .First(c => c.GetActiveSkillData().SkillType == ActiveSkillType.Schild);
+            quickEquip.ActionQuickEquipSkill(shieldCard.GetActiveSkillData());
+            EngineLoop.Run(0.1f);
+
+            Assert.False(panel.activeSelf);
+            Assert.Null(Me.GetActiveSkill(ActiveSkillType.Speed));
+            Assert.NotNull(Me.GetActiveSkill(ActiveSkillType.Schild));
+            Assert.Equal(new[] { CardId(ActiveSkillType.Schild) }, SkillCardController.Instance.GetCurrentSelectedSkillCards().Select(d => d.ID));
         }
 
         [Fact]
