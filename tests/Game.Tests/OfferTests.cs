@@ -75,30 +75,39 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AHerosTrialRunningOutOffersItsPackAtTheOffersPriceUntilItIsBought()
+        public void AHerosTrialRunningOutIsAnnouncedAndTheAnnouncerSellsItsPackAtTheOffersPrice()
         {
-            BootReturningPlayer();
+            // The second start offers the starter pack's sale, which the player closes.
+            GameStart.BootPastTutorial();
+            Assert.True(EngineLoop.RunUntil(() => OpenFeedback == FeedbackScreen.IABSalePackage, 300));
+            FeedbackPanel<GuiPanelInappSale>("InappSale").ActionClose();
+            var bought = FeedbackPanel<JalraRia.UI.Feedback.UIShopBoughtFeedback>("ShopBought");
+            var announcer = FeedbackPanel<JalraRia.UI.Feedback.UISpecialOfferAnnouncer>("SpecialOfferAnnouncer");
+            var storeEntry = Screen<UIStoreEntry>(null, announcer.transform);
+            storeEntry.gameObject.SetActive(true);
+            Set(announcer, "storeEntry", storeEntry);
             try
             {
                 // The player tried Bjoern; two hours later his trial hour has run out.
                 Nation.SetCurrentHero(Nation.GetHeroByID(102));
                 Nation.HeroTimer.Deserialize(new JSONObject("{\"HeroSkillId\": 1, \"DurationInMinutes\": 60, \"IsTimerRunning\": true, \"StartTime\": "
                     + Helpers.UnixTimestampFromDateTime(DateTime.UtcNow.AddHours(-2)) + "}"));
-                UIFeedbackController.Instance.CloseAllFeedbackScreens();
                 EngineLoop.Run(1.5f);
                 Assert.True(SpecialOfferController.IsSpecialOfferActive);
-                // The next screen announces the offer.
-                Screen<GuiShopMenu>().ActionOpenCurrencyShop();
-                Assert.Equal(FeedbackScreen.SpecialOfferAnnouncer, OpenFeedback);
-                UIFeedbackController.Instance.CloseAllFeedbackScreens();
-
-                var storeEntry = Screen<UIStoreEntry>();
-                storeEntry.InitProduct(SpecialOfferController.ActiveSpecialOffer);
+                // The hero screen, opened next, announces the offer.
+                Screen<GuiHeroMenu>(Get<GameObject>(MainUIController.Instance, "PanelHeroScreen"));
+                MainUIController.Instance.OpenScreen(GameScreen.Hero);
+                Assert.True(announcer.gameObject.activeSelf);
+                Assert.Equal("Bjoern the Shieldbearer", Get<UnityEngine.UI.Text>(storeEntry, "TextProductName").text);
                 Player.Instance.AddRubies(150);
                 int rubies = Rubies;
-                storeEntry.ActionBuy();
+                announcer.ActionBuy();
 
-                // 150 rubies paid; the pack holds the hero and 200 rubies.
+                // 150 rubies paid; the pack holds the hero and 200 rubies. The purchase's panel
+                // follows the announcer.
+                Assert.False(announcer.gameObject.activeSelf);
+                Assert.Equal(FeedbackScreen.ShopBought, OpenFeedback);
+                Assert.True(bought.gameObject.activeSelf);
                 Assert.Equal(rubies - 150 + 200, Rubies);
                 Assert.Equal(Ownership.Owning, Nation.GetHeroByID(102).Ownership);
                 Assert.False(SpecialOfferController.IsSpecialOfferActive);
