@@ -257,7 +257,8 @@ public class UIFeedbackController : MonoBehaviour
 
 	/// <summary>
 	/// Only the objects listed here are deactivated. ForceUpdate, ForgeOfferRentedSkills,
-	/// WelcomeGift, DailyRubyChest and InappSale keep their current state.
+	/// WelcomeGift, DailyRubyChest, InappSale, the announcer, the notifications, quick equip and
+	/// league panels keep their current state.
 	/// </summary>
 	public void CloseAllFeedbackScreens()
 	{
