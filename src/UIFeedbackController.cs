@@ -88,6 +88,15 @@ public class UIFeedbackController : MonoBehaviour
 
 	[SerializeField] GameObject InappSale;
 
+	[SerializeField] GameObject AllowNotifications;
+	[SerializeField] GameObject SpecialOfferAnnouncer;
+	[SerializeField] GameObject QuickEquipSkillCard;
+
+	[SerializeField] GameObject LeagueJoinTeam;
+	[SerializeField] GameObject LeagueJoinFailure;
+	[SerializeField] GameObject LeagueInviteProcessing;
+	[SerializeField] GameObject LeagueApplicationVerification;
+
 	[SerializeField] GameObject RegionLock;
 
 	FeedbackScreen currentFeedbackScreen;
@@ -206,6 +215,27 @@ public class UIFeedbackController : MonoBehaviour
 			case FeedbackScreen.DailyRubyChest:
 				OpenDailyRubyChest(param);
 				break;
+			case FeedbackScreen.AllowNotifications:
+				AllowNotifications.SetActive(true);
+				break;
+			case FeedbackScreen.SpecialOfferAnnouncer:
+				SpecialOfferAnnouncer.SetActive(true);
+				break;
+			case FeedbackScreen.QuickEquipSkillCard:
+				OpenQuickEquipSkillCard(param);
+				break;
+			case FeedbackScreen.LeagueJoinTeam:
+				LeagueJoinTeam.SetActive(true);
+				break;
+			case FeedbackScreen.LeagueJoinFailure:
+				LeagueJoinFailure.SetActive(true);
+				break;
+			case FeedbackScreen.LeagueInviteProcessing:
+				LeagueInviteProcessing.SetActive(true);
+				break;
+			case FeedbackScreen.LeagueApplicationVerification:
+				LeagueApplicationVerification.SetActive(true);
+				break;
 			case FeedbackScreen.RegionLock:
 				RegionLock.SetActive(true);
 				break;
@@ -227,7 +257,8 @@ public class UIFeedbackController : MonoBehaviour
 
 	/// <summary>
 	/// Only the objects listed here are deactivated. ForceUpdate, ForgeOfferRentedSkills,
-	/// WelcomeGift, DailyRubyChest and InappSale keep their current state.
+	/// WelcomeGift, DailyRubyChest, InappSale, the announcer, the notifications, quick equip and
+	/// league panels keep their current state.
 	/// </summary>
 	public void CloseAllFeedbackScreens()
 	{
@@ -497,6 +528,14 @@ public class UIFeedbackController : MonoBehaviour
 			return;
 		}
 		DailyRubyChest.SetActive(true);
+	}
+
+	void OpenQuickEquipSkillCard(object param)
+	{
+		// The long-pressed skill button hands over the type of the skill that the chosen card
+		// replaces.
+		QuickEquipSkillCard.SetActive(true);
+		QuickEquipSkillCard.GetComponent<JalraRia.UI.UIQuickEquipActiveSkill>().InitScreen((JalraRia.ActiveSkills.ActiveSkillType)param);
 	}
 
 	#endregion Open Screens
