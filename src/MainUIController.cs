@@ -60,6 +60,11 @@ public class MainUIController : MonoBehaviour
     private GameObject PanelLeagueJoinScreen;
     [SerializeField]
     private GameObject PanelLeagueProgressionScreen;
+    /// <summary>
+    /// The upgrades screen (UIUpgradeScreen) with its potion, skill card and treasure room pages.
+    /// </summary>
+    [SerializeField]
+    private GameObject PanelUpgradesScreen;
 
     [SerializeField]
     private GameObject WaitingSpinner;
@@ -369,6 +374,14 @@ public class MainUIController : MonoBehaviour
 
     public void OpenScreen(GameScreen gameScreen, object parameter = null, object parameter2 = null, object parameter3 = null)
     {
+        // The upgrades screen, and a page of it that reopens itself, open on the page that the
+        // parameter names, which is then the current screen. The hero page is the hero screen.
+        if (parameter is GameScreen && (gameScreen == GameScreen.Upgrades || IsUpgradesPage(gameScreen)))
+        {
+            gameScreen = (GameScreen)parameter;
+            parameter = null;
+        }
+
         CloseScreens();
 
         // Leaving the shop restores the main theme, except when moving to Offerwall or the video
@@ -421,6 +434,11 @@ public class MainUIController : MonoBehaviour
             case GameScreen.LeagueJoin:
                 ShowLeagueScreen();
                 break;
+            case GameScreen.Potions:
+            case GameScreen.SkillCardMenu:
+            case GameScreen.TreasureChamber:
+                ShowUpgradesScreen(gameScreen);
+                break;
             case GameScreen.Battle:
                 ShowBattleScreen();
                 break;
@@ -456,6 +474,7 @@ public class MainUIController : MonoBehaviour
         PanelOfferwallScreen.SetActive(false);
         PanelLeagueJoinScreen.SetActive(false);
         PanelLeagueProgressionScreen.SetActive(false);
+        PanelUpgradesScreen.SetActive(false);
         WaitingSpinner.SetActive(false);
     }
 
@@ -570,6 +589,24 @@ public class MainUIController : MonoBehaviour
             PanelLeagueJoinScreen.SetActive(true);
             PanelLeagueJoinScreen.GetComponent<JalraRia.UI.UILeagueJoinScreen>().Init();
         }
+    }
+
+    private static bool IsUpgradesPage(GameScreen gameScreen)
+    {
+        return gameScreen == GameScreen.Potions || gameScreen == GameScreen.Hero
+            || gameScreen == GameScreen.SkillCardMenu || gameScreen == GameScreen.TreasureChamber;
+    }
+
+    /// <summary>
+    /// The upgrades screen on the given page; only that page wakes.
+    /// </summary>
+    private void ShowUpgradesScreen(GameScreen page)
+    {
+        PanelMainScreen.SetActive(false);
+        PanelBarTop.SetActive(true);
+        PanelWorldMap.SetActive(true);
+        PanelUpgradesScreen.GetComponent<JalraRia.UI.UIUpgradeScreen>().ShowPage(page);
+        PanelUpgradesScreen.SetActive(true);
     }
 
     private void ShowBattleScreen()

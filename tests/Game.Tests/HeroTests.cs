@@ -9,22 +9,11 @@ namespace Game.Tests
     /// Job 9: heroes, nations and hero skills.
     public class HeroTests : MenuTest
     {
-        /// The hero screen as the scene holds it: the main UI's hero panel, with one passive and one
-        /// active skill tile.
         static GuiHeroMenu OpenHeroScreen()
         {
-            var menu = Screen<GuiHeroMenu>(Get<GameObject>(MainUIController.Instance, "PanelHeroScreen"));
-            Set(menu, "passiveHeroSkillSelectors", new[] { Tile(menu) });
-            Set(menu, "activeHeroSkillSelectors", new[] { Tile(menu) });
+            GuiHeroMenu menu = HeroScreen();
             MainUIController.Instance.OpenScreen(GameScreen.Hero);
             return menu;
-        }
-
-        static GuiHeroSkillSelector Tile(GuiHeroMenu menu)
-        {
-            var tile = Screen<GuiHeroSkillSelector>(null, menu.transform);
-            tile.gameObject.SetActive(true);
-            return tile;
         }
 
         [Fact]

@@ -3,11 +3,18 @@ using UnityEngine;
 namespace JalraRia.UI
 {
     /// <summary>
-    /// The upgrades screen that holds the hero, skill card, potion and treasure room pages. It
-    /// hands itself to the treasure room, whose rewards fly to this screen's counters and tabs.
+    /// The upgrades screen that holds the potion, skill card and treasure room pages (its hero
+    /// page is the hero screen). It hands itself to the treasure room, whose rewards fly to this
+    /// screen's counters and tabs.
     /// </summary>
     public class UIUpgradeScreen : MonoBehaviour
     {
+        [SerializeField]
+        private GuiShopPotionsMenu potionsMenu;
+
+        [SerializeField]
+        private UISkillCardMenu skillCardMenu;
+
         [SerializeField]
         private UiTreasureRoom treasureRoom;
 
@@ -32,6 +39,17 @@ namespace JalraRia.UI
             {
                 treasureRoom.Init(this);
             }
+        }
+
+        /// <summary>
+        /// Shows the page of the given screen (Potions, SkillCardMenu or TreasureChamber) and hides
+        /// the others.
+        /// </summary>
+        public void ShowPage(GameScreen page)
+        {
+            potionsMenu.gameObject.SetActive(page == GameScreen.Potions);
+            skillCardMenu.gameObject.SetActive(page == GameScreen.SkillCardMenu);
+            treasureRoom.gameObject.SetActive(page == GameScreen.TreasureChamber);
         }
 
         /// <summary>
