@@ -90,6 +90,9 @@ public class UIFeedbackController : MonoBehaviour
 
 	[SerializeField] GameObject RegionLock;
 
+	[SerializeField] GameObject ChooseCardMode;
+	[SerializeField] GameObject GambleOrUseSkillCard;
+
 	FeedbackScreen currentFeedbackScreen;
 	public FeedbackScreen CurrentFeedbackScreen
 	{
@@ -208,6 +211,12 @@ public class UIFeedbackController : MonoBehaviour
 				break;
 			case FeedbackScreen.RegionLock:
 				RegionLock.SetActive(true);
+				break;
+			case FeedbackScreen.ChooseCardMode:
+				ChooseCardMode.SetActive(true);
+				break;
+			case FeedbackScreen.GambleOrUseSkillCard:
+				OpenGambleOrUseSkillCard(param);
 				break;
 		}
 
@@ -497,6 +506,18 @@ public class UIFeedbackController : MonoBehaviour
 			return;
 		}
 		DailyRubyChest.SetActive(true);
+	}
+
+	void OpenGambleOrUseSkillCard(object param)
+	{
+		if (!(param is JalraRia.ActiveSkills.ActiveSkillData))
+		{
+			CurrentFeedbackScreen = FeedbackScreen.None;
+			return;
+		}
+
+		GambleOrUseSkillCard.SetActive(true);
+		GambleOrUseSkillCard.GetComponent<UIGambleOrUseSkillCard>().InitScreen((JalraRia.ActiveSkills.ActiveSkillData)param);
 	}
 
 	#endregion Open Screens

@@ -3,6 +3,7 @@ using JalraRia;
 using JalraRia.ActiveSkills;
 using JalraRia.Inapp_Billing;
 using JalraRia.UI;
+using JalraRia.UI.Feedback;
 using JalraRia.Utils;
 using UnityEngine;
 using Xunit;
@@ -14,24 +15,41 @@ namespace Game.Tests
     {
         static SkillCardController Cards { get { return SkillCardController.Instance; } }
 
-        /// The treasure room as the upgrades screen holds it: the eight card slots and the bonus slot
-        /// and the reward animation (its controller, sprite pool and input blocker are the start's).
-        static UITreasureSlotSkillCard[] OpenTreasureRoom()
+        /// A player past the tutorial on the main screen, with the menus' feedback panels, the card
+        /// mode panel and the upgrades screen as the main UI holds it: the potion page; the skill
+        /// card menu with its selection slots and the card that flies to them; the treasure room with
+        /// its eight card slots, the bonus slot and the reward animation (its controller, sprite pool
+        /// and input blocker are the start's).
+        static UIUpgradeScreen BootToMainScreen()
         {
-            // The room's purchase counters are static: a fresh player's, as a new save game has them.
-            TreasureRoomController.ResetOnGameStart();
-            TreasureRoomController.LoadValues(new JSONObject("{\"BonusItemProbability\": 0, \"SkillCardsPurchased\": 0}"));
-            var upgradeScreen = Screen<UIUpgradeScreen>();
+            GameStart.BootPastTutorial();
+            MenuPanels();
+            FeedbackPanel<UIChooseCardMode>("ChooseCardMode");
+            var upgradeScreen = Screen<UIUpgradeScreen>(Get<GameObject>(MainUIController.Instance, "PanelUpgradesScreen"));
+            Set(upgradeScreen, "potionsMenu", Screen<GuiShopPotionsMenu>(null, upgradeScreen.transform));
+            var menu = Screen<UISkillCardMenu>(null, upgradeScreen.transform);
+            Set(upgradeScreen, "skillCardMenu", menu);
+            var selectedSkillCards = new UISkillCard[Cards.GetMaxSelectedSkillCards()];
+            for (int i = 0; i < selectedSkillCards.Length; i++) selectedSkillCards[i] = Shown(Screen<UISelectedSkillCard>(null, menu.transform));
+            Set(menu, "selectedSkillCards", selectedSkillCards);
+            Screen<UIFlyingSkillCard>(Get<GameObject>(menu, "flyingSkillCardPrefab"));
             var room = Screen<UiTreasureRoom>(null, upgradeScreen.transform);
             Set(upgradeScreen, "treasureRoom", room);
             Set(room, "treasureSlotBonusSkillCard", Slot<UITreasureSlotBonusSkillCard>(room.transform));
             Screen<UISkillCardSlotRewardAnimation>(Get<GameObject>(room, "skillCardRewardAnimationPrefab"));
-            var slots = new UITreasureSlotSkillCard[8];
-            for (int i = 0; i < slots.Length; i++) slots[i] = Slot<UITreasureSlotSkillCard>(Get<GameObject>(room, "gridContent").transform);
-            room.gameObject.SetActive(true);
-            upgradeScreen.gameObject.SetActive(true);
+            for (int i = 0; i < 8; i++) Slot<UITreasureSlotSkillCard>(Get<GameObject>(room, "gridContent").transform);
+            return upgradeScreen;
+        }
+
+        /// The treasure room's slots, once the room is open.
+        static UITreasureSlotSkillCard[] OpenTreasureRoom(UIUpgradeScreen upgradeScreen)
+        {
+            // The room's purchase counters are static: a fresh player's, as a new save game has them.
+            TreasureRoomController.ResetOnGameStart();
+            TreasureRoomController.LoadValues(new JSONObject("{\"BonusItemProbability\": 0, \"SkillCardsPurchased\": 0}"));
+            MainUIController.Instance.OpenScreen(GameScreen.Upgrades, GameScreen.TreasureChamber);
             EngineLoop.Frame();
-            return slots;
+            return Get<GameObject>(Get<UiTreasureRoom>(upgradeScreen, "treasureRoom"), "gridContent").GetComponentsInChildren<UITreasureSlotSkillCard>();
         }
 
         static T Slot<T>(Transform parent) where T : UITreasureSlotSkillCard
@@ -39,27 +57,31 @@ namespace Game.Tests
             var slot = Screen<T>(null, parent);
             foreach (string overlay in new[] { "treasureSlotSkillCardPriceObject", "treasureSlotSkillCardGiftObject", "treasureSlotSkillCardVideoObject" })
                 Screen<UIStrokeAnimation>(Get<GameObject>(slot, overlay)).gameObject.SetActive(true);
-            slot.gameObject.SetActive(true);
-            return slot;
+            return Shown(slot);
         }
 
-        /// The card mode panel (not in the project) answers the treasure room's question: single cards.
+        static T Shown<T>(T screen) where T : MonoBehaviour
+        {
+            screen.gameObject.SetActive(true);
+            return screen;
+        }
+
+        /// The card mode panel answers the treasure room's first question: single cards.
         static void ChooseSingleCards()
         {
-            TreasureRoomController.UserHasSeenDoubleCardRequest = true;
-            TreasureRoomController.SetDoubleCardMode(false);
-            TreasureRoomController.ContinueLastStartedSkillCardSlotAction();
+            Assert.Equal(FeedbackScreen.ChooseCardMode, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Get<GameObject>(UIFeedbackController.Instance, "ChooseCardMode").GetComponent<UIChooseCardMode>().ActionChooseCardMode(false);
         }
 
         [Fact]
         public void TheTreasureRoomSellsACardForGoldAndPaysOutWhatItShows()
         {
-            BootReturningPlayer();
+            UIUpgradeScreen upgradeScreen = BootToMainScreen();
             Random.InitState(3); // the card drawn: a skill card, and no bonus card
-            UITreasureSlotSkillCard[] slots = OpenTreasureRoom();
+            UITreasureSlotSkillCard[] slots = OpenTreasureRoom(upgradeScreen);
 
             slots[0].ActionOnTreasureSlotSkillCardClicked();
-            Assert.Equal(FeedbackScreen.ChooseCardMode, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.Equal(500, (int)Nation.Gold);
             ChooseSingleCards();
             Assert.Equal(400, (int)Nation.Gold);
             EngineLoop.Run(3f);
@@ -76,9 +98,9 @@ namespace Game.Tests
         [Fact]
         public void AChestWonInAMatchOpensFreeAndTheNextCardNeedsGoldThePlayerHas()
         {
-            BootReturningPlayer();
+            UIUpgradeScreen upgradeScreen = BootToMainScreen();
             TreasureChestController.Instance.GetNewChest(true, false);
-            UITreasureSlotSkillCard[] slots = OpenTreasureRoom();
+            UITreasureSlotSkillCard[] slots = OpenTreasureRoom(upgradeScreen);
             Assert.Equal(TreasureChestState.ReadyToOpen, slots[0].SlotData.State);
 
             slots[0].ActionOnTreasureSlotSkillCardClicked();
@@ -90,10 +112,84 @@ namespace Game.Tests
             Assert.Equal(0, TreasureRoomController.SkillCardsPurchased);
 
             Nation.RemoveGold(Nation.Gold - 50);
+            // The card mode was asked once: the next slot goes straight to its purchase.
             slots[1].ActionOnTreasureSlotSkillCardClicked();
             Assert.Equal(FeedbackScreen.NotEnoughCurrency, UIFeedbackController.Instance.CurrentFeedbackScreen);
             Assert.Equal(TreasureChestState.Locked, slots[1].SlotData.State);
             Assert.Equal(50, (int)Nation.Gold);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheMainScreensSkillCardAndHeroButtonsOpenTheirPages()
+        {
+            UIUpgradeScreen upgradeScreen = BootToMainScreen();
+            GuiHeroMenu heroMenu = HeroScreen();
+            var mainScreen = Screen<UIMainScreen>(null, Get<GameObject>(MainUIController.Instance, "PanelMainScreen").transform);
+            Set(mainScreen, "selectedSkill1", Shown(Screen<UISelectedSkillCard>(null, mainScreen.transform)));
+            Set(mainScreen, "selectedSkill2", Shown(Screen<UISelectedSkillCard>(null, mainScreen.transform)));
+            Shown(mainScreen);
+
+            mainScreen.ActionOpenSkills();
+            Assert.Equal(GameScreen.SkillCardMenu, MainUIController.Instance.CurrentGameScreen);
+            Assert.True(Get<UISkillCardMenu>(upgradeScreen, "skillCardMenu").gameObject.activeInHierarchy);
+            Assert.False(Get<UiTreasureRoom>(upgradeScreen, "treasureRoom").gameObject.activeInHierarchy);
+            Assert.False(mainScreen.gameObject.activeInHierarchy);
+
+            MainUIController.Instance.OpenScreen(GameScreen.MainScreen);
+            mainScreen.ActionOpenHeroes();
+            Assert.Equal(GameScreen.Hero, MainUIController.Instance.CurrentGameScreen);
+            Assert.True(heroMenu.gameObject.activeInHierarchy);
+            Assert.False(upgradeScreen.gameObject.activeInHierarchy);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void PlayWithAFreeCardSlotInTheTreasureRoomAsksAndItsEquipOpensTheSkillCardMenu()
+        {
+            UIUpgradeScreen upgradeScreen = BootToMainScreen();
+            var notFullyEquiped = Screen<UINotFullyEquiped>();
+            Set(MainUIController.Instance, "notFullyEquipedPanel", notFullyEquiped);
+            OpenTreasureRoom(upgradeScreen);
+
+            Get<UiTreasureRoom>(upgradeScreen, "treasureRoom").ActionPlay();
+            Assert.True(notFullyEquiped.gameObject.activeSelf);
+            notFullyEquiped.ActionEquip();
+
+            Assert.Equal(GameScreen.SkillCardMenu, MainUIController.Instance.CurrentGameScreen);
+            Assert.True(Get<UISkillCardMenu>(upgradeScreen, "skillCardMenu").gameObject.activeInHierarchy);
+            Assert.False(Get<UiTreasureRoom>(upgradeScreen, "treasureRoom").gameObject.activeInHierarchy);
+            Assert.False(notFullyEquiped.gameObject.activeSelf);
+            EngineLoop.Run(1f);
+            Assert.False(PhotonNetwork.inRoom);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ACardTappedInTheSkillCardMenuGoesIntoTheSelectionThroughItsPanel()
+        {
+            UIUpgradeScreen upgradeScreen = BootToMainScreen();
+            var panel = FeedbackPanel<UIGambleOrUseSkillCard>("GambleOrUseSkillCard");
+            var gambleCard = Shown(Screen<UIGambleSkillCard>(null, panel.transform));
+            Set(panel, "gambleSkillCard", gambleCard);
+            Cards.AddSkillCardToInventory(1, 1, false);
+            var menu = Get<UISkillCardMenu>(upgradeScreen, "skillCardMenu");
+            var ownedCard = Screen<UISkillCard>(null, Get<GameObject>(menu, "inventoryContent").transform);
+            Set(ownedCard, "activeSkillData", Cards.GetSkillDataById(1));
+            Shown(ownedCard);
+            MainUIController.Instance.OpenScreen(GameScreen.Upgrades, GameScreen.SkillCardMenu);
+
+            ownedCard.ActionAddSkill();
+            Assert.Equal(FeedbackScreen.GambleOrUseSkillCard, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.Equal(1, gambleCard.GetCurrentActiveSkillId());
+            Assert.Empty(Cards.GetCurrentSelectedSkillIds());
+            panel.ActionUseSkillCard();
+
+            Assert.Equal(FeedbackScreen.None, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.Equal(new[] { 1 }, Cards.GetCurrentSelectedSkillIds());
+            EngineLoop.Run(1f);
+            Assert.Equal(1, Get<UISkillCard[]>(menu, "selectedSkillCards")[0].GetCurrentActiveSkillId());
             AssertNoExceptions();
         }
 
