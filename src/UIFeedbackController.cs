@@ -99,6 +99,9 @@ public class UIFeedbackController : MonoBehaviour
 
 	[SerializeField] GameObject RegionLock;
 
+	[SerializeField] GameObject ChooseCardMode;
+	[SerializeField] GameObject GambleOrUseSkillCard;
+
 	FeedbackScreen currentFeedbackScreen;
 	public FeedbackScreen CurrentFeedbackScreen
 	{
@@ -238,6 +241,12 @@ public class UIFeedbackController : MonoBehaviour
 				break;
 			case FeedbackScreen.RegionLock:
 				RegionLock.SetActive(true);
+				break;
+			case FeedbackScreen.ChooseCardMode:
+				ChooseCardMode.SetActive(true);
+				break;
+			case FeedbackScreen.GambleOrUseSkillCard:
+				OpenGambleOrUseSkillCard(param);
 				break;
 		}
 
@@ -536,6 +545,18 @@ public class UIFeedbackController : MonoBehaviour
 		// replaces.
 		QuickEquipSkillCard.SetActive(true);
 		QuickEquipSkillCard.GetComponent<JalraRia.UI.UIQuickEquipActiveSkill>().InitScreen((JalraRia.ActiveSkills.ActiveSkillType)param);
+	}
+
+	void OpenGambleOrUseSkillCard(object param)
+	{
+		if (!(param is JalraRia.ActiveSkills.ActiveSkillData))
+		{
+			CurrentFeedbackScreen = FeedbackScreen.None;
+			return;
+		}
+
+		GambleOrUseSkillCard.SetActive(true);
+		GambleOrUseSkillCard.GetComponent<UIGambleOrUseSkillCard>().InitScreen((JalraRia.ActiveSkills.ActiveSkillData)param);
 	}
 
 	#endregion Open Screens
