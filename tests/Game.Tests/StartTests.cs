@@ -66,6 +66,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheChangeLogOnceClosedIsNotShownAgain()
+        {
+            GameStart.BootPastTutorial();
+            Assert.Equal(FeedbackScreen.ChangeLog, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            UIFeedbackController.Instance.transform.Find("ChangeLog").gameObject.AddComponent<JalraRia.UI.Feedback.UIChangeLog>().ActionClose();
+
+            MainUIController.Instance.OpenScreen(GameScreen.MainScreen);
+            Assert.Equal(FeedbackScreen.None, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            EngineLoop.Reset();
+            GameStart.BootPastTutorial();
+            Assert.NotEqual(FeedbackScreen.ChangeLog, UIFeedbackController.Instance.CurrentFeedbackScreen);
+        }
+
+        [Fact]
         public void TheStartPanelsRunOnlyAfterAppStartOutsideTheTutorial()
         {
             // A player who left the tutorial at its first menu step starts on the main screen.
