@@ -33,7 +33,7 @@ public class Mission
         // zero.
         this.CurrentValue = Mathf.Clamp(this.CurrentValue + value, 0, this.TargetValue);
 
-        // Once done, it stays done; resetting progress does not clear the done flag.
+        // Once done, it stays done until its progress is reset.
         if (this.CurrentValue >= this.TargetValue)
         {
             this.isDone = true;
@@ -157,6 +157,7 @@ public class Mission
     public void ResetProgress()
     {
         CurrentValue = 0;
+        isDone = false;
     }
    
 

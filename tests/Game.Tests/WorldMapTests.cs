@@ -256,6 +256,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EachDoneMissionPaysOneChestAlsoOnceEveryMissionWasDrawnAndDone()
+        {
+            BattleWithPotionMission();
+            int chests = 0;
+            MissionController.OnBattleQuestCompletedHandler onChest = content => chests++;
+            MissionController.OnBattleQuestCompleted += onChest;
+            try
+            {
+                // More missions than the scene's nine, so done ones are drawn again.
+                for (int done = 1; done <= 12; done++)
+                {
+                    Mission mission = Missions.GetCurrentMission();
+                    Missions.CheckMission(mission.MissionType, mission.MissionTarget, mission.TargetValue);
+                    Missions.CheckCurrentMission();
+                    Assert.Equal(done, chests);
+                    Assert.False(Missions.GetCurrentMission().IsDone());
+                }
+            }
+            finally
+            {
+                MissionController.OnBattleQuestCompleted -= onChest;
+            }
+        }
+
+        [Fact]
         public void NothingCountsTowardTheMissionInTraining()
         {
             BattleWithPotionMission();
