@@ -31,7 +31,7 @@ public static class GameStart
         "FyberController", "AdsController", "OfferController", "EventController", "LiveMissionController",
         "DynamicMusicController", "SinglePlayerLeagueController", "SpecialOfferController", "TreasureRoomController",
         "SpritePool", "UpgradesInputBlocker", "ExitController", "AppPackageController", "AiDirector",
-        "FjordDialogController", "HexGridBehaviour", "WorldMapController", "SceneController", "LogoAnimationCanvas",
+        "FXPool", "FjordDialogController", "HexGridBehaviour", "WorldMapController", "SceneController", "LogoAnimationCanvas",
         "GUIController", "UIFeedbackController", "FjordUIDialog", "MainUIController", "HexMapCamera",
         "AppStartPanelsController"
     };
@@ -51,13 +51,18 @@ public static class GameStart
     {
         Type[] gameTypes = Assembly.Load("Game").GetTypes();
         var controllers = new Dictionary<string, MonoBehaviour>();
-        var sceneObjects = new List<GameObject> { new GameObject("EventSystem", typeof(EventSystem)) };
+        // The camera that the GUI canvases render with (the UI layer only), kept across battles.
+        var guiCamera = new GameObject("GuiCamera", typeof(Camera), typeof(DontDestroyOnLoad)) { tag = "GuiCamera" };
+        guiCamera.GetComponent<Camera>().cullingMask = 1 << LayerMask.NameToLayer("UI");
+        var sceneObjects = new List<GameObject> { new GameObject("EventSystem", typeof(EventSystem)), guiCamera };
         foreach (string name in StartUpControllers)
         {
             Type type = gameTypes.First(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t));
             var go = new GameObject(name);
             go.SetActive(false);
             sceneObjects.Add(go);
+            // The map's progression panel finds the map's camera by its tag.
+            if (name == "HexMapCamera") go.tag = name;
             // The scene keeps its controllers across the battle scenes' loads with the game's
             // DontDestroyOnLoad component.
             go.AddComponent<DontDestroyOnLoad>();

@@ -88,8 +88,6 @@ namespace Game.Tests
         {
             StartGame(false, false);
             var miniGame = Screen<GuiVideoMiniGameMenu>(Get<GameObject>(MainUIController.Instance, "PanelForgeVideoMiniGameScreen"));
-            // Not among the start-up controllers yet: created as the start creates those.
-            Screen<FXPool>().gameObject.SetActive(true);
             ChestOffer adChest = Balancing.Instance.ChestAd.Clone();
             adChest.CurrencyType = RewardType.Rubies;
             adChest.Price = 5;

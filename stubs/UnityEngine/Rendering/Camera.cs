@@ -10,6 +10,8 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
+        /// The layers it renders (all by default).
+        public int cullingMask = -1;
 
         /// The first enabled camera tagged "MainCamera".
         public static Camera main

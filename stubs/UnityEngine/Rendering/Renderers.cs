@@ -1,6 +1,6 @@
 // Stand-in for Unity's renderers (UnityEngine): Renderer, MeshRenderer, SpriteRenderer. Nothing is
 // drawn; they keep their values. A renderer counts as visible when it is enabled and active and its
-// position lies in the view of an active camera.
+// position lies in the view of an active camera that renders its layer.
 using System;
 
 namespace UnityEngine
@@ -31,6 +31,7 @@ namespace UnityEngine
                 if (!enabled || gameObject == null || !gameObject.activeInHierarchy) return false;
                 foreach (Camera camera in Camera.allCameras)
                 {
+                    if ((camera.cullingMask & (1 << gameObject.layer)) == 0) continue;
                     Vector3 v = camera.WorldToViewportPoint(transform.position);
                     if (v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f) return true;
                 }
