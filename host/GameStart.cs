@@ -72,6 +72,12 @@ public static class GameStart
             var controller = (MonoBehaviour)go.AddComponent(type);
             SceneWiring.Fill(controller);
             controllers[name] = controller;
+            // The tutorial dialog's Continue button carries its label, which the dialog writes.
+            if (name == "FjordUIDialog")
+            {
+                var button = (GameObject)type.GetField("buttonContinue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+                new GameObject("Label", typeof(Text)).transform.SetParent(button.transform, false);
+            }
         }
         foreach (GameObject go in sceneObjects) go.SetActive(true);
         return controllers;

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using JalraRia;
 using JalraRia.SwarmLogic;
 using JalraRia.UI;
@@ -79,6 +80,13 @@ public class TutorialController : MonoBehaviour
     {
         get { return hasPlayedHeroTutorial; }
     }
+
+    /// <summary>
+    /// The map tutorial's dialog (163) is up. The map tutorial follows the tutorial: at step 6 the
+    /// main screen shows dialog 163, whose close shows the tutorial's rival; the tutorial tile's
+    /// button leads to step 7, and the conquest of a field to step 8, which is saved.
+    /// </summary>
+    public bool IsPlayingMapTutorial { get; private set; }
 
     /// <summary>
     /// The map tile the tutorial sends the player against: the first tile of the current map that
@@ -250,6 +258,8 @@ public class TutorialController : MonoBehaviour
         UpgradeController.OnUpgradeFinished += OnUpgradeFinished;
         GuiHeroMenu.OnHeroSwitched += OnHeroSwitched;
         UIFeedbackController.OnFeedbackScreenChanged += OnFeedbackScreenChanged;
+        TutorialHexMapTileButton.OnTutorialHexMapTileClicked += OnTutorialHexMapTileClicked;
+        WorldMapController.OnSetConquerResult += OnSetConquerResult;
     }
 
     void OnDisable()
@@ -264,6 +274,25 @@ public class TutorialController : MonoBehaviour
         UpgradeController.OnUpgradeFinished -= OnUpgradeFinished;
         GuiHeroMenu.OnHeroSwitched -= OnHeroSwitched;
         UIFeedbackController.OnFeedbackScreenChanged -= OnFeedbackScreenChanged;
+        TutorialHexMapTileButton.OnTutorialHexMapTileClicked -= OnTutorialHexMapTileClicked;
+        WorldMapController.OnSetConquerResult -= OnSetConquerResult;
+    }
+
+    private void OnTutorialHexMapTileClicked()
+    {
+        if (CurrentTutorialStep == 6)
+        {
+            CurrentTutorialStep = 7;
+        }
+    }
+
+    private void OnSetConquerResult(List<HexMapTile> conqueredHexMapTiles, bool playerIsWinner)
+    {
+        if (CurrentTutorialStep == 7 && conqueredHexMapTiles.Count > 0)
+        {
+            CurrentTutorialStep = 8;
+            SaveController.Instance.Save();
+        }
     }
 
     private void OnFeedbackScreenChanged(FeedbackScreen feedbackScreen)
@@ -352,6 +381,12 @@ public class TutorialController : MonoBehaviour
         if (gameScreen == GameScreen.Lobby && CurrentTutorialStep == 5)
         {
             FjordUIDialog.Instance.ShowTutorialDialog(31, Enums.FjordDialogCharacter.SoldierNeutral, Enums.FjordDialogLayout.TapContinue);
+        }
+
+        if (gameScreen == GameScreen.MainScreen && CurrentTutorialStep == 6 && !IsPlayingMapTutorial)
+        {
+            IsPlayingMapTutorial = true;
+            FjordUIDialog.Instance.ShowTutorialDialog(163, Enums.FjordDialogCharacter.Nurgrim, Enums.FjordDialogLayout.TapContinue);
         }
     }
 
@@ -668,6 +703,11 @@ public class TutorialController : MonoBehaviour
                 // Dialog 160 offers two buttons, and both 161 and 162 finish the tutorial below.
                 // OnUpgradeFinished skips its dialog while 160 is the current one.
                 FjordUIDialog.Instance.ShowFjordDialog(160, Enums.FjordDialogTrigger.Notification, Enums.FjordDialogCharacter.SoldierNeutral, Enums.FjordDialogLayout.TwoButtons);
+                break;
+            case 163:
+                // The progression panel shows the tutorial's rival as this dialog closes.
+                IsPlayingMapTutorial = false;
+                FjordUIDialog.Instance.HideDialog();
                 break;
             case 30:
             case 161:

@@ -10,15 +10,6 @@ namespace Game.Tests
         void BootAtTutorialStep(int step)
         {
             BootReturningPlayer(() => CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("TutorialStep", step));
-            LabelDialogButtons();
-        }
-
-        // The dialog's Continue button carries its label, as in the scene.
-        static void LabelDialogButtons()
-        {
-            GameObject button = Part(FjordUIDialog.Instance, "buttonContinue");
-            if (button.GetComponentInChildren<UnityEngine.UI.Text>() == null)
-                new GameObject("label", typeof(UnityEngine.UI.Text)).transform.SetParent(button.transform);
         }
 
         // The player reads the dialog to its end and taps it away.
@@ -58,7 +49,6 @@ namespace Game.Tests
         {
             CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("AppStartCounter", 4);
             BootReturningPlayer(null);
-            LabelDialogButtons();
             Application.openedUrls.Clear();
             FjordUIDialog dialog = FjordUIDialog.Instance;
 

@@ -1,6 +1,7 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using Gamelogic.Grids2;
 using JalraRia.ActiveSkills;
+using JalraRia.UI;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +22,8 @@ namespace Game.Tests
         internal static GuiWorld WorldButton(WorldMapController.World world, int requiredLevel)
         {
             var button = Screen<GuiWorld>();
+            // The unlock animation fades the world's image.
+            Get<Animator>(button, "animator").gameObject.AddComponent<UnityEngine.UI.Image>();
             Set(button, "currentWorld", world);
             Set(button, "requiredNationLevel", requiredLevel);
             button.gameObject.SetActive(true);
@@ -44,15 +47,17 @@ namespace Game.Tests
             return rival;
         }
 
-        /// The map's progression panel: the player's fields and the rival to overtake.
-        internal static void ProgressionPanel()
+        /// The map's progression panel on the main UI's world map: the player's fields and the rival
+        /// to overtake.
+        internal static UiHexMapProgression ProgressionPanel()
         {
-            var panel = Screen<UiHexMapProgression>();
+            var panel = Screen<UiHexMapProgression>(null, Get<GameObject>(MainUIController.Instance, "PanelWorldMap").transform);
             Set(panel, "heroBackgroundSprites", HeroSprites());
             Set(panel, "heroFaceSprites", HeroSprites());
             Get<GameObject>(panel, "ownPlayerObject").AddComponent<UnityEngine.UI.Button>();
-            Get<GameObject>(panel, "fillProgressBarFx").SetActive(false);
+            Get<GameObject>(panel, "fillProgressBarFx").AddComponent<RectTransform>().gameObject.SetActive(false);
             panel.gameObject.SetActive(true);
+            return panel;
         }
 
         static Sprite[] HeroSprites()
@@ -92,13 +97,26 @@ namespace Game.Tests
             BattlePrefabs.BootReturningPlayer();
             GuiRivalScreen rivalScreen = RivalScreen();
             // The leaderboard result shows the world map: the map's result screen.
-            GameObject leaderboardResult = GUIController.Instance.transform.Find("GuiLeaderboardResult").gameObject;
-            leaderboardResult.AddComponent<GuiMapResult>();
+            GUIController.Instance.transform.Find("GuiLeaderboardResult").gameObject.AddComponent<GuiMapResult>();
             WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
             Assert.Equal(WorldMapController.World.Nurgrim, Worlds.CurrentWorld);
             Assert.Equal(7, Grid.GetHexMapTiles().Count);
             Field(1, 1).ActionSelectTile();
 
+            WinBattle(rivalScreen);
+
+            Assert.True(Field(1, 1).IsOwnedByPlayer());
+            Assert.Equal(1, Worlds.GetOwnPlayerScore());
+            // The map's camera has moved in for the conquest.
+            EngineLoop.Run(1.5f);
+            Assert.Equal(45f, HexMapCamera.Instance.GetComponent<Camera>().fieldOfView);
+        }
+
+        /// A battle from the main screen, won by the player alone in it (the bots collect nothing):
+        /// its game result, then the leaderboard result with the map's result; the rival screen's
+        /// animation ends.
+        static void WinBattle(GuiRivalScreen rivalScreen)
+        {
             Balancing.Instance.RoundTimeInSeconds = 20;
             BattlePrefabs.PlayFromMainScreen();
             foreach (Mercenary soldiers in UnitCreator.Instance.Mercenaries.FindAll(m => m.gameObject.activeInHierarchy).GetRange(0, 2))
@@ -106,14 +124,55 @@ namespace Game.Tests
             GameObject gameResult = GUIController.Instance.transform.Find("GuiGameResult").gameObject;
             Assert.True(EngineLoop.RunUntil(() => gameResult.activeSelf, 1500));
             gameResult.GetComponent<GuiGameResult>().ActionClose();
-            Assert.True(leaderboardResult.activeSelf);
+            Assert.True(GUIController.Instance.transform.Find("GuiLeaderboardResult").gameObject.activeSelf);
             EndRivalAnimation(rivalScreen);
+        }
 
-            Assert.True(Field(1, 1).IsOwnedByPlayer());
-            Assert.Equal(1, Worlds.GetOwnPlayerScore());
-            // The map's camera has moved in for the conquest.
+        [Fact]
+        public void AfterTheTutorialTheMapTutorialLeadsToTheFirstConquestAndTheMapGoesOnAfterIt()
+        {
+            BattlePrefabs.BootReturningPlayer();
+            Assert.Equal(163, FjordUIDialog.Instance.CurrentDialogIndex);
+            Assert.True(FjordUIDialog.Instance.IsDialogOpen());
+            GuiRivalScreen rivalScreen = RivalScreen();
+            UiHexMapProgression progression = ProgressionPanel();
+            GUIController.Instance.transform.Find("GuiLeaderboardResult").gameObject.AddComponent<GuiMapResult>();
+            WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
+
+            // The player reads the dialog and taps it away: the tutorial's rival appears.
+            EngineLoop.Run(3f);
+            FjordUIDialog.Instance.ActionCloseDialog();
             EngineLoop.Run(1.5f);
-            Assert.Equal(45f, HexMapCamera.Instance.GetComponent<Camera>().fieldOfView);
+            Assert.False(FjordUIDialog.Instance.IsDialogOpen());
+            Assert.Equal("Badboy", Get<UnityEngine.UI.Text>(progression, "nextPlayerText").text);
+            Assert.Equal(Vector3.one, Get<Transform>(progression, "nextPlayerImages").localScale);
+
+            var tileButton = Screen<TutorialHexMapTileButton>();
+            tileButton.gameObject.SetActive(true);
+            tileButton.ActionClicked();
+            HexMapTile enemyTile = Worlds.GetSelectedHexMapTile();
+            Assert.NotNull(enemyTile);
+            Assert.Same(TutorialController.Instance.TutorialEnemyTile, enemyTile);
+            Assert.Equal(7, TutorialController.Instance.CurrentTutorialStep);
+
+            WinBattle(rivalScreen);
+            Assert.True(enemyTile.IsOwnedByPlayer());
+            Assert.Equal(8, ObscuredPrefs.GetInt("TutorialStep"));
+
+            // The map's animation ends; a field next to the first is taken in the next battle.
+            Assert.True(EngineLoop.RunUntil(() => !Worlds.IsWorldMapAnimationActive, 1200));
+            GUIController.Instance.ActionLeaveBattle();
+            HexMapTile nextTile = Grid.GetHexMapTiles().Find(Grid.IsAttackable);
+            nextTile.ActionSelectTile();
+            Assert.Same(nextTile, Worlds.GetSelectedHexMapTile());
+            UnityEngine.UI.Text fieldCount = Get<UnityEngine.UI.Text>(progression, "ownPlayerFieldCountText");
+            int fields = int.Parse(fieldCount.text);
+            WinBattle(rivalScreen);
+            Assert.True(nextTile.IsOwnedByPlayer());
+            // The progression panel counts the field and ends the map's animation.
+            Assert.True(EngineLoop.RunUntil(() => !Worlds.IsWorldMapAnimationActive, 1200));
+            Assert.Equal((fields + 1).ToString(), fieldCount.text);
+            AssertNoExceptions();
         }
 
         [Fact]

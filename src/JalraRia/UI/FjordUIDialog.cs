@@ -71,7 +71,7 @@ namespace JalraRia.UI
 
         /// <summary>
         /// Both events pass CurrentDialogIndex; Closed is raised only from CloseDialog while a
-        /// tutorial or hero tutorial is running.
+        /// tutorial, hero or map tutorial is running.
         /// </summary>
         public static event OnTutorialDialogClosedHandler OnTutorialDialogClosed;
         public static event OnTutorialDialogOpenedHandler OnTutorialDialogOpened;
@@ -283,7 +283,8 @@ namespace JalraRia.UI
                 menuBlackBackground.SetActive(false);
                 blackBackground.SetActive(false);
                 FjordDialogController.Instance.IsFjordDialogOpen = false;
-                if (TutorialController.Instance.IsInTutorial || TutorialController.Instance.IsPlayingHeroTutorial)
+                if (TutorialController.Instance.IsInTutorial || TutorialController.Instance.IsPlayingHeroTutorial
+                    || TutorialController.Instance.IsPlayingMapTutorial)
                 {
                     if (OnTutorialDialogClosed != null)
                     {
@@ -381,11 +382,12 @@ namespace JalraRia.UI
         #region Private methods
         private void ShowDialog(int dialogIndex = 0, Enums.FjordDialogCharacter character = Enums.FjordDialogCharacter.SoldierNeutral, Enums.FjordDialogTrigger trigger = Enums.FjordDialogTrigger.Tutorial, Enums.FjordDialogLayout layout = Enums.FjordDialogLayout.TapContinue)
         {
-            // Outside a tutorial or hero tutorial only dialog index 1 is shown; every other call
+            // Outside a tutorial, hero or map tutorial only dialog index 1 is shown; every other call
             // returns here without changing any state.
             if (!TutorialController.Instance.IsInTutorial 
                 && dialogIndex != 1 
-                && !TutorialController.Instance.IsPlayingHeroTutorial)
+                && !TutorialController.Instance.IsPlayingHeroTutorial
+                && !TutorialController.Instance.IsPlayingMapTutorial)
             {
                 return;
             }
