@@ -15,7 +15,6 @@ namespace Game.Tests
     {
         static int Gold { get { return Nation.Gold; } }
 
-        static FeedbackScreen OpenFeedback { get { return UIFeedbackController.Instance.CurrentFeedbackScreen; } }
 
         /// The game starts (again, after the player sent it to the background and quit); the
         /// rewarded video it asks for once the save is loaded loads, and plays to its end, only when

@@ -23,6 +23,20 @@ namespace Game.Tests
             typeof(Debug).GetField("logged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
+        /// The open feedback screen.
+        protected static FeedbackScreen OpenFeedback { get { return UIFeedbackController.Instance.CurrentFeedbackScreen; } }
+
+        /// A feedback panel as the scene holds it: its behaviour on the feedback controller's panel
+        /// of that field, its wiring filled, closed for the game to open.
+        protected static T FeedbackPanel<T>(string field) where T : MonoBehaviour
+        {
+            GameObject panel = UIFeedbackController.Instance.transform.Find(field).gameObject;
+            panel.SetActive(false);
+            T screen = panel.AddComponent<T>();
+            SceneWiring.Fill(screen);
+            return screen;
+        }
+
         public virtual void Dispose()
         {
             EngineLoop.Reset();

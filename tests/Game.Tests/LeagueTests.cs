@@ -69,17 +69,6 @@ namespace Game.Tests
                 if (prefab.GetComponent(type) == null) SceneWiring.Fill(prefab.AddComponent(type));
         }
 
-        // A feedback panel of the scene: its behaviour on the feedback controller's panel, closed.
-        static T Feedback<T>(string field) where T : MonoBehaviour
-        {
-            GameObject panel = Part(UIFeedbackController.Instance, field);
-            panel.SetActive(false);
-            T screen = panel.AddComponent<T>();
-            SceneWiring.Fill(screen);
-            return screen;
-        }
-
-        static FeedbackScreen OpenFeedback { get { return UIFeedbackController.Instance.CurrentFeedbackScreen; } }
 
         static UISinglePlayerLeagueEntry Entry(UILeagueJoinScreen screen, int teamId)
         {
@@ -95,9 +84,9 @@ namespace Game.Tests
         public void AppliedPlayerJoinsTheLeagueAfterTheVerificationTime()
         {
             StartSeason();
-            var verification = Feedback<UILeagueApplicationVerification>("LeagueApplicationVerification");
-            var allow = Feedback<JalraRia.UI.Feedback.UIAllowNotifications>("AllowNotifications");
-            var join = Feedback<UILeagueJoinTeam>("LeagueJoinTeam");
+            var verification = FeedbackPanel<UILeagueApplicationVerification>("LeagueApplicationVerification");
+            var allow = FeedbackPanel<JalraRia.UI.Feedback.UIAllowNotifications>("AllowNotifications");
+            var join = FeedbackPanel<UILeagueJoinTeam>("LeagueJoinTeam");
             // The player declined notifications (the tutorial's last dialog).
             RemoteNotificationController.Instance.ChangedNotificationSettings(false);
             UILeagueJoinScreen screen = OpenLeague();
@@ -129,9 +118,9 @@ namespace Game.Tests
         public void TeamFilledDuringTheVerificationRefusesTheJoinAndShowsFull()
         {
             StartSeason(maxTeamSize: 1);
-            var join = Feedback<UILeagueJoinTeam>("LeagueJoinTeam");
-            var failure = Feedback<UILeagueJoinFailure>("LeagueJoinFailure");
-            var verification = Feedback<UILeagueApplicationVerification>("LeagueApplicationVerification");
+            var join = FeedbackPanel<UILeagueJoinTeam>("LeagueJoinTeam");
+            var failure = FeedbackPanel<UILeagueJoinFailure>("LeagueJoinFailure");
+            var verification = FeedbackPanel<UILeagueApplicationVerification>("LeagueApplicationVerification");
             UILeagueJoinScreen screen = OpenLeague();
             Entry(screen, 1).ActionOnApplyForTeam();
             verification.ActionOnOk();
@@ -159,7 +148,7 @@ namespace Game.Tests
         public void AnInviteSharedFromItsCardIsShownAsBeingChecked()
         {
             BootReturningPlayer(null);
-            var processing = Feedback<UILeagueInviteProcessing>("LeagueInviteProcessing");
+            var processing = FeedbackPanel<UILeagueInviteProcessing>("LeagueInviteProcessing");
             // The invite grid with its first card, as the scene holds it.
             UILeagueInviteEntry card = null;
             Screen<UILeagueInviteGrid>(grid =>

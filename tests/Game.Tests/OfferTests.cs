@@ -16,7 +16,6 @@ namespace Game.Tests
 
         static int Rubies { get { return Player.Instance.Rubies; } }
 
-        static FeedbackScreen OpenFeedback { get { return UIFeedbackController.Instance.CurrentFeedbackScreen; } }
 
         static string Sale(string productId, int hoursLeft)
         {
@@ -95,7 +94,7 @@ namespace Game.Tests
                 EngineLoop.Run(1.5f);
                 Assert.True(SpecialOfferController.IsSpecialOfferActive);
                 // The hero screen, opened next, announces the offer.
-                Screen<GuiHeroMenu>(Get<GameObject>(MainUIController.Instance, "PanelHeroScreen"));
+                HeroScreen();
                 MainUIController.Instance.OpenScreen(GameScreen.Hero);
                 Assert.True(announcer.gameObject.activeSelf);
                 Assert.Equal("Bjoern the Shieldbearer", Get<UnityEngine.UI.Text>(storeEntry, "TextProductName").text);

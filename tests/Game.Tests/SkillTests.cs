@@ -96,11 +96,8 @@ namespace Game.Tests
             // The player owns a shield card too, not selected.
             SkillCardController.Instance.AddSkillCardToInventory(CardId(ActiveSkillType.Schild), 1, false);
             // The feedback controller's quick equip panel, with its card prefab.
-            var panel = (GameObject)typeof(UIFeedbackController).GetField("QuickEquipSkillCard", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .GetValue(UIFeedbackController.Instance);
-            panel.SetActive(false);
-            var quickEquip = panel.AddComponent<JalraRia.UI.UIQuickEquipActiveSkill>();
-            SceneWiring.Fill(quickEquip);
+            var quickEquip = FeedbackPanel<JalraRia.UI.UIQuickEquipActiveSkill>("QuickEquipSkillCard");
+            GameObject panel = quickEquip.gameObject;
             GameObject card = Prefab("QuickEquipCard", typeof(JalraRia.UI.UISkillCard));
             SceneWiring.Fill(card.GetComponent<JalraRia.UI.UISkillCard>());
             Set(quickEquip, "skillEntryPref", card);
