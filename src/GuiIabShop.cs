@@ -125,10 +125,10 @@ public class GuiIabShop : MonoBehaviour
         chestPowerUp = Balancing.Instance.ChestPowerUp.Clone();
         dailyOffers = Balancing.Instance.DailyOffers;
 
-        // The screen's chest tiles show the gold, XP and power-up chest, its daily tiles the daily
-        // offers in their order; a tile without an offer stays hidden.
+        // The screen's chest tiles show the gold, XP, power-up and ad chest, its daily tiles the
+        // daily offers in their order; a tile without an offer stays hidden.
         GuiChestOffer[] chestTiles = GetComponentsInChildren<GuiChestOffer>(true);
-        ChestOffer[] chests = { chestGold, chestXp, chestPowerUp };
+        ChestOffer[] chests = { chestGold, chestXp, chestPowerUp, Balancing.Instance.ChestAd.Clone() };
         for (int i = 0; i < chestTiles.Length && i < chests.Length; i++)
             chestTiles[i].InitChestOffer(chests[i]);
         GuiDailyOffer[] dailyTiles = GetComponentsInChildren<GuiDailyOffer>(true);

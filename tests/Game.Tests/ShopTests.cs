@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Billing;
+using GoogleMobileAds.Api;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -193,6 +194,28 @@ namespace Game.Tests
             dailies[2].ActionBuy();
             Assert.Equal(505, Rubies);
             Assert.Equal(potions + 2, BuffController.Instance.GetPotionAmount(20));
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheShopsAdChestTilePlaysAVideoAndOpensTheChest()
+        {
+            // The ad network fills the video that the game asks for at its start, and rewards it.
+            RewardBasedVideoAd.TestNextLoadSucceeds = true;
+            RewardBasedVideoAd.TestNextReward = new AdMobReward("coins", 1);
+            BootReturningPlayer();
+            FeedbackPanel<GuiChestPreview>("ChestPreview");
+            // The shop screen with its four chest tiles.
+            GameObject panel = Get<GameObject>(MainUIController.Instance, "PanelShopScreen");
+            Screen<GuiIabShop>(panel);
+            GuiChestOffer[] chests = Enumerable.Range(0, 4).Select(i => Screen<GuiChestOffer>(null, panel.transform)).ToArray();
+            int gold = Gold, rubies = Rubies;
+            OpenShop();
+
+            chests[3].ActionBuy();
+            Assert.Equal(FeedbackScreen.ChestResult, UIFeedbackController.Instance.CurrentFeedbackScreen);
+            // The ad chest holds 50 to 149 gold or 1 to 3 rubies.
+            Assert.True(Gold - gold >= 50 || Rubies - rubies >= 1);
             AssertNoExceptions();
         }
 
