@@ -53,6 +53,38 @@ namespace JalraRia.UI
         }
 
         /// <summary>
+        /// The side menu's tab toggles: a tab turned on opens its page, as the main screen opens
+        /// them; a tab turned off does nothing.
+        /// </summary>
+        public void ActionShowHero(bool show)
+        {
+            ShowTab(show, GameScreen.Hero);
+        }
+
+        public void ActionShowSkillCards(bool show)
+        {
+            ShowTab(show, GameScreen.SkillCardMenu);
+        }
+
+        public void ActionShowPotions(bool show)
+        {
+            ShowTab(show, GameScreen.Potions);
+        }
+
+        public void ActionShowTreasureRoom(bool show)
+        {
+            ShowTab(show, GameScreen.TreasureChamber);
+        }
+
+        private static void ShowTab(bool show, GameScreen page)
+        {
+            if (show)
+            {
+                MainUIController.Instance.OpenScreen(GameScreen.Upgrades, page);
+            }
+        }
+
+        /// <summary>
         /// Where a reward of the given type flies to: its counter, or the tab of its page. A type
         /// without a target (or an unset one) uses the screen's own position.
         /// </summary>
