@@ -191,6 +191,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACardUsedUpInAMatchCannotBeUsedAgain()
+        {
+            PlayWithCards(ActiveSkillType.Dragon);
+            ActiveSkill dragon = Me.GetActiveSkill(ActiveSkillType.Dragon);
+            ActiveSkillData card = dragon.GetActiveSkillData();
+            while (card.Amount > 0)
+            {
+                Assert.True(dragon.UseSkill(null));
+                EngineLoop.Run(card.CoolDown + 1f);
+            }
+
+            Assert.Equal(ActiveSkillState.NotUsable, dragon.GetActiveSkillState());
+            Assert.False(dragon.UseSkill(null));
+        }
+
+        [Fact]
         public void TheRangeAttackCardAimsThenItsArrowsHitTheSwarmsInTheTargetZone()
         {
             PlayWithCards(ActiveSkillType.RangeAttack);

@@ -104,10 +104,16 @@ namespace JalraRia.ActiveSkills
         }
 
         /// <summary>
-        /// Cools down for coolDown seconds, then the skill is usable again.
+        /// Cools down for coolDown seconds, then the skill is usable again; a used-up skill stays
+        /// not usable.
         /// </summary>
         public virtual void StartCoolDown()
         {
+            if (skillState == ActiveSkillState.NotUsable && ActiveSkillData != null && ActiveSkillData.Amount <= 0)
+            {
+                return;
+            }
+
             CancelInvoke("EndCoolDown");
             if (coolDown <= 0f)
             {
