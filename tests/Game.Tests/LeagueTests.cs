@@ -353,6 +353,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALiveMissionRunningWhenItsMatchEndsEndsWithItAndItsPot()
+        {
+            BattlePrefabs.BootReturningPlayer();
+            Balancing.Instance.RoundTimeInSeconds = 20;
+            BattlePrefabs.PlayFromMainScreen();
+            LiveMissionController missions = LiveMissionController.Instance;
+            missions.TriggerLiveMission(LiveMissionType.GoldenGoat);
+            Assert.True(EngineLoop.RunUntil(() => !PhotonNetwork.inRoom, 1500));
+            GUIController.Instance.ActionLeaveBattle();
+            EngineLoop.Run(1f);
+
+            BattlePrefabs.PlayFromMainScreen();
+
+            Assert.Equal(LiveMissionType.None, missions.GetCurrentLiveMissionType());
+            Assert.Equal(0, missions.GetCurrentScorePot());
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void ABotThatWinsALiveMissionGetsThePotAsPoints()
         {
             BattlePrefabs.BootReturningPlayer();

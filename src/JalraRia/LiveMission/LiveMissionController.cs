@@ -251,6 +251,14 @@ namespace JalraRia.LiveMission
             ScheduleNextMission();
         }
 
+        /// <summary>
+        /// The running mission and its pot end with their match, as when the game is cancelled.
+        /// </summary>
+        private void OnLeftRoom()
+        {
+            HandleOnCancelGame(false);
+        }
+
         private void OnPhotonPlayerConnected(PhotonPlayer newPlayer)
         {
             if (PhotonNetwork.isMasterClient && CurrentLiveMission.IsRunning && photonView != null)
