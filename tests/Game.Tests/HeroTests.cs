@@ -1,4 +1,5 @@
 using JalraRia;
+using JalraRia.ActiveSkills;
 using JalraRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -149,10 +150,55 @@ namespace Game.Tests
             for (int tap = 0; tap < 10; tap++) game.ActionOnReduceTapsToClose();
 
             Assert.Equal(GameScreen.Hero, MainUIController.Instance.CurrentGameScreen);
-            Assert.Equal("Hero.Mjolnar.Name", Get<Text>(menu, "textHeroName").text);
+            Assert.Equal("Mjolnar the Thunderer", Get<Text>(menu, "textHeroName").text);
             Assert.Equal(SkillState.Rented, skill.SkillState);
             Assert.Equal(400, (int)Nation.Gold);
             AssertNoExceptions();
+        }
+
+        /// The forge's details, the hero screen with its skills' details and a selected skill card
+        /// show the names and descriptions that the shipped data names, from Localization.csv.
+        [Fact]
+        public void TheForgeTheHeroScreenAndTheSkillCardsShowTheShippedDatasNames()
+        {
+            BootReturningPlayer();
+            var forge = Screen<GuiForgeMenu>(Get<GameObject>(MainUIController.Instance, "PanelForgeScreen"));
+            var details = Screen<GuiUpgradeDetails>(null, forge.transform);
+            details.gameObject.SetActive(true);
+            MainUIController.Instance.OpenScreen(GameScreen.Forge);
+            foreach (ArmyUpgrade upgrade in UpgradeController.Instance.GetArmyUpgrades())
+            {
+                forge.ActionSelectedUpgrade(upgrade);
+                AssertShown(details, "textUpgradeName", "textUpgradeDescription");
+            }
+
+            GuiHeroMenu menu = OpenHeroScreen();
+            details = Screen<GuiUpgradeDetails>(null, menu.transform);
+            details.gameObject.SetActive(true);
+            foreach (Hero hero in Nation.Heroes.Values)
+            {
+                menu.ActionSelectHero(hero);
+                Assert.NotEqual(hero.NameKey, Get<Text>(menu, "textHeroName").text);
+                foreach (HeroSkill skill in hero.GetHeroSkills())
+                {
+                    menu.ActionSelectSkill(skill);
+                    AssertShown(details, "textUpgradeName", "textUpgradeDescription");
+                }
+            }
+
+            var card = Screen<UISelectedSkillCard>();
+            card.gameObject.SetActive(true);
+            foreach (ActiveSkillData skillData in SkillCardController.Instance.GetAllSkillDatas().Values)
+            {
+                card.InitSkillCard(skillData, true);
+                AssertShown(card, "selectedSkillCardText");
+            }
+            AssertNoExceptions();
+        }
+
+        static void AssertShown(object screen, params string[] texts)
+        {
+            foreach (string text in texts) Assert.NotEmpty(Get<Text>(screen, text).text);
         }
     }
 }
