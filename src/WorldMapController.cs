@@ -63,6 +63,7 @@ public class WorldMapController : MonoBehaviour
 	private readonly Dictionary<string, PlayerData> knownPlayers = new Dictionary<string, PlayerData>();
 	private int nextPlayerHero = -1;
 	private bool isBattleWon;
+	private bool isAppStartWorldLoaded;
 
 	public World CurrentWorld
 	{
@@ -100,11 +101,30 @@ public class WorldMapController : MonoBehaviour
 	private void OnEnable()
 	{
 		GuiMapResult.OnGameHasCorrectFinished += HandleOnGameHasCorrectFinished;
+		MainUIController.OnRefreshScreen += HandleOnRefreshScreen;
 	}
 
 	private void OnDisable()
 	{
 		GuiMapResult.OnGameHasCorrectFinished -= HandleOnGameHasCorrectFinished;
+		MainUIController.OnRefreshScreen -= HandleOnRefreshScreen;
+	}
+
+	/// <summary>
+	/// At the app's start past the map tutorial (step 8 on), the main screen, once up, shows the
+	/// player's world with the map's app-start animation: active from the world's load (the
+	/// progression panel inits) until the map's camera has zoomed back (HexMapCamera ends it).
+	/// </summary>
+	private void HandleOnRefreshScreen(GameScreen gameScreen, object parameter, object parameter2)
+	{
+		if (gameScreen != GameScreen.MainScreen || isAppStartWorldLoaded || !MainUIController.Instance.IsAfterAppStart()
+			|| TutorialController.Instance.CurrentTutorialStep < 8)
+		{
+			return;
+		}
+		isAppStartWorldLoaded = true;
+		IsWorldMapAnimationActive = true;
+		LoadWorld(GetHighestUnlockedWorld());
 	}
 
 	/// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Gamelogic.Grids2;
 using JalraRia.ActiveSkills;
@@ -128,14 +130,16 @@ namespace Game.Tests
             EndRivalAnimation(rivalScreen);
         }
 
-        [Fact]
-        public void AfterTheTutorialTheMapTutorialLeadsToTheFirstConquestAndTheMapGoesOnAfterIt()
+        /// A returning player after the tutorial, on the map's UI as the scene holds it, picks the
+        /// world Nurgrim and plays the map tutorial: dialog 163 read and tapped away (the tutorial's
+        /// rival appears), the tutorial's field tapped, and its battle won (step 8 saved).
+        HexMapTile PlayMapTutorial(out GuiRivalScreen rivalScreen, out UiHexMapProgression progression)
         {
             BattlePrefabs.BootReturningPlayer();
             Assert.Equal(163, FjordUIDialog.Instance.CurrentDialogIndex);
             Assert.True(FjordUIDialog.Instance.IsDialogOpen());
-            GuiRivalScreen rivalScreen = RivalScreen();
-            UiHexMapProgression progression = ProgressionPanel();
+            rivalScreen = RivalScreen();
+            progression = ProgressionPanel();
             GUIController.Instance.transform.Find("GuiLeaderboardResult").gameObject.AddComponent<GuiMapResult>();
             WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
 
@@ -158,6 +162,15 @@ namespace Game.Tests
             WinBattle(rivalScreen);
             Assert.True(enemyTile.IsOwnedByPlayer());
             Assert.Equal(8, ObscuredPrefs.GetInt("TutorialStep"));
+            return enemyTile;
+        }
+
+        [Fact]
+        public void AfterTheTutorialTheMapTutorialLeadsToTheFirstConquestAndTheMapGoesOnAfterIt()
+        {
+            GuiRivalScreen rivalScreen;
+            UiHexMapProgression progression;
+            PlayMapTutorial(out rivalScreen, out progression);
 
             // The map's animation ends; a field next to the first is taken in the next battle.
             Assert.True(EngineLoop.RunUntil(() => !Worlds.IsWorldMapAnimationActive, 1200));
@@ -172,6 +185,65 @@ namespace Game.Tests
             // The progression panel counts the field and ends the map's animation.
             Assert.True(EngineLoop.RunUntil(() => !Worlds.IsWorldMapAnimationActive, 1200));
             Assert.Equal((fields + 1).ToString(), fieldCount.text);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void AStartPastTheMapTutorialShowsThePlayersWorldWhoseStartAnimationRunsTheStartPanelsToTheRefusedLicence()
+        {
+            HexMapTile tutorialField = PlayMapTutorial(out _, out _);
+            Assert.True(EngineLoop.RunUntil(() => !Worlds.IsWorldMapAnimationActive, 1200));
+            GUIController.Instance.ActionLeaveBattle();
+
+            // The player sends the game to the background and starts it again, on the same map UI.
+            EngineLoop.Broadcast("OnApplicationPause", true);
+            Application.Quit();
+            EngineLoop.Reset();
+            GameStart.Boot();
+            RivalScreen();
+            UiHexMapProgression progression = ProgressionPanel();
+            var changeLog = FeedbackPanel<JalraRia.UI.Feedback.UIChangeLog>("ChangeLog");
+            var sale = FeedbackPanel<GuiPanelInappSale>("InappSale");
+            var licences = new List<AN_LicenseStatusCode>();
+            Action<AN_LicenseRequestResult> onLicence = result => licences.Add(result.Status);
+            AN_LicenseManager.OnLicenseRequestResult += onLicence;
+            try
+            {
+                Assert.True(EngineLoop.RunUntil(() => MainUIController.Instance.CurrentGameScreen == GameScreen.MainScreen, 600));
+
+                // No world tapped: the main screen shows the player's world and field, and the map's
+                // start animation runs the start panels.
+                Assert.Equal(WorldMapController.World.Nurgrim, Worlds.CurrentWorld);
+                HexMapTile ownField = Grid.GetHexMapTile(tutorialField.ID);
+                Assert.True(ownField.IsOwnedByPlayer());
+                Assert.Equal("1", Get<UnityEngine.UI.Text>(progression, "ownPlayerFieldCountText").text);
+                Assert.True(Worlds.IsWorldMapAnimationActive);
+                Assert.NotNull(Get<Coroutine>(JalraRia.AppStartPanelsController.Instance, "checkStartPopupsTask"));
+
+                // The panels wait while the change log is open, and the starter pack's sale over it
+                // as the logo goes idle; the player closes both.
+                EngineLoop.Run(3f);
+                Assert.True(Worlds.IsWorldMapAnimationActive);
+                Assert.Equal(FeedbackScreen.ChangeLog, OpenFeedback);
+                // Taps on the map wait for the animation.
+                ownField.ActionSelectTile();
+                Assert.NotSame(ownField, Worlds.GetSelectedHexMapTile());
+                Assert.True(EngineLoop.RunUntil(() => OpenFeedback == FeedbackScreen.IABSalePackage, 300));
+                Assert.Empty(licences);
+                sale.ActionClose();
+                changeLog.ActionClose();
+                Assert.True(EngineLoop.RunUntil(() => OpenFeedback == FeedbackScreen.RegionLock, 300));
+                Assert.Equal(new[] { AN_LicenseStatusCode.NOT_LICENSED }, licences);
+
+                // The map's camera has zoomed back: the animation ends and the map takes taps.
+                Assert.True(EngineLoop.RunUntil(() => !Worlds.IsWorldMapAnimationActive, 300));
+                ownField.ActionSelectTile();
+                Assert.Same(ownField, Worlds.GetSelectedHexMapTile());
+            }
+            finally
+            {
+                AN_LicenseManager.OnLicenseRequestResult -= onLicence;
+            }
             AssertNoExceptions();
         }
 
