@@ -8,9 +8,9 @@ namespace Game.Tests
     /// Job 1: the start and the start panels.
     public class StartTests : GameTest
     {
-        /// The rival screen's animation after the app's start ends with its clip event, which
-        /// starts the world map's animation; that runs the start panels, which wait until the
-        /// player has closed the open feedback screens (the change log).
+        /// The rival screen's conquest animation ends with its clip event, which starts the world
+        /// map's animation; that runs the start panels only after the app's start and outside the
+        /// tutorial; they wait until the player has closed the open feedback screens.
         static void RunStartPanels()
         {
             // The starter pack's sale panel opens when the logo goes idle, about 5 s after the main screen.
@@ -20,21 +20,29 @@ namespace Game.Tests
             EngineLoop.Run(5f);
         }
 
+        /// A player past the map tutorial (its step 8 saved) starts the game: the main screen's map
+        /// plays its start animation, which starts the start panels. They wait until the player has
+        /// closed (with the back key) the feedback screens that the start opens: the change log, and
+        /// the starter pack's sale over it as the logo goes idle, about 5 s after the main screen.
+        /// balancing: the values the server sends meanwhile, if any.
+        static void StartPastTheMapTutorial(string balancing = null)
+        {
+            ObscuredPrefs.SetInt("TutorialStep", 8);
+            GameStart.Boot();
+            Assert.True(EngineLoop.RunUntil(() => MainUIController.Instance.CurrentGameScreen == GameScreen.MainScreen));
+            if (balancing != null) Balancing.Instance.LoadValues(new JSONObject(balancing));
+            EngineLoop.Run(6f);
+            UIFeedbackController.Instance.CloseAllFeedbackScreens();
+            EngineLoop.Run(5f);
+        }
+
         [Fact]
         public void StartOpensTheMainScreenAndTheStartPanelsStopAtTheLicenceCheckWhoseOkSavesAndQuits()
         {
-            GameStart.BootPastTutorial();
-            Assert.Equal(GameScreen.MainScreen, MainUIController.Instance.CurrentGameScreen);
-            WorldMapTests.WorldButton(WorldMapController.World.Nurgrim, 1).ActionSelectWorld();
-            HexMapTile field = WorldMapController.Instance.GetHexGridBehaviour().GetHexMapTiles()[0];
-            field.ActionSelectTile();
-
-            RunStartPanels();
+            StartPastTheMapTutorial();
 
             Assert.Equal(FeedbackScreen.RegionLock, UIFeedbackController.Instance.CurrentFeedbackScreen);
             Assert.False(FjordDialogController.Instance.IsFjordDialogOpen);
-            // No battle was won: the rival's animation took no field.
-            Assert.False(field.IsOwnedByPlayer());
 
             // The region lock panel's OK opens the game's page, saves and quits.
             var regionLock = UIFeedbackController.Instance.transform.Find("RegionLock").gameObject.AddComponent<JalraRia.UI.Feedback.UIRegionLock>();
@@ -52,15 +60,11 @@ namespace Game.Tests
         [Fact]
         public void TheSignatureCheckRefusesAloneAndAMatchingOneLetsThePanelsGoOn()
         {
-            GameStart.BootPastTutorial();
-            Balancing.Instance.LoadValues(new JSONObject("{\"IsAppLicensingCheckEnabled\": false}"));
-            RunStartPanels();
+            StartPastTheMapTutorial("{\"IsAppLicensingCheckEnabled\": false}");
             Assert.Equal(FeedbackScreen.RegionLock, UIFeedbackController.Instance.CurrentFeedbackScreen);
 
             EngineLoop.Reset();
-            GameStart.BootPastTutorial();
-            Balancing.Instance.LoadValues(new JSONObject("{\"IsAppLicensingCheckEnabled\": false, \"Signature\": \"" + Helpers.GetSignatureHash() + "\"}"));
-            RunStartPanels();
+            StartPastTheMapTutorial("{\"IsAppLicensingCheckEnabled\": false, \"Signature\": \"" + Helpers.GetSignatureHash() + "\"}");
             // Past the checks the panels go on to the update panel, which shows the change log again.
             Assert.Equal(FeedbackScreen.ChangeLog, UIFeedbackController.Instance.CurrentFeedbackScreen);
         }
