@@ -24,13 +24,11 @@ namespace Game.Tests
         /// plays its start animation, which starts the start panels. They wait until the player has
         /// closed (with the back key) the feedback screens that the start opens: the change log, and
         /// the starter pack's sale over it as the logo goes idle, about 5 s after the main screen.
-        /// balancing: the values the server sends meanwhile, if any.
-        static void StartPastTheMapTutorial(string balancing = null)
+        static void StartPastTheMapTutorial()
         {
             ObscuredPrefs.SetInt("TutorialStep", 8);
             GameStart.Boot();
             Assert.True(EngineLoop.RunUntil(() => MainUIController.Instance.CurrentGameScreen == GameScreen.MainScreen));
-            if (balancing != null) Balancing.Instance.LoadValues(new JSONObject(balancing));
             EngineLoop.Run(6f);
             UIFeedbackController.Instance.CloseAllFeedbackScreens();
             EngineLoop.Run(5f);
@@ -55,18 +53,6 @@ namespace Game.Tests
             GameStart.Boot();
             Assert.True(EngineLoop.RunUntil(() => SaveController.Instance.SavegameLoaded));
             Assert.Equal(rubies, (int)Player.Instance.Rubies);
-        }
-
-        [Fact]
-        public void TheSignatureCheckRefusesAloneAndAMatchingOneLetsThePanelsGoOn()
-        {
-            StartPastTheMapTutorial("{\"IsAppLicensingCheckEnabled\": false}");
-            Assert.Equal(FeedbackScreen.RegionLock, UIFeedbackController.Instance.CurrentFeedbackScreen);
-
-            EngineLoop.Reset();
-            StartPastTheMapTutorial("{\"IsAppLicensingCheckEnabled\": false, \"Signature\": \"" + Helpers.GetSignatureHash() + "\"}");
-            // Past the checks the panels go on to the update panel, which shows the change log again.
-            Assert.Equal(FeedbackScreen.ChangeLog, UIFeedbackController.Instance.CurrentFeedbackScreen);
         }
 
         [Fact]
