@@ -145,6 +145,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheUpgradesScreensTreasureRoomTabOpensTheTreasureRoom()
+        {
+            UIUpgradeScreen upgradeScreen = BootToMainScreen();
+            MainUIController.Instance.OpenScreen(GameScreen.Upgrades, GameScreen.Potions);
+
+            upgradeScreen.ActionShowTreasureRoom(true);
+
+            Assert.Equal(GameScreen.TreasureChamber, MainUIController.Instance.CurrentGameScreen);
+            Assert.True(Get<UiTreasureRoom>(upgradeScreen, "treasureRoom").gameObject.activeInHierarchy);
+            Assert.False(Get<GuiShopPotionsMenu>(upgradeScreen, "potionsMenu").gameObject.activeSelf);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void PlayWithAFreeCardSlotInTheTreasureRoomAsksAndItsEquipOpensTheSkillCardMenu()
         {
             UIUpgradeScreen upgradeScreen = BootToMainScreen();

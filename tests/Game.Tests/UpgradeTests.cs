@@ -57,27 +57,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheUpgradesScreensTreasureRoomTabOpensTheTreasureRoom()
-        {
-            BootReturningPlayer();
-            // The upgrades screen as the main UI holds it, with its potion, skill card and treasure room pages.
-            var upgrades = Screen<JalraRia.UI.UIUpgradeScreen>(Get<GameObject>(MainUIController.Instance, "PanelUpgradesScreen"));
-            var potions = Screen<GuiShopPotionsMenu>(null, upgrades.transform);
-            Set(upgrades, "potionsMenu", potions);
-            Set(upgrades, "skillCardMenu", Screen<JalraRia.UI.UISkillCardMenu>(null, upgrades.transform));
-            var room = Screen<JalraRia.UI.UiTreasureRoom>(null, upgrades.transform);
-            Set(upgrades, "treasureRoom", room);
-            MainUIController.Instance.OpenScreen(GameScreen.Upgrades, GameScreen.Potions);
-
-            upgrades.ActionShowTreasureRoom(true);
-
-            Assert.Equal(GameScreen.TreasureChamber, MainUIController.Instance.CurrentGameScreen);
-            Assert.True(room.gameObject.activeInHierarchy);
-            Assert.False(potions.gameObject.activeSelf);
-            AssertNoExceptions();
-        }
-
-        [Fact]
         public void TheForgesTilesShowTheArmyUpgradesInOrderAndATapSelectsOne()
         {
             BootReturningPlayer();
