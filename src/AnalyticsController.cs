@@ -433,9 +433,9 @@ public class AnalyticsController : MonoBehaviour
 	
 	public void LogException(string exception) 
 	{
-		// This is sent straight to Flurry rather than queued. It reads GameState.Instance without
-		// the null check the queued methods use.
-		if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
+		// This is sent straight to Flurry rather than queued. Without GameState.Instance the
+		// device id is unknown, so the report is sent.
+		if (!Application.isEditor && !Debug.isDebugBuild && (GameState.Instance == null || !TestDeviceIds.Contains(GameState.Instance.DeviceId)))
 		{
 			MonoSingleton<Flurry>.Instance.LogError("ExceptionEvent", exception, null);
 		}
@@ -695,14 +695,14 @@ public class AnalyticsController : MonoBehaviour
 	
 	private void OnApplicationQuit()
 	{
-		// Quit drains until the queue is empty. The rubies and gold snapshots are queued after
-		// this loop, so they remain in the queue and are not pushed here.
+		// Quit drains until the queue is empty. The rubies and gold snapshots are queued before
+		// this loop, so they are pushed here too.
+		TrackRubies();
+		TrackGold();
 		while (eventQueue.Count > 0) 
 		{
 			PushNextEventToFlurry();
 		}
-		TrackRubies();
-		TrackGold();
 	}
 	
 	#endregion //UNITY_MONOBEHAVIOUR_METHODS
