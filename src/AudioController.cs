@@ -258,6 +258,8 @@ public class AudioController : Audio
         // Needs an entry in the "Music" group with the matching Type whose Path ends with the
         // clip's name; the first such entry is used.
         var soundEffect = GetSoundEffectFromClipAndGroupInfo("Music", type, audioSource.clip);
+        if (soundEffect == null)
+            return;
         audioSource.volume = Mathf.Clamp(soundEffect.VolumeScale, 0f, 1f);
     }
 
