@@ -281,7 +281,7 @@ public class Boid : MonoBehaviour
 
             if (parentToSwarm)
             {
-                myTransform.position = moveToPosition;
+                myTransform.position = new Vector3(newParent.position.x, moveToPosition.y, newParent.position.z);
             }
             else
             {
