@@ -71,9 +71,9 @@ public class GameUICoinCounter : MonoBehaviour
             .SetEase(Ease.InOutSine)
             .SetDelay(this.delay);
 
-        // The total still counts up when either of these is missing; only the "+" text and collect
-        // animation are skipped.
-        if (animator == null || TextGoldAdd == null)
+        // The total still animates when either of these is missing or the gold went down; only the "+" text
+        // and collect animation are skipped.
+        if (animator == null || TextGoldAdd == null || !increase)
             return;
 
         TextGoldAdd.text = "+" + diff.ToString("D");
