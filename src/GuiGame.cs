@@ -297,6 +297,7 @@ public class GuiGame : MonoBehaviour
 			// reactivates it explicitly.
 			if (!active && reenable && cooldownTime > 0f)
 			{
+				splitButtonTween.Kill();
 				splitCooldown = cooldownTime;
 				ButtonSplitt.targetGraphic.color = coolDownColor;
 				// The tween drives value from 0 to 1 over cooldownTime seconds;
@@ -316,6 +317,7 @@ public class GuiGame : MonoBehaviour
 			// state.
 			if (!active && cooldownTime > 0f)
 			{
+				rangeAttackButtonTween.Kill();
 				rangeAttackCooldown = cooldownTime;
 				ButtonRangeAttackObject.SetActive(true);
 				ButtonRangeAttackCancelObject.SetActive(false);
@@ -334,6 +336,7 @@ public class GuiGame : MonoBehaviour
 			ImageFillHeroAbility.fillAmount = (active ? 0 : 1);
 			if (!active && cooldownTime > 0f)
 			{
+				heroButtonTween.Kill();
 				heroAbilityCooldown = cooldownTime;
 				ButtonHeroAbilityObject.SetActive(true);
 				ButtonHeroAbilityCancelObject.SetActive(false);
