@@ -118,7 +118,7 @@ public class GuiMainscreen : MonoBehaviour
 
 				if (worldMapController != null && worldMapController.HasSelectedMapHeroIntro() && !worldMapController.HasSeenHeroIntro(heroIdToPlay)) {
 					worldMapController.LoadHeroIntroAndJoinRoomAfter(heroIdToPlay);
-				} else if (TutorialController.Instance.IsInTutorial) {
+				} else if (worldMapController != null && TutorialController.Instance.IsInTutorial) {
 					worldMapController.LoadHeroIntroAndJoinRoomAfter(heroIdToPlay);
 				} else if (OnIntoBattleAnimationStart != null) {
 					OnIntoBattleAnimationStart(true);
