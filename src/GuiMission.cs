@@ -229,6 +229,7 @@ public class GuiMission : MonoBehaviour
 		if (MissionDone != null)
 		{
 			// Reset first so a mission that is not done never shows a leftover fill.
+			CancelInvoke("Animate");
 			MissionDone.fillAmount = 0;
 			if(done)
 				Invoke("Animate", 1f);
