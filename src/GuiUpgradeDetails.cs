@@ -38,8 +38,8 @@ public class GuiUpgradeDetails : MonoBehaviour {
     private Text textSkipUpgradeForRubiesLabel;
 
     /// <summary>
-    /// Both selections persist together, so upgrade and hero skill finish events refresh only when
-    /// their own selection matches the finished ID.
+    /// Selecting a hero skill clears the selected upgrade, and upgrade and hero skill finish events
+    /// refresh only when their own selection matches the finished ID.
     /// </summary>
     private Upgrade selectedUpgrade;
 
@@ -132,6 +132,7 @@ public class GuiUpgradeDetails : MonoBehaviour {
 
     private void InitUpgradeDetails(HeroSkill heroSkill) {
         selectedHeroSkill = heroSkill;
+        selectedUpgrade = null;
         //Set the title
         textUpgradeName.text = ScriptLocalization.Get(heroSkill.NameKey);
         textUpgradeDescription.text = ScriptLocalization.Get(heroSkill.DescriptionKey);
