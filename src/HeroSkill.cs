@@ -163,8 +163,8 @@ public class HeroSkill
     jsonSkill.AddField("SkillState", (int)this.SkillState);
     jsonSkill.AddField("IsNew", this.IsNew);
     jsonSkill.AddField("HasSeenUnlock", this.HasSeenUnlock);
-        // Writes the static maximum, not this skill's current rent count.
-        jsonSkill.AddField("RentedForThisAmountOfMatches", MaxMatchAmoutForRenting);
+        // Writes this skill's current rent count.
+        jsonSkill.AddField("RentedForThisAmountOfMatches", this.RentedForThisAmountOfMatches);
 
         return jsonSkill;
   }
