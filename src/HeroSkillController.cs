@@ -308,7 +308,9 @@ public class HeroSkillController : MonoBehaviour {
 
         // Only the flag is cleared. currentSkillUpgrade and currentHeroID keep their values, so
         // SaveValues still writes the old SkillId but a StartTime of -1, which LoadValues rejects.
-        this.isUpgradingSkill = false;
+        if( this.currentSkillUpgrade == null || ( this.currentSkillUpgrade.ID == skillID && this.currentHeroID == heroID ) ) {
+            this.isUpgradingSkill = false;
+        }
 
         // Send a event that the hero skill upgrade has finished
         if( OnHeroSkillUpgradeFinished != null ) {
