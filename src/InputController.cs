@@ -71,6 +71,11 @@ public class InputController : MonoBehaviour
     private bool isTapAllowed = false;
 
     /// <summary>
+    /// Tap state that the match's events last set (AllowInput); a pinch or long press returns to it.
+    /// </summary>
+    private bool isInputAllowed = false;
+
+    /// <summary>
     /// Whether the user is in a match or tutorial where he should be able to send inputs.
     /// </summary>
     private bool isInMatch = false;
@@ -339,7 +344,7 @@ public class InputController : MonoBehaviour
             }
 
             Invoke("DelayNextTap", 0.2f);
-            isTapAllowed = true;
+            isTapAllowed = isInputAllowed;
         }
         ResetIdleTime();
     }
@@ -356,9 +361,9 @@ public class InputController : MonoBehaviour
             Invoke("DelayNextTap", 0.2f);
         }
         ResetIdleTime();
-        // Input is re-enabled even if it had been disabled by a panel, countdown or terror goat
-        // before the press.
-        isTapAllowed = true;
+        // Input returns to the state that the match's events last set, also one that the hero skill
+        // set during the press (the terror goat).
+        isTapAllowed = isInputAllowed;
     }
 
     void OnDestroy()
@@ -435,6 +440,7 @@ public class InputController : MonoBehaviour
     private void AllowInput(bool allowInput)
     {
         isTapAllowed = allowInput;
+        isInputAllowed = allowInput;
     }
     #endregion
 
