@@ -1753,7 +1753,10 @@ public class SwarmGroupController :
     {
         CurrentSwarmEnergy.UseShootArrows();
         SwarmGroupController.RangeAttackInfo rangeAttackInfo = GetRangeAttackInfo();
-        float rangeAttackDegree = Vector3.Angle(GetGroupCenter(), targetPos);
+        Vector3 rangeAttackVector = targetPos - GetGroupCenter();
+        float rangeAttackDegree = Vector3.Angle(Vector3.forward, rangeAttackVector);
+        if (rangeAttackVector.x < 0)
+            rangeAttackDegree = 360 - rangeAttackDegree;
         Enums.Direction rangeAttackDirection = Helpers.GetFourDirectionFromAngle(rangeAttackDegree);
         UnitCreator.Instance.CreateRangeAttackTargetZone(targetPos, rangeAttackInfo.DamageVitality, rangeAttackInfo.DamageEnergy, rangeAttackInfo.ImpactRadius, rangeAttackInfo.TimeTillImpact, rangeAttackUpgradeState
             , groupID, rangeAttackDirection);

@@ -216,7 +216,11 @@ namespace JalraRia.ActiveSkills
             RangeAttackInfo rangeAttackInfo = GetRangeAttackInfo();
 
             // determine the direction of the attack
-            float angle = Vector3.Angle(SwarmGroupController.GetGroupCenter(), targetPos);
+            Vector3 attackDirection = targetPos - SwarmGroupController.GetGroupCenter();
+            // Vector3.Angle is unsigned (0..180), so a target to the left is mirrored to 180..360.
+            float angle = Vector3.Angle(Vector3.forward, attackDirection);
+            if (attackDirection.x < 0)
+                angle = 360 - angle;
             Enums.Direction direction = Helpers.GetFourDirectionFromAngle(angle);
 
             // create the attack
