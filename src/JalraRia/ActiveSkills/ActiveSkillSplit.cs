@@ -25,7 +25,7 @@ namespace JalraRia.ActiveSkills
             List<SwarmController> swarmControllers = SwarmGroupController.GetSwarms();
             foreach (SwarmController swarmController in swarmControllers)
             {
-                if(swarmController.BoidCount >= Balancing.Instance.MinSizeForSplit)
+                if(swarmController != null && swarmController.BoidCount >= Balancing.Instance.MinSizeForSplit)
                 {
                     possibleSwarms.Add(swarmController.GetSwarmId());
                 }
