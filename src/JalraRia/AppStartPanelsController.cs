@@ -217,12 +217,11 @@ namespace JalraRia
 		private IEnumerator CheckUpdatePanel()
 		{
 			DebugController.Log("+++ DialogController - CheckUpdatePanel() +++");
-			// With no change log screen, the force-update check is skipped as well.
-			if (!UIFeedbackController.Instance.CheckForOpenChangeLogScreen())
+			// The force-update check runs whether or not a change log screen was shown.
+			if (UIFeedbackController.Instance.CheckForOpenChangeLogScreen())
 			{
-				yield break;
+				this.sawSomeKindOfWelcomePanel = true;
 			}
-			this.sawSomeKindOfWelcomePanel = true;
 			while (UIFeedbackController.Instance.CurrentFeedbackScreen != FeedbackScreen.None)
 			{
 				yield return null;
