@@ -18,9 +18,36 @@ namespace JalraRia
 
         public HeroTimer()
         {
-            // These static events keep a reference to this instance while subscribed.
-            TimeController.OnTickAction += HandleOnTick;
-            MainUIController.OnGameScreenChanged += HandleOnGameScreenChanged;
+            // These static events reference this instance only weakly, so the finalizer can still run.
+            handlers = new WeakHandlers(this);
+            TimeController.OnTickAction += handlers.HandleOnTick;
+            MainUIController.OnGameScreenChanged += handlers.HandleOnGameScreenChanged;
+        }
+
+        readonly WeakHandlers handlers;
+
+        private class WeakHandlers
+        {
+            readonly WeakReference target;
+
+            public WeakHandlers(HeroTimer owner)
+            {
+                target = new WeakReference(owner);
+            }
+
+            public void HandleOnTick()
+            {
+                HeroTimer owner = target.Target as HeroTimer;
+                if (owner != null)
+                    owner.HandleOnTick();
+            }
+
+            public void HandleOnGameScreenChanged(GameScreen gameScreen)
+            {
+                HeroTimer owner = target.Target as HeroTimer;
+                if (owner != null)
+                    owner.HandleOnGameScreenChanged(gameScreen);
+            }
         }
         
         int heroSkillId;
@@ -40,8 +67,8 @@ namespace JalraRia
 
         ~HeroTimer()
         {
-            TimeController.OnTickAction -= HandleOnTick;
-            MainUIController.OnGameScreenChanged -= HandleOnGameScreenChanged;
+            TimeController.OnTickAction -= handlers.HandleOnTick;
+            MainUIController.OnGameScreenChanged -= handlers.HandleOnGameScreenChanged;
         }
 
         public TimeSpan GetTimeLeft()
