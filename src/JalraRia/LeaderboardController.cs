@@ -545,7 +545,9 @@ namespace JalraRia
 
         private void OnPhotonPlayerConnected(PhotonPlayer photonPlayer)
         {
-            OnPlayerScore(-1, photonPlayer.UserId.GetHashCode(), Helpers.ConvertUintToInt(0),
+            OnPlayerScore(-1,
+                string.IsNullOrEmpty(photonPlayer.UserId) ? photonPlayer.ID : photonPlayer.UserId.GetHashCode(),
+                Helpers.ConvertUintToInt(0),
                 Helpers.ConvertUintToInt(0), Helpers.ConvertUintToInt(0), 0);
             UpdateLeaderboard();
         }
