@@ -740,7 +740,9 @@ namespace JalraRia
 
         //Create new state
 
-        var newId = leagueInviteCardStates.Count + 1;
+        var newId = 0;
+        while (leagueInviteCardStates.ContainsKey(newId))
+          newId++;
         // New slots are only added while fewer exist than configured invite rewards; past that
         // limit the call does nothing.
         if (leagueInviteCardStates.Count < Balancing.Instance.LeagueInviteRewards.Count)
