@@ -179,6 +179,13 @@ namespace JalraRia.LiveMission
 					}
 				}
 			}
+			foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
+			{
+				if (!swarmGroup.IsPlayerGroup())
+				{
+					list.Add(swarmGroup.GetGroupId());
+				}
+			}
 			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
 			List<int> list2 = new List<int>(currentScore.Keys);
 			foreach (int item in list2)
