@@ -229,6 +229,7 @@ namespace JalraRia
                 notificationOpenedResult.notification.payload.additionalData == null)
                 return;
 
+            doOpen = null;
             if (notificationOpenedResult.notification.payload.additionalData.ContainsKey("OpenGameScreen"))
             {
                 // doOpen must be read before any gift is granted, because every Give method passes
