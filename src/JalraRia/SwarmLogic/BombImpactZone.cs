@@ -233,6 +233,7 @@ namespace JalraRia.SwarmLogic
             if (explosionFx != null)
             {
                 FXPool.Instance.FreePooledObject(explosionFx);
+                explosionFx = null;
             }
 
             // The owner removes it from the network; every other client only hides it.
