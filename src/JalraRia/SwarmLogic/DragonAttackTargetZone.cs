@@ -168,7 +168,10 @@ namespace JalraRia.SwarmLogic
                     }
                 }
 
-                targets[i].ParentGroup.SendHitByAttack(targets[i].GetSwarmId(), swarmGroupID, damage, SwarmController.HitByType.Dragon);
+                if (targets[i].ParentGroup != null)
+                {
+                    targets[i].ParentGroup.SendHitByAttack(targets[i].GetSwarmId(), swarmGroupID, damage, SwarmController.HitByType.Dragon);
+                }
             }
 
             List<int> targetIDs = new List<int>();
