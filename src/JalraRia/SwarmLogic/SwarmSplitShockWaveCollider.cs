@@ -61,9 +61,9 @@ namespace JalraRia.SwarmLogic
 
         private void HandleOnSwarmSplit(SwarmController swarmController, int shockWaveScale)
         {
-            // Only the master client raises the stun event, so it is raised once and not by every
-            // client.
-            if (!PhotonNetwork.isMasterClient)
+            // Only the client that owns the swarm raises the stun event, so it is raised once and
+            // not by every client.
+            if (!PhotonNetwork.isMasterClient && !swarmController.IsMine())
                 return;
 
             if (swarmController.GetGroupId() != PhotonNetwork.player.ID)
