@@ -68,15 +68,15 @@ namespace JalraRia.UI
 		}
 
 		/// <summary>
-		/// The OK button is only ever switched on here, once both fields are non-empty. It is never
-		/// switched back off if a field is cleared later.
+		/// The OK button is switched on here once both fields are non-empty, and switched back off
+		/// if a field is cleared later.
 		/// </summary>
 		public void OnValueChanged(string input)
 		{
 			if (!hashtagText.text.StartsWith("#"))
 				hashtagText.text = "#" + hashtagText.text;
-			if (!string.IsNullOrEmpty(emailText.text) && !string.IsNullOrEmpty(hashtagText.text) && okButton != null)
-				okButton.interactable = true;
+			if (okButton != null)
+				okButton.interactable = !string.IsNullOrEmpty(emailText.text) && hashtagText.text.Length > 1;
 		}
 
 		#region UIPanel
