@@ -123,11 +123,8 @@ namespace JalraRia.UI
                 imageCardState.sprite = spriteChecked;
             }
 
-			// The overlay is only switched on here, never off, so a pooled card that leaves the
-			// checking state keeps whatever overlay it already had.
-			if (state == LeagueController.InviteState.Checking) {
-				SetCheckingOverlay (true);
-			}
+			// The overlay is switched on for a checking slot and off for every other state.
+			SetCheckingOverlay (state == LeagueController.InviteState.Checking);
         }
 
 		void SetMessengerImage()
