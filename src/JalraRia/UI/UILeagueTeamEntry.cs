@@ -78,6 +78,7 @@ namespace JalraRia.UI
             // Everything is hidden first, so a reused entry keeps nothing from an earlier state.
             inVerificationObject.SetActive(false);
             applyForTeamButton.gameObject.SetActive(false);
+            applyForTeamButton.interactable = true;
             joinTeamButton.gameObject.SetActive(false);
             goTeamFull.SetActive(false);
 
