@@ -316,13 +316,20 @@ namespace JalraRia.UI
                 currentScore.Keys.CopyTo(keysArray, 0);
                 keys.AddRange(keysArray);
                 keys.Sort();
-                // Here index starts at 0 and follows sorted key order, so dot 0 is not reserved
-                // for the local player as it is in the score handler.
-                int index = 0;
+                // Dot 0 is reserved for the local player and enemies fill the other dots in
+                // sorted key order, as in the score handler.
+                int localSwarmId = SwarmGroupController.Instance.GetGroupId();
+                int index = 1;
                 foreach (var key in keys)
                 {
+                    if (key == localSwarmId)
+                    {
+                        if (currentScore[key] >= 0 && playerDots.Count > 0)
+                            playerDots[0].transform.DOLocalMoveX(xPos, 1);
+                        continue;
+                    }
                     if (index >= playerDots.Count)
-                        break;
+                        continue;
                     // Only swarms with a non-negative score advance with the timer; the others
                     // stay where they were last placed.
                     if (currentScore[key] >= 0)
