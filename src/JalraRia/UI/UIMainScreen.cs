@@ -63,9 +63,9 @@ namespace JalraRia.UI {
         }
 
         public void OnLevelValueChanged() {
-            // Cast straight from the dropdown index, so option order must match the enum order.
-            // Skipping SwarmPrototype_scene shifts every later entry by one.
-            NetworkController.Instance.CurrentPlayScene = (NetworkController.PlayScene)levelDropDown.value;
+            // Parsed from the selected option's text, because the dropdown index does not match
+            // the enum order once SwarmPrototype_scene is left out of the options.
+            NetworkController.Instance.CurrentPlayScene = (NetworkController.PlayScene)Enum.Parse(typeof(NetworkController.PlayScene), levelDropDown.options[levelDropDown.value].text);
         }
 
         private void OnEnable() {
