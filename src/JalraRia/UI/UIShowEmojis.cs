@@ -28,6 +28,12 @@ namespace JalraRia.UI
             LiveMissionController.OnLiveMissionStarted +=
                 HandleOnLiveMissionStarted;
             SwarmGroupController.OnEmojiRequested += HandleOnEmojiRequested;
+
+            foreach (EmojiReactionSwarmIndicator indicator in
+                GetComponentsInChildren<EmojiReactionSwarmIndicator>())
+            {
+                StartCoroutine(this.HideEmoji(indicator));
+            }
         }
 
 
@@ -104,7 +110,7 @@ namespace JalraRia.UI
                     emojiSwarm.SetEmoji(emojiId, true);
 
                     // Each indicator owns its own timer coroutine, and that coroutine stops if
-                    // this component is disabled.
+                    // this component is disabled; OnEnable starts it again.
                     StartCoroutine(this.HideEmoji(emojiSwarm));
 
                     break;
