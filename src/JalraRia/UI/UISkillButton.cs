@@ -157,7 +157,7 @@ namespace JalraRia.UI
             ActiveSkill activeHeroSkill = null;
             if (SwarmGroupController.Instance != null)
             {
-                SwarmGroupController.Instance.GetActiveHeroSkill();
+                activeHeroSkill = SwarmGroupController.Instance.GetActiveHeroSkill();
             }
 
             if (activeHeroSkill != null)
@@ -232,7 +232,7 @@ namespace JalraRia.UI
                 skillHealth = healthProgress;
             }
 
-            if (skillHealthBarBackgroundImage != null)
+            if (skillHealthBarBackgroundImage != null && SkillButtonType == activeSkillData.SkillType)
             {
                 skillHealthBarBackgroundImage.sprite = SpritePool.Instance.GetSkillCardHealthbarIngameBackgroundSprite(activeSkillData.Stars);                
             }
