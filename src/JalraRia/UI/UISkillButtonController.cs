@@ -366,12 +366,14 @@ namespace JalraRia.UI
         #region private methods
         /// <summary>
         /// Copies the first two selected skill types into the left and right slots. With fewer than
-        /// two selected, the slot that is not reached keeps its previous type. Then it resolves the
+        /// two selected, the slot that is not reached is set to None. Then it resolves the
         /// current hero's skill type, falling back to None when there is no hero.
         /// </summary>
         void SetCurrentActiveSkillTypes()
         {
             List<ActiveSkillType> currentSelectedSkillTypes = SkillCardController.Instance.GetCurrentSelectedSkillTypes();
+            leftActiveSkillType = ActiveSkillType.None;
+            rightActiveSkillType = ActiveSkillType.None;
             for (int i = 0; i < currentSelectedSkillTypes.Count; i++)
             {
                 if (i == 0)
