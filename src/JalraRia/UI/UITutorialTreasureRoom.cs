@@ -94,6 +94,9 @@ namespace JalraRia.UI
 
         private void HandleOnBonusItemRewardAnimationFinished()
         {
+            if(TutorialController.Instance.IsInTutorial == false)
+                return;
+
             rightBarBlocker.SetActive(false);
             wholeScreenBlocker.SetActive(true);
 
