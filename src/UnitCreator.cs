@@ -367,9 +367,7 @@ public class UnitCreator : Photon.MonoBehaviour
         for (int i = Balancing.Instance.BotDifficulties.Length - 1; i > 0; i--)
         {
             var level = Balancing.Instance.BotDifficulties[i];
-            // Unlike the loop above, the condition i - 1 > 0 stops at index 1, so index 0 is never
-            // chosen by this walk.
-            if (playerLevel < level.NationUpgradeMinMaxLevel.x && i - 1 > 0)
+            if (playerLevel < level.NationUpgradeMinMaxLevel.x && i - 1 >= 0)
             {
                 index = i - 1;
             }

@@ -48,6 +48,8 @@ namespace JalraRia
 
         private PhotonPlayer player;
 
+        private int pendingLegionCount = 1;
+
         private List<GameObject> spawnPoints;
 
         private float currentMinDistanceToSpawn;
@@ -120,7 +122,7 @@ namespace JalraRia
 
             // Bots test only the even indices of the rotated list and humans only the odd ones, so
             // the two kinds do not compete for the same points.
-            int startSearchIndex = isBot ? 0 : 1;
+            int startSearchIndex = isBot || spawnPoints.Count < 2 ? 0 : 1;
             this.currentMinDistanceToSpawn = minDistanceToSpawn;
 
             // With no armies present, any point may be chosen, including one of the other parity.
@@ -196,8 +198,14 @@ namespace JalraRia
             }
             else
             {
-                this.Invoke("CreatePlayer", 1f);
+                this.pendingLegionCount = legionCount;
+                this.Invoke("CreatePlayerDelayed", 1f);
             }
+        }
+
+        private void CreatePlayerDelayed()
+        {
+            this.CreatePlayer(this.pendingLegionCount);
         }
 
         private int SortByName(GameObject go1, GameObject go2)
@@ -348,7 +356,7 @@ namespace JalraRia
             for (int i = Balancing.Instance.BotDifficulties.Length - 1; i > 0; --i)
             {
                 var current = Balancing.Instance.BotDifficulties[i];
-                if (playerLevel < current.NationUpgradeMinMaxLevel.x && i - 1 > 0) // If the player level is below the current min, it means it is within the interval [current - 1, current].
+                if (playerLevel < current.NationUpgradeMinMaxLevel.x && i - 1 >= 0) // If the player level is below the current min, it means it is within the interval [current - 1, current].
                 {
                     index = i - 1;
                 }
