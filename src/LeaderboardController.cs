@@ -552,7 +552,7 @@ public class LeaderboardController : Photon.MonoBehaviour
             }
         }
 
-        OnPlayerScore(-1, photonPlayer.userId.GetHashCode(), 0, 0, 0, 0);
+        OnPlayerScore(-1, string.IsNullOrEmpty(photonPlayer.userId) ? photonPlayer.ID : photonPlayer.userId.GetHashCode(), 0, 0, 0, 0);
         UpdateLeaderboard();
     }
 
