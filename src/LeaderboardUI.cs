@@ -299,7 +299,7 @@ public class LeaderboardUI : MonoBehaviour
 
         // sort on score desc
         leaderboardItems.Sort(delegate (GameObject t1, GameObject t2) {
-            return t1.GetComponent<LeaderboardItemData>().Score > t2.GetComponent<LeaderboardItemData>().Score ? -1 : 1;
+            return t1.GetComponent<LeaderboardItemData>().Score > t2.GetComponent<LeaderboardItemData>().Score ? -1 : (t1.GetComponent<LeaderboardItemData>().Score < t2.GetComponent<LeaderboardItemData>().Score ? 1 : 0);
         });
 
         // Only the top row after sorting counts as winner for the Champion achievement.
