@@ -84,6 +84,7 @@ public class MainUIController : MonoBehaviour
     private float cutsceneDuration = 5;
 
     private GameScreen currentGameScreen = GameScreen.Loading;
+    private bool isShopMusicPlaying;
     public GameScreen CurrentGameScreen
     {
         get
@@ -386,15 +387,17 @@ public class MainUIController : MonoBehaviour
 
         // Leaving the shop restores the main theme, except when moving to Offerwall or the video
         // mini game, which keep the shop music.
-        if (currentGameScreen == GameScreen.Shop && gameScreen != GameScreen.Shop && gameScreen != GameScreen.Offerwall && gameScreen != GameScreen.ForgeVideoMiniGame)
+        if (isShopMusicPlaying && gameScreen != GameScreen.Shop && gameScreen != GameScreen.Offerwall && gameScreen != GameScreen.ForgeVideoMiniGame)
         {
 	        Audio audio = AudioLocator.GetAudio();
 	        audio.SmoothlySwitchMusicAudioClipOnSource(SoundId.MainTheme);
+	        isShopMusicPlaying = false;
         }
         if (currentGameScreen != GameScreen.Shop && gameScreen == GameScreen.Shop)
         {
 	        Audio audio = AudioLocator.GetAudio();
 	        audio.SmoothlySwitchMusicAudioClipOnSource(SoundId.ShopMusic);
+	        isShopMusicPlaying = true;
         }
 
         // Set before the panels are built so OnGameScreenChanged listeners see the new screen
