@@ -83,6 +83,7 @@ public class Mercenary : Photon.MonoBehaviour
     {
         if (otherSwarmController == null)
         {
+            sphereCollider.enabled = true;
             isBusy = false;
             return;
         }
