@@ -102,6 +102,7 @@ public class NationHeroLevelBar : MonoBehaviour
             if (hero != null)
             {
                 SetHeroLevelBackground(hero.Id);
+                SetHeroTextValues(hero);
             }
             else
             {
@@ -110,7 +111,6 @@ public class NationHeroLevelBar : MonoBehaviour
                 SetHeroLevelBackground(100);
             }
 
-            SetHeroTextValues(hero);
             progressFillBarImage.sprite = levelHeroFillbarSprite;
         }
 
@@ -287,7 +287,7 @@ public class NationHeroLevelBar : MonoBehaviour
     {
         if (MainUIController.Instance.CurrentGameScreen == GameScreen.Hero)
         {
-            return hero.HasMaxLevel();
+            return hero != null && hero.HasMaxLevel();
         }
 
         return Player.Instance.CurrentNation.HasMaxLevel();
