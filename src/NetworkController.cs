@@ -418,6 +418,7 @@ public class NetworkController : Photon.MonoBehaviour {
         // IsJoinNewRoom is set by LeaveAndJoinNewRoomAfterDelay, so after a room switch the client
         // re-enters the lobby and joins or creates the follow-up room here.
         if (IsJoinNewRoom) {
+            IsJoinNewRoom = false;
             PlayerColors.ResetColorSlots();
             RoomOptions roomOptions = GetNewRoomOptions(Balancing.Instance.MaxPlayersPerRoomCount, true);
 
