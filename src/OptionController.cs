@@ -386,7 +386,10 @@ public class OptionController : MonoBehaviour
 
         // Saves the cap, then removes it with -1 so the measured FPS is not held to the target.
         // OnGameResultKnown restores it.
-        previousTargetFrameRate = Application.targetFrameRate;
+        if (!this.IsRunningPerformanceTest)
+        {
+            previousTargetFrameRate = Application.targetFrameRate;
+        }
         Application.targetFrameRate = -1;
 
         if (this.userMediumQualityForPerfTest)
@@ -541,13 +544,13 @@ public class OptionController : MonoBehaviour
         jsonOptions.GetField(out languageId, "LanguageId", (int)this.LanguageId);
         LanguageId = languageId;
 
-        bool isSaveEnergyMode;
-        jsonOptions.GetField(out isSaveEnergyMode, "IsSaveEnergyMode", false);
-        this.IsSaveEnergyMode = isSaveEnergyMode;
+        int isSaveEnergyMode;
+        jsonOptions.GetField(out isSaveEnergyMode, "IsSaveEnergyMode", 0);
+        this.IsSaveEnergyMode = isSaveEnergyMode != 0;
 
-        bool isNotificationActivate;
-        jsonOptions.GetField(out isNotificationActivate, "IsNotificationActivate", this.IsNotificationActivate);
-        IsNotificationActivate = isNotificationActivate;
+        int isNotificationActivate;
+        jsonOptions.GetField(out isNotificationActivate, "IsNotificationActivate", this.IsNotificationActivate ? 1 : 0);
+        IsNotificationActivate = isNotificationActivate != 0;
 
         int playerColorId;
         jsonOptions.GetField(out playerColorId, "PlayerColorId", this.PlayerColorId);
