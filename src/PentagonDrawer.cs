@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
 
@@ -72,11 +73,11 @@ public class PentagonDrawer : MonoBehaviour
     #region Public
     public void SetDefaultDistances()
     {
-        // Fills only Sides entries; the closing vertex that the other methods write at index Sides
-        // is not part of this array.
-        float[] newDistances = new float[Sides];
+        // Fills Sides + 1 entries; the closing vertex that the other methods write at index Sides
+        // is part of this array.
+        float[] newDistances = new float[Sides + 1];
 
-        for (int i = 0; i < Sides; i++)
+        for (int i = 0; i <= Sides; i++)
         {
             newDistances[i] = BaseValue;
         }
@@ -130,7 +131,7 @@ public class PentagonDrawer : MonoBehaviour
         float[] newDistances = pentagon.VerticesDistances;
         string[] parts = valueId.Split('_');
         int index = int.Parse(parts[0]);
-        float value = float.Parse(parts[1]);
+        float value = float.Parse(parts[1], CultureInfo.InvariantCulture);
         newDistances[index] = value;
         if (index == 0)
         {   //connect first and last vertex of pentagon, start drawing on right top edge (start on first vertex)
