@@ -481,6 +481,7 @@ public class Player : MonoBehaviour
                     if (nations.ContainsKey(nationType))
                     {
                         nations[nationType].LoadNation(jsonNationData);
+                        ObscuredPrefs.SetString(nationType.ToString(), nations[nationType].SaveNation().ToString());
                     }
                 }
             }
@@ -489,9 +490,6 @@ public class Player : MonoBehaviour
             string playerName;
             jsonPlayer.GetField(out playerName, "PlayerName", PlayerName);
             PlayerName = rgx.Replace(playerName, string.Empty);
-
-            //Core Gameplay
-            SaveValues();
 
             if (currentNation == 0)
             {
@@ -502,6 +500,9 @@ public class Player : MonoBehaviour
             {
                 SwitchNation((Enums.NationType)currentNation);
             }
+
+            //Core Gameplay
+            SaveValues();
         }
     }
 
