@@ -119,6 +119,11 @@ public class SwarmBottom : MonoBehaviour
                     ResetAlpha();
                 }
             }
+
+            if (flickerTweenIsActive == false && isInitColor == true && currentSubSwarmState == SwarmController.SubSwarmState.Normal)
+            {
+                SetTargetAlpha(swarmAlpha);
+            }
         }
     }
 
@@ -341,11 +346,9 @@ public class SwarmBottom : MonoBehaviour
 
     void LoopTargetAlpha()
     {
-        // Reuses the finished fade-in tween as five yoyo passes between full alpha and
+        // Follows the finished fade-in tween with five yoyo passes between full alpha and
         // flickerEndAlpha.
-        invincibleTween.SetLoops(5, LoopType.Yoyo);
-        invincibleTween.ChangeEndValue(flickerEndAlpha, flickerSpeed);
-        invincibleTween.Play();
+        invincibleTween = DOTween.To(SetTargetAlpha, 1.0f, flickerEndAlpha, flickerSpeed).SetLoops(5, LoopType.Yoyo);
     }
 
     void ResetAlpha()
