@@ -3043,7 +3043,7 @@ public class SwarmController : Photon.MonoBehaviour
         {
             AddBoids(swarmPackage.BoidCount - boidCount);
         }
-        else
+        else if (boidCount > swarmPackage.BoidCount)
         {
             RemoveBoids(boidCount - swarmPackage.BoidCount);
         }
