@@ -38,6 +38,11 @@ public class SwarmCounterText : MonoBehaviour
     /// </summary>
     public int GetEnergyText()
     {
+        if (string.IsNullOrEmpty(swarmCounterText.text))
+        {
+            return -1;
+        }
+
         return int.Parse(swarmCounterText.text);
     }
 }
