@@ -145,9 +145,10 @@ public class SwarmFX : MonoBehaviour
         {
             if (invincibleFx != null)
             {
-                // The field is not cleared after freeing, so a later free in FreeAllFx returns the
-                // same object again.
+                // The field is cleared after freeing, so a later free in FreeAllFx does not return
+                // the same object again.
                 FXPool.Instance.FreePooledObject(invincibleFx);
+                invincibleFx = null;
             }
         }
     }
@@ -156,8 +157,8 @@ public class SwarmFX : MonoBehaviour
     {
         if (isActive)
         {
-            // The low-energy effect is reused while its field is set; because the free branch does
-            // not clear it, a reactivation can reuse an object already returned to the pool.
+            // The low-energy effect is reused while its field is set; the free branch clears it,
+            // so a reactivation takes a fresh object from the pool.
             if (lowEnergyFxPrefab == null)
             {
                 lowEnergyFxPrefab = FXPool.Instance.GetPooledObject(FXPool.PoolType.LowEnergyFX);
@@ -177,6 +178,7 @@ public class SwarmFX : MonoBehaviour
             if (lowEnergyFxPrefab != null)
             {
                 FXPool.Instance.FreePooledObject(lowEnergyFxPrefab);
+                lowEnergyFxPrefab = null;
             }
         }
     }
@@ -231,6 +233,8 @@ public class SwarmFX : MonoBehaviour
 
                 break;
             case Enums.EffectType.WildStrike:
+                CancelInvoke("StopWildStrikeFx");
+                StopWildStrikeFx();
                 if (isFullUpgrade)
                 {
                     wildStrikeSpawnFx = FXPool.Instance.GetPooledObject(FXPool.PoolType.HeroFX_WildStrike_2);
@@ -250,7 +254,7 @@ public class SwarmFX : MonoBehaviour
                     wildStrikeSpawnFx.SetActive(true);
                 }
 
-                // The earlier timed stop is not cancelled here, so an older Invoke can free a
+                // The earlier timed stop was cancelled above, so an older Invoke cannot free a
                 // newer wild strike effect early.
                 Invoke("StopWildStrikeFx", duration);
 
@@ -345,16 +349,19 @@ public class SwarmFX : MonoBehaviour
         if (lowEnergyFxPrefab != null)
         {
             FXPool.Instance.FreePooledObject(lowEnergyFxPrefab);
+            lowEnergyFxPrefab = null;
         }
 
         if (invincibleFx != null)
         {
             FXPool.Instance.FreePooledObject(invincibleFx);
+            invincibleFx = null;
         }
 
         if (lightningStrikeSpawnFx != null)
         {
             FXPool.Instance.FreePooledObject(lightningStrikeSpawnFx);
+            lightningStrikeSpawnFx = null;
         }
 
         StopWildStrikeFx();
@@ -408,6 +415,7 @@ public class SwarmFX : MonoBehaviour
         if (wildStrikeSpawnFx != null)
         {
             FXPool.Instance.FreePooledObject(wildStrikeSpawnFx);
+            wildStrikeSpawnFx = null;
         }
     }
 
