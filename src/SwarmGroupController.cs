@@ -1002,7 +1002,7 @@ public class SwarmGroupController :
 
     private bool IsTeleporterAttackActive()
     {
-        int availableUpgrades = HeroSkillController.GetCountOfAvailableActiveHeroUpgrades(Player.Instance.CurrentNation.GetCurrentHero());
+        int availableUpgrades = hero != null ? HeroSkillController.GetCountOfAvailableActiveHeroUpgrades(hero) : 0;
         return availableUpgrades == 2;
     }
 
