@@ -537,7 +537,7 @@ public class SwarmIndicatorController : Photon.MonoBehaviour
 	}
 
 	public bool IsWithingCameraBounds(Vector3 worldPosition) {
-		Vector2 screenPos = mainCamera.WorldToScreenPoint(worldPosition);
+		Vector2 screenPos = GetScreenFromViewportPoint(mainCamera.WorldToViewportPoint(worldPosition));
 		return IsWithingCameraBounds(screenPos);
 	}
 
