@@ -194,9 +194,9 @@ public class SwarmSpawnController : MonoBehaviour
 
     private void SpawnFreeBoid(int count)
     {
-        // The lower bound comes from x and the upper bound from y on both axes. Example: a 230 by
+        // The x position is bounded by the x dimension and the z position by the y dimension. Example: a 230 by
         // 230 map becomes 200 by 200, giving positions from -100 to 99.
-        Vector3 position = new Vector3(rnd.Next((int)-environmentDimension.x / 2, (int)environmentDimension.y / 2), 0, rnd.Next((int)-environmentDimension.x / 2, (int)environmentDimension.y / 2));
+        Vector3 position = new Vector3(rnd.Next((int)-environmentDimension.x / 2, (int)environmentDimension.x / 2), 0, rnd.Next((int)-environmentDimension.y / 2, (int)environmentDimension.y / 2));
         UnitCreator.Instance.CreateFreeBoid(position);
     }
 }
