@@ -48,6 +48,8 @@ public class TerrorGoatFx : MonoBehaviour
     {
         if (fxObject != null) {
             FXPool.Instance.FreePooledObject(fxObject);
+            if (fxObject == tornadoFx) tornadoFx = null;
+            if (fxObject == explosionFx) explosionFx = null;
         }
     }
 }
