@@ -228,10 +228,10 @@ public class TimeController : MonoBehaviour
                     OnTimeIsRunning(false);
                 }
 
-                // Time-up is only forwarded outside the tutorial, and not at all when
-                // TutorialController is missing.
-                if (TutorialController.Instance != null && 
-                    !TutorialController.Instance.IsInTutorial &&
+                // Time-up is only forwarded outside the tutorial. A missing TutorialController
+                // counts as not in the tutorial.
+                if ((TutorialController.Instance == null || 
+                    !TutorialController.Instance.IsInTutorial) &&
                     LeaderboardController.Instance != null)
                 {
                     LeaderboardController.Instance.TimeIsUp();
