@@ -102,6 +102,12 @@ public class TweenDialogWindow : MonoBehaviour
         // Stops any running hide tween so the show tween does not fight it when shown again
         // quickly.
         iTween.Stop(this.gameObject);
+        CancelInvoke("HideSubDialogWindow");
+        CancelInvoke("HideDialogWindowButtons");
+        CancelInvoke("DeactivatePanelAndResetGuiWithoutAnimation");
+        CancelInvoke("DeactivatePanelAndResetGUI");
+        CancelInvoke("DeactivatePanel");
+        StopAllCoroutines();
         iTween.MoveTo(this.gameObject, iTween.Hash(
             "position", panelTargetPosition,
             "isLocal", true,
