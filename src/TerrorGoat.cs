@@ -107,7 +107,7 @@ public class TerrorGoat : Photon.MonoBehaviour
     public void InitExplosion()
     {
         // Only the owner decides when to explode.
-        if (photonView.ownerId != PhotonNetwork.player.ID) {
+        if (!photonView.isMine) {
             return;
         }
 
@@ -241,7 +241,7 @@ public class TerrorGoat : Photon.MonoBehaviour
     private void SetDirection(ChangeDirectionCause changeDirectionCause)
     {
         // Non-owners never choose a direction.
-        if (photonView.ownerId != PhotonNetwork.player.ID) {
+        if (!photonView.isMine) {
             return;
         }
 

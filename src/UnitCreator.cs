@@ -98,8 +98,8 @@ public class UnitCreator : Photon.MonoBehaviour
         //find a spawnpoint that is far enough from all existing groups
         int spawnIndex = 0;
         // Bots scan even indices and players scan odd indices of the rotated list, so a bot and a
-        // player do not compete for the same point in one pass.
-        int offset = isBot ? 0 : 1;
+        // player do not compete for the same point in one pass. With a single point both scan index 0.
+        int offset = isBot || spawnPoints.Count == 1 ? 0 : 1;
 
         currentMinDistanceToSpawn = minDistanceToSpawn;
 
@@ -513,7 +513,7 @@ public class UnitCreator : Photon.MonoBehaviour
 
             if (Balancing.Instance.IsNewHeroesEnabled)
             {
-                PhotonNetwork.Instantiate("TerrorGoat", Vector3.zero, transform.rotation, 0, new object[] { racialValues.WriteBytes() });
+                PhotonNetwork.InstantiateSceneObject("TerrorGoat", Vector3.zero, transform.rotation, 0, new object[] { racialValues.WriteBytes() });
             }
         }
     }
@@ -617,10 +617,11 @@ public class UnitCreator : Photon.MonoBehaviour
             }
         }
 
-        // The ?? operator bypasses Unity's overloaded null check, so a destroyed-but-not-null
-        // component would not be replaced here.
-        var swarmGroupAiController = swarmGroupController.GetComponent<SwarmGroupAIController>() ??
-                                     swarmGroupController.gameObject.AddComponent<SwarmGroupAIController>();
+        // Unity's overloaded null check is used, so a missing or destroyed component is
+        // replaced here.
+        var swarmGroupAiController = swarmGroupController.GetComponent<SwarmGroupAIController>();
+        if (swarmGroupAiController == null)
+            swarmGroupAiController = swarmGroupController.gameObject.AddComponent<SwarmGroupAIController>();
 
         swarmGroupController.SetBotAiReferences(go, swarmGroupAiController);
         return swarmGroupAiController;

@@ -628,7 +628,9 @@ namespace JalraRia
             }
             // An existing SwarmGroupAIController is reused, so repeated calls do not stack
             // components.
-            SwarmGroupAIController swarmGroupAiController = swarmGroupController.GetComponent<SwarmGroupAIController>() ?? swarmGroupController.gameObject.AddComponent<SwarmGroupAIController>();
+            SwarmGroupAIController swarmGroupAiController = swarmGroupController.GetComponent<SwarmGroupAIController>();
+            if (swarmGroupAiController == null)
+                swarmGroupAiController = swarmGroupController.gameObject.AddComponent<SwarmGroupAIController>();
             swarmGroupController.SetBotAiReferences(botAiInstance, swarmGroupAiController);
             return swarmGroupAiController;
         }
