@@ -168,6 +168,21 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        [Fact]
+        public void TwoPaidInvitesAreRewardedOnTheFirstTwoInviteSlots()
+        {
+            BootReturningPlayer(null);
+            string me = GameState.Instance.UserIdFromServer;
+            EngineLoop.Broadcast("OnApplicationPause", true);
+            BackendServer.Instance.AcceptShareInvite(OtherPlayer("Toad"), me, "Share Native");
+            BackendServer.Instance.AcceptShareInvite(OtherPlayer("Newt"), me, "Share Native");
+            Restart();
+
+            Assert.Equal(2, LeagueController.GetRewardedLeagueInvites());
+            Assert.Equal(LeagueController.InviteState.Rewarded, LeagueController.GetInviteSlotState(1));
+            AssertNoErrors();
+        }
+
         // Joins the team at the last minute, as the team entry's apply does then, and plays a match in
         // the league's playing phase.
         void JoinTeamAndPlay(int teamId)
