@@ -59,6 +59,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InAReleaseBuildQuittingTheAppSendsTheSessionsRubiesAndGold()
+        {
+            Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", "false");
+            try
+            {
+                BootReturningPlayer(null);
+                Nation nation = Player.Instance.CurrentNation;
+                while (nation.Level < 5) nation.AddNationXp(nation.GetRequiredXp() - nation.GetCurrentXp());
+
+                Application.Quit();
+
+                var logged = Analytics.MonoSingleton<Analytics.Flurry>.Instance.loggedEvents;
+                Assert.Contains(logged, e => e.Key == "RubiesAfterSession");
+                Assert.Contains(logged, e => e.Key == "GoldAfterSession");
+                AssertNoErrors();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", null);
+            }
+        }
+
+        [Fact]
         public void OpenedPushGivesItsGiftAndOpensItsScreen()
         {
             BootReturningPlayer(null);
