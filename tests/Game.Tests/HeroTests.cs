@@ -102,6 +102,26 @@ namespace Game.Tests
             AssertNoExceptions();
         }
 
+        /// Renting one skill while another upgrades for gold leaves that upgrade running.
+        [Fact]
+        public void RentingASkillWhileAnotherUpgradesKeepsThatUpgradeRunning()
+        {
+            BootReturningPlayer();
+            GuiHeroMenu menu = OpenHeroScreen();
+            GuiVideoMiniGameMenu game = VideoMiniGame();
+            Hero nurgrim = Nation.GetHeroByID(100);
+            menu.ActionSelectSkill(nurgrim.GetHeroSkillByID(10002));
+            menu.ActionStartSkillUpgrade();
+
+            menu.ActionSelectSkill(nurgrim.GetHeroSkillByID(10001));
+            menu.ActionRentWithVideo();
+            for (int tap = 0; tap < 10; tap++) game.ActionOnReduceTapsToClose();
+
+            Assert.Equal(SkillState.Rented, nurgrim.GetHeroSkillByID(10001).SkillState);
+            Assert.True(HeroSkillController.Instance.IsUpgradingSkill());
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void AHeroBoughtInTheStoreIsSummonedWithThreeStarsAndItsTimerIsSaved()
         {
