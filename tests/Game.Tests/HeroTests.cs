@@ -122,6 +122,17 @@ namespace Game.Tests
             AssertNoExceptions();
         }
 
+        /// The top bar's level bar on the hero screen of a nation that has no hero yet.
+        [Fact]
+        public void TheLevelBarShowsOnTheHeroScreenBeforeTheNationHasAHero()
+        {
+            BootReturningPlayer();
+            OpenHeroScreen();
+            Assert.Null(Nation.GetCurrentHero());
+            Screen<NationHeroLevelBar>().gameObject.SetActive(true);
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void AHeroBoughtInTheStoreIsSummonedWithThreeStarsAndItsTimerIsSaved()
         {
