@@ -95,6 +95,24 @@ namespace Game.Tests
             AssertNoExceptions();
         }
 
+        /// A bonus card won while the hero tutorial runs, past the main tutorial, leaves the room
+        /// open to taps.
+        [Fact]
+        public void ABonusCardWonDuringTheHeroTutorialLeavesTheTreasureRoomOpen()
+        {
+            UIUpgradeScreen upgradeScreen = BootToMainScreen();
+            var tutorial = Shown(Screen<UITutorialTreasureRoom>(null, Get<UiTreasureRoom>(upgradeScreen, "treasureRoom").transform));
+            TutorialController.Instance.IsPlayingHeroTutorial = true;
+            UITreasureSlotSkillCard[] slots = OpenTreasureRoom(upgradeScreen);
+            TreasureRoomController.LoadValues(new JSONObject("{\"BonusItemProbability\": 1, \"SkillCardsPurchased\": 0}"));
+
+            slots[0].ActionOnTreasureSlotSkillCardClicked();
+            ChooseSingleCards();
+            EngineLoop.Run(8f);
+            Assert.False(Get<GameObject>(tutorial, "wholeScreenBlocker").activeSelf);
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void AChestWonInAMatchOpensFreeAndTheNextCardNeedsGoldThePlayerHas()
         {
