@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using JalraRia.SwarmLogic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -171,6 +172,18 @@ namespace Game.Tests
             Assert.False(bot.SplitSwarm());
             EngineLoop.Run(0.5f);
             Assert.Single(bot.GetSwarms());
+        }
+
+        [Fact]
+        public async Task OnALevelWithOneSpawnPointThePlayersArmySpawnsBesideTheBots()
+        {
+            BootReturningPlayer();
+            // The battle starts on a thread with a time limit, so a spawn search that never ends fails.
+            Task battle = Task.Run(() => PlayFromMainScreen(1));
+            Assert.True(await Task.WhenAny(battle, Task.Delay(30000)) == battle, "the player's army never spawned");
+            await battle;
+            Assert.True(SwarmsController.Instance.GetAllSwarmGroups().Count > 1);
+            Assert.True(SwarmGroupController.Instance.IsAlive());
         }
 
         [Fact]
