@@ -165,14 +165,14 @@ public class Mercenary : Photon.MonoBehaviour
         {
             // count picks how many distinct members are shown; the rest are turned off.
             groupSize = count;
-            int[] randomDickmns = Helpers.GetIndexOfNRandomMembers(groupMembers.Length, groupSize);
+            int[] randomMemberIndices = Helpers.GetIndexOfNRandomMembers(groupMembers.Length, groupSize);
             textBoidAmount.text = "+" + groupSize;
             // Animation starts before the members are activated, so only members already active
             // when this runs start animating here.
             this.ShowSoldiers();
             for (int i = 0; i < groupMembers.Length; i++)
             {
-                if (randomDickmns.Contains(i))
+                if (randomMemberIndices.Contains(i))
                 {
                     groupMembers[i].SetActive(true);
                 }
