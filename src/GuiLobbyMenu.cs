@@ -240,8 +240,8 @@ public class GuiLobbyMenu : MonoBehaviour
             // Adds defeats and victories as long so the sum cannot overflow before it is cast
             // back. On every third battle (0, 3, 6, ...) a player not logged in to Facebook is
             // prompted to connect.
-            int victories = (int)((long)PlayerStats.Instance.BattleDefeats + (long)PlayerStats.Instance.BattleVictories);
-            if (victories % 3 == 0 && !FacebookController.Instance.IsLoggedInFacebook()) {
+            int battleCount = (int)((long)PlayerStats.Instance.BattleDefeats + (long)PlayerStats.Instance.BattleVictories);
+            if (battleCount % 3 == 0 && !FacebookController.Instance.IsLoggedInFacebook()) {
                 UIFeedbackController.Instance.OpenFeedbackScreen(FeedbackScreen.FacebookConnect, null);
             }
         }
