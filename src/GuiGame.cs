@@ -115,7 +115,7 @@ public class GuiGame : MonoBehaviour
 	/// Tint applied to a button's target graphic while its cooldown tween runs; activeColor
 	/// restores full white when it finishes.
 	/// </summary>
-	private readonly Color32 coolDownColor = new Color32((byte)161, (byte)192, byte.MaxValue, byte.MaxValue);
+	private readonly Color32 coolDownColor = new Color32(161, 192, byte.MaxValue, byte.MaxValue);
 
 	private readonly Color32 activeColor = new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
 
@@ -141,7 +141,7 @@ public class GuiGame : MonoBehaviour
 		}
 		// The hero skill is refused while the input freeze cooldown is active; effects and
 		// analytics run only if UseHeroSkill reports success.
-		if (InputController.Instance.ActionFreezeCoolDownIsActive || !((UnityEngine.Object)SwarmGroupController.Instance != (UnityEngine.Object)null) || !SwarmGroupController.Instance.UseHeroSkill())
+		if (InputController.Instance.ActionFreezeCoolDownIsActive || !(SwarmGroupController.Instance != null) || !SwarmGroupController.Instance.UseHeroSkill())
 		{
 			return;
 		}
@@ -159,7 +159,7 @@ public class GuiGame : MonoBehaviour
 		}
 		// Split does not check the input freeze cooldown here, unlike the hero and ranged attack
 		// clicks.
-		if ((UnityEngine.Object)SwarmGroupController.Instance != (UnityEngine.Object)null && SwarmGroupController.Instance.SplitSwarm())
+		if (SwarmGroupController.Instance != null && SwarmGroupController.Instance.SplitSwarm())
 		{
 			ButtonSplitPressFx.SetActive(true);
 			Invoke("DeactivateButtonSplitPressFx", 1f);
@@ -176,7 +176,7 @@ public class GuiGame : MonoBehaviour
 		}
 		// Only starts the aiming phase; the zoom events from SwarmGroupController then swap in the
 		// cancel graphics.
-		if (!InputController.Instance.ActionFreezeCoolDownIsActive && (UnityEngine.Object)SwarmGroupController.Instance != (UnityEngine.Object)null && SwarmGroupController.Instance.StartPrepareRangeAttack())
+		if (!InputController.Instance.ActionFreezeCoolDownIsActive && SwarmGroupController.Instance != null && SwarmGroupController.Instance.StartPrepareRangeAttack())
 		{
 			ButtonRangeAttackPressFx.SetActive(true);
 			Invoke("DeactivateButtonRangeAttackPressFx", 1f);
@@ -187,7 +187,7 @@ public class GuiGame : MonoBehaviour
 
 	public void ActionTerrorGoatExplosionClick()
 	{
-		if ((UnityEngine.Object)SwarmGroupController.Instance != (UnityEngine.Object)null)
+		if (SwarmGroupController.Instance != null)
 		{
 			SwarmGroupController.Instance.GroupTerrorGoat.InitExplosion();
 		}
@@ -423,7 +423,7 @@ public class GuiGame : MonoBehaviour
 		heroAbilityCooldown = 0f;
 		splitCooldown = 0f;
 		rangeAttackCooldown = 0f;
-		if ((UnityEngine.Object)Player.Instance != (UnityEngine.Object)null)
+		if (Player.Instance != null)
 		{
 			// With no Player instance the hero button state from before the respawn is left as is.
 			Hero currentHero = Player.Instance.CurrentNation.GetCurrentHero();
@@ -445,7 +445,7 @@ public class GuiGame : MonoBehaviour
 				ImageFillHeroAbility.fillAmount = 1f;
 			}
 		}
-		if ((UnityEngine.Object)UpgradeController.Instance != (UnityEngine.Object)null && UpgradeController.Instance.IsRangAttackEnabled())
+		if (UpgradeController.Instance != null && UpgradeController.Instance.IsRangAttackEnabled())
 		{
 			ButtonRangeAttack.targetGraphic.color = activeColor;
 			IsRangeAttackButtonActive = true;
@@ -454,7 +454,7 @@ public class GuiGame : MonoBehaviour
 			ButtonRangeAttackObject.SetActive(true);
 		}
 		// Uses IsSwarmBigEnoughToBeSplitted here, while InitButtons uses CanSwarmBeSplitted.
-		if ((UnityEngine.Object)SwarmGroupController.Instance != (UnityEngine.Object)null && SwarmGroupController.Instance.IsSwarmBigEnoughToBeSplitted())
+		if (SwarmGroupController.Instance != null && SwarmGroupController.Instance.IsSwarmBigEnoughToBeSplitted())
 		{
 			SetSplitButtonActive();
 		}
