@@ -146,7 +146,7 @@ public class GuiForgeMenu : MonoBehaviour
 		}
 		else
 		{
-			NetworkController.Instance.JoinLobbyAndStartBattle((RoomInfo)null, (System.Collections.Generic.List<PlayerData>)null);
+			NetworkController.Instance.JoinLobbyAndStartBattle(null, null);
 		}
 	}
 

@@ -114,7 +114,7 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 			hero = Player.Instance.CurrentNation.GetHeroByID(100);
 		}
 		// OnHeroSelected fires only on a real change; reselecting the same instance stays silent.
-		if (OnHeroSelected != null && (object)selectedHero != (object)hero)
+		if (OnHeroSelected != null && selectedHero != hero)
 		{
 			OnHeroSelected(hero);
 		}
@@ -140,7 +140,7 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 				hero = Player.Instance.CurrentNation.GetHeroByID(102);
 			}
 		}
-		if (OnHeroSelected != null && (object)selectedHero != (object)hero)
+		if (OnHeroSelected != null && selectedHero != hero)
 		{
 			OnHeroSelected(hero);
 		}
@@ -348,7 +348,7 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 			// The Use button appears only for an owned, unlocked hero that is not already in use.
 			if (hero.LockState == LockState.Unlocked && hero.Ownership == Ownership.Owning)
 			{
-				if ((object)Player.Instance.CurrentNation.GetCurrentHero() != (object)hero)
+				if (Player.Instance.CurrentNation.GetCurrentHero() != hero)
 				{
 					ButtonUse.gameObject.SetActive(true);
 				}
@@ -399,7 +399,7 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 		float requiredXp = hero.GetRequiredXpForLevel((int)level);
 		if (OnResultHeroXP != null)
 		{
-			OnResultHeroXP((float)(int)hero.CurrentXp / (float)(int)hero.RequiredXp, totalXp / requiredXp > 1f);
+			OnResultHeroXP((float)hero.CurrentXp / (float)hero.RequiredXp, totalXp / requiredXp > 1f);
 		}
 	}
 
@@ -592,7 +592,7 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 
 	public void ActionSelectHero(Hero hero)
 	{
-		if (OnHeroSelected != null && (object)selectedHero != (object)hero)
+		if (OnHeroSelected != null && selectedHero != hero)
 		{
 			OnHeroSelected(hero);
 		}
@@ -621,7 +621,7 @@ public class GuiHeroMenu : UnityEngine.MonoBehaviour
 		}
 		else
 		{
-			NetworkController.Instance.JoinLobbyAndStartBattle((RoomInfo)null, (System.Collections.Generic.List<PlayerData>)null);
+			NetworkController.Instance.JoinLobbyAndStartBattle(null, null);
 		}
 	}
 }
