@@ -442,17 +442,17 @@ public class SwarmGroupController :
 	    }
 
         this.SoldierUpgrade = unitValues.SoldierUpgrade;
-        this.HasDoubleTrouble = unitValues.HasDoubleTrouble == (byte)1;
+        this.HasDoubleTrouble = unitValues.HasDoubleTrouble == 1;
         hasInitDoubleTrouble = HasDoubleTrouble;
-        this.HasHeroicWorkAttitude = unitValues.HasHeroicWorkAttitude == (byte)1;
+        this.HasHeroicWorkAttitude = unitValues.HasHeroicWorkAttitude == 1;
         hasInitHeroicWorkAttitude = HasHeroicWorkAttitude;
-        this.HasGoat = unitValues.HasGoat == (byte)1;
+        this.HasGoat = unitValues.HasGoat == 1;
         hasInitGoat = HasGoat;
-        this.HasDragon = unitValues.HasDragon == (byte)1;
+        this.HasDragon = unitValues.HasDragon == 1;
         hasInitDragon = HasDragon;
-        this.HasBallista = unitValues.HasBallista == (byte)1;
+        this.HasBallista = unitValues.HasBallista == 1;
         hasInitBallista = HasBallista;
-        this.HasCatapult = unitValues.HasCatapult == (byte)1;
+        this.HasCatapult = unitValues.HasCatapult == 1;
         hasInitCatapult = HasCatapult;
 
         HeroId = unitValues.HeroID;
