@@ -149,7 +149,7 @@ public class BombImpactZone : Photon.MonoBehaviour
 		{
 			damageAreaGo.transform.localScale = Vector3.one * detonationRadius;
 		}
-		DOTween.To((DOSetter<float>)ScaleUp, 0f, 1f, detonationTime / 2f).SetEase(Ease.OutBounce);
+		DOTween.To(ScaleUp, 0f, 1f, detonationTime / 2f).SetEase(Ease.OutBounce);
 		spawnTime = Time.time;
 	}
 

@@ -49,7 +49,7 @@ public class HeroRangeAttackTargetZone : Photon.MonoBehaviour
 		effectType = (Enums.EffectType)(byte)base.photonView.instantiationData[4];
 		isFullUpgrade = (bool)base.photonView.instantiationData[5];
 		swarmGroupID = (int)base.photonView.instantiationData[6];
-		DOTween.To((DOSetter<float>)ScaleUp, 0f, 1f, delay / 2f).SetEase(Ease.OutBounce);
+		DOTween.To(ScaleUp, 0f, 1f, delay / 2f).SetEase(Ease.OutBounce);
 		Invoke("CreateFx", (float)(startTime - PhotonNetwork.time) + delay - fxImpactOffset);
 		Invoke("ApplyDamage", (float)(startTime - PhotonNetwork.time) + delay);
 	}
