@@ -156,7 +156,7 @@ public class GuiLeaderboardResult : MonoBehaviour
 
 		// Counts the label from 0 to the total over 1.8 s after a 0.2 s delay; the id
 		// "AnimateGold" lets the tween be addressed by id.
-		DG.Tweening.TweenSettingsExtensions.SetDelay<DG.Tweening.Tweener>(DG.Tweening.TweenSettingsExtensions.SetId<DG.Tweening.Tweener>(DG.Tweening.DOTween.To(new DG.Tweening.Core.DOSetter<float>(AnimateTotalGoldCounter), 0f, (float)goldToAdd, 1.8f), (object)"AnimateGold"), 0.2f);
+		DG.Tweening.TweenSettingsExtensions.SetDelay<DG.Tweening.Tweener>(DG.Tweening.TweenSettingsExtensions.SetId<DG.Tweening.Tweener>(DG.Tweening.DOTween.To(new DG.Tweening.Core.DOSetter<float>(AnimateTotalGoldCounter), 0f, goldToAdd, 1.8f), "AnimateGold"), 0.2f);
 
         // Gold is credited only after the count-up, e.g. 1.8 s after start.
         Invoke("TriggerGoldTopBarAnimation", 1.8f);//wait until animation is finished
