@@ -182,9 +182,9 @@ namespace JalraRia.UI
 			int goldResult = Mathf.RoundToInt((float)score * Balancing.Instance.EndlessPointToGold) + collectedGold;
 			// Helpers.FXLinear appears to map 0..1 onto 0.5..2.5 seconds, so a bar that is 60%
 			// full (0.4 left) takes about 1.3 s to reach the first level-up.
-			float animationDurationToFirstLevelUp = Helpers.FXLinear(1f - levelFillBarImage.fillAmount, 0f, 1f, 0.5f, 2.5f);
-			float animationDurationToFinalProgressAfterLevelUp = Helpers.FXLinear(progress, 0f, 1f, 0.5f, 2.5f);
-			float animationDurationWithOutLevelUp = Helpers.FXLinear(progress - levelFillBarImage.fillAmount, 0f, 1f, 0.5f, 2.5f);
+			float animationDurationToFirstLevelUp = Helpers.FXLinear(1f - levelFillBarImage.fillAmount, 0f, 1f, minFillBarAnimationDuration, maxFillBarAnimationDuration);
+			float animationDurationToFinalProgressAfterLevelUp = Helpers.FXLinear(progress, 0f, 1f, minFillBarAnimationDuration, maxFillBarAnimationDuration);
+			float animationDurationWithOutLevelUp = Helpers.FXLinear(progress - levelFillBarImage.fillAmount, 0f, 1f, minFillBarAnimationDuration, maxFillBarAnimationDuration);
 			float goldAndScoreTweenDuration = animationDurationWithOutLevelUp;
 			bool hasLevelUps = levelUps > 0;
 			if (hasLevelUps)
@@ -192,7 +192,7 @@ namespace JalraRia.UI
 				// Total time that score and gold count for is the first partial fill, plus 2.5 s
 				// for each full bar after it, plus the final partial fill. Example: 3 level-ups
 				// take t1 + 5 + t2 seconds.
-				goldAndScoreTweenDuration = animationDurationToFirstLevelUp + (float)(levelUps - 1) * 2.5f + animationDurationToFinalProgressAfterLevelUp;
+				goldAndScoreTweenDuration = animationDurationToFirstLevelUp + (float)(levelUps - 1) * maxFillBarAnimationDuration + animationDurationToFinalProgressAfterLevelUp;
 			}
 			bool isFirstLevelUp = true;
 			// Score counts down and gold counts up over the same span, so both counters end
@@ -212,7 +212,7 @@ namespace JalraRia.UI
 				ChestContent chestContent = GetRandomReward();
 				chestContents.Add(chestContent);
 				fillBarMovingObjectRectTransform.gameObject.SetActive(true);
-				float fillBarAnimationDuration = 2.5f;
+				float fillBarAnimationDuration = maxFillBarAnimationDuration;
 				if (isFirstLevelUp)
 				{
 					fillBarAnimationDuration = animationDurationToFirstLevelUp;
@@ -288,9 +288,9 @@ namespace JalraRia.UI
 				{
 					skillCard.FlipOpenCard();
 				}
-				yield return new WaitForSeconds(0.5f);
+				yield return new WaitForSeconds(openSkillCardWaitingDuration);
 				SetPrestigeLevelFrame(prestigeLevel, currentLevel);
-				yield return new WaitForSeconds(2f);
+				yield return new WaitForSeconds(levelUpWaitingDuration);
 				normalPlayerAvatar.ResetLevelUp();
 				SetLevels();
 				fillBarFxObject.SetActive(false);
