@@ -93,17 +93,9 @@ namespace JalraRia.UI.Feedback
 		private void InitLevelUpScreen()
 		{
 			Nation currentNation = Player.Instance.CurrentNation;
-			Text textTitle = TextTitle;
-			string text = ScriptLocalization.Get("LevelUp.Nation.Title");
-			string text2 = "[LV]";
-			int num = Level.PlayerLevel;
 			// "D" gives plain digits, so level 12 turns every "[LV]" into "12".
-			textTitle.text = text.Replace(text2, num.ToString("D"));
-			Text textDesc = TextDesc;
-			string text3 = ScriptLocalization.Get("LevelUp.Nation.Desc");
-			string text4 = "[LV]";
-			num = Level.PlayerLevel;
-			textDesc.text = text3.Replace(text4, num.ToString("D"));
+			TextTitle.text = ScriptLocalization.Get("LevelUp.Nation.Title").Replace("[LV]", Level.PlayerLevel.ToString("D"));
+			TextDesc.text = ScriptLocalization.Get("LevelUp.Nation.Desc").Replace("[LV]", Level.PlayerLevel.ToString("D"));
 			// Only an upgrade unlocked at exactly this level is shown. If there is none, the whole
 			// upgrade panel is hidden.
 			Upgrade upgradeByLevel = UpgradeController.Instance.GetUpgradeByLevel(Level.PlayerLevel);
