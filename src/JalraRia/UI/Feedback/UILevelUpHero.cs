@@ -98,14 +98,14 @@ namespace JalraRia.UI.Feedback
 		{
 			image.sprite = rewardSprite;
 			// Builds the key from the enum name, e.g. "RewardType.Rubies".
-			string text = ScriptLocalization.Get("RewardType." + reward.RewardType);
-			textName.text = text;
-			string text2 = ScriptLocalization.Get("LevelUp.Reward.Desc");
+			string rewardTypeName = ScriptLocalization.Get("RewardType." + reward.RewardType);
+			textName.text = rewardTypeName;
+			string description = ScriptLocalization.Get("LevelUp.Reward.Desc");
 			// Fills the template: [Value] becomes 2 and [RewardType] becomes the localized type
 			// name.
-			text2 = text2.Replace("[Value]", reward.GetRewardValue().ToString());
-			text2 = text2.Replace("[RewardType]", text);
-			textDesc.text = text2;
+			description = description.Replace("[Value]", reward.GetRewardValue().ToString());
+			description = description.Replace("[RewardType]", rewardTypeName);
+			textDesc.text = description;
 			ribbonText.text = ScriptLocalization.Get("LevelUp.Reward.Title");
 			// The reward is granted on every enable, so each showing at a skill-less level adds
 			// another 2 rubies.
