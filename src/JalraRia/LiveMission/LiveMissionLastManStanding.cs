@@ -153,32 +153,32 @@ namespace JalraRia.LiveMission
 
 		private void HandleOnUpdatePlayersInRoom(PhotonPlayer[] players)
 		{
-			List<int> list = new List<int>();
+			List<int> playerGroupIds = new List<int>();
 			PhotonPlayer[] array = players;
 			foreach (PhotonPlayer photonPlayer in array)
 			{
-				foreach (SwarmGroupController allSwarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
+				foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 				{
-					if (allSwarmGroup.IsPlayerGroup() && allSwarmGroup.photonView.ownerId == photonPlayer.ID)
+					if (swarmGroup.IsPlayerGroup() && swarmGroup.photonView.ownerId == photonPlayer.ID)
 					{
-						list.Add(allSwarmGroup.GetGroupId());
+						playerGroupIds.Add(swarmGroup.GetGroupId());
 						break;
 					}
 				}
 			}
 			// Players already in the table who are dead are marked -1; new players are added as -1
 			// so late joiners never count as alive.
-			foreach (int item in list)
+			foreach (int playerGroupId in playerGroupIds)
 			{
-				if (LiveMissionScore.GetCurrentScore().ContainsKey(item))
+				if (LiveMissionScore.GetCurrentScore().ContainsKey(playerGroupId))
 				{
-					foreach (SwarmGroupController allSwarmGroup2 in SwarmsController.Instance.GetAllSwarmGroups())
+					foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 					{
-						if (allSwarmGroup2.GetGroupId() == item)
+						if (swarmGroup.GetGroupId() == playerGroupId)
 						{
-							if (!allSwarmGroup2.IsAlive())
+							if (!swarmGroup.IsAlive())
 							{
-								LiveMissionScore.InitScore(item, -1);
+								LiveMissionScore.InitScore(playerGroupId, -1);
 							}
 							break;
 						}
@@ -186,31 +186,31 @@ namespace JalraRia.LiveMission
 				}
 				else
 				{
-					LiveMissionScore.InitScore(item, -1);
+					LiveMissionScore.InitScore(playerGroupId, -1);
 				}
 			}
 			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
-			List<int> list2 = new List<int>(currentScore.Keys);
-			foreach (int item2 in list2)
+			List<int> scoredGroupIds = new List<int>(currentScore.Keys);
+			foreach (int scoredGroupId in scoredGroupIds)
 			{
-				if (list.Contains(item2))
+				if (playerGroupIds.Contains(scoredGroupId))
 				{
 					continue;
 				}
 				// Entries without a player are kept only when they belong to a non-player group,
 				// so leavers are dropped and AI groups stay.
-				bool flag = false;
-				foreach (SwarmGroupController allSwarmGroup3 in SwarmsController.Instance.GetAllSwarmGroups())
+				bool isAiGroup = false;
+				foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 				{
-					if (allSwarmGroup3.GetGroupId() == item2 && !allSwarmGroup3.IsPlayerGroup())
+					if (swarmGroup.GetGroupId() == scoredGroupId && !swarmGroup.IsPlayerGroup())
 					{
-						flag = true;
+						isAiGroup = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!isAiGroup)
 				{
-					LiveMissionScore.Remove(item2);
+					LiveMissionScore.Remove(scoredGroupId);
 				}
 			}
 			Evaluate();
