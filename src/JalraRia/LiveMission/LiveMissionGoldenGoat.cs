@@ -167,8 +167,7 @@ namespace JalraRia.LiveMission
 		private void HandleOnUpdatePlayersInRoom(PhotonPlayer[] players)
 		{
 			List<int> list = new List<int>();
-			PhotonPlayer[] array = players;
-			foreach (PhotonPlayer photonPlayer in array)
+			foreach (PhotonPlayer photonPlayer in players)
 			{
 				foreach (SwarmGroupController allSwarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 				{

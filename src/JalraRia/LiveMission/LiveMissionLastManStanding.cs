@@ -154,8 +154,7 @@ namespace JalraRia.LiveMission
 		private void HandleOnUpdatePlayersInRoom(PhotonPlayer[] players)
 		{
 			List<int> playerGroupIds = new List<int>();
-			PhotonPlayer[] array = players;
-			foreach (PhotonPlayer photonPlayer in array)
+			foreach (PhotonPlayer photonPlayer in players)
 			{
 				foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 				{
