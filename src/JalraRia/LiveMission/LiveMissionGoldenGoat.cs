@@ -57,10 +57,10 @@ namespace JalraRia.LiveMission
 			// table is left as it is.
 			if (currentScore.ContainsKey(CurrentGoldGoatPlayerId))
 			{
-				List<int> list = new List<int>(currentScore.Keys);
-				foreach (int item in list)
+				List<int> scoredGroupIds = new List<int>(currentScore.Keys);
+				foreach (int scoredGroupId in scoredGroupIds)
 				{
-					currentScore[item] = 0;
+					currentScore[scoredGroupId] = 0;
 				}
 				currentScore[CurrentGoldGoatPlayerId] = 1;
 			}
@@ -68,18 +68,18 @@ namespace JalraRia.LiveMission
 
 		private void OnPlayerKilled(int victimId, int killerId, bool victimWasPlayer, SwarmController.HitByType hitByType)
 		{
-			string playerName = LeaderboardController.Instance.GetPlayerName(victimId);
-			string playerName2 = LeaderboardController.Instance.GetPlayerName(killerId);
+			string victimName = LeaderboardController.Instance.GetPlayerName(victimId);
+			string killerName = LeaderboardController.Instance.GetPlayerName(killerId);
 			// Kills of anyone but the goat do not change the role.
 			if (victimId != CurrentGoldGoatPlayerId)
 			{
-				DebugController.Log("Player '" + playerName + "' was killed by '" + playerName2 + "'");
+				DebugController.Log("Player '" + victimName + "' was killed by '" + killerName + "'");
 				return;
 			}
 			// A self-kill has no killer to pass the role to, so another player is picked instead.
 			if (killerId == victimId)
 			{
-				DebugController.LogWarning("Goat '" + playerName + "' killed itself. MasterClient will announce a new Golden Goat-Player!");
+				DebugController.LogWarning("Goat '" + victimName + "' killed itself. MasterClient will announce a new Golden Goat-Player!");
 				killerId = GetNextPlayerForGoat(victimId);
 			}
 			// Only the master announces the new holder, so every client applies the same change
@@ -92,18 +92,18 @@ namespace JalraRia.LiveMission
 
 		public void NewGoldenGoatPlayerAnounced(int newGoldenGoatPlayerId)
 		{
-			string playerName = LeaderboardController.Instance.GetPlayerName(CurrentGoldGoatPlayerId);
-			string playerName2 = LeaderboardController.Instance.GetPlayerName(newGoldenGoatPlayerId);
-			DebugController.LogWarning("Goat '" + playerName + "' was killed by '" + playerName2 + "', he is now the new Golden Goat!");
+			string oldGoatName = LeaderboardController.Instance.GetPlayerName(CurrentGoldGoatPlayerId);
+			string newGoatName = LeaderboardController.Instance.GetPlayerName(newGoldenGoatPlayerId);
+			DebugController.LogWarning("Goat '" + oldGoatName + "' was killed by '" + newGoatName + "', he is now the new Golden Goat!");
 			// The old id is kept so its point can be taken back after the field already names the
 			// new holder.
-			int currentGoldGoatPlayerId = CurrentGoldGoatPlayerId;
+			int previousGoldGoatPlayerId = CurrentGoldGoatPlayerId;
 			CurrentGoldGoatPlayerId = newGoldenGoatPlayerId;
 			if (OnPlayerBecomeGoldenGoat != null)
 			{
 				OnPlayerBecomeGoldenGoat(CurrentGoldGoatPlayerId);
 			}
-			LiveMissionScore.AddScore(currentGoldGoatPlayerId, -1);
+			LiveMissionScore.AddScore(previousGoldGoatPlayerId, -1);
 			LiveMissionScore.AddScore(newGoldenGoatPlayerId, 1);
 		}
 
@@ -113,8 +113,7 @@ namespace JalraRia.LiveMission
 		/// </summary>
 		private int GetNextPlayerForGoat(int notThisPlayerId)
 		{
-			PhotonPlayer[] playerList = PhotonNetwork.playerList;
-			foreach (PhotonPlayer photonPlayer in playerList)
+			foreach (PhotonPlayer photonPlayer in PhotonNetwork.playerList)
 			{
 				if (photonPlayer.ID != notThisPlayerId)
 				{
@@ -122,11 +121,11 @@ namespace JalraRia.LiveMission
 				}
 			}
 			List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
-			foreach (SwarmGroupController item in allSwarmGroups)
+			foreach (SwarmGroupController swarmGroup in allSwarmGroups)
 			{
-				if (item.IsAlive() && item.GetGroupId() != notThisPlayerId)
+				if (swarmGroup.IsAlive() && swarmGroup.GetGroupId() != notThisPlayerId)
 				{
-					return item.GetGroupId();
+					return swarmGroup.GetGroupId();
 				}
 			}
 			return notThisPlayerId;
@@ -139,9 +138,9 @@ namespace JalraRia.LiveMission
 			// Field order must match DeserializeLiveMission: end time, score length, score bytes,
 			// goat id.
 			binaryWriter.Write(base.EndTimeStamp);
-			byte[] array = LiveMissionScore.Serialize();
-			binaryWriter.Write(array.Length);
-			binaryWriter.Write(array);
+			byte[] scoreBytes = LiveMissionScore.Serialize();
+			binaryWriter.Write(scoreBytes.Length);
+			binaryWriter.Write(scoreBytes);
 			binaryWriter.Write(CurrentGoldGoatPlayerId);
 			// GetBuffer returns the whole internal buffer, which can be longer than the written
 			// bytes; the reader only reads the fields it knows.
@@ -166,14 +165,14 @@ namespace JalraRia.LiveMission
 
 		private void HandleOnUpdatePlayersInRoom(PhotonPlayer[] players)
 		{
-			List<int> list = new List<int>();
+			List<int> presentGroupIds = new List<int>();
 			foreach (PhotonPlayer photonPlayer in players)
 			{
-				foreach (SwarmGroupController allSwarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
+				foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 				{
-					if (allSwarmGroup.IsPlayerGroup() && allSwarmGroup.photonView.ownerId == photonPlayer.ID)
+					if (swarmGroup.IsPlayerGroup() && swarmGroup.photonView.ownerId == photonPlayer.ID)
 					{
-						list.Add(allSwarmGroup.GetGroupId());
+						presentGroupIds.Add(swarmGroup.GetGroupId());
 						break;
 					}
 				}
@@ -182,22 +181,22 @@ namespace JalraRia.LiveMission
 			{
 				if (!swarmGroup.IsPlayerGroup())
 				{
-					list.Add(swarmGroup.GetGroupId());
+					presentGroupIds.Add(swarmGroup.GetGroupId());
 				}
 			}
 			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
-			List<int> list2 = new List<int>(currentScore.Keys);
-			foreach (int item in list2)
+			List<int> scoredGroupIds = new List<int>(currentScore.Keys);
+			foreach (int scoredGroupId in scoredGroupIds)
 			{
 				// Only the goat's departure matters here; other leavers keep their entries and
 				// Evaluate resets their scores.
-				if (!list.Contains(item) && item == CurrentGoldGoatPlayerId)
+				if (!presentGroupIds.Contains(scoredGroupId) && scoredGroupId == CurrentGoldGoatPlayerId)
 				{
 					DebugController.Log("GoatPlayer left room -> new Goat");
 					// A departure is handled as a self-kill so a replacement goat is chosen the
 					// same way.
-					OnPlayerKilled(item, item, true, SwarmController.HitByType.None);
-					LiveMissionScore.Remove(item);
+					OnPlayerKilled(scoredGroupId, scoredGroupId, true, SwarmController.HitByType.None);
+					LiveMissionScore.Remove(scoredGroupId);
 					break;
 				}
 			}
