@@ -29,15 +29,15 @@ namespace JalraRia.LiveMission
 			}
 			isPlayerDead = SwarmGroupController.Instance == null || !SwarmGroupController.Instance.IsAlive();
 			List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
-			foreach (SwarmGroupController item in allSwarmGroups)
+			foreach (SwarmGroupController swarmGroup in allSwarmGroups)
 			{
-				if (item.IsAlive())
+				if (swarmGroup.IsAlive())
 				{
-					LiveMissionScore.InitScore(item.GetGroupId(), 0);
+					LiveMissionScore.InitScore(swarmGroup.GetGroupId(), 0);
 				}
 				else
 				{
-					LiveMissionScore.InitScore(item.GetGroupId(), -1);
+					LiveMissionScore.InitScore(swarmGroup.GetGroupId(), -1);
 				}
 			}
 		}
@@ -53,11 +53,11 @@ namespace JalraRia.LiveMission
 			if (PhotonNetwork.isMasterClient)
 			{
 				List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
-				foreach (SwarmGroupController item in allSwarmGroups)
+				foreach (SwarmGroupController swarmGroup in allSwarmGroups)
 				{
-					if (!item.IsPlayerGroup())
+					if (!swarmGroup.IsPlayerGroup())
 					{
-						item.Respawn(true, true);
+						swarmGroup.Respawn(true, true);
 					}
 				}
 			}
@@ -99,11 +99,11 @@ namespace JalraRia.LiveMission
 			if (followThisSwarm != null)
 			{
 				List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
-				foreach (SwarmGroupController item in allSwarmGroups)
+				foreach (SwarmGroupController swarmGroup in allSwarmGroups)
 				{
-					if (item.IsAlive() && item.GetGroupId() != PhotonNetwork.player.ID)
+					if (swarmGroup.IsAlive() && swarmGroup.GetGroupId() != PhotonNetwork.player.ID)
 					{
-						followThisSwarm = item;
+						followThisSwarm = swarmGroup;
 					}
 				}
 			}
@@ -119,33 +119,33 @@ namespace JalraRia.LiveMission
 
 		protected override void Evaluate()
 		{
-			int num = 0;
+			int survivorCount = 0;
 			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
-			foreach (KeyValuePair<int, int> item in currentScore)
+			foreach (KeyValuePair<int, int> scoreEntry in currentScore)
 			{
-				if (item.Value >= 0)
+				if (scoreEntry.Value >= 0)
 				{
-					num++;
+					survivorCount++;
 				}
 			}
 			// Once few enough groups remain, all indicators are shown so the survivors can find
 			// each other.
-			if (num <= Balancing.Instance.LiveMissionLastManStandingScannerGroupCount && SwarmIndicatorController.Instance != null)
+			if (survivorCount <= Balancing.Instance.LiveMissionLastManStandingScannerGroupCount && SwarmIndicatorController.Instance != null)
 			{
 				SwarmIndicatorController.Instance.ShowAllIndicators(true);
 			}
 			// Zero survivors or more than one means no winner yet.
-			if (num != 1)
+			if (survivorCount != 1)
 			{
 				return;
 			}
-			foreach (KeyValuePair<int, int> item2 in currentScore)
+			foreach (KeyValuePair<int, int> scoreEntry in currentScore)
 			{
 				// The only group at 0 is the survivor; the count above also includes higher
 				// scores, but scores here are only ever set to 0 or -1.
-				if (item2.Value == 0)
+				if (scoreEntry.Value == 0)
 				{
-					FinishMission(item2.Key);
+					FinishMission(scoreEntry.Key);
 					break;
 				}
 			}
@@ -222,34 +222,33 @@ namespace JalraRia.LiveMission
 			if ((SwarmGroupController.Instance != null && victimid == SwarmGroupController.Instance.GetGroupId()) || isPlayerDead)
 			{
 				isPlayerDead = true;
-				int num = -1;
+				int previousFollowedGroupId = -1;
 				if (followThisSwarm != null)
 				{
-					num = followThisSwarm.GetGroupId();
+					previousFollowedGroupId = followThisSwarm.GetGroupId();
 				}
 				List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
-				foreach (SwarmGroupController item in allSwarmGroups)
+				foreach (SwarmGroupController swarmGroup in allSwarmGroups)
 				{
 					// The camera moves on to the killer, who is assumed to still be alive.
-					if (killerid == item.GetGroupId())
+					if (killerid == swarmGroup.GetGroupId())
 					{
-						followThisSwarm = item;
+						followThisSwarm = swarmGroup;
 					}
 				}
 				// When the killer cannot be followed, the last living group in the list is used.
 				if (killerid == victimid || !followThisSwarm.IsAlive() || victimid == followThisSwarm.GetGroupId())
 				{
-					List<SwarmGroupController> allSwarmGroups2 = SwarmsController.Instance.GetAllSwarmGroups();
-					foreach (SwarmGroupController item2 in allSwarmGroups2)
+					foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 					{
-						if (item2.IsAlive())
+						if (swarmGroup.IsAlive())
 						{
-							followThisSwarm = item2;
+							followThisSwarm = swarmGroup;
 						}
 					}
 				}
 				// The camera only refollows when the target has changed.
-				if (num != followThisSwarm.GetGroupId())
+				if (previousFollowedGroupId != followThisSwarm.GetGroupId())
 				{
 					CameraController.Instance.FollowSwarm(followThisSwarm, false);
 				}
