@@ -66,17 +66,17 @@ namespace JalraRia.LiveMission
 		{
 			// Only scores above 0 count; with no positive score the result is -1. On a tie, the
 			// first entry in dictionary order wins.
-			int result = -1;
-			int num = 0;
-			foreach (KeyValuePair<int, int> item in currentScore)
+			int leaderId = -1;
+			int highestScore = 0;
+			foreach (KeyValuePair<int, int> scoreEntry in currentScore)
 			{
-				if (item.Value > num)
+				if (scoreEntry.Value > highestScore)
 				{
-					num = item.Value;
-					result = item.Key;
+					highestScore = scoreEntry.Value;
+					leaderId = scoreEntry.Key;
 				}
 			}
-			return result;
+			return leaderId;
 		}
 
 		/// <summary>
@@ -94,10 +94,10 @@ namespace JalraRia.LiveMission
 			// Format: count, then a key and value pair as two Int32s for each entry; Deserialize
 			// reads the same layout.
 			binaryWriter.Write(currentScore.Count);
-			foreach (KeyValuePair<int, int> item in currentScore)
+			foreach (KeyValuePair<int, int> scoreEntry in currentScore)
 			{
-				binaryWriter.Write(item.Key);
-				binaryWriter.Write(item.Value);
+				binaryWriter.Write(scoreEntry.Key);
+				binaryWriter.Write(scoreEntry.Value);
 			}
 			binaryWriter.Flush();
 			// ToArray returns only the written bytes, unlike GetBuffer.
