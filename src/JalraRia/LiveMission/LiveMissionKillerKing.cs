@@ -30,13 +30,13 @@ namespace JalraRia.LiveMission
 		protected override void Evaluate()
 		{
 			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
-			foreach (KeyValuePair<int, int> item in currentScore)
+			foreach (KeyValuePair<int, int> scoreEntry in currentScore)
 			{
-				if (item.Value >= LiveMissionData.TargetValue)
+				if (scoreEntry.Value >= LiveMissionData.TargetValue)
 				{
 					// With several entries at the target, dictionary order picks the winner; break
 					// stops a second FinishMission call.
-					FinishMission(item.Key);
+					FinishMission(scoreEntry.Key);
 					break;
 				}
 			}

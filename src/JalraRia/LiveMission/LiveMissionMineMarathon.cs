@@ -30,11 +30,11 @@ namespace JalraRia.LiveMission
 		protected override void Evaluate()
 		{
 			Dictionary<int, int> currentScore = LiveMissionScore.GetCurrentScore();
-			foreach (KeyValuePair<int, int> item in currentScore)
+			foreach (KeyValuePair<int, int> scoreEntry in currentScore)
 			{
-				if (item.Value >= LiveMissionData.TargetValue)
+				if (scoreEntry.Value >= LiveMissionData.TargetValue)
 				{
-					FinishMission(item.Key);
+					FinishMission(scoreEntry.Key);
 					break;
 				}
 			}
