@@ -371,8 +371,8 @@ namespace JalraRia.UI
 			// at 0.
 			collectedGold = GameController.Instance.GoldCollectedInSession + GameController.Instance.BonusGoldCollectedInSession;
 			score = GameController.Instance.GamePoints;
-			uint num = score + (uint)collectedGold;
-			scoreText.text = num.ToString();
+			uint startScore = score + (uint)collectedGold;
+			scoreText.text = startScore.ToString();
 			goldText.text = "0";
 			rewardText.text = string.Empty;
 			scoreObjectTransform.localScale = bigScale;
