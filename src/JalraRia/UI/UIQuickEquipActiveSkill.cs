@@ -45,24 +45,24 @@ namespace JalraRia.UI
 			Helpers.ClearSlot(skillCardsStar3Content);
 			activeSkillTypes = SkillCardController.Instance.GetCurrentSelectedSkillTypes();
 			Dictionary<int, ActiveSkillData> allSkillDatas = SkillCardController.Instance.GetAllSkillDatas();
-			foreach (KeyValuePair<int, ActiveSkillData> item in allSkillDatas)
+			foreach (KeyValuePair<int, ActiveSkillData> skillEntry in allSkillDatas)
 			{
 				// Skills with type None are never listed. Star counts other than 1 to 3 are
 				// dropped as well.
-				if (item.Value.SkillType == ActiveSkillType.None)
+				if (skillEntry.Value.SkillType == ActiveSkillType.None)
 				{
 					continue;
 				}
-				switch (item.Value.Stars)
+				switch (skillEntry.Value.Stars)
 				{
 				case 1:
-					CreateSkillEntry(item.Value, skillCardsStar1Content.transform);
+					CreateSkillEntry(skillEntry.Value, skillCardsStar1Content.transform);
 					break;
 				case 2:
-					CreateSkillEntry(item.Value, skillCardsStar2Content.transform);
+					CreateSkillEntry(skillEntry.Value, skillCardsStar2Content.transform);
 					break;
 				case 3:
-					CreateSkillEntry(item.Value, skillCardsStar3Content.transform);
+					CreateSkillEntry(skillEntry.Value, skillCardsStar3Content.transform);
 					break;
 				}
 			}
