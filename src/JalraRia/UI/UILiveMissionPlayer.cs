@@ -220,11 +220,11 @@ namespace JalraRia.UI
 
         private void SetText(string locaKey, string value)
         {
-            string text = I2.Loc.ScriptLocalization.Get(locaKey);
+            string missionText = I2.Loc.ScriptLocalization.Get(locaKey);
             // Every "[value]" placeholder in the localized text is replaced with the given value;
             // if the text has none, the value is not shown.
-            text = text.Replace("[value]", value);
-            playerMissionText.text = text;
+            missionText = missionText.Replace("[value]", value);
+            playerMissionText.text = missionText;
         }
     }
 }
