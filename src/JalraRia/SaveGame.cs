@@ -153,13 +153,13 @@ namespace JalraRia
 			{
 				return false;
 			}
-			string text = Encoding.UTF8.GetString(bytes);
+			string jsonText = Encoding.UTF8.GetString(bytes);
 			// Empty or null input returns false before any JSON parsing.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(jsonText))
 			{
 				return false;
 			}
-			JSONObject jsonData = new JSONObject(text);
+			JSONObject jsonData = new JSONObject(jsonText);
 			return DeserializeData(jsonData);
 		}
 	}
