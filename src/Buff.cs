@@ -25,10 +25,10 @@ public class Buff
     /// </summary>
     public string BuffLoca(bool withValue)
     {
-        string text = ScriptLocalization.Get(Description);
-        if (string.IsNullOrEmpty(text))
+        string description = ScriptLocalization.Get(Description);
+        if (string.IsNullOrEmpty(description))
         {
-            text = Description ?? string.Empty;
+            description = Description ?? string.Empty;
         }
 
         string value = string.Empty;
@@ -37,6 +37,6 @@ public class Buff
             value = "+" + Mathf.RoundToInt(Effect.EffectValue * 100f) + "%";
         }
 
-        return text.Replace("[value]", value).Trim();
+        return description.Replace("[value]", value).Trim();
     }
 }
