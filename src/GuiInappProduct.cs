@@ -124,10 +124,10 @@ public class GuiInappProduct : MonoBehaviour {
         }
         else
         {
-            string text = ScriptLocalization.Get("IabItemTag." + iabProduct.Tag);
+            string tagText = ScriptLocalization.Get("IabItemTag." + iabProduct.Tag);
             // Bonus is formatted with "D", which needs an integer type; e.g. a bonus of 20 turns
             // "[amount]" into "20".
-            TextInfoBar.text = text.Replace("[amount]", iabProduct.Bonus.ToString("D"));
+            TextInfoBar.text = tagText.Replace("[amount]", iabProduct.Bonus.ToString("D"));
         }
     }
 
