@@ -317,21 +317,21 @@ public class GuiLobbyMenu : MonoBehaviour
     {
         Helpers.ClearSlot(this.FriendContent);
 
-        List<PlayerData> list = new List<PlayerData>();
-        list.AddRange(NetworkController.Instance.GetPlayingFriends(false));
+        List<PlayerData> friends = new List<PlayerData>();
+        friends.AddRange(NetworkController.Instance.GetPlayingFriends(false));
 
-        if (list.Count > 0) {
+        if (friends.Count > 0) {
             bool createCaption = false;
-            foreach (PlayerData playerData in list)
+            foreach (PlayerData playerData in friends)
             {
                 bool isInRoom = false;
-                foreach (PhotonPlayer playerData2 in PhotonNetwork.playerList)
+                foreach (PhotonPlayer photonPlayer in PhotonNetwork.playerList)
                 {
                     // Players without an "id" property get "-1", which is meant to match no
                     // friend.
                     string playerId = "-1";
-                    if (playerData2.customProperties.ContainsKey("id")) {
-                        playerId = (playerData2.customProperties["id"] as string);
+                    if (photonPlayer.customProperties.ContainsKey("id")) {
+                        playerId = (photonPlayer.customProperties["id"] as string);
                     }
 
                     if (playerId == playerData.PlayerID) {
@@ -353,12 +353,12 @@ public class GuiLobbyMenu : MonoBehaviour
             }
         }
 
-        list.Clear();
-        list.AddRange(NetworkController.Instance.GetOnlineFriends(false));
+        friends.Clear();
+        friends.AddRange(NetworkController.Instance.GetOnlineFriends(false));
 
-        if (list.Count > 0) {
+        if (friends.Count > 0) {
             bool createCaption2 = false;
-            foreach (PlayerData playerData in list)
+            foreach (PlayerData playerData in friends)
             {
                 if (IsInvitated(playerData.PlayerID)) {
                     continue;
@@ -367,9 +367,9 @@ public class GuiLobbyMenu : MonoBehaviour
                 bool isPlaying = false;
                 // A friend who appears in both the online and playing lists is shown only under
                 // playing.
-                foreach (PlayerData playerData2 in NetworkController.Instance.GetPlayingFriends(false))
+                foreach (PlayerData playingFriend in NetworkController.Instance.GetPlayingFriends(false))
                 {
-                    if (playerData2.PlayerID == playerData.PlayerID) {
+                    if (playingFriend.PlayerID == playerData.PlayerID) {
                         isPlaying = true;
                         break;
                     }
@@ -380,11 +380,11 @@ public class GuiLobbyMenu : MonoBehaviour
                 }
 
                 bool isInRoom = false;
-                foreach (PhotonPlayer playerData2 in PhotonNetwork.playerList)
+                foreach (PhotonPlayer photonPlayer in PhotonNetwork.playerList)
                 {
                     string playerId = "-1";
-                    if (playerData2.customProperties.ContainsKey("id")) {
-                        playerId = (playerData2.customProperties["id"] as string);
+                    if (photonPlayer.customProperties.ContainsKey("id")) {
+                        playerId = (photonPlayer.customProperties["id"] as string);
                     }
 
                     if (playerId == playerData.PlayerID) {
@@ -406,23 +406,23 @@ public class GuiLobbyMenu : MonoBehaviour
             }
         }
 
-        list.Clear();
-        list.AddRange(NetworkController.Instance.GetOfflineFriends(false));
+        friends.Clear();
+        friends.AddRange(NetworkController.Instance.GetOfflineFriends(false));
 
-        if (list.Count > 0) {
+        if (friends.Count > 0) {
             bool createCaption3 = false;
-            foreach (PlayerData playerData in list)
+            foreach (PlayerData playerData in friends)
             {
                 if (IsInvitated(playerData.PlayerID)) {
                     continue;
                 }
 
                 bool isInRoom = false;
-                foreach (PhotonPlayer playerData2 in PhotonNetwork.playerList)
+                foreach (PhotonPlayer photonPlayer in PhotonNetwork.playerList)
                 {
                     string playerId = "-1";
-                    if (playerData2.customProperties.ContainsKey("id")) {
-                        playerId = (playerData2.customProperties["id"] as string);
+                    if (photonPlayer.customProperties.ContainsKey("id")) {
+                        playerId = (photonPlayer.customProperties["id"] as string);
                     }
 
                     if (playerId == playerData.PlayerID) {
@@ -491,7 +491,7 @@ public class GuiLobbyMenu : MonoBehaviour
 
             string playersInGameText = ScriptLocalization.Get("Lobby.Room");
 
-            string text = playersInGameText.Replace(
+            string playersInRoomText = playersInGameText.Replace(
                 "[player]",
                 string.Concat(new object[]
                     {
@@ -502,10 +502,9 @@ public class GuiLobbyMenu : MonoBehaviour
                     }
                 )
             );
-            this.TextPlayersInRoom.text = text;
+            this.TextPlayersInRoom.text = playersInRoomText;
 
-            PhotonPlayer[] playerDatas = PhotonNetwork.playerList;
-            foreach (PhotonPlayer playerData in playerDatas)
+            foreach (PhotonPlayer playerData in PhotonNetwork.playerList)
             {
                 PlayerData freeFriend = new PlayerData(playerData);
                 freeFriend.PlayerStatus = PlayerStatus.Playing;
