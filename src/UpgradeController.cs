@@ -409,9 +409,9 @@ public class UpgradeController : MonoBehaviour
     {
         // Sorted by UnlockLevel, so the result is the lowest level strictly above lv: with levels
         // 1, 3, 5 and lv 3 it returns the level 5 upgrade.
-        var list = GetArmyUpgrades().OrderBy<ArmyUpgrade, ObscuredInt>(o => o.UnlockLevel).ToList();
+        var upgradesByLevel = GetArmyUpgrades().OrderBy<ArmyUpgrade, ObscuredInt>(o => o.UnlockLevel).ToList();
 
-        foreach (var upgrade in list)
+        foreach (var upgrade in upgradesByLevel)
         {
             if ((int)upgrade.UnlockLevel > lv)
                 return upgrade;
@@ -837,7 +837,7 @@ public class UpgradeController : MonoBehaviour
 
     public ArmyUpgrade GetRandomBuyableUpgrade()
     {
-        List<ArmyUpgrade> list = new List<ArmyUpgrade>();
+        List<ArmyUpgrade> buyableUpgrades = new List<ArmyUpgrade>();
 
         foreach (var pair in ArmyUpgrades)
         {
@@ -845,14 +845,14 @@ public class UpgradeController : MonoBehaviour
             // Finished and Premium upgrades are left out even when CanUpgrade returns true.
             if (pair.Value.CanUpgrade() && upgradeState != UpgradeState.Finished && upgradeState != UpgradeState.Premium)
             {
-                list.Add(pair.Value);
+                buyableUpgrades.Add(pair.Value);
             }
         }
 
-        if (list.Count > 0)
+        if (buyableUpgrades.Count > 0)
         {
-            list.Shuffle();
-            return list[0];
+            buyableUpgrades.Shuffle();
+            return buyableUpgrades[0];
         }
 
         return null;
@@ -864,23 +864,23 @@ public class UpgradeController : MonoBehaviour
     /// </summary>
     public List<ArmyUpgrade> GetListOfUpgradesByType(ArmyUpgradeCategory upgradeCategory, int stopAtId = -1)
     {
-        List<ArmyUpgrade> list = new List<ArmyUpgrade>();
+        List<ArmyUpgrade> categoryUpgrades = new List<ArmyUpgrade>();
         foreach (var pair in ArmyUpgrades)
         {
             if (pair.Value.UpgradeCategory != upgradeCategory)
                 continue;
-            list.Add(pair.Value);
+            categoryUpgrades.Add(pair.Value);
         }
-        list.Sort((a, b) => a.ID.CompareTo(b.ID));
+        categoryUpgrades.Sort((a, b) => a.ID.CompareTo(b.ID));
         if (stopAtId > -1)
         {
-            var index = list.FindIndex(upgrade => upgrade.ID == stopAtId);
+            var index = categoryUpgrades.FindIndex(upgrade => upgrade.ID == stopAtId);
             if (index > -1)
             {
-                return list.GetRange(0, index);
+                return categoryUpgrades.GetRange(0, index);
             }
         }
-        return list;
+        return categoryUpgrades;
     }
 
     /// <summary>
@@ -893,12 +893,12 @@ public class UpgradeController : MonoBehaviour
         // Throws if upgradeId is not a known upgrade. The first upgrade of a category has no
         // predecessors and counts as done.
         ArmyUpgrade armyUpgrade = (ArmyUpgrade) GetUpgradeByID(upgradeId);
-        List<ArmyUpgrade> list = GetListOfUpgradesByType(armyUpgrade.UpgradeCategory, upgradeId);
-        if (list.Count == 0)
+        List<ArmyUpgrade> previousUpgrades = GetListOfUpgradesByType(armyUpgrade.UpgradeCategory, upgradeId);
+        if (previousUpgrades.Count == 0)
         {
             return true;
         }
-        return list.All(preUpgrade => preUpgrade.GetLastDoneSubUpgrade() != null);
+        return previousUpgrades.All(preUpgrade => preUpgrade.GetLastDoneSubUpgrade() != null);
     }
 
     public bool AreAllUnlockedArmyUpgradesSeen()
