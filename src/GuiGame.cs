@@ -373,12 +373,12 @@ public class GuiGame : MonoBehaviour
 		ButtonSplitt.gameObject.SetActive(isShowSplitButton);
 		// The split fill reflects whether the swarm can split now, while IsSplitButtonActive
 		// follows only tutorial visibility, so the two can disagree.
-		bool flag = false;
+		bool canSwarmSplit = false;
 		if (SwarmGroupController.Instance != null)
 		{
-			flag = SwarmGroupController.Instance.CanSwarmBeSplitted();
+			canSwarmSplit = SwarmGroupController.Instance.CanSwarmBeSplitted();
 		}
-		ImageFillSplitt.fillAmount = (flag ? 0 : 1);
+		ImageFillSplitt.fillAmount = (canSwarmSplit ? 0 : 1);
 		IsSplitButtonActive = isShowSplitButton;
 		ButtonTerrorGoatExplosion.gameObject.SetActive(false);
 		textSplitCoolDown.text = string.Empty;
@@ -644,14 +644,14 @@ public class GuiGame : MonoBehaviour
 	{
 		// Remaining seconds: for a 10 s cooldown at value 0.95 this is 0.5, shown as "0.5"; at
 		// value 0.5 it is 5, shown as "5".
-		float num = splitCooldown - value * splitCooldown;
-		if (num < 1f)
+		float remainingSeconds = splitCooldown - value * splitCooldown;
+		if (remainingSeconds < 1f)
 		{
-			textSplitCoolDown.text = num.ToString("F1");
+			textSplitCoolDown.text = remainingSeconds.ToString("F1");
 		}
 		else
 		{
-			textSplitCoolDown.text = num.ToString("N0");
+			textSplitCoolDown.text = remainingSeconds.ToString("N0");
 		}
 		ImageFillSplitt.fillAmount = 1f - value;
 	}
@@ -690,14 +690,14 @@ public class GuiGame : MonoBehaviour
 
 	private void SetRangeAttackButtonFillAmount(float value)
 	{
-		float num = rangeAttackCooldown - value * rangeAttackCooldown;
-		if (num < 1f)
+		float remainingSeconds = rangeAttackCooldown - value * rangeAttackCooldown;
+		if (remainingSeconds < 1f)
 		{
-			textRangeAttackCoolDown.text = num.ToString("F1");
+			textRangeAttackCoolDown.text = remainingSeconds.ToString("F1");
 		}
 		else
 		{
-			textRangeAttackCoolDown.text = num.ToString("N0");
+			textRangeAttackCoolDown.text = remainingSeconds.ToString("N0");
 		}
 		ImageFillRangeAttack.fillAmount = 1f - value;
 	}
@@ -733,14 +733,14 @@ public class GuiGame : MonoBehaviour
 
 	private void SetHeroAbilityButtonFillAmount(float value)
 	{
-		float num = heroAbilityCooldown - value * heroAbilityCooldown;
-		if (num < 1f)
+		float remainingSeconds = heroAbilityCooldown - value * heroAbilityCooldown;
+		if (remainingSeconds < 1f)
 		{
-			textHeroAbilityCoolDown.text = num.ToString("F1");
+			textHeroAbilityCoolDown.text = remainingSeconds.ToString("F1");
 		}
 		else
 		{
-			textHeroAbilityCoolDown.text = num.ToString("N0");
+			textHeroAbilityCoolDown.text = remainingSeconds.ToString("N0");
 		}
 		ImageFillHeroAbility.fillAmount = 1f - value;
 	}
