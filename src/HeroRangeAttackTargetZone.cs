@@ -79,16 +79,16 @@ public class HeroRangeAttackTargetZone : Photon.MonoBehaviour
 		{
 			return;
 		}
-		BombTrigger component = collider.GetComponent<BombTrigger>();
-		if (component != null)
+		BombTrigger bombTrigger = collider.GetComponent<BombTrigger>();
+		if (bombTrigger != null)
 		{
-			bombs.Add(component.bombScript);
+			bombs.Add(bombTrigger.bombScript);
 			return;
 		}
-		WholeSwarmCollider component2 = collider.GetComponent<WholeSwarmCollider>();
-		if (!(component2 == null) && !targets.Contains(component2.CurrentSwarmController))
+		WholeSwarmCollider wholeSwarmCollider = collider.GetComponent<WholeSwarmCollider>();
+		if (!(wholeSwarmCollider == null) && !targets.Contains(wholeSwarmCollider.CurrentSwarmController))
 		{
-			targets.Add(component2.CurrentSwarmController);
+			targets.Add(wholeSwarmCollider.CurrentSwarmController);
 		}
 	}
 
@@ -98,23 +98,23 @@ public class HeroRangeAttackTargetZone : Photon.MonoBehaviour
 		{
 			return;
 		}
-		WholeSwarmCollider component = collider.GetComponent<WholeSwarmCollider>();
-		if (!(component == null))
+		WholeSwarmCollider wholeSwarmCollider = collider.GetComponent<WholeSwarmCollider>();
+		if (!(wholeSwarmCollider == null))
 		{
-			targets.Remove(component.CurrentSwarmController);
+			targets.Remove(wholeSwarmCollider.CurrentSwarmController);
 		}
 	}
 
 	private void ApplyDamage()
 	{
-		int num = 0;
+		int killedBoids = 0;
 		for (int i = 0; i < targets.Count; i++)
 		{
 			if (!(targets[i] == null) && targets[i].gameObject.activeInHierarchy && targets[i].CurrentSubSwarmState != SwarmController.SubSwarmState.Inactive)
 			{
 				if (targets[i].GetGroupId() != swarmGroupID)
 				{
-					num = ((targets[i].BoidCount <= damage) ? (num + targets[i].BoidCount) : (num + damage));
+					killedBoids = ((targets[i].BoidCount <= damage) ? (killedBoids + targets[i].BoidCount) : (killedBoids + damage));
 				}
 				targets[i].HitByRangeAttack(swarmGroupID, damage, energyDmg, SwarmController.HitByType.HeroRangeAttack);
 			}
@@ -126,19 +126,19 @@ public class HeroRangeAttackTargetZone : Photon.MonoBehaviour
 				bomb.TriggerBombByAttack(0.5f, swarmGroupID);
 			}
 		}
-		List<int> list = new List<int>();
+		List<int> targetOwnerIds = new List<int>();
 		foreach (SwarmController target in targets)
 		{
 			if (!(target == null))
 			{
-				list.Add(target.photonView.ownerId);
+				targetOwnerIds.Add(target.photonView.ownerId);
 			}
 		}
 		if (HeroRangeAttackTargetZone.OnRangeAttackArrowsHitTargetArea != null)
 		{
-			HeroRangeAttackTargetZone.OnRangeAttackArrowsHitTargetArea(base.photonView.ownerId, list, base.transform.position);
+			HeroRangeAttackTargetZone.OnRangeAttackArrowsHitTargetArea(base.photonView.ownerId, targetOwnerIds, base.transform.position);
 		}
-		if (PhotonNetwork.isMasterClient && num > 0)
+		if (PhotonNetwork.isMasterClient && killedBoids > 0)
 		{
 			for (int j = 0; j < SwarmsController.Instance.GetAllSwarmGroups().Count; j++)
 			{
@@ -147,11 +147,11 @@ public class HeroRangeAttackTargetZone : Photon.MonoBehaviour
 				{
 					if (swarmGroupController.IsPlayerGroup())
 					{
-						LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(), base.photonView.owner.userId, num, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
+						LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(), base.photonView.owner.userId, killedBoids, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
 					}
 					else
 					{
-						LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupId(), swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, num, 0, 0, 0);
+						LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupId(), swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, killedBoids, 0, 0, 0);
 					}
 					break;
 				}
