@@ -52,16 +52,16 @@ public class BombImpactZone : Photon.MonoBehaviour
 		{
 			return;
 		}
-		BombTrigger component = collider.GetComponent<BombTrigger>();
-		if (component != null && component.bombScript.photonView.viewID != base.photonView.viewID)
+		BombTrigger bombTrigger = collider.GetComponent<BombTrigger>();
+		if (bombTrigger != null && bombTrigger.bombScript.photonView.viewID != base.photonView.viewID)
 		{
-			otherBombs.Add(component.bombScript);
+			otherBombs.Add(bombTrigger.bombScript);
 			return;
 		}
-		WholeSwarmCollider component2 = collider.GetComponent<WholeSwarmCollider>();
-		if (!(component2 == null) && !targets.Contains(component2.CurrentSwarmController))
+		WholeSwarmCollider wholeSwarmCollider = collider.GetComponent<WholeSwarmCollider>();
+		if (!(wholeSwarmCollider == null) && !targets.Contains(wholeSwarmCollider.CurrentSwarmController))
 		{
-			targets.Add(component2.CurrentSwarmController);
+			targets.Add(wholeSwarmCollider.CurrentSwarmController);
 		}
 	}
 
@@ -71,10 +71,10 @@ public class BombImpactZone : Photon.MonoBehaviour
 		{
 			return;
 		}
-		WholeSwarmCollider component = collider.GetComponent<WholeSwarmCollider>();
-		if (!(component == null))
+		WholeSwarmCollider wholeSwarmCollider = collider.GetComponent<WholeSwarmCollider>();
+		if (!(wholeSwarmCollider == null))
 		{
-			targets.Remove(component.CurrentSwarmController);
+			targets.Remove(wholeSwarmCollider.CurrentSwarmController);
 			if (targets.Count == 0 && !isRemoteTriggered)
 			{
 				CancelInvoke("ApplyDamage");
@@ -172,14 +172,14 @@ public class BombImpactZone : Photon.MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int killedBoids = 0;
 		for (int i = 0; i < targets.Count; i++)
 		{
 			if (!(targets[i] == null) && targets[i].gameObject.activeInHierarchy && targets[i].CurrentSubSwarmState != SwarmController.SubSwarmState.Inactive)
 			{
 				if (targets[i].GetGroupId() != swarmGroupID)
 				{
-					num = ((targets[i].BoidCount <= damage) ? (num + targets[i].BoidCount) : (num + damage));
+					killedBoids = ((targets[i].BoidCount <= damage) ? (killedBoids + targets[i].BoidCount) : (killedBoids + damage));
 				}
 				targets[i].HitByRangeAttack(swarmGroupID, damage, energyDmg, (!isRemoteTriggered) ? SwarmController.HitByType.Bomb : SwarmController.HitByType.BombExplodedByRemote);
 			}
@@ -191,19 +191,19 @@ public class BombImpactZone : Photon.MonoBehaviour
 				otherBomb.TriggerBomb(1f);
 			}
 		}
-		List<int> list = new List<int>();
+		List<int> targetOwnerIds = new List<int>();
 		foreach (SwarmController target in targets)
 		{
 			if (!(target == null))
 			{
-				list.Add(target.photonView.ownerId);
+				targetOwnerIds.Add(target.photonView.ownerId);
 			}
 		}
 		if (BombImpactZone.OnBombExploded != null)
 		{
 			BombImpactZone.OnBombExploded(swarmGroupID, base.transform.position);
 		}
-		if (PhotonNetwork.isMasterClient && num > 0)
+		if (PhotonNetwork.isMasterClient && killedBoids > 0)
 		{
 			for (int j = 0; j < SwarmsController.Instance.GetAllSwarmGroups().Count; j++)
 			{
@@ -212,11 +212,11 @@ public class BombImpactZone : Photon.MonoBehaviour
 				{
 					if (swarmGroupController.IsPlayerGroup())
 					{
-						LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(), base.photonView.owner.userId, num, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
+						LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(), base.photonView.owner.userId, killedBoids, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
 					}
 					else
 					{
-						LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupId(), swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, num, 0, 0, 0);
+						LeaderboardController.Instance.AddScoreToBot(swarmGroupController.GetGroupId(), swarmGroupController.GetComponent<SwarmGroupAIController>().BotPlayer, killedBoids, 0, 0, 0);
 					}
 					break;
 				}
