@@ -237,9 +237,9 @@ public class AppOfTheDayController : MonoBehaviour
 			
 			JSONObject jsonData_TEMP = new JSONObject(loadedJsonData);
 			
-			for (int num = 0; num < jsonData_TEMP.list.Count; num++)
+			for (int i = 0; i < jsonData_TEMP.list.Count; i++)
 			{
-				JSONObject tempJSONObj = jsonData_TEMP.list[num] as JSONObject;
+				JSONObject tempJSONObj = jsonData_TEMP.list[i] as JSONObject;
 				AppOfTheDayData tempData = new AppOfTheDayData();
 				
 				JSONObject advertIDObj = tempJSONObj.GetField("advertID");
