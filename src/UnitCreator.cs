@@ -356,9 +356,9 @@ public class UnitCreator : Photon.MonoBehaviour
                 break;
             }
         }
-        var playerLevel2 = Balancing.Instance.PlayerLevels[index];
+        var levelBalancing = Balancing.Instance.PlayerLevels[index];
 
-        return playerLevel2.AvailableAis;
+        return levelBalancing.AvailableAis;
     }
 
     public static AiStrength GetAiStrengthOfPlayer(int playerLevel)
