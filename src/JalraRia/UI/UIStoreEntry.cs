@@ -211,8 +211,8 @@ namespace JalraRia.UI
                     var heroSkill = SkillCardController.Instance.GetHeroSkillDataByHeroId((int) heroid, 1);
                     if (heroSkill != null)
                     {
-                            var str = Helpers.GetHeroEnumNameFromHeroId(heroid);
-                            TextProductValue.text = Helpers.GetLocalizedString("Shop.Hero." + str + ".Skill");
+                            var heroEnumName = Helpers.GetHeroEnumNameFromHeroId(heroid);
+                            TextProductValue.text = Helpers.GetLocalizedString("Shop.Hero." + heroEnumName + ".Skill");
                     }
                 }
                 else
