@@ -75,14 +75,14 @@ namespace JalraRia.UI
 
         private void CreateStoreEntry(IABItem iabItem)
         {
-            var obj = Instantiate(goStoreEntryPref, Vector3.zero, gameObject.transform.rotation);
-            if (obj == null)
+            var storeEntryObject = Instantiate(goStoreEntryPref, Vector3.zero, gameObject.transform.rotation);
+            if (storeEntryObject == null)
             {
                 Debug.LogError("Instantiate Product failed!");
                 return;
             }
 
-            var uiStoreEntry = obj.GetComponent<UIStoreEntry>();
+            var uiStoreEntry = storeEntryObject.GetComponent<UIStoreEntry>();
 
             // Initialize store entry with special offer parameter.
             if (SpecialOfferController.IsSpecialOfferActive)
@@ -103,9 +103,9 @@ namespace JalraRia.UI
 
             // Reset after parenting so the grid layout, not the instantiate position, places the
             // tile.
-            obj.transform.SetParent(goGrid.transform);
-            obj.transform.localPosition = Vector3.zero;
-            obj.transform.localScale = Vector3.one;
+            storeEntryObject.transform.SetParent(goGrid.transform);
+            storeEntryObject.transform.localPosition = Vector3.zero;
+            storeEntryObject.transform.localScale = Vector3.one;
         }
     }
 }
