@@ -78,20 +78,20 @@ namespace JalraRia.UI
 
 		private void CreateSkillEntry(ActiveSkillData skillData, Transform parentTransform)
 		{
-			GameObject gameObject = Object.Instantiate(skillEntryPref, Vector3.zero, base.gameObject.transform.rotation);
-			UISkillCard component = gameObject.GetComponent<UISkillCard>();
-			component.InitSkillCard(skillData, true);
+			GameObject skillEntryObject = Object.Instantiate(skillEntryPref, Vector3.zero, base.gameObject.transform.rotation);
+			UISkillCard skillCard = skillEntryObject.GetComponent<UISkillCard>();
+			skillCard.InitSkillCard(skillData, true);
 			// Cards for skill types already in the selection are shown but disabled, so a type
 			// can't be equipped twice.
 			if (activeSkillTypes.Contains(skillData.SkillType))
 			{
-				component.DisableCard();
+				skillCard.DisableCard();
 			}
-			gameObject.transform.SetParent(parentTransform);
+			skillEntryObject.transform.SetParent(parentTransform);
 			// Position and scale are reset after parenting because SetParent keeps world values by
 			// default.
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localScale = Vector3.one;
+			skillEntryObject.transform.localPosition = Vector3.zero;
+			skillEntryObject.transform.localScale = Vector3.one;
 		}
 	}
 }
