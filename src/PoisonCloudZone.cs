@@ -35,10 +35,10 @@ public class PoisonCloudZone : Photon.MonoBehaviour
 		{
 			return;
 		}
-		WholeSwarmCollider component = collider.GetComponent<WholeSwarmCollider>();
-		if (!(component == null) && !targets.Contains(component.CurrentSwarmController))
+		WholeSwarmCollider wholeSwarmCollider = collider.GetComponent<WholeSwarmCollider>();
+		if (!(wholeSwarmCollider == null) && !targets.Contains(wholeSwarmCollider.CurrentSwarmController))
 		{
-			targets.Add(component.CurrentSwarmController);
+			targets.Add(wholeSwarmCollider.CurrentSwarmController);
 		}
 	}
 
@@ -48,10 +48,10 @@ public class PoisonCloudZone : Photon.MonoBehaviour
 		{
 			return;
 		}
-		WholeSwarmCollider component = collider.GetComponent<WholeSwarmCollider>();
-		if (!(component == null))
+		WholeSwarmCollider wholeSwarmCollider = collider.GetComponent<WholeSwarmCollider>();
+		if (!(wholeSwarmCollider == null))
 		{
-			targets.Remove(component.CurrentSwarmController);
+			targets.Remove(wholeSwarmCollider.CurrentSwarmController);
 		}
 	}
 
