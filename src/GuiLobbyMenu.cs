@@ -457,12 +457,12 @@ public class GuiLobbyMenu : MonoBehaviour
 
     private void CreateFriend(PlayerData playerData)
     {
-        GameObject gameObject = GameObject.Instantiate(this.FriendPref, Vector3.zero, base.gameObject.transform.rotation) as GameObject;
-        gameObject.transform.SetParent(this.FriendContent.transform);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
+        GameObject friendItemObject = GameObject.Instantiate(this.FriendPref, Vector3.zero, base.gameObject.transform.rotation) as GameObject;
+        friendItemObject.transform.SetParent(this.FriendContent.transform);
+        friendItemObject.transform.localScale = Vector3.one;
+        friendItemObject.transform.localPosition = Vector3.zero;
 
-        FriendsListItem friendsListItem = gameObject.GetComponent<FriendsListItem>();
+        FriendsListItem friendsListItem = friendItemObject.GetComponent<FriendsListItem>();
         friendsListItem.InitPlayerItem(playerData, false, true, false);
     }
 
@@ -536,12 +536,12 @@ public class GuiLobbyMenu : MonoBehaviour
 
     private void CreateCaption(string locaKey, Transform parent)
     {
-        GameObject gameObject = GameObject.Instantiate(this.CaptionPref, Vector3.zero, base.gameObject.transform.rotation) as GameObject;
-        gameObject.transform.SetParent(parent);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
+        GameObject captionObject = GameObject.Instantiate(this.CaptionPref, Vector3.zero, base.gameObject.transform.rotation) as GameObject;
+        captionObject.transform.SetParent(parent);
+        captionObject.transform.localScale = Vector3.one;
+        captionObject.transform.localPosition = Vector3.zero;
 
-        Caption caption = gameObject.GetComponent<Caption>();
+        Caption caption = captionObject.GetComponent<Caption>();
         caption.InitCaption(locaKey);
     }
 
@@ -558,12 +558,12 @@ public class GuiLobbyMenu : MonoBehaviour
     /// </summary>
     private void CreateInvitedPlayer(PlayerData playerData, bool invited = true, bool isPlayer = false)
     {
-        GameObject gameObject = GameObject.Instantiate(this.FriendPref, Vector3.zero, base.gameObject.transform.rotation) as GameObject;
-        gameObject.transform.SetParent(this.LobbyContent.transform);
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.transform.localPosition = Vector3.zero;
+        GameObject friendItemObject = GameObject.Instantiate(this.FriendPref, Vector3.zero, base.gameObject.transform.rotation) as GameObject;
+        friendItemObject.transform.SetParent(this.LobbyContent.transform);
+        friendItemObject.transform.localScale = Vector3.one;
+        friendItemObject.transform.localPosition = Vector3.zero;
 
-        FriendsListItem friendsListItem = gameObject.GetComponent<FriendsListItem>();
+        FriendsListItem friendsListItem = friendItemObject.GetComponent<FriendsListItem>();
         friendsListItem.InitPlayerItem(playerData, invited, false, isPlayer);
     }
 
