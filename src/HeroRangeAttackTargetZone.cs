@@ -61,15 +61,15 @@ public class HeroRangeAttackTargetZone : Photon.MonoBehaviour
 
 	private void CreateFx()
 	{
-		GameObject gameObject = null;
+		GameObject fxObject = null;
 		if (effectType == Enums.EffectType.LightningStrike)
 		{
-			gameObject = ((!isFullUpgrade) ? FXPool.Instance.GetPooledObject(FXPool.PoolType.HeroFX_LightningStrike_1) : FXPool.Instance.GetPooledObject(FXPool.PoolType.HeroFX_LightningStrike_2));
+			fxObject = ((!isFullUpgrade) ? FXPool.Instance.GetPooledObject(FXPool.PoolType.HeroFX_LightningStrike_1) : FXPool.Instance.GetPooledObject(FXPool.PoolType.HeroFX_LightningStrike_2));
 		}
-		if (!(gameObject == null))
+		if (!(fxObject == null))
 		{
-			gameObject.transform.position = base.transform.position;
-			gameObject.SetActive(true);
+			fxObject.transform.position = base.transform.position;
+			fxObject.SetActive(true);
 		}
 	}
 
