@@ -351,8 +351,7 @@ public class LeaderboardController : Photon.MonoBehaviour
     [PunRPC]
     private void OnPlayerScore(int swarmGroupId, int playerId, short playerScore, byte kills, byte deaths, byte status, byte source = 2)
     {
-        var playerList = PhotonNetwork.playerList;
-        foreach (var photonPlayer in playerList)
+        foreach (var photonPlayer in PhotonNetwork.playerList)
         {
             var photonPlayerId = 0;
             if (string.IsNullOrEmpty(photonPlayer.userId))
