@@ -573,13 +573,13 @@ namespace JalraRia.UI
 
             if (heroActiveSkillType != ActiveSkillType.None)
             {
-                foreach (UISkillButton item in heroSkillButtons)
+                foreach (UISkillButton heroSkillButton in heroSkillButtons)
                 {
-                    if (item.GetActiveSkillType() == heroActiveSkillType)
+                    if (heroSkillButton.GetActiveSkillType() == heroActiveSkillType)
                     {
                         heroSkillEmptyGameObject.SetActive(false);
-                        ShowButton(item.gameObject, false);
-                        SetButtonKeyCode(item.gameObject, heroSkillKeyCode);
+                        ShowButton(heroSkillButton.gameObject, false);
+                        SetButtonKeyCode(heroSkillButton.gameObject, heroSkillKeyCode);
                         break;
                     }
                 }
@@ -606,17 +606,17 @@ namespace JalraRia.UI
             skillEmptyLeftGameObject.SetActive(false);
             skillEmptyRightGameObject.SetActive(false);
             heroSkillEmptyGameObject.SetActive(false);
-            foreach (UISkillButton item in heroSkillButtons)
+            foreach (UISkillButton heroSkillButton in heroSkillButtons)
             {
-                HideButton(item.gameObject, stayActiveButtonList);
+                HideButton(heroSkillButton.gameObject, stayActiveButtonList);
             }
         }
 
         void HideHeroButtons()
         {
-            foreach (UISkillButton item in heroSkillButtons)
+            foreach (UISkillButton heroSkillButton in heroSkillButtons)
             {
-                HideButton(item.gameObject);
+                HideButton(heroSkillButton.gameObject);
             }
         }
 
@@ -758,11 +758,11 @@ namespace JalraRia.UI
             {
                 return null;
             }
-            foreach (UISkillButton item in heroSkillButtons)
+            foreach (UISkillButton heroSkillButton in heroSkillButtons)
             {
-                if (heroSkillType == item.GetActiveSkillType())
+                if (heroSkillType == heroSkillButton.GetActiveSkillType())
                 {
-                    return item.gameObject;
+                    return heroSkillButton.gameObject;
                 }
             }
             return null;
