@@ -76,11 +76,11 @@ namespace JalraRia.UI {
             levelDropDown.ClearOptions();
             var scenes = (NetworkController.PlayScene[])Enum.GetValues(typeof(NetworkController.PlayScene));
             List<Dropdown.OptionData> options = new List<Dropdown.OptionData>();
-            foreach (var item in scenes) {
-                if(item == NetworkController.PlayScene.SwarmPrototype_scene) {
+            foreach (var scene in scenes) {
+                if(scene == NetworkController.PlayScene.SwarmPrototype_scene) {
                     continue;
                 }
-                options.Add(new Dropdown.OptionData(){ text = item.ToString() });
+                options.Add(new Dropdown.OptionData(){ text = scene.ToString() });
             }
             levelDropDown.options = options;
 
