@@ -88,12 +88,12 @@ public class GuiOfferwallMenu : MonoBehaviour {
 			return;
 		}
 
-		GameObject obj = Instantiate(offerListItem, Vector3.zero, gameObject.transform.rotation) as GameObject;
+		GameObject offerItemObject = Instantiate(offerListItem, Vector3.zero, gameObject.transform.rotation) as GameObject;
 		
-		obj.transform.SetParent (offerListContent.transform);
-		obj.transform.localScale = Vector3.one;
-		GuiOfferwallItem script = obj.GetComponent<GuiOfferwallItem>();
-		script.InitOffer(appData);
+		offerItemObject.transform.SetParent (offerListContent.transform);
+		offerItemObject.transform.localScale = Vector3.one;
+		GuiOfferwallItem offerwallItem = offerItemObject.GetComponent<GuiOfferwallItem>();
+		offerwallItem.InitOffer(appData);
 	}
 
 	void ShowMore(){
