@@ -139,12 +139,12 @@ public class GuiGameRespawnItem : MonoBehaviour
     /// </summary>
     private int GetSwarmStrength(int boidCount)
     {
-        var list = Balancing.Instance.MaxCollectableBoids;
+        var boidBounds = Balancing.Instance.MaxCollectableBoids;
         var swarmTypeCount = Balancing.Instance.MaxCollectableBoids.Count;
 			
         for (int i = swarmTypeCount - 1; i > 0; i--)
         {
-            if (boidCount > list[i - 1])
+            if (boidCount > boidBounds[i - 1])
             {
                 return i;
             }
