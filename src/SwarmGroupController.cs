@@ -1746,6 +1746,19 @@ public class SwarmGroupController :
     }
 
     /// <summary>
+    /// The direction from the group's center to the target, of the four that the attack's effect
+    /// turns to. Vector3.Angle is unsigned (0..180), so a target to the left is mirrored to 180..360.
+    /// </summary>
+    public Enums.Direction GetRangeAttackDirection(Vector3 targetPos)
+    {
+        Vector3 rangeAttackVector = targetPos - GetGroupCenter();
+        float rangeAttackDegree = Vector3.Angle(Vector3.forward, rangeAttackVector);
+        if (rangeAttackVector.x < 0)
+            rangeAttackDegree = 360 - rangeAttackDegree;
+        return Helpers.GetFourDirectionFromAngle(rangeAttackDegree);
+    }
+
+    /// <summary>
     /// Sends the request for a range attack to target the givenposition on the network.
     /// </summary>
     /// <param name="targetPos"></param>
@@ -1753,11 +1766,7 @@ public class SwarmGroupController :
     {
         CurrentSwarmEnergy.UseShootArrows();
         SwarmGroupController.RangeAttackInfo rangeAttackInfo = GetRangeAttackInfo();
-        Vector3 rangeAttackVector = targetPos - GetGroupCenter();
-        float rangeAttackDegree = Vector3.Angle(Vector3.forward, rangeAttackVector);
-        if (rangeAttackVector.x < 0)
-            rangeAttackDegree = 360 - rangeAttackDegree;
-        Enums.Direction rangeAttackDirection = Helpers.GetFourDirectionFromAngle(rangeAttackDegree);
+        Enums.Direction rangeAttackDirection = GetRangeAttackDirection(targetPos);
         UnitCreator.Instance.CreateRangeAttackTargetZone(targetPos, rangeAttackInfo.DamageVitality, rangeAttackInfo.DamageEnergy, rangeAttackInfo.ImpactRadius, rangeAttackInfo.TimeTillImpact, rangeAttackUpgradeState
             , groupID, rangeAttackDirection);
 

@@ -216,12 +216,7 @@ namespace JalraRia.ActiveSkills
             RangeAttackInfo rangeAttackInfo = GetRangeAttackInfo();
 
             // determine the direction of the attack
-            Vector3 attackDirection = targetPos - SwarmGroupController.GetGroupCenter();
-            // Vector3.Angle is unsigned (0..180), so a target to the left is mirrored to 180..360.
-            float angle = Vector3.Angle(Vector3.forward, attackDirection);
-            if (attackDirection.x < 0)
-                angle = 360 - angle;
-            Enums.Direction direction = Helpers.GetFourDirectionFromAngle(angle);
+            Enums.Direction direction = SwarmGroupController.GetRangeAttackDirection(targetPos);
 
             // create the attack
             UnitCreator.Instance.CreateRangeAttackTargetZone(targetPos, rangeAttackInfo.DamageVitality, rangeAttackInfo.DamageEnergy, rangeAttackInfo.ImpactRadius,
