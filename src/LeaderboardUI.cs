@@ -299,7 +299,7 @@ public class LeaderboardUI : MonoBehaviour
 
         // sort on score desc
         leaderboardItems.Sort(delegate (GameObject t1, GameObject t2) {
-            return t1.GetComponent<LeaderboardItemData>().Score > t2.GetComponent<LeaderboardItemData>().Score ? -1 : (t1.GetComponent<LeaderboardItemData>().Score < t2.GetComponent<LeaderboardItemData>().Score ? 1 : 0);
+            return t2.GetComponent<LeaderboardItemData>().Score.CompareTo(t1.GetComponent<LeaderboardItemData>().Score);
         });
 
         // Only the top row after sorting counts as winner for the Champion achievement.
