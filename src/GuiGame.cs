@@ -141,7 +141,7 @@ public class GuiGame : MonoBehaviour
 		}
 		// The hero skill is refused while the input freeze cooldown is active; effects and
 		// analytics run only if UseHeroSkill reports success.
-		if (InputController.Instance.ActionFreezeCoolDownIsActive || !(SwarmGroupController.Instance != null) || !SwarmGroupController.Instance.UseHeroSkill())
+		if (InputController.Instance.ActionFreezeCoolDownIsActive || SwarmGroupController.Instance == null || !SwarmGroupController.Instance.UseHeroSkill())
 		{
 			return;
 		}
