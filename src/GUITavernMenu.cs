@@ -114,6 +114,9 @@ public class GuiTavernMenu : MonoBehaviour
         go.transform.localScale = Vector3.one;
 
         FriendsListItem item = go.GetComponent<FriendsListItem>();
+        // The row shows the friend's name, avatar and status; the social list holds no level.
+        item.InitPlayerItem(new PlayerData { PlayerName = data.FriendName, AvatarUrl = data.AvatarURL, PlayerLevel = 0,
+            PlayerStatus = data.FriendsStatus == "online" ? PlayerStatus.Online : PlayerStatus.Offline }, false, false);
     }
 
     void ClearFriendsList()
