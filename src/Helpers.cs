@@ -645,9 +645,9 @@ public static class Helpers
         }
 
         int n = 0;
+        System.Random rand = new System.Random(seed);
         do
         {
-            System.Random rand = new System.Random(seed);
             int indexInList = rand.Next(0, ints.Count);
             retVal[n] = ints[indexInList];
             // Removing the picked value keeps each index from being picked twice.
