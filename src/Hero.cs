@@ -14,7 +14,7 @@ public class Hero {
 
   /// <summary>
   /// Copies fields one by one and clones each skill, so skill state changes on the copy do not
-  /// reach the original; requiredLevelXp is not copied and stays empty on the clone.
+  /// reach the original; the XP table is copied too, so the clone levels up as the original does.
   /// </summary>
   public Hero Clone() {
     Hero clone = new Hero();
@@ -33,6 +33,7 @@ public class Hero {
     clone.currentXp = this.currentXp;
     clone.requiredXp = this.requiredXp;
     clone.maxLevel = this.maxLevel;
+    clone.requiredLevelXp = new List<int>(this.requiredLevelXp);
     clone.iapUnlocked = this.iapUnlocked;
     clone.skillStars = this.skillStars;
     Dictionary<int, HeroSkill> heroClone = new Dictionary<int, HeroSkill> ();
