@@ -250,11 +250,12 @@ public class Hero {
     }
 
     /// <summary>
-    /// Divides by the required XP, which is 0 past the end of the table; float division then gives
-    /// infinity or NaN before the clamp.
+    /// Divides by the required XP; past the end of the table (max level) that is 0, and the bar is
+    /// full.
     /// </summary>
     public float GetLevelProgress() {
-        return Mathf.Clamp(this.CurrentXp / (float)this.GetRequiredXpForLevel(this.level), 0, 1);
+        int levelXp = this.GetRequiredXpForLevel(this.level);
+        return levelXp > 0 ? Mathf.Clamp(this.CurrentXp / (float)levelXp, 0, 1) : 1;
     }
 
     public List<HeroSkill> GetHeroSkills() {

@@ -200,11 +200,12 @@ public class Nation {
     }
 
     /// <summary>
-    /// Clamped to 0..1; a zero requirement gives a float division by zero, which the clamp does not
-    /// catch for NaN.
+    /// Clamped to 0..1; past the end of the table (max level) the requirement is 0, and the bar is
+    /// full.
     /// </summary>
     public float GetLevelProgress() {
-        return Mathf.Clamp(currentXp / (float)GetRequiredXp(), 0, 1);
+        int levelXp = GetRequiredXp();
+        return levelXp > 0 ? Mathf.Clamp(currentXp / (float)levelXp, 0, 1) : 1;
     }
 
     /// <summary>
