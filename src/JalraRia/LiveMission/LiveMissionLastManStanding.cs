@@ -94,9 +94,9 @@ namespace JalraRia.LiveMission
 				// again.
 				SwarmGroupController.Instance.DeactivateRespawnedSwarm();
 			}
-			// A new target is only searched when one is already set; the last living group that is
-			// not the local player's is used.
-			if (followThisSwarm != null)
+			// A new target is only searched when none is set yet; the last living group that is not
+			// the local player's is used.
+			if (followThisSwarm == null)
 			{
 				List<SwarmGroupController> allSwarmGroups = SwarmsController.Instance.GetAllSwarmGroups();
 				foreach (SwarmGroupController swarmGroup in allSwarmGroups)
