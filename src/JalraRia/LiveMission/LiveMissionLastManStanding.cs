@@ -237,7 +237,7 @@ namespace JalraRia.LiveMission
 					}
 				}
 				// When the killer cannot be followed, the last living group in the list is used.
-				if (killerid == victimid || !followThisSwarm.IsAlive() || victimid == followThisSwarm.GetGroupId())
+				if (killerid == victimid || followThisSwarm == null || !followThisSwarm.IsAlive() || victimid == followThisSwarm.GetGroupId())
 				{
 					foreach (SwarmGroupController swarmGroup in SwarmsController.Instance.GetAllSwarmGroups())
 					{
