@@ -212,7 +212,7 @@ public class BombImpactZone : Photon.MonoBehaviour
 				{
 					if (swarmGroupController.IsPlayerGroup())
 					{
-						LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(), base.photonView.owner.userId, killedBoids, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
+						LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(), swarmGroupController.photonView.owner.userId, killedBoids, 0, 0, 0, LeaderboardController.PointIncreaseSource.RangeAttack);
 					}
 					else
 					{

@@ -314,7 +314,7 @@ namespace JalraRia.SwarmLogic
                         if (swarmGroupController.IsPlayerGroup())
                         {
                             LeaderboardController.Instance.AddScoreToPlayer(swarmGroupController.GetGroupId(),
-                                photonView.owner.UserId, score, 0, 0, 0,
+                                swarmGroupController.photonView.owner.UserId, score, 0, 0, 0,
                                 LeaderboardController.PointIncreaseSource.RangeAttack);
                         }
                         else
