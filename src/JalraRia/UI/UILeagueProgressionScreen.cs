@@ -49,6 +49,9 @@ namespace JalraRia.UI
         /// </summary>
         public void Init()
         {
+            // The replies of an earlier opening don't count; each opening waits for its own.
+            isSetTeamScore = false;
+            isSetPlayerScore = false;
             TimeController.OnTickAction += this.HandleOnTickAction;
             LeagueController.OnLeagueTeamsUpdated += InitLeagueTeamScore;
             LeagueController.OnLeagueTopPlayersUpdated += InitLeaguePlayerScore;
@@ -143,12 +146,17 @@ namespace JalraRia.UI
 
         /// <summary>
         /// Runs up to three times, but only the call that finds both flags set creates entries and
-        /// hides the spinner.
+        /// hides the spinner; the rows built before are removed first.
         /// </summary>
         private void CheckWaitingSpinner()
         {
             if (isSetPlayerScore && isSetTeamScore)
             {
+                foreach (Transform row in Content)
+                {
+                    Destroy(row.gameObject);
+                }
+
                 if (Balancing.Instance.IsSinglePlayerLeagueActive)
                 {
                     LeagueTeam ownLeague = Balancing.Instance.GetLeagueTeamById(LeagueController.LeagueJoinedTeamId);
