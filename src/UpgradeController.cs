@@ -329,7 +329,8 @@ public class UpgradeController : MonoBehaviour
     /// <summary>
     /// Order matters: the upgrade's own state changes first, so the IsUpgrading setter recomputes
     /// the overall effects with it included. The finished event fires before CurrentUpgrade is
-    /// cleared because it reads CurrentUpgrade.ID.
+    /// cleared because it reads CurrentUpgrade.ID. Another upgrade that is still running (one was
+    /// rented or bought while it ran) then becomes current again.
     /// </summary>
     private void FinishUpgrade(bool isPermanent)
     {
@@ -342,7 +343,8 @@ public class UpgradeController : MonoBehaviour
 
         SA.Pattern.Singleton<GooglePlayEvents>.Instance.SumbitEvent("GOOGLE_PLAY_EVENT_ID");
 
-        CurrentUpgrade = null;
+        CurrentUpgrade = GetUpgradingUpgrade();
+        isUpgrading = CurrentUpgrade != null;
     }
 
     public UpgradeEffect GetUpgradeEffectByID(int id)
