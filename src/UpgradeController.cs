@@ -268,7 +268,7 @@ public class UpgradeController : MonoBehaviour
     /// </summary>
     public void SkipUpgrade(int upgradeID, bool isForFree = false)
     {
-        if (CurrentUpgrade == null)
+        if (CurrentUpgrade == null || CurrentUpgrade.ID != upgradeID)
         {
             CurrentUpgrade = GetUpgradeByID(upgradeID);
         }
@@ -309,10 +309,14 @@ public class UpgradeController : MonoBehaviour
             }
         }
 
-        // A running upgrade whose skip was not paid keeps running.
+        // A running upgrade whose skip was not paid, or that another's skip left alone, keeps running.
         if (!IsUpgrading)
         {
             CurrentUpgrade = null;
+        }
+        else
+        {
+            CurrentUpgrade = GetUpgradingUpgrade();
         }
     }
 
