@@ -448,6 +448,10 @@ public class UpgradeController : MonoBehaviour
         {
             DebugController.Log("Save nation '" + lastNation + "'-values before switching to '" + newNation + "'");
             SaveValues(lastNation);
+            // The old nation's running upgrade is saved with it and stops here, so that the new
+            // nation's saved one is restored below; switching back restores the old one.
+            isUpgrading = false;
+            CurrentUpgrade = null;
         }
 
         // ParseUpgrades only adds IDs not yet in ArmyUpgrades and never removes any.
