@@ -122,6 +122,30 @@ namespace Game.Tests
             AssertNoExceptions();
         }
 
+        /// A copy of a hero, as a bot's army gets one, levels up by the hero's XP table.
+        [Fact]
+        public void ACopyOfAHeroLevelsUpByTheHerosXpTable()
+        {
+            BootReturningPlayer();
+            Hero nurgrim = Nation.GetHeroByID(100);
+            Hero copy = nurgrim.Clone();
+            copy.AddXp(1);
+            Assert.Equal((int)nurgrim.Level, (int)copy.Level);
+        }
+
+        /// At max level, with no XP left over, the nation's and a hero's level bars are full.
+        [Fact]
+        public void AtMaxLevelTheNationsAndAHerosLevelBarsAreFull()
+        {
+            BootReturningPlayer();
+            Hero nurgrim = Nation.GetHeroByID(100);
+            while (!Nation.HasMaxLevel()) Player.Instance.AddReward(new Reward(RewardType.XP, Nation.GetXpAmountForLevelUp()));
+            while (!nurgrim.HasMaxLevel()) nurgrim.AddXp(nurgrim.GetXpAmountForLevelUp());
+
+            Assert.Equal(1f, Level.GetLevelProgress());
+            Assert.Equal(1f, nurgrim.GetLevelProgress());
+        }
+
         /// The top bar's level bar on the hero screen of a nation that has no hero yet.
         [Fact]
         public void TheLevelBarShowsOnTheHeroScreenBeforeTheNationHasAHero()
