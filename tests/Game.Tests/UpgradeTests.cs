@@ -133,5 +133,31 @@ namespace Game.Tests
             Assert.Equal(UpgradeState.Premium, attack.GetSubUpgradeList()[0].UpgradeState);
             AssertNoExceptions();
         }
+
+        /// An upgrade rented and then bought in the forge while another runs leaves that one running and current until its time is up.
+        [Fact]
+        public void AnUpgradeRentedAndBoughtWhileAnotherRunsLeavesThatOneRunningUntilItsTimeIsUp()
+        {
+            BootReturningPlayer();
+            Player.Instance.AddReward(new Reward(RewardType.XP, 100));
+            GuiForgeMenu forge = OpenForge();
+            UpgradeController upgrades = UpgradeController.Instance;
+            upgrades.StartUpgrade(1000, DateTime.Now.AddSeconds(-60), true);
+            for (int stage = 0; stage < 2; stage++) MainUIController.Instance.OpenScreen(GameScreen.Forge, false, Upgrade(1100));
+            Assert.True(upgrades.IsUpgrading);
+
+            Player.Instance.RemoveRubies(1);
+            forge.ActionBuyAndSkipUpgrade();
+            Assert.Same(Upgrade(1000), upgrades.CurrentUpgrade);
+            Player.Instance.AddRubies(1);
+            forge.ActionBuyAndSkipUpgrade();
+            Assert.Equal(0, (int)Player.Instance.Rubies);
+            Assert.Equal(UpgradeState.Premium, Upgrade(1100).GetState());
+            Assert.Equal(UpgradeState.Upgrading, Upgrade(1000).GetState());
+
+            Assert.True(EngineLoop.RunUntil(() => !upgrades.IsUpgrading, 600));
+            Assert.Equal(1, Upgrade(1000).GetSubUpgradesCount());
+            AssertNoExceptions();
+        }
     }
 }
