@@ -215,6 +215,28 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        /// Reopening the league progression, or a second reply while it is open, shows the same rows again, not more.
+        [Fact]
+        public void ReopenedLeagueProgressionShowsItsRowsOnce()
+        {
+            StartSeason();
+            JoinTeamAndPlay(1);
+            OpenLeague();
+            Transform content = Part(Part(MainUIController.Instance, "PanelLeagueProgressionScreen").GetComponent<UILeagueProgressionScreen>(), "Content").transform;
+            Func<string[]> rows = () => content.Cast<Transform>().Select(row => row.name).ToArray();
+            string[] first = rows();
+
+            MainUIController.Instance.OpenScreen(GameScreen.MainScreen);
+            OpenLeague();
+            Assert.Equal(first, rows());
+            ServerCommunicationController.Instance.GetLeagueTeams();
+            EngineLoop.Run(0.1f);
+
+            Assert.Equal(first, rows());
+            Assert.Equal(3, first.Length);
+            AssertNoErrors();
+        }
+
         static int ServerScore()
         {
             return BackendServer.Instance.LeagueMemberships.Single().Score;
