@@ -461,6 +461,32 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        /// In last man standing, with no swarm followed yet, the spectator camera follows a living bot, both when the
+        /// player's respawn countdown ends and when his army falls with no swarm group credited.
+        [Fact]
+        public void LastManStandingSpectatorFollowsALivingBotWhenNoSwarmWasFollowed()
+        {
+            BattlePrefabs.BootReturningPlayer();
+            BattlePrefabs.PlayFromMainScreen();
+            LiveMissionController missions = LiveMissionController.Instance;
+            // The player's army falls to no one (no fight has named a winner).
+            Action fall = () => { foreach (SwarmController swarm in BattlePrefabs.Me.GetSwarms().ToList()) BattlePrefabs.Me.DeactivateSwarm(swarm, false); };
+            Func<bool> followsALivingBot = () => CameraController.Instance.FollowSwarmTarget != null
+                && CameraController.Instance.FollowSwarmTarget.IsAlive() && !CameraController.Instance.FollowSwarmTarget.IsPlayerGroup();
+            fall();
+            missions.TriggerLiveMission(LiveMissionType.LastManStanding);
+            GUIController.Instance.ActionRespawn();
+            EngineLoop.Run(6f);
+            Assert.True(followsALivingBot());
+
+            // The next one starts with the player back in the battle.
+            missions.TriggerLiveMission(LiveMissionType.LastManStanding);
+            Assert.Equal(BattlePrefabs.Me, CameraController.Instance.FollowSwarmTarget);
+            fall();
+            Assert.True(followsALivingBot());
+            AssertNoErrors();
+        }
+
         // A training match against bots with the live scoreboard on screen.
         static LeaderboardUI StartMatchWithScoreboard()
         {
